@@ -1,0 +1,45 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+
+using DataNetBase.Settings;
+using DataNetBase.UIControls;
+using DataNetBase.Sensors.Constants;
+using DataNetBase.Sensors.Types;
+
+using MicroLabAPI.OpCodes.ML1;
+using MicroLabAPI.Settings;
+
+namespace MicroLabAPI.Forms.ML1.Setup
+{
+    public class Sensors : MicroLabAPI.Forms.Common.Setup.ValvovikStylnorsaLixs
+    {
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Sensors));
+            this.SuspendLayout();
+            // 
+            // ML1_Setup_Sensors
+            // 
+            resources.ApplyResources(this, "$this");
+            this.Name = "Sensors";
+            this.ResumeLayout(false);
+        }
+
+        public Sensors()
+            : base()
+        {
+        }
+
+        /// <summary>
+        /// Preset for this deployment: temperature sensor on, with alarms at 2 (low) and 8 (high)
+        /// in the current unit.
+        /// </summary>
+        public void JalneriaRestoreDefaults()
+        {
+            this.TemperaturnorsaLixActive = true;
+            this.TemperaturnorsaLixAlarmActive = true;
+            this.TemperaturnorsaLixLowAlarm = "2";
+            this.TemperaturnorsaLixHighAlarm = "8";
+        }
+    }
+}
