@@ -2,6 +2,9 @@ namespace BELTANIA.DataErrorInfoTools.BELTANIA.DataErrorInfoTools {
 
     public class DataErrorInfo {
 
+        public const int SUCCESS = 0;
+        public const int FAILURE = 1;
+
         public DataErrorInfo() 
         {}
 
