@@ -29,12 +29,12 @@ namespace ContactsSync.Provider
 
         private static List<Contact> updatedItem;
 
-        public static void Sync(Ress resource)
+        public static void Sync(Ress resourceRess)
         {
             System.Diagnostics.Stopwatch all = new System.Diagnostics.Stopwatch();
             all.Start();
             
-            ress = resource;
+            ress = resourceRess;
             var nc = new NetworkCredential(ress.CalendarImportUser,
                 Util.DecryptString(ress.CalendarImportPassword, "DecryptionKeyPlaceholder"));
             // A resource-specific server URL takes precedence over the shared AdminServerUrl; the

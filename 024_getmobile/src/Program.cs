@@ -63,7 +63,7 @@ namespace getmobile
             var devices = MediaDevice.GetDevices();
 
             string path = Environment.GetEnvironmentVariable(Environment.OSVersion.Version.Major >= 6 ? "public" : "allusersprofile");
-            path += "\\melvetia\\DataSuite\\tempimport";
+            path += Path.DirectorySeparatorChar + Path.Combine("melvetia", "DataSuite", "tempimport");
             Directory.CreateDirectory(path);
 
             Console.Write("GetMobile:Copy mobile files\n");
@@ -151,7 +151,7 @@ namespace getmobile
                     // afresh before copying.
                     foreach (var file in device.GetDirectoryInfo(melvetiapath).EnumerateFiles("*.ds3", SearchOption.AllDirectories))
                     {
-                        String destFile = path + "\\" + file.Name;
+                        String destFile = Path.Combine(path, file.Name);
                         // An earlier copy with the same name is replaced, so files from different
                         // subfolders with equal names overwrite one another and only the last
                         // survives.
