@@ -30,7 +30,7 @@ namespace UptodataRootSpace
 
         public string DefaultMetafileFullPath
         {
-            get { return Path.GetDirectoryName(Application.ExecutablePath) + "\\" + DefaultMetafileName; }
+            get { return Path.GetDirectoryName(Application.ExecutablePath) + Path.DirectorySeparatorChar + DefaultMetafileName; }
         }
 
         public string MetafileFullPath { get; set; }
@@ -113,7 +113,7 @@ namespace UptodataRootSpace
         {
             DownloadedComponentsTempRoot = new DirectoryInfo(Path.GetTempPath());
             DownloadedComponentsFolderStub = UptodataHeader.GenerateGUID();
-            DownloadedComponentsFolder = new DirectoryInfo(DownloadedComponentsTempRoot + "\\" + this.DownloadedComponentsFolderStub + "\\");
+            DownloadedComponentsFolder = new DirectoryInfo(DownloadedComponentsTempRoot + Path.DirectorySeparatorChar.ToString() + this.DownloadedComponentsFolderStub + Path.DirectorySeparatorChar);
             DownloadedComponentsFolder.Create();
         }
 
@@ -441,7 +441,7 @@ namespace UptodataRootSpace
             try
             {
 
-                string RemoteMetafileFolderPath = DestinationPath;
+                string RemoteMetafileFolderPath = DestinationPath.TrimEnd('/') + "/" + RemoteFolder;
                 string path = DestinationPath;
                 FtpConnection.ChangeDir(path);
                 float TotalAlteredDataUploaded = 0;
@@ -474,7 +474,7 @@ namespace UptodataRootSpace
                 {
                     if (item.FileHasChanged && !item.IsRemove && item.IsChecked && UpdatedComponents != null && UpdatedComponents.Contains(item.GUID))
                     {
-                        componentPath = UptodataHeader.CabFolder + "\\" + item.GUID + ".cab";
+                        componentPath = UptodataHeader.CabFolder + Path.DirectorySeparatorChar + item.GUID + ".cab";
                         FileInfo file = new FileInfo(componentPath);
                         if (file.Exists)
                             FtpConnection.Upload(".", file);
