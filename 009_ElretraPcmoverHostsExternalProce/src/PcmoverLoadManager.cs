@@ -31,6 +31,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
         private LoadState _state = LoadState.Unloaded;
         private EventWaitHandle _signalStopEvent;
         private string _path = ".";
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
         public PcmoverLoadManager(IServiceNotify serviceNotify)
         {
@@ -144,7 +145,12 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
 
                     Ts.TraceCaller("Launching " + ExeName + " " + pcmoverHostCommandLine, "Load");
 
-                    var pInfo = new ProcessStartInfo(ExeName, pcmoverHostCommandLine) { UseShellExecute = false };
+                    // Full path from the current directory (the service's folder): Mono does not look
+                    // for a bare file name there.
+                    var pInfo = new ProcessStartInfo(System.IO.Path.GetFullPath(ExeName), pcmoverHostCommandLine) { UseShellExecute = false };
+                    // Named events are process-local on Mono: there the engine writes the notify
+                    // event name on its standard output, and Unload closes its standard input.
+                    pInfo.RedirectStandardInput = pInfo.RedirectStandardOutput = IsMono;
                     if (environment != null)
                     {
                         foreach (DictionaryEntry entry in environment)
@@ -160,7 +166,13 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                     if (_process == null)
                     {
                         Ts.TraceInformation("Error trying to start host");
-                        return LoadResult.ErrorStarting;
+                        return LoadResult.LaunchError;
+                    }
+
+                    if (IsMono)
+                    {
+                        _process.OutputDataReceived += (sender, e) => { if (e.Data == eventNotifyName) eventStarted.Set(); };
+                        _process.BeginOutputReadLine();
                     }
 
                     _state = LoadState.Loading;
@@ -192,12 +204,12 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                         Ts.TraceInformation("Host terminated unexpectedly.");
                     }
                     _state = LoadState.Unloaded;
-                    return LoadResult.ErrorStarting;
+                    return LoadResult.LaunchError;
                 }
                 catch (Exception e)
                 {
                     Ts.TraceException(e, "Load");
-                    return LoadResult.Error;
+                    return LoadResult.UnexpectedError;
                 }
             }
         }
@@ -237,6 +249,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
 
                 _state = LoadState.Unloading;
                 _signalStopEvent?.Set();
+                if (IsMono)
+                    _process?.StandardInput.Close();
                 return LoadResult.Success;
             }
         }
@@ -244,7 +258,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
         LoaderMachineInfo IPcmoverLoad.GetMachineInfo(LoaderMachineInfoFlags flags)
         {
             var info = new LoaderMachineInfo();
-            if (flags.HasFlag(LoaderMachineInfoFlags.OsVersion))
+            if (flags.HasFlag(LoaderMachineInfoFlags.WindowsVersion))
                 info.WindowsVersion = Environment.OSVersion.Version;
             if (flags.HasFlag(LoaderMachineInfoFlags.Age))
                 info.Age = MachineAge.GetMyCreationTime();

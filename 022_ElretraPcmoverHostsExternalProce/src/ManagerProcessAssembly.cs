@@ -31,6 +31,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess
         private WindowsIdentity _callerIdentity;
         private string _callerScheme;
         private EventWaitHandle _notifyReadyEvent;
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
         private static int Main(string[] args)
         {
@@ -115,7 +116,11 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess
                     string stopEventString = args[nextArg++];
                     if (!string.IsNullOrWhiteSpace(stopEventString))
                     {
-                        _stopRequestEvent = EventWaitHandle.OpenExisting(stopEventString);
+                        _stopRequestEvent = IsMono ? new ManualResetEvent(false) : EventWaitHandle.OpenExisting(stopEventString);
+                        // Mono keeps named events inside one process. There the loader asks for the
+                        // stop by writing the event name on standard input, or by closing it.
+                        if (IsMono)
+                            new Thread(() => { string line; while ((line = Console.ReadLine()) != null && line != stopEventString) { } _stopRequestEvent.Set(); }) { IsBackground = true }.Start();
                     }
                 }, nameof(ParseParameters));
 
@@ -125,7 +130,10 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess
                     string readyEventString = args[nextArg++];
                     if (!string.IsNullOrWhiteSpace(readyEventString))
                     {
-                        _notifyReadyEvent = EventWaitHandle.OpenExisting(readyEventString);
+                        _notifyReadyEvent = IsMono ? new ManualResetEvent(false) : EventWaitHandle.OpenExisting(readyEventString);
+                        // On Mono the ready signal is the event name written on standard output.
+                        if (IsMono)
+                            ThreadPool.RegisterWaitForSingleObject(_notifyReadyEvent, (state, timedOut) => Console.WriteLine(readyEventString), null, -1, true);
                     }
                 }, nameof(ParseParameters));
 
