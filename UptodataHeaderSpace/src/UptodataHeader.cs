@@ -92,8 +92,6 @@ namespace UptodataHeaderSpace
         public string Name { get; set; }
         public string Version { get; set; }
 
-        public SoftwareDescription() { }
-
         public SoftwareDescription(string Name, string Version)
         {
             this.Name = Name;

@@ -99,15 +99,9 @@ namespace Independentsoft.Exchange
         public PropertyName(string name, StandardPropertySet propertySet, MapiPropertyType type) : base(null)
         {
             Name = name;
-            PropertySet = propertySet;
-            Type = type;
         }
 
         public string Name { get; }
-
-        public StandardPropertySet PropertySet { get; }
-
-        public MapiPropertyType Type { get; }
     }
 
     public static class ItemPropertyPath
@@ -196,13 +190,10 @@ namespace Independentsoft.Exchange
         public IndexedPageView(int offset, IndexBasePoint basePoint, int maxEntriesReturned)
         {
             Offset = offset;
-            BasePoint = basePoint;
             MaxEntriesReturned = maxEntriesReturned;
         }
 
         public int Offset { get; }
-
-        public IndexBasePoint BasePoint { get; }
 
         public int MaxEntriesReturned { get; }
     }

@@ -96,26 +96,19 @@ namespace Xceed.Wpf.DataGrid.Views
   {
     public TargetViewAttribute( Type viewType )
     {
-      this.ViewType = viewType;
     }
-
-    public Type ViewType { get; }
   }
 
   public class ThemeKey : ResourceKey
   {
+    private readonly Type themeType;
+
     public ThemeKey( Type viewType, Type themeType, Type elementType )
     {
-      this.ViewType = viewType;
-      this.ThemeType = themeType;
-      this.ElementType = elementType;
+      this.themeType = themeType;
     }
 
-    public Type ViewType { get; }
-    public Type ThemeType { get; }
-    public Type ElementType { get; }
-
-    public override Assembly Assembly => this.ThemeType?.Assembly;
+    public override Assembly Assembly => this.themeType?.Assembly;
   }
 
   public class DictionaryTheme

@@ -3,19 +3,13 @@
 namespace wclCommon
 {
   /// <summary>
-  /// Base class of every category message: an identifier within its category.
+  /// Base class of every category message.
   /// </summary>
   public abstract class wclMessage
   {
     public wclMessage(byte Id, wclMessageCategory Category)
     {
-      this.Id = Id;
-      this.Category = Category;
     }
-
-    public byte Id { get; private set; }
-
-    public wclMessageCategory Category { get; private set; }
   }
 
   /// <summary>

@@ -7,7 +7,6 @@ namespace Elretra.Tools.NativeMethods
     {
         public enum HandleOptions : uint
         {
-            DUPLICATE_CLOSE_SOURCE = 0x00000001,
             DUPLICATE_SAME_ACCESS = 0x00000002
         }
 

@@ -9,7 +9,6 @@ namespace EnterpriseDT.Net.Ftp
 {
     public enum FTPTransferType
     {
-        ASCII,
         BINARY
     }
 
@@ -27,8 +26,6 @@ namespace EnterpriseDT.Net.Ftp
 
     public class FTPFileTransferEventArgs : EventArgs
     {
-        public string LocalPath { get; internal set; }
-        public string RemoteFile { get; internal set; }
         public long FileSize { get; internal set; }
     }
 
@@ -112,13 +109,13 @@ namespace EnterpriseDT.Net.Ftp
         public void DownloadFile(string localPath, string remoteFile)
         {
             Check(Client.DownloadFile(localPath, remoteFile, FtpLocalExists.Overwrite, FtpVerify.None, OnProgress), remoteFile);
-            Downloaded?.Invoke(this, new FTPFileTransferEventArgs() { LocalPath = localPath, RemoteFile = remoteFile, FileSize = new System.IO.FileInfo(localPath).Length });
+            Downloaded?.Invoke(this, new FTPFileTransferEventArgs() { FileSize = new System.IO.FileInfo(localPath).Length });
         }
 
         public void UploadFile(string localPath, string remoteFile, bool append)
         {
             Check(Client.UploadFile(localPath, remoteFile, append ? FtpRemoteExists.AddToEnd : FtpRemoteExists.Overwrite, false, FtpVerify.None, OnProgress), remoteFile);
-            Uploaded?.Invoke(this, new FTPFileTransferEventArgs() { LocalPath = localPath, RemoteFile = remoteFile, FileSize = new System.IO.FileInfo(localPath).Length });
+            Uploaded?.Invoke(this, new FTPFileTransferEventArgs() { FileSize = new System.IO.FileInfo(localPath).Length });
         }
 
         FtpClient Client

@@ -1,7 +1,7 @@
 // Stand-in for the updater host program, which is not in the repository: registers the "UptodataServer" object
 // on 127.0.0.1 (port 8085 unless port=N is given) and answers the 032 client from its own state, set by
 // name=value arguments (edition, metafile, logo, oem, product, cfr, invoker, invoked, resume, autofirmware).
-// UpdateClient, Exiting and Autoupdate are recorded in its state and printed on standard output.
+// UpdateClient, Exiting and Autoupdate are printed on standard output.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,14 +26,11 @@ namespace RemotingShared
 
         string Get(string name, string value)
         {
-            lock (state)
-                return state.TryGetValue(name, out string found) ? found : value;
+            return state.TryGetValue(name, out string found) ? found : value;
         }
 
-        void Record(string name, string value)
+        static void Record(string name, string value)
         {
-            lock (state)
-                state[name] = value;
             Console.WriteLine(name + " " + value);
         }
 

@@ -113,8 +113,6 @@ namespace ceTe.DynamicPDF.PageElements.Charting
         public float Width { get; set; }
         public float Height { get; set; }
 
-        public Chart(float x, float y, float width, float height) { X = x; Y = y; Width = width; Height = height; }
-
         internal override void Draw(DrawContext ctx, Page page)
         {
             ctx.Gfx.DrawRectangle(new XPen(XColors.Gray, 0.5), ctx.X + X, ctx.Y + Y, Width, Height);

@@ -178,7 +178,6 @@ namespace ceTe.DynamicPDF.Merger
 
         public string Value
         {
-            get { return fields.Values.TryGetValue(name, out string v) ? v : null; }
             set { fields.Values[name] = value; }
         }
     }

@@ -20,10 +20,7 @@ namespace ceTe.DynamicPDF.PageElements
         public Border Border { get; set; } = new Border();
     }
 
-    public class Column2List : List<float>
-    {
-        public new void Add(float width) { base.Add(width); }
-    }
+    public class Column2List : List<float> { }
 
     public class Cell2
     {

@@ -114,8 +114,8 @@ namespace ceTe.DynamicPDF.PageElements
         }
     }
 
-    /// <summary>A single line of text.</summary>
-    public class Label : PageElement
+    /// <summary>What labels and text areas share: the text, its box, face and style.</summary>
+    public abstract class TextElement : PageElement
     {
         public string Text { get; set; }
         public float X { get; set; }
@@ -131,7 +131,11 @@ namespace ceTe.DynamicPDF.PageElements
         public float Angle { get; set; }
         public string ID { get; set; }
         public bool RightToLeft { get; set; }
+    }
 
+    /// <summary>A single line of text.</summary>
+    public class Label : TextElement
+    {
         public Label(string text, float x, float y, float width, float height, Font font, float fontSize)
         {
             Text = text; X = x; Y = y; Width = width; Height = height; Font = font; FontSize = fontSize;
@@ -163,23 +167,8 @@ namespace ceTe.DynamicPDF.PageElements
     }
 
     /// <summary>Wrapped text in a box; the lines that do not fit are returned by GetOverflowTextArea.</summary>
-    public class TextArea : PageElement
+    public class TextArea : TextElement
     {
-        public string Text { get; set; }
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float Width { get; set; }
-        public float Height { get; set; }
-        public Font Font { get; set; }
-        public float FontSize { get; set; }
-        public TextAlign Align { get; set; }
-        public VAlign VAlign { get; set; }
-        public Color TextColor { get; set; }
-        public bool Underline { get; set; }
-        public float Angle { get; set; }
-        public string ID { get; set; }
-        public bool RightToLeft { get; set; }
-
         public TextArea(string text, float x, float y, float width, float height, Font font, float fontSize, TextAlign align, Color textColor)
         {
             Text = text; X = x; Y = y; Width = width; Height = height; Font = font; FontSize = fontSize; Align = align; TextColor = textColor;
