@@ -12,6 +12,9 @@ namespace DataNetBase
     [Serializable][Browsable(false)][EditorBrowsable(EditorBrowsableState.Never)]
     public class BaseContactInformation : ISerializable
     {
+        /// <summary>How a contact list is reached.</summary>
+        public enum Type : byte { EMail, SMS, GSM }
+
         ///<summary>Holds the contact name</summary>
         private string _Name;
         /// <summary>

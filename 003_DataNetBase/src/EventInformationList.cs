@@ -238,7 +238,7 @@ namespace DataNetBase
                     string FileName = FilePath + GetFileName(EventsDateTime);
                     using (AuxiliaryLibrary.Tools.IO IOFile = new AuxiliaryLibrary.Tools.IO(FileName, false))
                     {
-                        GeneralEventInformationList = IOFile.DecryptAndDeserialize<EventInformationList>();
+                        Settings.SettingsFile.BaseSettings.GeneralEventInformationList = IOFile.DecryptAndDeserialize<EventInformationList>();
                     }
                 }
             }
@@ -397,6 +397,8 @@ namespace DataNetBase
             this.InfoMessage = InfoMessage;
             this.APILog = APILog;
         }
+
+        public InfoMessageEventArgs(String InfoMessage) : this(InfoMessage, false) { }
     }
 
     #endregion

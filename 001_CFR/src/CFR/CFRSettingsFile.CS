@@ -11,7 +11,7 @@ namespace CFR
 
 	#region Class CFRSettingsFile
 	[Serializable()]
-	internal sealed class CFRSettingsFile : IDeserializationCallback
+	internal sealed class CFRSettingsFile : ISerializable, IDeserializationCallback
 	{
 		#region Public Static Members
 		internal static CFRDataBase		CFRDB						= null;

@@ -126,7 +126,11 @@ namespace CFR
 		ActionCallUnit,
 		ActionSignalTest,
 		ActionStopAll,
-		ActionRunAll
+		ActionRunAll,
+		Config,
+		DeviceSetup,
+		ResetErrorDevice,
+		DEVICE_RESET_ALARM
 	}
 	[System.ComponentModel.Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
 	public enum						DataBasePrivileges 

@@ -196,6 +196,7 @@ namespace DatPass
         OdbcCommandBuilder builder = new OdbcCommandBuilder( UsersTableDataAdapter );
         UsersTableDataAdapter.UpdateCommand = builder.GetUpdateCommand();
         UsersTableDataAdapter.Update( UsersTable );
+        CFRDB.AddActionToDataBase( DataBaseActions.ActionChangeUserProperties, "", -1, "", "Password reset, user name: " + UsersListView.SelectedItems[0].SubItems[1].Text );
         String InternetPath = (String)UserDataRow["UserName"];
         String PassAltMessage = CFRSettingsFile.DatPassSettings.GetString( "MSG1708" ) + " " + InternetPath + " " + CFRSettingsFile.DatPassSettings.GetString( "MSG1709" );
         MessageBox.Show( PassAltMessage );

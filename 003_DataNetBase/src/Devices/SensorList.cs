@@ -10,7 +10,7 @@ namespace DataNetBase.Devices
     [Serializable()]
     [Browsable(false)]
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class SensorList<T> : DataNetBase.SList<T> 
+    public class SensorList<T> : SList<T> 
     where T : SensorInformation
     {
         public T this[SensorTypeEnum type]

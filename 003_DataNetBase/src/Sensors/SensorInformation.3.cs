@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using AuxiliaryLibrary;
 using AuxiliaryLibrary.MathLib;
-using AuxiliaryLibrary.Templates;
-using AuxiliaryLibrary.Utils;
 using DataNetBase.Devices;
 using DataNetBase.Localization;
 using DataNetBase.Settings;

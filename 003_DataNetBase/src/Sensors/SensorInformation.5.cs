@@ -400,6 +400,7 @@ namespace DataNetBase.Sensors
             ssi.SensorSupportsUnitType = true;
             ssi.SendsData = true;
             SystemSensorInfoList.Add(ssi);
+            AddDeviceModuleSensorTypes();
         }
 
         [System.ComponentModel.Browsable(false)]

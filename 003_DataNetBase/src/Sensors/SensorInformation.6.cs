@@ -1,6 +1,7 @@
 #region
 
 using System;
+using AuxiliaryLibrary;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Threading;

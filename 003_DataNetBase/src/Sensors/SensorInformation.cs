@@ -13,9 +13,7 @@ using AuxiliaryLibrary.Tools;
 using DataNetBase.Settings;
 using DataNetBase.Devices;
 using DataNetBase.Defintions;
-using AuxiliaryLibrary.Controls;
 using SysInfo;
-using LanguageTools;
 
 namespace DataNetBase.Sensors
 {

@@ -41,7 +41,9 @@ namespace DataNetBase.Settings
         {
             PROCESSING,
             FAILED,
-            SUCCESS
+            SUCCESS,
+            InProcess = PROCESSING,
+            Succeeded = SUCCESS
         };
 
         public void Initialize()

@@ -770,6 +770,12 @@ namespace DataNetBase.Settings
 
 
 
+		// WindowsIdentity.User is not implemented on Mono: there the user has no SID.
+		private static SecurityIdentifier CurrentUser
+		{
+			get { try { return WindowsIdentity.GetCurrent().User; } catch (NotImplementedException) { return null; } }
+		}
+
 		public bool RunUACChecks()
 		{
 			string file = AllUsersPath + "\\noelev.dat";
@@ -781,7 +787,7 @@ namespace DataNetBase.Settings
 				{
 					if(UACUserRegisterable)
 					{
-						UACRegisteredUser = WindowsIdentity.GetCurrent().User;
+						UACRegisteredUser = CurrentUser;
 						return true;
 					}
 					else
@@ -792,7 +798,7 @@ namespace DataNetBase.Settings
 				}
 				else
 				{
-					if(UACRegisteredUser.Equals(WindowsIdentity.GetCurrent().User) || Privileges.ProcessElevated)
+					if(UACRegisteredUser.Equals(CurrentUser) || Privileges.ProcessElevated)
 						return true;
 					else
 					{
@@ -805,7 +811,7 @@ namespace DataNetBase.Settings
 			{
 				if(UACRegisteredUser == null)
 				{
-					UACRegisteredUser = WindowsIdentity.GetCurrent().User;
+					UACRegisteredUser = CurrentUser;
 					return true;
 				}
 				else
