@@ -6,12 +6,31 @@ namespace AuxiliaryLibrary
 
 	public static class Utilities
 	{
+		/// <summary>Names a folder that replaces AllUsersPath (for a test run that keeps its files apart).</summary>
+		public const string AllUsersPathSetting = "DATASUITE_ALLUSERSPATH";
+
+		/// <summary>
+		/// The folder of the suite's files shared by all users: the folder the environment variable
+		/// DATASUITE_ALLUSERSPATH names, else CommonPath.
+		/// </summary>
+		public static string AllUsersPath
+		{
+			get
+			{
+				string path = Environment.GetEnvironmentVariable(AllUsersPathSetting);
+				if (string.IsNullOrEmpty(path))
+					return CommonPath;
+				Directory.CreateDirectory(path);
+				return Path.DirectorySeparatorChar == '\\' ? path.TrimEnd('\\') : path.TrimEnd('/') + "/";
+			}
+		}
+
 		/// <summary>
 		/// The folder shared by all users of this machine. On Windows it is the common application
 		/// data folder. Elsewhere that folder is not writable by users, so a folder under /var/tmp
 		/// is used; it ends with a separator because callers append Windows-style names.
 		/// </summary>
-		public static string AllUsersPath
+		public static string CommonPath
 		{
 			get
 			{

@@ -11,7 +11,8 @@ namespace SoftwareSpace
 
 	/// <summary>
 	/// A licensed module. Its trial starts with StartTrial, lasts TrialPeriod and then ends; the
-	/// start is kept (encrypted) in the all-users folder, so it holds across runs. Activation needs
+	/// start is kept (encrypted) in the machine's common folder (which no setting moves), so it holds
+	/// across runs. Activation needs
 	/// a key, and this build accepts none (Register refuses every key).
 	/// </summary>
 	public class Software
@@ -72,7 +73,7 @@ namespace SoftwareSpace
 			get
 			{
 				string suite = Suite == null ? "" : Suite.OEM.Name + "-" + Suite.Product.Name + "-";
-				return Path.Combine(Path.Combine(Utilities.AllUsersPath, "Licences"), suite + Name + ".lic");
+				return Path.Combine(Path.Combine(Utilities.CommonPath, "Licences"), suite + Name + ".lic");
 			}
 		}
 

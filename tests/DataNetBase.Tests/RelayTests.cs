@@ -79,7 +79,7 @@ namespace DataNetBase.Tests
             using (Relay relay = new Relay(IPAddress.Loopback, 0, 0, 0))
             {
                 relay.Start();
-                Logger(relay);
+                NetworkStream logger = Logger(relay);
                 TCPToComDevice first = null, second = null;
                 TCPDeviceList holder = Client(relay, d => first = d), waiting = Client(relay, d => second = d);
                 try
@@ -93,7 +93,7 @@ namespace DataNetBase.Tests
                     holder.Close();
                     WaitFor(() => second != null, 20);
                 }
-                finally { holder.Close(); waiting.Close(); }
+                finally { holder.Close(); waiting.Close(); logger.Close(); }
             }
         }
 

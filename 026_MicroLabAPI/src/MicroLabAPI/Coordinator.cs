@@ -10,12 +10,11 @@ using SoftwareSpace;
 
 using SubTypes = MicroLabAPI.Devices.SubTypes;
 using AuxiliaryLibrary;
+using AuxiliaryLibrary.Tools;
 using MicroLabAPI.Devices;
-using MicroLabAPI.Docks;
 using MicroLabAPI.Communication;
 using MicroLabAPI.Settings;
 using DataNetBase;
-using SoftwareSpace.Updating;
 using DataNetBase.Devices;
 using DataNetBase.Defintions;
 

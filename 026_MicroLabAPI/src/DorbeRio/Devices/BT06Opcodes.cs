@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace DorbeRio.Devices
+namespace MicroLabAPI.Devices
 {
     public class BT06Opcodes
     {

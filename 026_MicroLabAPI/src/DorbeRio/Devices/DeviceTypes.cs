@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-namespace DorbeRio.Devices
+namespace MicroLabAPI.Devices
 {
 using Devices;
 public class DeviceTypes
@@ -20,6 +20,10 @@ MicroLite2_NTC10k = 0xA5,
 MicroLite2_PT100 = 0xA6,
 MicroLite2_4to20mA = 0xA7,
 MicroLite2_0to10V = 0xA8,
+MicroLite2_External = 0xA9,
+MicroLite2_Temp_External = 0xAA,
+MicroLite2_RH_External = 0xAB,
+MicroLite2_Temp_RH_External = 0xAC,
 MicroLite1 = 0xB0,
 PicoLite = 0xC0,
 WiPER = 0xC1,
@@ -29,13 +33,15 @@ BT06 = 0xC6,
 public static readonly Dictionary<Enums, string> Names;
 /// <summary>
 /// Enum.GetValues returns members in ascending numeric order, and this array is paired with them by
-/// position. There are 18 names for 18 members, so a new member needs its name inserted at its
+/// position. There are 22 names for 22 members, so a new member needs its name inserted at its
 /// numeric rank.
 /// </summary>
 private static readonly string[] pNames = {
 "EC500", "EC550", "EC800", "EC800", "EC850", "EC850", "MicroAir",
 "MicroLite II Temperature","MicroLite II Temperature/RH","MicroLite II NTC","MicroLite II PT100",
-"MicroLite II Current 4-20mA", "MicroLite II Voltage 0-10V", "MicroLite I",
+"MicroLite II Current 4-20mA", "MicroLite II Voltage 0-10V",
+"MicroLite II External", "MicroLite II Temperature/External", "MicroLite II RH/External", "MicroLite II Temperature/RH/External",
+"MicroLite I",
 "PicoLite", "WiPER", "PicoLite II",
 "BluLite",
 } ;

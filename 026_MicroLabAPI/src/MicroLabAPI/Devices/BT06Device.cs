@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using AuxiliaryLibrary.Date;
 using AuxiliaryLibrary.MathLib;
 using AuxiliaryLibrary.Tools;
 using DataNetBase;
@@ -20,8 +19,6 @@ using DataNetBase.Devices;
 using DataNetBase.Forms;
 using DataNetBase.Report;
 using DataNetBase.Sensors;
-using Headers.Microlab.Devices;
-using Headers.Microlab.Devices.Datapod3;
 using MicroLabAPI.Communication;
 using MicroLabAPI.Forms.BT06;
 using MicroLabAPI.Forms.Common.Calibration;
@@ -156,6 +153,11 @@ namespace MicroLabAPI.Devices
             }
         }
 
+
+        public void StartConnectEvent()
+        {
+            StartConnectEvent(false, ConnectClientStages.Connect);
+        }
 
         public void StartConnectEvent(bool reconnect, ConnectClientStages stage)
         {
@@ -314,7 +316,7 @@ namespace MicroLabAPI.Devices
             : base(UID)
         {
             CustomInitialization();
-            DeviceType = DataNetBase.Devices.DeviceTypes.Enums.BT06;
+            DeviceType = DeviceTypes.Enums.BT06;
             this.ConnectEvent += new EventHandler<ConnectEventArgs>(c_Connect);
             dsBLEDevice.Addres_string = UID;
         }
@@ -327,7 +329,7 @@ namespace MicroLabAPI.Devices
         public BT06Device(SerializationInfo info, StreamingContext ctxt)
             : base(info, ctxt)
         {
-            DeviceType = DataNetBase.Devices.DeviceTypes.Enums.BT06;
+            DeviceType = DeviceTypes.Enums.BT06;
             this.ConnectEvent += new EventHandler<ConnectEventArgs>(c_Connect);
         }
 
@@ -360,7 +362,7 @@ namespace MicroLabAPI.Devices
         /// </summary>
         protected override void CustomInitialization()
         {
-            DeviceType = DataNetBase.Devices.DeviceTypes.Enums.BT06;
+            DeviceType = DeviceTypes.Enums.BT06;
             if (OpCodes == null)
             {
                 OpCodes = new MicroLabAPI.OpCodes.BT06.OpCodeList(this);

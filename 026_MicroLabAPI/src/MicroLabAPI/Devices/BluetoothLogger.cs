@@ -1064,7 +1064,7 @@ namespace MicroLabAPI.Devices
             Sensors[0].SensorExists = true;
             // A device reference is attached only when SupportsMivaraV2 is true; otherwise
             // deviceInfo is null.
-            Sensors[0].deviceInfo = (this as GenericLogger)?.SupportsMivaraV2 == true ? this : null;
+            Sensors[0].deviceInfo = (this as MicroXDevice)?.SupportsMivaraV2 == true ? this : null;
             // The null check comes first so that a logger without op-codes gets an inactive sensor
             // instead of a NullReferenceException.
             Sensors[0].ActivnorsaLix = this.OpCodes != null && this.OpCodes.Status.InternalTemperatureAlarm.Active;

@@ -1,4 +1,5 @@
 using DataNetBase.Communication;
+using AuxiliaryLibrary;
 using DataNetBase.Defintions;
 using DataNetBase.Devices;
 using DataNetBase.Forms;

@@ -1,17 +1,13 @@
 using DataNetBase;
-using DataNetBase.CFR;
 using DataNetBase.Defintions;
 using DataNetBase.Devices;
-using DataNetBase.Exceptions;
 using DataNetBase.Sensors;
 using MicroLabAPI;
-using MicroLabAPI.Common.Extentions;
 using MicroLabAPI.Devices;
 using MicroLabAPI.Forms.ML2;
 using MicroLabAPI.OpCodes;
 using MicroLabAPI.OpCodes.EC8xx;
 using MicroLabAPI.Properties;
-using MicroLabAPI.Schedule;
 using MicroLabAPI.Settings;
 using System;
 using System.Collections.Generic;
@@ -21,8 +17,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using UsbLibrary;
-using UsbLibrary.Schemes;
-using XT.DBWinInterfaces;
 
 namespace MicroLabAPI.Devices
 {

@@ -14,25 +14,18 @@ using MicroLabAPI.Settings;
 using DataNetBase.Defintions;
 using DataNetBase.Report;
 using DataNetBase.Communication;
-using DataNetBase.Devices.MicroLite;
-using DataNetBase.Exceptions;
 using System.IO;
-using AuxiliaryLibrary.PerformanceTester;
 using DataNetBase.Forms;
 using DataNetBase.Sensors;
 using System.Runtime.Serialization;
 using DataNetBase.Devices;
 using System.Reflection;
-using MicroLabAPI.Measurements.System;
 using MicroLabAPI.Forms.Common.Firmware;
 using MicroLabAPI.Forms.Common;
-using MicroLabAPI.Forms.EC8xx;
 using System.ComponentModel;
 using System.Threading;
 using System.Globalization;
-using MicroLabAPI.Forms.Depricated;
 using AuxiliaryLibrary;
-using DataNetBase.Sensors.Stats;
 
 namespace MicroLabAPI.Devices
 {
@@ -523,7 +516,7 @@ namespace MicroLabAPI.Devices
 
         public override bool SaveCalibrationInformationAsFactoryDefault()
         {
-            OpCodes.DefaultCalibration.Method = Calibration.DefaultCalibrationMethodEnum.Save;
+            OpCodes.DefaultCalibration.Method = MicroLabAPI.OpCodes.Generic.Calibration.DefaultCalibrationMethodEnum.Save;
             if (InvokeOpCode(GenericOpCodeEnum.DefaultCalibration) == APIResult.Success)
                 return true;
             else
@@ -546,7 +539,7 @@ namespace MicroLabAPI.Devices
                 return APIResult.NotSupported;
             }
 
-            OpCodes.DefaultCalibration.Method = Calibration.DefaultCalibrationMethodEnum.Restore;
+            OpCodes.DefaultCalibration.Method = MicroLabAPI.OpCodes.Generic.Calibration.DefaultCalibrationMethodEnum.Restore;
             return InvokeOpCode(GenericOpCodeEnum.DefaultCalibration);
         }
 
@@ -554,7 +547,7 @@ namespace MicroLabAPI.Devices
 
         public override APIResult GetDefaultCalibrationMode()
         {
-            OpCodes.DefaultCalibration.Method = Calibration.DefaultCalibrationMethodEnum.Get;
+            OpCodes.DefaultCalibration.Method = MicroLabAPI.OpCodes.Generic.Calibration.DefaultCalibrationMethodEnum.Get;
             return InvokeOpCode(GenericOpCodeEnum.DefaultCalibration);
         }
 
@@ -954,7 +947,7 @@ namespace MicroLabAPI.Devices
         protected override void RegisterFirmwareForm(FirmwareForm FWForm)
         {
             (OpCodes.FirmwareSegmentUploaded as FirmwareSegmentUploaded).PacketReceivedEvent += new PacketReceivedDelegate(FWForm.PacketReceivedByDevice);
-            (OpCodes.FirmwareUploadDone as FirmwareUploadDone).FinishedUploadingFileEvent += new FinishedUploadingFileDelegate(FWForm.FirmwareUploadComplete);
+            (OpCodes.FirmwareUploadDone as MicroLabAPI.OpCodes.EC8xx.FirmwareUploadDone).FinishedUploadingFileEvent += new FinishedUploadingFileDelegate(FWForm.FirmwareUploadComplete);
 
         }
 
@@ -985,7 +978,7 @@ namespace MicroLabAPI.Devices
 
                 // Setting FirmwareSegmentUploadedPacket Event
                 (OpCodes.FirmwareSegmentUploaded as FirmwareSegmentUploaded).PacketReceivedEvent += new PacketReceivedDelegate(UploadNextFirmwarePacket);
-                (OpCodes.FirmwareUploadDone as FirmwareUploadDone).FinishedUploadingFileEvent += new FinishedUploadingFileDelegate(FirmwareUploadComplete);
+                (OpCodes.FirmwareUploadDone as MicroLabAPI.OpCodes.EC8xx.FirmwareUploadDone).FinishedUploadingFileEvent += new FinishedUploadingFileDelegate(FirmwareUploadComplete);
 
                 AutoFirmwareUpload();
 
@@ -1793,7 +1786,7 @@ namespace MicroLabAPI.Devices
         public APIResult SendStatusSetup(bool Run)
         {
             this.RunAfterSetup = Run;
-            ConstructSetup<Setup>(ref OpCodes.Setup);
+            ConstructSetup(ref OpCodes.Setup);
             return Setup();
         }
 

@@ -30,7 +30,6 @@ using MicroLabAPI.Properties;
 using MicroLabAPI.Sensors;
 using MicroLabAPI.Settings;
 using MicroLabAPI.SetupInformation;
-using Software.MathLib;
 
 namespace MicroLabAPI.Devices
 {

@@ -1,5 +1,5 @@
 using DataNetBase.Forms;
-using DataNetBase.Settings.SettingsFile;
+using static DataNetBase.Settings.SettingsFile;
 using MicroLabAPI.Devices;
 using MicroLabAPI.OpCodes.ML1;
 using System.Text;

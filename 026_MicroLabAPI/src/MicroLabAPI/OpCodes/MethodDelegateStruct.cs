@@ -38,7 +38,7 @@ namespace MicroLabAPI.OpCodes
 					{
 						continue;
 					}
-					object obj = @delegate.DynamicInvoke(new OpCodeInvokerArgs(failed: false, Parameters));
+					object obj = @delegate.DynamicInvoke(new OpCodeInvokerArgs(false, Parameters));
 					// Only a returned APIResult other than Ok counts as failure; void or other
 					// return types count as success.
 					if (!(obj is APIResult) || (APIResult)obj == APIResult.Ok)

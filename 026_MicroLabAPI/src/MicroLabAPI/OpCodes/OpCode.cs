@@ -1,10 +1,7 @@
 using DataNetBase;
 using DataNetBase.Devices;
-using DataNetBase.Exceptions;
-using DataNetBase.Interface;
 using DataNetBase.OpCodes;
 using DataNetBase.Production;
-using DataNetBase.Settings.SettingsFile;
 using MicroLabAPI.Devices;
 using MicroLabAPI.Devices.SubTypes;
 using MicroLabAPI.Settings;
@@ -119,6 +116,8 @@ namespace MicroLabAPI.OpCodes
                     case ProtocolTypeEnum.ML1:
                         return OpCodes.ML1.OpCodes.ReportSize;
                     case ProtocolTypeEnum.EC8xx:
+                    case ProtocolTypeEnum.EC8xx_16Bit:
+                    case ProtocolTypeEnum.PicoLite:
                     case ProtocolTypeEnum.NA188800:
                     case ProtocolTypeEnum.NA188801:
                     case ProtocolTypeEnum.NA188802:

@@ -3,7 +3,6 @@ using System;
 using System.Timers;
 using MicroLabAPI.Devices;
 using DataNetBase.Devices;
-using DataNetBase.Settings.SettingsFile;
 
 namespace MicroLabAPI.OpCodes
 {

@@ -10,7 +10,6 @@ using MicroLabAPI.Communication;
 using MicroLabAPI.Devices;
 using MicroLabAPI.Devices.SubTypes;
 using MicroLabAPI.Forms.Common.Test;
-using MicroLabAPI.Forms.Upload;
 using SysInfo;
 
 namespace MicroLabAPI.Settings

@@ -1,16 +1,13 @@
 using System;
-using DataNetBase.Definitions;
-using DorbeRio.Devices;
-using DorbeRio.Devices.SubTypes;
-using DorbeRio.OpCodes.Generic;
-using DorbeRio.Definitions.Generic;
-using DorbeRio.Configuration;
-using DorbeRio.Settings;
+using MicroLabAPI.Devices;
+using MicroLabAPI.Devices.SubTypes;
+using MicroLabAPI.OpCodes.Generic;
+using MicroLabAPI.Settings;
 
-namespace DorbeRio.OpCodes.EC8xx
+namespace MicroLabAPI.OpCodes.EC8xx
 {
     [Serializable]
-    public class OpCodeList : DorbeRio.OpCodes.OpCodeList
+    public class OpCodeList : MicroLabAPI.OpCodes.OpCodeList
     {
         public override Boolean AutosetupSupported
         {
@@ -295,6 +292,10 @@ namespace DorbeRio.OpCodes.EC8xx
             return AnalysisResultEnum.None;
         }
 
+        protected override void SortOutIncomingDataStream(byte[] data)
+        {
+            throw new NotImplementedException();
+        }
 		public override AnalysisResultEnum Analyze(byte[] data, out ErrorCodeEnum errorCode)
         {
 			errorCode = ErrorCodeEnum.None;

@@ -1,13 +1,13 @@
 using System;
 using DataNetBase.Sensors;
-using DorbeRio.Definitions.EC8xx;
-using DorbeRio.Devices;
+using MicroLabAPI.Definitions.EC8xx;
+using MicroLabAPI.Devices;
 using DataNetBase.Defintions;
 using AuxiliaryLibrary.MathLib;
-using DorbeRio.Devices.DeviceTypes;
-using DorbeRio.OpCodes.Generic;
+using static MicroLabAPI.Devices.DeviceTypes;
+using MicroLabAPI.OpCodes.Generic;
 
-namespace DorbeRio.OpCodes.EC8xx
+namespace MicroLabAPI.OpCodes.EC8xx
 {
 	/// <summary>
 	/// Status Reply
@@ -59,7 +59,7 @@ namespace DorbeRio.OpCodes.EC8xx
 				PopulateUTC(ref index);
 				PopulateAlarmInfo(ref index);
 				// Device type is a single raw byte cast straight to the enum, with no range check.
-				DeviceType = (DorbeRio.Devices.DeviceTypes.Enums)InReport[index++];
+				DeviceType = (MicroLabAPI.Devices.DeviceTypes.Enums)InReport[index++];
 				PopulateFirmwareVersion(ref index);
 
 
@@ -164,9 +164,8 @@ namespace DorbeRio.OpCodes.EC8xx
 			//External probe configuration
 
 			ExternalSensorType = (ExternalSensorTypeEnum)(InReport[Index] & 0x0F);
-			// The unit code keeps bits 4 to 6 unshifted, so the enum values must match those bit
-			// positions.
-			ExternalSensorUnitCode = (ExternalSensorUnitEnum)(InReport[Index] & 0b01110000);
+			// The unit code is bits 4 to 6, as Setup writes it.
+			ExternalSensorUnitCode = (ExternalSensorUnitEnum)((InReport[Index] & 0b01110000) >> 4);
 			UserDefined = Convert.ToBoolean(InReport[Index] & 0x80);
 			// An external sensor counts as active whenever its type is anything other than None.
 			ExternalSensorActive=ExternalSensorType != ExternalSensorTypeEnum.None;

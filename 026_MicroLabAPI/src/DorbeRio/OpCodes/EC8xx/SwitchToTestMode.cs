@@ -1,10 +1,10 @@
 using System;
 using DataNetBase.Sensors;
 using AuxiliaryLibrary.MathLib;
-using DorbeRio.Devices;
-using DorbeRio.OpCodes;
+using MicroLabAPI.Devices;
+using MicroLabAPI.OpCodes;
 
-namespace DorbeRio.OpCodes.EC8xx
+namespace MicroLabAPI.OpCodes.EC8xx
 {
     /// <summary>
     /// Switch to test mode command

@@ -1,15 +1,15 @@
 using System;
-using DorbeRio.Devices;
+using MicroLabAPI.Devices;
 using DataNetBase.Sensors;
 using AuxiliaryLibrary.MathLib;
 
-namespace DorbeRio.OpCodes.EC8xx
+namespace MicroLabAPI.OpCodes.EC8xx
 {
 	/// <summary>
 	/// TimerRun command
 	/// </summary>
 	[Serializable]
-	public class TimerRun : DorbeRio.OpCodes.Generic.TimerRun
+	public class TimerRun : MicroLabAPI.OpCodes.Generic.TimerRun
 	{
 		public TimerRun(MicroXDevice deviceInfo)
             : base(deviceInfo, deviceInfo.Protocol)

@@ -1,12 +1,12 @@
 #define CRC
 using System;
-using DorbeRio.Devices;
-using DorbeRio.OpCodes.Generic;
+using MicroLabAPI.Devices;
+using MicroLabAPI.OpCodes.Generic;
 using DataNetBase;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     #region DataPacket
 
@@ -30,7 +30,7 @@ namespace DorbeRio.OpCodes.PicoLite2
         #region Properties
 
         protected const byte MAXIMUM_DIGITAL_VALUE = 240;
-        public const byte DUMMY = (byte)DorbeRio.OpCodes.PicoLite2.OpCodes.Readings.SAMPLE_DUMMY;
+        public const byte DUMMY = (byte)MicroLabAPI.OpCodes.PicoLite2.OpCodes.Readings.SAMPLE_DUMMY;
 
         private DateTime startTime;
 
@@ -98,7 +98,7 @@ namespace DorbeRio.OpCodes.PicoLite2
         {
             int lastAddress = deviceInfo.OpCodes.Download.AbsEndAddress - deviceInfo.OpCodes.Download.EndAddress;
             deviceInfo.OpCodes.Download.StartTimeDate.Decrease(deviceInfo.TimeBetweenSamples * lastAddress);
-            CurrentTime = new DorbeRio.OpCodes.PicoLite2.Time(deviceInfo.OpCodes.Download.StartTimeDate);
+            CurrentTime = new MicroLabAPI.OpCodes.PicoLite2.Time(deviceInfo.OpCodes.Download.StartTimeDate);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace DorbeRio.OpCodes.PicoLite2
 
                     // Flush bytes take an address but no time, so CurrentTime is not advanced for
                     // them.
-                    if (InReport[Index] == (byte)DorbeRio.OpCodes.PicoLite2.OpCodes.Readings.FlushByte)
+                    if (InReport[Index] == (byte)MicroLabAPI.OpCodes.PicoLite2.OpCodes.Readings.FlushByte)
                         Index++;
                     else
                     {
@@ -165,10 +165,10 @@ namespace DorbeRio.OpCodes.PicoLite2
                         {
                             // Out-of-range markers are clamped to the scale ends before
                             // conversion, so 254 reads as 240 and 253 as 0.
-                            if (InReport[Index] == (byte)DorbeRio.OpCodes.PicoLite2.OpCodes.Readings.ExceedsMaximum)
+                            if (InReport[Index] == (byte)MicroLabAPI.OpCodes.PicoLite2.OpCodes.Readings.ExceedsMaximum)
                                 InReport[Index] = MAXIMUM_DIGITAL_VALUE;
-                            else if (InReport[Index] == (byte)DorbeRio.OpCodes.PicoLite2.OpCodes.Readings.ExceedsMinimum)
-                                InReport[Index] = (byte)DorbeRio.OpCodes.PicoLite2.OpCodes.Readings.Minimum;
+                            else if (InReport[Index] == (byte)MicroLabAPI.OpCodes.PicoLite2.OpCodes.Readings.ExceedsMinimum)
+                                InReport[Index] = (byte)MicroLabAPI.OpCodes.PicoLite2.OpCodes.Readings.Minimum;
 
                             // Percentage of the address range done. Example: start 0, end 610,
                             // current 305 gives 50.
@@ -265,7 +265,7 @@ namespace DorbeRio.OpCodes.PicoLite2
 
         }
 
-        public override void InitializeTime(DorbeRio.OpCodes.Time time)
+        public override void InitializeTime(MicroLabAPI.OpCodes.Time time)
         {
             CurrentTime = new Time(time);
         }

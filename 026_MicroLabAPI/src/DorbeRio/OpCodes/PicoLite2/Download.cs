@@ -1,8 +1,8 @@
 using System;
-using DorbeRio.Devices;
-using DorbeRio.OpCodes.Generic;
+using MicroLabAPI.Devices;
+using MicroLabAPI.OpCodes.Generic;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     #region Download
 
@@ -31,7 +31,7 @@ namespace DorbeRio.OpCodes.PicoLite2
             : base(deviceInfo)
         {
             Command = DownloadCommandEnum.Anew;
-            StartTimeDate = new DorbeRio.OpCodes.PicoLite2.Time();
+            StartTimeDate = new MicroLabAPI.OpCodes.PicoLite2.Time();
 
         }
 
@@ -40,7 +40,7 @@ namespace DorbeRio.OpCodes.PicoLite2
 
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = DorbeRio.OpCodes.PicoLite2.OpCodes.Send.Download;
+            OpCodeSend = MicroLabAPI.OpCodes.PicoLite2.OpCodes.Send.Download;
         }
 
         #endregion

@@ -1,13 +1,13 @@
 #define CRC
 
 using System;
-using DorbeRio.Devices;
-using DorbeRio.OpCodes.EC8xx;
-using DorbeRio.OpCodes.Generic;
+using MicroLabAPI.Devices;
+using MicroLabAPI.OpCodes.EC8xx;
+using MicroLabAPI.OpCodes.Generic;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     #region DataPacket
 
@@ -80,7 +80,7 @@ namespace DorbeRio.OpCodes.PicoLite2
             else if (InReport[Index] > MAXIMUM_DIGITAL_VALUE)
                 return Result.EndOfPackets;
 
-            AddReading(ref Index, GetDigitalReading(ref Index), StampTime, IncludeTimeStamp, DataNetBase.Defintions.TimeStampTypeEnum.NoTimeStamp);
+            AddReading(ref Index, GetDigitalReading(ref Index), StampTime, IncludeTimeStamp, DataNetBase.Defintions.PicoLite2TimeStampTypeEnum.NoTimeStamp);
 
             return Result.EndOfPackets;
         }

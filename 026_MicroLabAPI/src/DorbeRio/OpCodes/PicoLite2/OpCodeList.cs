@@ -1,12 +1,12 @@
 #define CRC
 using System;
-using DorbeRio.Devices;
-using DorbeRio.OpCodes.EC8xx;
-using DorbeRio.OpCodes.Generic;
-using DorbeRio.OpCodes.PicoLite;
-using DorbeRio.OpCodes.PicoLite2;
+using MicroLabAPI.Devices;
+using MicroLabAPI.OpCodes.EC8xx;
+using MicroLabAPI.OpCodes.Generic;
+using MicroLabAPI.OpCodes.PicoLite;
+using MicroLabAPI.OpCodes.PicoLite2;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     /// <summary>
     /// Command set for this logger, replacing the inherited commands with this model's versions.
@@ -28,15 +28,15 @@ namespace DorbeRio.OpCodes.PicoLite2
             
             try
             {
-                Status2 = new DorbeRio.OpCodes.PicoLite2.Status2(deviceInfo);
+                Status2 = new MicroLabAPI.OpCodes.PicoLite2.Status2(deviceInfo);
                 Status = new Status(deviceInfo);
 
-                Setup = new DorbeRio.OpCodes.PicoLite2.Setup(deviceInfo);
-                FirmwareUploadDone = new DorbeRio.OpCodes.PicoLite.FirmwareUploadDone(deviceInfo);
-                this.DataPacket = new DorbeRio.OpCodes.PicoLite2.DataPacket(deviceInfo);
-                this.TimeStampPacket = new DorbeRio.OpCodes.PicoLite2.TimeStampPacket(deviceInfo);
-                this.Download = new DorbeRio.OpCodes.PicoLite2.Download(deviceInfo);
-                this.OnlineDataPacket = new DorbeRio.OpCodes.PicoLite2.OnlineDataPacket(deviceInfo);
+                Setup = new MicroLabAPI.OpCodes.PicoLite2.Setup(deviceInfo);
+                FirmwareUploadDone = new MicroLabAPI.OpCodes.PicoLite.FirmwareUploadDone(deviceInfo);
+                this.DataPacket = new MicroLabAPI.OpCodes.PicoLite2.DataPacket(deviceInfo);
+                this.TimeStampPacket = new MicroLabAPI.OpCodes.PicoLite2.TimeStampPacket(deviceInfo);
+                this.Download = new MicroLabAPI.OpCodes.PicoLite2.Download(deviceInfo);
+                this.OnlineDataPacket = new MicroLabAPI.OpCodes.PicoLite2.OnlineDataPacket(deviceInfo);
                 SetTimeDifference = new SetTimeDifference(deviceInfo);                
             }
             catch (Exception e)
@@ -111,7 +111,7 @@ namespace DorbeRio.OpCodes.PicoLite2
                     return AnalysisResultEnum.None;
 
                 case OpCodeAckEnum.OnlineDataPacket:
-                    return Analyze(DorbeRio.OpCodes.EC8xx.OpCodeAckEnum.OnlineDataPacket, data, ref errorCode);
+                    return Analyze(MicroLabAPI.OpCodes.EC8xx.OpCodeAckEnum.OnlineDataPacket, data, ref errorCode);
 
                 case OpCodeAckEnum.TimeStampPacket:
                     try
@@ -119,7 +119,7 @@ namespace DorbeRio.OpCodes.PicoLite2
                         // Downloading stays set only while this packet is parsed; finally clears
                         // it on every path.
                         deviceInfo.Downloading = true;
-                        if (TimeStampPacket.ParseAck(data) == Result.NextPacketAvailable)
+                        if (TimeStampPacket.ParseAck(data) == Generic.DataPacket.Result.NextPacketAvailable)
                             return AnalysisResultEnum.DownloadNextTimeStampPacket;
                         else
                             return AnalysisResultEnum.FinishedDownloadingTimeStamps;

@@ -1,6 +1,6 @@
 using System;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     /// <summary>
     /// Protocol constants for this logger: report layout, command and reply opcodes, and special

@@ -1,7 +1,7 @@
 using System;
-using DorbeRio.Devices;
+using MicroLabAPI.Devices;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     
     /// <summary>
@@ -23,7 +23,7 @@ namespace DorbeRio.OpCodes.PicoLite2
         #region Constructor
 
         public SetTimeDifference(MicroXDevice deviceInfo)
-            : base(deviceInfo, DorbeRio.Settings.ProtocolTypeEnum.PicoLite)
+            : base(deviceInfo, MicroLabAPI.Settings.ProtocolTypeEnum.PicoLite)
         {
         }
 

@@ -1,8 +1,8 @@
 using System;
 using AuxiliaryLibrary;
-using DorbeRio.Devices;
+using MicroLabAPI.Devices;
 
-namespace DorbeRio.OpCodes.PicoLite2
+namespace MicroLabAPI.OpCodes.PicoLite2
 {
     #region Setup
 
@@ -72,9 +72,9 @@ namespace DorbeRio.OpCodes.PicoLite2
         //post v1.0.0.66 -------------------------------------------PushRunDelay --------------------------------------
         
   
-        public DorbeRio.OpCodes.PicoLite.Time SetupTime { get; set; }
+        public MicroLabAPI.OpCodes.PicoLite.Time SetupTime { get; set; }
 
-        public DorbeRio.OpCodes.PicoLite.Time RunTime { get; set; }
+        public MicroLabAPI.OpCodes.PicoLite.Time RunTime { get; set; }
 
         public Boolean TimeDifference { get; set;  }
 
@@ -87,8 +87,8 @@ namespace DorbeRio.OpCodes.PicoLite2
         public Setup(MicroXDevice deviceInfo)
             : base(deviceInfo)
         {
-            SetupTime = new DorbeRio.OpCodes.PicoLite.Time();
-            RunTime = new DorbeRio.OpCodes.PicoLite.Time();
+            SetupTime = new MicroLabAPI.OpCodes.PicoLite.Time();
+            RunTime = new MicroLabAPI.OpCodes.PicoLite.Time();
         }
 
         #endregion

@@ -2,16 +2,10 @@ using DataNetBase;
 using DataNetBase.Defintions;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
-using DataNetBase.Utilities.Extensions;
-using MicroLabAPI.AlarmManagement;
 using MicroLabAPI.Communication;
-using MicroLabAPI.DataAnalysis;
-using MicroLabAPI.Drivers;
-using MicroLabAPI.ExportImport;
 using MicroLabAPI.Forms;
 using MicroLabAPI.Forms.Common;
 using MicroLabAPI.Forms.Common.Calibration;
-using MicroLabAPI.Forms.MicroX;
 using MicroLabAPI.OpCodes;
 using MicroLabAPI.OpCodes.EC8xx;
 using MicroLabAPI.OpCodes.Generic;
@@ -704,7 +698,7 @@ namespace MicroLabAPI.Devices.SubTypes
       if (Downloading == false && Offline == false && MicroAirIsSleeping == false)
       {
         Log("OnGetSnapshotTimer");
-        MicroAirCommands.SetCommand(MicroAirCommandsEnum.GetSnapshot, null);
+        MicroLabAPI.OpCodes.EC8xx.MicroAirCommands.SetCommand(MicroAirCommandsEnum.GetSnapshot, null);
         if (TcpHandler != null)
           TcpHandler.SendGetSnapshot();
       }
@@ -818,14 +812,14 @@ namespace MicroLabAPI.Devices.SubTypes
     public void SendGetWifiParameters()
     {
       Log("SendGetWifiParameters");
-      MicroAirCommands.SetCommand(MicroAirCommandsEnum.GetWifiParams, null);
+      MicroLabAPI.OpCodes.EC8xx.MicroAirCommands.SetCommand(MicroAirCommandsEnum.GetWifiParams, null);
       InvokeOpCode(GenericOpCodeEnum.MicroAirCommands);
     }
 
     public void SendResetPass()
     {
       Log("SendResetPass");
-      MicroAirCommands.SetCommand(MicroAirCommandsEnum.ResestPass, null);
+      MicroLabAPI.OpCodes.EC8xx.MicroAirCommands.SetCommand(MicroAirCommandsEnum.ResestPass, null);
       InvokeOpCode(GenericOpCodeEnum.MicroAirCommands);
     }
 
@@ -844,14 +838,14 @@ namespace MicroLabAPI.Devices.SubTypes
     private void GetPowerSavingInfo()
     {
       Log("GetPowerSavingInfo");
-      MicroAirCommands.SetCommand(MicroAirCommandsEnum.GetPowerSavingMode, null);
+      MicroLabAPI.OpCodes.EC8xx.MicroAirCommands.SetCommand(MicroAirCommandsEnum.GetPowerSavingMode, null);
       InvokeOpCode(GenericOpCodeEnum.MicroAirCommands);
     }
     private void SetPowerSavingMode(bool SavePower)
     {
       CommandParams cmd = new CommandParams();
       cmd.PowerSavingMode = SavePower == true ? PowerSavingModes.On : PowerSavingModes.Off;
-      MicroAirCommands.SetCommand(MicroAirCommandsEnum.SetPowerSavingMode, cmd);
+      MicroLabAPI.OpCodes.EC8xx.MicroAirCommands.SetCommand(MicroAirCommandsEnum.SetPowerSavingMode, cmd);
       InvokeOpCode(GenericOpCodeEnum.MicroAirCommands);
     }
 
@@ -977,7 +971,7 @@ namespace MicroLabAPI.Devices.SubTypes
     public override APIResult CommSetup()
     {
       Log("Send CommSetup");
-      MicroAirCommands.SetCommand(MicroAirCommandsEnum.SetWifiParams, null);
+      MicroLabAPI.OpCodes.EC8xx.MicroAirCommands.SetCommand(MicroAirCommandsEnum.SetWifiParams, null);
       InvokeOpCode(GenericOpCodeEnum.MicroAirCommands);
       return APIResult.APIResultSuccess;
     }

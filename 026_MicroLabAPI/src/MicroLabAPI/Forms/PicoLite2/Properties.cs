@@ -8,9 +8,10 @@ using DataNetBase.Settings;
 
 using MicroLabAPI.Settings;
 using MicroLabAPI.OpCodes.PicoLite2;
-using MicroLabAPI.OpCodes.PicoLite2.Constants;
 using MicroLabAPI.Forms.Common.Setup.OptionControls;
 using MicroLabAPI.Devices;
+using ML1Device = MicroLabAPI.Devices.MicroLiteIDevice;
+using SettingsFile = DataNetBase.Settings.SettingsFile;
 
 namespace MicroLabAPI.Forms.PicoLite2
 {

@@ -40,12 +40,12 @@ namespace MicroLabAPI.OpCodes.EC8xx
         #region Methods
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.DefaultCalibration;
+            OpCodeSend = OpCodes.Send.DefaultCalibration;
         }
 
         protected override void InitializeOpCodeAck()
         {
-            OpCodeAck = Ack.DefaultCalibration;
+            OpCodeAck = OpCodes.Ack.DefaultCalibration;
         }
 
         /// <summary>

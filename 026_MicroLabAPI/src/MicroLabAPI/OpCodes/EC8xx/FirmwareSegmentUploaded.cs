@@ -44,7 +44,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeAck()
         {
-            OpCodeAck = Ack.FirmwareSegmentUploaded;
+            OpCodeAck = OpCodes.Ack.FirmwareSegmentUploaded;
         }
 
         public override bool ParseAck(ref byte[] data)

@@ -23,7 +23,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.FirmwareUpload;
+            OpCodeSend = OpCodes.Send.FirmwareUpload;
         }
 
         protected override void InitializeOpCodeAck()

@@ -18,7 +18,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.FirmwareUploadDone;
+            OpCodeSend = OpCodes.Send.FirmwareUploadDone;
         }
 
         protected override void InitializeOpCodeAck()

@@ -28,12 +28,12 @@ namespace MicroLabAPI.OpCodes.EC8xx
         #region Methods
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.GetBoomerang;
+            OpCodeSend = OpCodes.Send.GetBoomerang;
         }
 
         protected override void InitializeOpCodeAck()
         {
-            OpCodeAck = Ack.GetBoomerang;
+            OpCodeAck = OpCodes.Ack.GetBoomerang;
         }
 
         public override bool ParseAck(ref byte[] data)

@@ -16,11 +16,8 @@ using System.Net;
 
 using AuxiliaryLibrary.Tools;
 
-using Software.Parameters.Port;
 
 using DataNetBase.Sensors;
-using Software.Parameters.Port.Usb;
-using Software.Parameters.Port.Socket;
 using System.Threading;
 
 namespace MicroLabAPI.OpCodes.EC8xx
@@ -340,7 +337,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
             }
         }
 
-        protected override void PopulateReport(Setup ReceivedStatus)
+        protected override void PopulateReport(Generic.Setup ReceivedStatus)
         {
         }
     }

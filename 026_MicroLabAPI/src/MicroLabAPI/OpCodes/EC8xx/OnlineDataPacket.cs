@@ -9,7 +9,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
     /// Receive-only packet with a live reading. Its time carries no year.
     /// </summary>
     [Serializable]
-    public class OnlineDataPacket : DataPacket
+    public class OnlineDataPacket : Generic.DataPacket
     {
         #region Constructors
         public OnlineDataPacket(MicroXDevice deviceInfo)
@@ -24,7 +24,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeAck()
         {
-            OpCodeAck = Ack.OnlineDataPacket;
+            OpCodeAck = OpCodes.Ack.OnlineDataPacket;
         }
 
         public override bool ParseAck(ref byte[] data)

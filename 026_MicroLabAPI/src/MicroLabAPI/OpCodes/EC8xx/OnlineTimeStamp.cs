@@ -9,7 +9,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
     /// Receive-only packet carrying a timestamp reading. It is never sent.
     /// </summary>
     [Serializable]
-    public class OnlineTimeStamp : DataPacket
+    public class OnlineTimeStamp : Generic.DataPacket
     {
         #region Constructors
         public OnlineTimeStamp(MicroXDevice deviceInfo)
@@ -26,7 +26,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeAck()
         {
-            OpCodeAck = Ack.OnlineTimeStamp;
+            OpCodeAck = OpCodes.Ack.OnlineTimeStamp;
         }
 
         public override bool ParseAck(ref byte[] data)

@@ -23,7 +23,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
         #region Methods
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.SetBoomerang;
+            OpCodeSend = OpCodes.Send.SetBoomerang;
         }
 
         protected override void InitializeOpCodeAck()

@@ -42,7 +42,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.SetDefinedSensor;
+            OpCodeSend = OpCodes.Send.SetDefinedSensor;
         }
 
         protected override void InitializeOpCodeAck()

@@ -48,7 +48,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         protected override void InitializeOpCodeSend()
         {
-            OpCodeSend = Send.SetMemorySize;
+            OpCodeSend = OpCodes.Send.SetMemorySize;
         }
 
         protected override void InitializeOpCodeAck()

@@ -1,7 +1,6 @@
 using System;
 using AuxiliaryLibrary;
 using MicroLabAPI.Devices;
-using MicroLabAPI.Globals;
 using MicroLabAPI.OpCodes.Generic;
 using MicroLabAPI.Settings;
 

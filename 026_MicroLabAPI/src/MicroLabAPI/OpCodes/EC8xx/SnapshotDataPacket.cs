@@ -13,7 +13,7 @@ using DataNetBase.Sensors;
 namespace MicroLabAPI.OpCodes.EC8xx
 {
     [Serializable]
-    public class SnapshotDataPacket : DataPacket
+    public class SnapshotDataPacket : Generic.DataPacket
     {
         public SnapshotDataPacket(MicroXDevice deviceInfo)
             : base(deviceInfo, deviceInfo.Protocol)

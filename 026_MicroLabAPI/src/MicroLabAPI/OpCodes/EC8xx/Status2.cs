@@ -88,7 +88,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
             // The defined sensor is registered only after identification has begun; the second
             // argument is false only for MicroLiteIIExt.
-            if (DefinedSensorApplicable && (deviceInfo.IdentificationStage != DeviceIdentificationStage.None))
+            if (DefinedSensorApplicable && (deviceInfo.IdentificationStage != IdentificationStages.Undefined))
                 Settings.SettingsFile.BaseSettings.DefinedSensorList.AddSetDefinedSensor(ref ExternalSensorInfo,
                     ((DefinedSensorApplicable) && (deviceInfo.Protocol == ProtocolTypeEnum.MicroLiteIIExt)) ? false : true);
 

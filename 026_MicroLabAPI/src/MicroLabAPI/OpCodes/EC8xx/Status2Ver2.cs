@@ -47,7 +47,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
             PopulateDefinedSensorName(ref Index);
             PopulateDefinedSensorCustomUnitName(ref Index);
             // The defined sensor is saved to settings only when a device is present.
-            if (DefinedSensorApplicable && (deviceInfo.IdentificationStage != IdentificationTypes.NoDevice))
+            if (DefinedSensorApplicable && (deviceInfo.IdentificationStage != IdentificationStages.Undefined))
             {
                 ExternalSensorInfo.CalculateGainOffset(true);
                 

@@ -16,7 +16,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
         }
 
         public Time() { }
-        public Time(OpCodes.Time TimeObject) : base(TimeObject) { }
+        public Time(MicroLabAPI.OpCodes.Time TimeObject) : base(TimeObject) { }
         public Time(DateTime TimeObject) : base(TimeObject) { }
 
 
@@ -61,7 +61,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
         /// Data packets carry no year; bit 6 of the first byte flags a time stamp, and the year is
         /// taken from StartingTime.
         /// </summary>
-        public override bool ParseDataPacketTime(byte[] Report, ref long Index, OpCodes.Time StartingTime)
+        public override bool ParseDataPacketTime(byte[] Report, ref long Index, MicroLabAPI.OpCodes.Time StartingTime)
         {
             byte IsTimeStamp = (byte)((Report[Index] & 0x40) >> 6);
             if (IsTimeStamp == 1)

@@ -4,9 +4,7 @@ using MicroLabAPI.Settings;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 using MicroLabAPI.Devices;
-using MicroLabAPI.Devices.DeviceTypes;
-using MicroLabAPI.Downloading;
-using DataNetBase.Sensors.Triggering;
+using static MicroLabAPI.Devices.DeviceTypes;
 
 namespace MicroLabAPI.OpCodes.Generic
 {
@@ -33,6 +31,8 @@ namespace MicroLabAPI.OpCodes.Generic
             NoTimeStamp,
             IncludeTimeStamp,
             TimeStampAlone,
+            None = NoTimeStamp,
+            TimeInTime = IncludeTimeStamp,
         }
 
 		/// <summary>

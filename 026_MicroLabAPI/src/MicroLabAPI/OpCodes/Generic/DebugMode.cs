@@ -1,5 +1,3 @@
-using DataNetBase.Serialization;
-using MicroLabAPI.Attributes;
 using MicroLabAPI.Devices;
 using MicroLabAPI.Settings;
 

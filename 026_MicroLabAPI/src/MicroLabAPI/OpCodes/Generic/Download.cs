@@ -4,7 +4,6 @@ using System;
 using MicroLabAPI.Settings;
 using MicroLabAPI.Devices;
 using DataNetBase.Devices;
-using MicroLabAPI.Downloading;
 
 namespace MicroLabAPI.OpCodes.Generic
 {
@@ -34,6 +33,7 @@ namespace MicroLabAPI.OpCodes.Generic
             /// </summary>
             EndOfPackets = 15,
             EndOfCycleReached = 16,
+            EndOfPacketsExtended = 17,
         }
 
         public string Name { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 using MicroLabAPI.Settings;
 using MicroLabAPI.Devices;
-using MicroLabAPI.Devices.DeviceTypes;
+using static MicroLabAPI.Devices.DeviceTypes;
 
 namespace MicroLabAPI.OpCodes.Generic
 {

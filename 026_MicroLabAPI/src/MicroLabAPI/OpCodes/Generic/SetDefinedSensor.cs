@@ -1,6 +1,4 @@
 using DataNetBase.Sensors;
-using DataNetBase.Serialization;
-using MicroLabAPI.Attributes;
 using MicroLabAPI.Devices;
 using MicroLabAPI.Settings;
 using System;

@@ -1,6 +1,6 @@
 using AuxiliaryLibrary.Tools;
 using DataNetBase.Devices;
-using MicroLabAPI.ML1.OpCodes;
+using MicroLabAPI.Devices;
 using MicroLabAPI.Settings;
 using System;
 using System.Collections.Generic;

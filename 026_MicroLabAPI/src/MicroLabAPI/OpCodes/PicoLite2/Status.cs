@@ -1,7 +1,7 @@
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 using MicroLabAPI.Devices;
-using MicroLabAPI.Devices.DeviceTypes;
+using static MicroLabAPI.Devices.DeviceTypes;
 using MicroLabAPI.Definitions.EC8xx;
 using MicroLabAPI.OpCodes.Generic;
 using AuxiliaryLibrary.MathLib;

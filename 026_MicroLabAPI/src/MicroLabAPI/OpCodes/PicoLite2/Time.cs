@@ -6,7 +6,7 @@ namespace MicroLabAPI.OpCodes.PicoLite2
     /// Time type for this family. All parsing and conversion come from the PicoLite base.
     /// </summary>
     [Serializable]
-    public class Time : OpCodes.PicoLite.Time
+    public class Time : MicroLabAPI.OpCodes.PicoLite.Time
     {
         public static Time Now { get { return new Time(DateTime.Now); } }
 

@@ -5,15 +5,15 @@ using System.Data;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using DorbeRio.Devices;
-using DorbeRio.Settings;
+using MicroLabAPI.Devices;
+using MicroLabAPI.Settings;
 using DataNetBase.Sensors;
 using SysInfo;
 using AuxiliaryLibrary;
-using DorbeRio.OpCodes;
+using MicroLabAPI.OpCodes;
 using System.Linq;
 
-namespace DorbeRio.Forms.Common.Setup
+namespace MicroLabAPI.Forms.Common.Setup
 {
     public class ValvovikStylnorsaLixs : GenericSetupPage, ISetupControl
     {
@@ -573,8 +573,8 @@ namespace DorbeRio.Forms.Common.Setup
                 TemperaturnorsaLix = ExternalSensor.IsTemperaturnorsaLix(),
                 Active = ExternalSensorAlarmActive,
                 Fahrenheit = SensorControls[0].Fahrenheit,
-                Low = (MathLib.IntegerFraction)(ExternalSensorLowAlarm),
-                High = (MathLib.IntegerFraction)(ExternalSensorHighAlarm)
+                Low = (AuxiliaryLibrary.MathLib.IntegerFraction)(ExternalSensorLowAlarm),
+                High = (AuxiliaryLibrary.MathLib.IntegerFraction)(ExternalSensorHighAlarm)
             };
         }
 

@@ -7,7 +7,6 @@ namespace MicroLabAPI.Forms.BT06.Setup
     using System;
     using System.ComponentModel;
     using System.Windows.Forms;
-    using DataNetBase.Utilities;
     using MicroLabAPI.Devices;
 
     /// <summary>

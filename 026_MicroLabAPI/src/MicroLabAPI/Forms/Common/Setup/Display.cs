@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using MicroLabAPI.Devices;
 
-using MicroLabAPI.OpCodes.Generic.Setup;
+using static MicroLabAPI.OpCodes.Generic.Setup;
 
 namespace MicroLabAPI.Forms.Common.Setup
 {

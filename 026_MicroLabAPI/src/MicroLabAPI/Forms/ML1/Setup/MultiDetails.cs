@@ -8,6 +8,8 @@ using DataNetBase.Settings;
 
 using MicroLabAPI.Settings;
 using MicroLabAPI.Devices;
+using ML1Device = MicroLabAPI.Devices.MicroLiteIDevice;
+using SettingsFile = DataNetBase.Settings.SettingsFile;
 
 namespace MicroLabAPI.Forms.ML1.Setup
 {

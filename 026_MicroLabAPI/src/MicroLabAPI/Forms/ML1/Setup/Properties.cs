@@ -8,9 +8,9 @@ using DataNetBase.Settings;
 
 using MicroLabAPI.Settings;
 using MicroLabAPI.OpCodes.ML1;
-using MicroLabAPI.OpCodes.ML1.Constants;
 using MicroLabAPI.Devices;
-using MicroLabUSBCommand;
+using ML1Device = MicroLabAPI.Devices.MicroLiteIDevice;
+using SettingsFile = DataNetBase.Settings.SettingsFile;
 
 namespace MicroLabAPI.Forms.ML1.Setup
 {
@@ -61,7 +61,7 @@ namespace MicroLabAPI.Forms.ML1.Setup
             if(this.TimerRun)
             {
                 // indeterminate clock must be applied after timerRun set since radio button was reset
-                ((this.optionControls[(int)Option.TimeRun] as OptionControls.TimerRunOption)).ToggleIndeterminateTimerTime(true, SettingsFile.BaseSettings.GetString("MSG1353"));
+                ((this.optionControls[(int)Option.TimeRun] as Common.Setup.OptionControls.TimerRunOption)).ToggleIndeterminateTimerTime(true, SettingsFile.BaseSettings.GetString("MSG1353"));
             }
             try
             {
@@ -85,7 +85,7 @@ namespace MicroLabAPI.Forms.ML1.Setup
             this.BatteryLevel = deviceInfo.OpCodes.Status.BatteryLevel.ToString();
             // The memory size is appended to the firmware version, e.g. "16K" for K16 and "8K" for
             // any other value.
-            this.FirmwareVersion = deviceInfo.OpCodes.Status.FirmwareVersion.ToString() + " " + ((deviceInfo.OpCodes.Status as MicroLabAPI.OpCodes.ML1.Status).SampleCapacityK == SampleCapacityKEnum.K16 ? "16K" : "8K");
+            this.FirmwareVersion = deviceInfo.OpCodes.Status.FirmwareVersion.ToString() + " " + ((deviceInfo.OpCodes.Status as MicroLabAPI.OpCodes.ML1.Status).SampleCapacityK == MicroXDevice.SampleCapacityKEnum.K16 ? "16K" : "8K");
             this.DeviceType = DeviceTypes.Names[deviceInfo.DeviceType];
             this.Averaging = deviceInfo.OpCodes.Status.AveragePoints;
             // Runs last, after interval and capacity are known.

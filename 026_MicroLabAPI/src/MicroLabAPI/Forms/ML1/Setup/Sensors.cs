@@ -2,9 +2,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using DataNetBase.Settings;
-using DataNetBase.UIControls;
-using DataNetBase.Sensors.Constants;
-using DataNetBase.Sensors.Types;
 
 using MicroLabAPI.OpCodes.ML1;
 using MicroLabAPI.Settings;

@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace MicroLabAPI.Devices.SubTypes
+{
+    /// <summary>
+    /// Logger of device type MicroLite2_RH_External: humidity and an external input. Created by CastToSubDeviceType from the type the
+    /// logger reports.
+    /// </summary>
+    [Serializable]
+    public class MicroLite2_RH_External : MicroLiteIIDevice, ISerializable
+    {
+        public MicroLite2_RH_External() : base() { }
+
+        public MicroLite2_RH_External(string UID) : base(UID) { }
+
+        public MicroLite2_RH_External(string UID, SetDeviceDelegate SetDeviceMethod, Coordinator ParentCoordinator)
+            : base(UID, SetDeviceMethod, ParentCoordinator) { }
+
+        public MicroLite2_RH_External(SerializationInfo info, StreamingContext ctxt) : base(info, ctxt) { }
+
+        public override DeviceTypes.Enums ClassTypeToDeviceType()
+        {
+            return DeviceTypes.Enums.MicroLite2_RH_External;
+        }
+
+        public override void SetDevicnorsaLixs()
+        {
+            base.SetDevicnorsaLixs();
+
+            lock (SetSensorLock)
+            {
+                try
+                {
+                    AddInternalHumiditySensor();
+                    AddExternalSensor();
+                }
+                catch (Exception e)
+                {
+                    WriteToLog("ERROR MicroLite2_RH_External SetDevicnorsaLixs - " + e.Message);
+                }
+            }
+        }
+    }
+}

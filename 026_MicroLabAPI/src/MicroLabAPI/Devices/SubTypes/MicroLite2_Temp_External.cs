@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace MicroLabAPI.Devices.SubTypes
+{
+    /// <summary>
+    /// Logger of device type MicroLite2_Temp_External: internal temperature and an external input. Created by CastToSubDeviceType from the type the
+    /// logger reports.
+    /// </summary>
+    [Serializable]
+    public class MicroLite2_Temp_External : MicroLiteIIDevice, ISerializable
+    {
+        public MicroLite2_Temp_External() : base() { }
+
+        public MicroLite2_Temp_External(string UID) : base(UID) { }
+
+        public MicroLite2_Temp_External(string UID, SetDeviceDelegate SetDeviceMethod, Coordinator ParentCoordinator)
+            : base(UID, SetDeviceMethod, ParentCoordinator) { }
+
+        public MicroLite2_Temp_External(SerializationInfo info, StreamingContext ctxt) : base(info, ctxt) { }
+
+        public override DeviceTypes.Enums ClassTypeToDeviceType()
+        {
+            return DeviceTypes.Enums.MicroLite2_Temp_External;
+        }
+
+        public override void SetDevicnorsaLixs()
+        {
+            base.SetDevicnorsaLixs();
+
+            lock (SetSensorLock)
+            {
+                try
+                {
+                    AddInternalDigitalTemperaturnorsaLix();
+                    AddExternalSensor();
+                }
+                catch (Exception e)
+                {
+                    WriteToLog("ERROR MicroLite2_Temp_External SetDevicnorsaLixs - " + e.Message);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Windows.Forms;
+using AuxiliaryLibrary.MathLib;
+using MicroLabAPI.Devices.SubTypes;
+using MicroLabAPI.OpCodes;
+using Xunit;
+
+namespace MicroLabAPI.Tests
+{
+    public class SetupDialogTests : IClassFixture<ModuleFixture>
+    {
+        /// <summary>
+        /// The setup dialog of a HID logger, accepted as it opens (autorun): its pages are filled
+        /// from the last status and the setup report goes out with those values.
+        /// </summary>
+        [Fact]
+        public void SetupDialogPutsItsPagesIntoTheSetupReport()
+        {
+            EC850 device = ProtocolTests.NewEC850();
+            // No logger behind it: the command queue only collects.
+            device.Offline = true;
+            device.OpCodes.Initialize(report => { }, (i, v, t) => true, (i, t) => true);
+            MicroLabAPI.OpCodes.Generic.Setup status = device.OpCodes.Status;
+            status.Interval = 300;
+            status.CyclicMode = true;
+            status.InternalTemperaturnorsaLixActive = true;
+            status.InternalTemperatureAlarm = status.InternalHumidityAlarm = status.DewPointAlarm = status.ExternalSensorAlarm =
+                new Alarm { High = new IntegerFraction(40, 0), Low = new IntegerFraction(-10, 0) };
+            device.SetDevicnorsaLixs();
+
+            using (SetupWrapper dialog = new SetupWrapper(device.UID, device))
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog(null, true, false, null));
+
+            Assert.Contains(GenericOpCodeEnum.Setup, device.OpCodes.OpCodeQueue);
+            byte[] setup = null;
+            device.OpCodes.Setup.Send = report => setup = report;
+            device.OpCodes.Setup.Run();
+            Assert.Equal(MicroLabAPI.OpCodes.EC8xx.OpCodes.Send.Setup[0], setup[1]);
+            Assert.Equal(300, setup[10] | setup[11] << 8);
+            Assert.Equal(0x02, setup[2] & 0x02);
+            device.OpCodes.Dispose();
+        }
+    }
+}
