@@ -1,7 +1,6 @@
 #region USING_DIRECTIVES
 using DataNetBase;
 using SysInfo;
-using DataNetBase.Alarm;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 using DataNetBase.Settings;
@@ -380,7 +379,7 @@ namespace DataNetAPI
                         D.SensorInfoList[j].AlarmStatus = AlarmStatusEnum.Normal;
 
                         if (SettingsFile.BaseSettings.CFRMode)
-                            SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.DEVICE_RESET_ALARM, "", (Int64)D.SerialNumber, "", D.SensorInfoList[j].SensorName + " Reset Alarm");
+                            SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.ActionResetAlarm, "", (Int64)D.SerialNumber, "", D.SensorInfoList[j].SensorName + " Reset Alarm");
                     }
 
                 D.UpdateIconState();

@@ -1,18 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataNetAPI.LowLevel;
-using DataNetAPI.DataNetNetwork;
 using DataNetBase.Sensors;
-using CFR.TimeCFR;
-using Software.String;
-using Software.Various;
-using Software.Device;
-using DataNetBase.Data;
-using DataNetBase.Network;
 using System.IO.Ports;
 using System.ComponentModel;
-using Software;
 
 
 namespace DataNetAPI

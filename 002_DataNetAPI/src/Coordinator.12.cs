@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.IO.Ports;
-using DataNetBase.Tools;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 

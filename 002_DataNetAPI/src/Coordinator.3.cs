@@ -2,12 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using CFR.Softwares;
 using DataNetBase;
-using DataNetBase.Coordinators;
 using DataNetBase.Devices;
-using SerialCommPorts;
-using xMicroLabAPI;
 
 
 namespace DataNetAPI

@@ -2,12 +2,9 @@ using System;
 using IO = System.IO;
 using System.ComponentModel;
 using System.Windows.Forms;
-using DataNetBase.XmlSchemas.PreferencesSchema;
-using DataNetBase.XmlSchemas.DeviceSchema;
 using DataNetBase.Sensors;
-using Auxiliary;
 using CFR;
-using SettingsFile;
+using static DataNetAPI.SettingsFile;
 
 namespace DataNetAPI
 {

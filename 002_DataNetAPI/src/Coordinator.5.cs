@@ -4,15 +4,8 @@ using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using AuxiliaryLibrary.General;
 using DataNetBase;
-using DataNetBase.AI;
-using DataNetBase.Device_SystemIdentifier;
 using DataNetBase.Devices;
-using DataNetBase.DI;
-using DataNetBase.GSM;
-using DataNetBase.Logger;
-using DataNetBase.Repeater;
 using DataNetBase.Sensors;
 using DataNetBase.Settings;
 

@@ -3,11 +3,8 @@ using System.ComponentModel;
 using System.IO.Ports;
 using System.Windows.Forms;
 using AuxiliaryLibrary;
-using DataNetAPI.MessageProcessing;
 using DataNetBase.Devices;
-using DataNetBase.GraphicObjects;
 using DataNetBase.Settings;
-using DataNetBase.Settings.FirmwareUpdates;
 using Microsoft.Win32;
 using MicroLabAPI;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using CFR;
 using SysInfo;
-using Software;
 using AuxiliaryLibrary;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -496,7 +495,7 @@ namespace DataNetAPI
 								StageDebug = 51;
 							}
 							StageDebug = 52;
-							if (DiscoveredRepeatersList.Find(tempDataNetDeviceInfo => tempDataNetDeviceInfo == CurrentDataNetDeviceInfo)[0] == null)
+							if (DiscoveredRepeatersList.Find<DataNetDevice>(tempDataNetDeviceInfo => tempDataNetDeviceInfo == CurrentDataNetDeviceInfo)[0] == null)
 							{
 								StageDebug = 53;
 								DiscoveredRepeatersList.Add(CurrentDataNetDeviceInfo);

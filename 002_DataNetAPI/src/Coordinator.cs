@@ -9,7 +9,6 @@ using DataNetBase.Communication;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 using DataNetBase.Settings;
-using DataNetBase.Utils;
 using MicroLabAPI.Devices;
 
 namespace DataNetAPI
@@ -194,6 +193,13 @@ namespace DataNetAPI
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Never)]
         public TimeSpan ChildrenSearchTimeOut = new TimeSpan(0, 0, 30);
+
+        /// <summary>
+        /// How often the receiver is asked to refresh the network routing tables.
+        /// </summary>
+        [Browsable(false)]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        public TimeSpan RefreshRouteTablesInterval = new TimeSpan(0, 10, 0);
 
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -534,6 +540,14 @@ namespace DataNetAPI
             {
                 this.SerialPortM.AutoDetectConnectedDevice(PortName);
             }
+        }
+
+        /// <summary>
+        /// Scans all serial ports for a receiver (a null port name means every port).
+        /// </summary>
+        public void AutoDetectConnectedDevice()
+        {
+            AutoDetectConnectedDevice(null);
         }
 
         public void CancelAutoDetectTimer()

@@ -2,7 +2,6 @@ using AuxiliaryLibrary;
 using DataNetBase;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
-using Software.ChannelManager;
 using System;
 using System.ComponentModel;
 

@@ -5,11 +5,9 @@ using System.Windows.Forms;
 using System.Text;
 using DataNetAPI;
 using DataNetBase;
-using DataNetBase.Attributes;
 using DataNetBase.Communication;
 using DataNetBase.Sensors;
 using AuxiliaryLibrary;
-using Software;
 using DataNetBase.Devices;
 
 namespace DataNetAPI

@@ -6,11 +6,9 @@ using DataNetBase.Properties;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 using System.Windows.Forms;
-using SysInfo.WMI;
 using AuxiliaryLibrary.Tools;
 using System.ComponentModel;
 using Microsoft.Win32;
-using LoggerFiles;
 using System.IO;
 using MicroLabAPI;
 

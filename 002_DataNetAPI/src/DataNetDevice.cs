@@ -15,9 +15,8 @@ using DataNetBase.Defintions;
 using DataNetBase.Devices;
 using DataNetBase.Settings;
 using SysInfo;
-using Software.ReportsAndCurves.Reports.Readings;
+using DataNetBase.DeviceIconBox;
 using DataNetBase.Sensors;
-using Software.ReportsAndCurves.Reports;
 using MicroLabAPI;
 using LoggerStateResources = DataNetBase.LoggerStateResources;
 
@@ -1056,7 +1055,7 @@ namespace DataNetAPI
 			get
             {
                 // Index into FirmwareDeviceNames: 0 for receiver/repeater, 1 for DNL9xx loggers, 3
-                // or 4 for USB loggers depending on GSM, 2 for everything else.
+                // for USB loggers with or without GSM (the DaqLink firmware), 2 for everything else.
                 if ((DeviceType == DeviceTypeEnum.ZigBeeCoordinator) || (DeviceType == DeviceTypeEnum.ZigBeeRouter))
 				{
 					return(SettingsFile.FirmwareDeviceNames[0]);
@@ -1070,7 +1069,7 @@ namespace DataNetAPI
                 {
                     if (this.GSMSupported)
                     {
-						return (SettingsFile.FirmwareDeviceNames[4]);
+						return (SettingsFile.FirmwareDeviceNames[3]);
 					}
 					else
                     {
@@ -3177,67 +3176,67 @@ namespace DataNetAPI
 		}
 
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public DeviceIconBox.AntennaStatesEnum GetAntennaState(byte AntennaLevel)
+		public DeviceBox.AntennaStatesEnum GetAntennaState(byte AntennaLevel)
 		{
 			// 0 is no signal; 1-19, 20-39, 40-59, 60-79 and 80-100 map to L1 to L5; 250 and 251
 			// are USB connected and disconnected, with GSM-specific icons; anything else shows no
 			// image.
 			if (AntennaLevel == 0)
 			{
-				return (DeviceIconBox.AntennaStatesEnum.L0);
+				return (DeviceBox.AntennaStatesEnum.L0);
 			}
 			else if (AntennaLevel < 20)
 			{
-				return (DeviceIconBox.AntennaStatesEnum.L1);
+				return (DeviceBox.AntennaStatesEnum.L1);
 			}
 			else if (AntennaLevel < 40)
 			{
-				return (DeviceIconBox.AntennaStatesEnum.L2);
+				return (DeviceBox.AntennaStatesEnum.L2);
 			}
 			else if (AntennaLevel < 60)
 			{
-				return (DeviceIconBox.AntennaStatesEnum.L3);
+				return (DeviceBox.AntennaStatesEnum.L3);
 			}
 			else if (AntennaLevel < 80)
 			{
-				return (DeviceIconBox.AntennaStatesEnum.L4);
+				return (DeviceBox.AntennaStatesEnum.L4);
 			}
 			else if (AntennaLevel <= 100)
 			{
-				return (DeviceIconBox.AntennaStatesEnum.L5);
+				return (DeviceBox.AntennaStatesEnum.L5);
 			}
 			else if (AntennaLevel == 250)
 			{
                 if (this.GSMSupported)
                 {
-					return (DeviceIconBox.AntennaStatesEnum.GSMUSBConnected);
+					return (DeviceBox.AntennaStatesEnum.GSMUSBConnected);
                 }
                 else
                 {
-					return (DeviceIconBox.AntennaStatesEnum.Usb);
+					return (DeviceBox.AntennaStatesEnum.Usb);
 				}
 			}
 			else if (AntennaLevel == 251)
 			{
                 if (this.GSMSupported)
                 {
-					return (DeviceIconBox.AntennaStatesEnum.GSMUSBDiconnected);
+					return (DeviceBox.AntennaStatesEnum.GSMUSBDiconnected);
                 }
                 else
                 {
-					return (DeviceIconBox.AntennaStatesEnum.Disconnect);
+					return (DeviceBox.AntennaStatesEnum.Disconnect);
 				}
 			}
 			else
 			{
-				return (DeviceIconBox.AntennaStatesEnum.NoImage);
+				return (DeviceBox.AntennaStatesEnum.NoImage);
 			}
 		}
 
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
 		public void UpdateAntennaState(byte AntennaLevel, bool ForceUpdateImage)
 		{
-			DeviceIconBox.AntennaStatesEnum AntennaState = GetAntennaState(AntennaLevel);
+			DeviceBox.AntennaStatesEnum AntennaState = GetAntennaState(AntennaLevel);
 
 			if (DeviceIconBox != null)
 			{
@@ -3566,68 +3565,68 @@ namespace DataNetAPI
 
 					switch (DeviceIconBox.BackgroundState)
 					{
-						case DeviceIconBox.BackgroundStatesEnum.OfflineCoordinator:
+						case DeviceBox.BackgroundStatesEnum.OfflineCoordinator:
 							DeviceIconBox.QueueProgress = 0;
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.Datanet_logger_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OfflineLogger:
+						case DeviceBox.BackgroundStatesEnum.OfflineLogger:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.Datanet_logger_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OfflineRepeater:
+						case DeviceBox.BackgroundStatesEnum.OfflineRepeater:
 							DeviceIconBox.QueueProgress = 0;
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.Datanet_logger_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.UnknownOfflineCoordinator:
+						case DeviceBox.BackgroundStatesEnum.UnknownOfflineCoordinator:
 							DeviceIconBox.QueueProgress = 0;
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_receiver_map_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.UnknownOfflineRepeater:
+						case DeviceBox.BackgroundStatesEnum.UnknownOfflineRepeater:
 							DeviceIconBox.QueueProgress = 0;
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_receiver_map_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineCoordinator:
+						case DeviceBox.BackgroundStatesEnum.OnlineCoordinator:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_receiver_map;
 							// An online receiver shows only its background; battery and antenna
 							// overlays are skipped.
 							SkipBatteryAndAntennaState = true;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.UnknownOnlineCoordinator:
+						case DeviceBox.BackgroundStatesEnum.UnknownOnlineCoordinator:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_receiver_map;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineNotRunningTethered:
+						case DeviceBox.BackgroundStatesEnum.OnlineNotRunningTethered:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_repeater_map_new;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineNotRunningUnknown:
+						case DeviceBox.BackgroundStatesEnum.OnlineNotRunningUnknown:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.Datanet_logger_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineNotRunning:
+						case DeviceBox.BackgroundStatesEnum.OnlineNotRunning:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_repeater_map_new;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineRunning:
+						case DeviceBox.BackgroundStatesEnum.OnlineRunning:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_repeater_map_new;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineRepeater:
+						case DeviceBox.BackgroundStatesEnum.OnlineRepeater:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.DataNet_repeater_map_new;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.OnlineUndefinedDevice:
+						case DeviceBox.BackgroundStatesEnum.OnlineUndefinedDevice:
 							BackgroundStateImage = LoggerStateResources.LoggerStatesResource.Datanet_logger_dis;
 							break;
 
-						case DeviceIconBox.BackgroundStatesEnum.NoImage:
-						case DeviceIconBox.BackgroundStatesEnum.OnlineNotRunningBatteryEmpty:
-						case DeviceIconBox.BackgroundStatesEnum.OnlineNotRunningBatteryHalfFull:
+						case DeviceBox.BackgroundStatesEnum.NoImage:
+						case DeviceBox.BackgroundStatesEnum.OnlineNotRunningBatteryEmpty:
+						case DeviceBox.BackgroundStatesEnum.OnlineNotRunningBatteryHalfFull:
 							break;
 
 						default:
@@ -3639,76 +3638,76 @@ namespace DataNetAPI
 					{
 						switch (DeviceIconBox.BatteryState)
 						{
-							case DeviceIconBox.BatteryStatesEnum.BatteryUnknown:
+							case DeviceBox.BatteryStatesEnum.BatteryUnknown:
 								BatteryStateImage = LoggerStateResources.LoggerStatesResource.status_battery_empty_map;
 								break;
 
-							case DeviceIconBox.BatteryStatesEnum.BatteryEmpty:
+							case DeviceBox.BatteryStatesEnum.BatteryEmpty:
 								BatteryStateImage = LoggerStateResources.LoggerStatesResource.status_battery_empty_map;
 								break;
 
-							case DeviceIconBox.BatteryStatesEnum.BatteryHalfFull:
-							case DeviceIconBox.BatteryStatesEnum.BatteryFull:
+							case DeviceBox.BatteryStatesEnum.BatteryHalfFull:
+							case DeviceBox.BatteryStatesEnum.BatteryFull:
 								BatteryStateImage = LoggerStateResources.LoggerStatesResource.status_battry_1_map;
 								break;
 
-							case DeviceIconBox.BatteryStatesEnum.Connected_To_Chamber:
+							case DeviceBox.BatteryStatesEnum.Connected_To_Chamber:
 								BatteryStateImage = LoggerStateResources.LoggerStatesResource.status_map_AC;
 								break;
 
-							case DeviceIconBox.BatteryStatesEnum.NoImage:
+							case DeviceBox.BatteryStatesEnum.NoImage:
 								BatteryStateImage = LoggerStateResources.LoggerStatesResource.status_map_Setup;
 								break;
 
-							case DeviceIconBox.BatteryStatesEnum.Charging:
+							case DeviceBox.BatteryStatesEnum.Charging:
 
 								break;
 						}
 
 						switch (DeviceIconBox.AntennaState)
 						{
-							case DeviceIconBox.AntennaStatesEnum.L0:
+							case DeviceBox.AntennaStatesEnum.L0:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.DataNet___Disconnect;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.L1:
+							case DeviceBox.AntennaStatesEnum.L1:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.DataNet___Antenna1;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.L2:
+							case DeviceBox.AntennaStatesEnum.L2:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.DataNet___Antena_2;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.L3:
+							case DeviceBox.AntennaStatesEnum.L3:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.DataNet___Antena_3;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.L4:
+							case DeviceBox.AntennaStatesEnum.L4:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.Datanet___Antena_4;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.L5:
+							case DeviceBox.AntennaStatesEnum.L5:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.DataNEt___Antena_5;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.Usb:
+							case DeviceBox.AntennaStatesEnum.Usb:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.USB__DataNet;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.GSMUSBConnected:
+							case DeviceBox.AntennaStatesEnum.GSMUSBConnected:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.CoolTrack_Antenna;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.GSMUSBDiconnected:
+							case DeviceBox.AntennaStatesEnum.GSMUSBDiconnected:
 								AntennaStateImage = LoggerStateResources.LoggerStatesResource.CoolTrack_Antenna_dis;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.NoImage:
+							case DeviceBox.AntennaStatesEnum.NoImage:
 								AntennaStateImage = null;
 								break;
 
-							case DeviceIconBox.AntennaStatesEnum.Disconnect:
-							case DeviceIconBox.AntennaStatesEnum.SessionNotOpened:
+							case DeviceBox.AntennaStatesEnum.Disconnect:
+							case DeviceBox.AntennaStatesEnum.SessionNotOpened:
 								break;
 						}
 					}
@@ -3723,6 +3722,106 @@ namespace DataNetAPI
 					
 				}
 			}
+		}
+
+		/// <summary>
+		/// Picks the icon background from the kind of device and its state, shows the antenna
+		/// from the last reception level and redraws the icon. The battery overlay is kept by the
+		/// icon box from the battery messages.
+		/// </summary>
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override void UpdateIconState()
+		{
+			if (DeviceIconBox == null)
+			{
+				return;
+			}
+			if (IsCoordinatorOrSubstituteReceiver())
+			{
+				if (Offline)
+					DeviceIconBox.BackgroundState = UnknownDevice ? DeviceBox.BackgroundStatesEnum.UnknownOfflineCoordinator : DeviceBox.BackgroundStatesEnum.OfflineCoordinator;
+				else
+					DeviceIconBox.BackgroundState = UnknownDevice ? DeviceBox.BackgroundStatesEnum.UnknownOnlineCoordinator : DeviceBox.BackgroundStatesEnum.OnlineCoordinator;
+			}
+			else if (IsRepeater)
+			{
+				if (Offline)
+					DeviceIconBox.BackgroundState = UnknownDevice ? DeviceBox.BackgroundStatesEnum.UnknownOfflineRepeater : DeviceBox.BackgroundStatesEnum.OfflineRepeater;
+				else
+					DeviceIconBox.BackgroundState = DeviceBox.BackgroundStatesEnum.OnlineRepeater;
+			}
+			else if (Offline || LeftNetwork)
+				DeviceIconBox.BackgroundState = DeviceBox.BackgroundStatesEnum.OfflineLogger;
+			else if (UnknownDevice)
+				DeviceIconBox.BackgroundState = DeviceBox.BackgroundStatesEnum.OnlineNotRunningUnknown;
+			else if (StatusRun)
+				DeviceIconBox.BackgroundState = DeviceBox.BackgroundStatesEnum.OnlineRunning;
+			else if (ConnectedThroughUSB)
+				DeviceIconBox.BackgroundState = DeviceBox.BackgroundStatesEnum.OnlineNotRunningTethered;
+			else
+				DeviceIconBox.BackgroundState = DeviceBox.BackgroundStatesEnum.OnlineNotRunning;
+			// 250/251 are the USB connected/disconnected levels of GetAntennaState.
+			byte AntennaLevel = ConnectedThroughUSB ? (byte)(Offline ? 251 : 250) : (Offline ? (byte)0 : Reception);
+			DeviceIconBox.UpdateAntennaState(GetAntennaState(AntennaLevel), false);
+			UpdateImage();
+		}
+
+		/// <summary>
+		/// The firmware version as major.minor with three decimals, e.g. 2.369 gives 2.369.
+		/// </summary>
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override Version FullFirmwareVersion
+		{
+			get
+			{
+				return new Version(FirmwareVersion.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture));
+			}
+		}
+
+		/// <summary>
+		/// True while the logger has no serial number yet (0) or still carries an erased, non BCD
+		/// value above 99999999.
+		/// </summary>
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public bool IsMissingOrDefaultSerialNumber
+		{
+			get
+			{
+				return (SerialNumber == 0 || SerialNumber > 99999999);
+			}
+		}
+
+		/// <summary>
+		/// A download from the logger goes to the coordinator as a full download.
+		/// </summary>
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override APIResult Download()
+		{
+			return (DownloadAll());
+		}
+
+		/// <summary>
+		/// DataNet loggers get their sensor information from the status messages, so there is
+		/// nothing to fill in here; they have no setup wizard and no configuration file either.
+		/// </summary>
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override void PopulatnorsaLixInfo()
+		{
+		}
+
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override void StartInitialSetupWizard()
+		{
+		}
+
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override void SaveDeviceConfiguration()
+		{
+		}
+
+		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+		public override void LoadDeviceConfiguration()
+		{
 		}
 
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
@@ -3767,7 +3866,7 @@ namespace DataNetAPI
                         }
                         else
                         {
-                            SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.DeviceSetup, rf.GetReason(),
+                            SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.ActionLoggerSetup, rf.GetReason(),
                                 SerialNumber, "", DeviceNameInformationStringForDB);
                         }
                     }

@@ -15,24 +15,16 @@ using CFR;
 
 using DataNetBase;
 using DataNetBase.Communication;
-using DataNetBase.UserAlarms;
 using DataNetBase.Forms;
-using DataNetBase.Reports;
-using DataNetBase.Packets;
-using DataNetBase.ZigBee;
 using DataNetBase.Sensors;
-using DataNetBase.Charts;
-using DataNetBase.Queue;
 using DataNetBase.Devices;
 using DataNetBase.SearchEngine;
 using DataNetBase.Defintions;
-using DataNetBase.Interfaces;
 using DataNetBase.Settings;
 
 using SettingsFile = DataNetBase.Settings.SettingsFile;
 using SoftwareSpace;
 using SysInfo;
-using DataNetBase.Settings.EditorTypes.PropertyGridControl;
 
 
 namespace DataNetAPI
@@ -326,7 +318,7 @@ namespace DataNetAPI
         public void UpdateDefinedSensorsFormatString()
         {
             // With no defined sensors, format strings are left as they are.
-            if (SensorInformation.DefinedSensorList == null)
+            if (SettingsFile.BaseSettings.DefinedSensorList == null)
             {
                 return;
             }
@@ -348,7 +340,7 @@ namespace DataNetAPI
                         continue;
                     }
 
-                    currDefinedSensorInfo = SensorInformation.DefinedSensorList.GetDefinedSensorInfo(currSensorInfo);
+                    currDefinedSensorInfo = SettingsFile.BaseSettings.DefinedSensorList.GetDefinedSensorInfo(currSensorInfo);
                     // A sensor with no matching definition keeps its current format string.
                     if (currDefinedSensorInfo != null)
                     {
@@ -618,7 +610,7 @@ namespace DataNetAPI
                     {
                         // One audit entry for the change as a whole, with serial number -1, comes
                         // before the entries for each device.
-                        SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.Config, strReasonForChange, -1, "", SettingsFile.BaseSettings.GetString("MSG1820"));
+                        SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.ActionLoggerSetup, strReasonForChange, -1, "", SettingsFile.BaseSettings.GetString("MSG1820"));
                     }
 
                     #endregion
@@ -641,7 +633,7 @@ namespace DataNetAPI
                             {
                                 // One audit entry per device that accepted the setup, keyed by its
                                 // serial number.
-                                SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.Config, strReasonForChange, device.SerialNumber, "", device.DeviceNameInformationStringForDB);
+                                SettingsFile.CFRDB.AddActionToDataBase(DataBaseActions.ActionLoggerSetup, strReasonForChange, device.SerialNumber, "", device.DeviceNameInformationStringForDB);
                             }
 
                             #endregion
@@ -679,6 +671,18 @@ namespace DataNetAPI
         }
 
         #endregion
+
+        /// <summary>
+        /// Shows the module's log window, created on first use like the one of the debug messages.
+        /// </summary>
+        public override void LoadDebugView(System.Windows.Forms.Form ParentForm)
+        {
+            if (this.myLogFileForm == null)
+            {
+                this.myLogFileForm = new LogFileForm("DataNetNetworksManager", true);
+            }
+            this.myLogFileForm.MakeLogFormVisible(true);
+        }
 
         #region NewDeviceWasFoundCoordinatorEvent
 

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Timers;
 
 using DataNetBase.Devices;
-using Software;
 
 namespace DataNetAPI
 {

@@ -524,7 +524,7 @@ namespace DataNetAPI
 							{
 								if (SettingsFile.BaseSettings.CFRMode)
 								{
-									DataNetBase.Settings.SettingsFile.CFRDB.AddActionToDataBase(CFR.DataBaseActions.ResetErrorDevice, "", DataNetDeviceInfo.SerialNumber, "", DataNetDeviceInfo.DeviceNameInformationStringForDB);
+									DataNetBase.Settings.SettingsFile.CFRDB.AddActionToDataBase(CFR.DataBaseActions.ActionResetAlarm, "", DataNetDeviceInfo.SerialNumber, "", DataNetDeviceInfo.DeviceNameInformationStringForDB);
 								}
 								DataNetDeviceInfo.ResetAlarmStatus();
 								CommandExecuted = CommandExecutedEnum.DeviceAlarmWasReset;

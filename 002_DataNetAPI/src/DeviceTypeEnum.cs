@@ -29,6 +29,16 @@ namespace DataNetAPI
 		DNL810	= 110,
 		CoolTrak					= 211,
 		SubstituteReceiver			= 240,
-		ZigBeeCoordinator = 255
+		ZigBeeCoordinator = 255,
+		ZigBee = ZigBeeRouter,
+		DeviceNone = ZigBeeRouter,
+		Coordinator = ZigBeeCoordinator,
+		TT910 = 5,
+		THI910 = 6,
+		EventLogger910 = 7,
+		DNL920C = 8,
+		L900 = 9,
+		DNR900 = 241,
+		Unknown = 254
 	}
 }

@@ -1,5 +1,5 @@
 using AuxiliaryLibrary;
-using CoolTrakModule.DNA;
+using AuxiliaryLibrary.Tools;
 using DataNetBase;
 using DataNetBase.Communication;
 using DataNetBase.Devices;
@@ -1481,7 +1481,7 @@ namespace DataNetAPI
             CommandByteList.Add(0x04); //Bye Bye Message
             CommandByteList.Add(0x15); //Connectivity
             CommandByteList.Add(0x00); //Reserved
-            CommandByteList.Add(0x13); //15 + 2 + 4
+            CommandByteList.Add(0x19); //04 + 15 + 00
 
             WriteData(CommandByteList);
         }

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 
 using SoftwareSpace;
 using SysInfo;
-using Common;
 using DataNetBase;
 using DataNetBase.Devices;
 using DataNetBase.Settings;
@@ -28,6 +27,13 @@ namespace DataNetAPI
         /// </summary>
         private readonly bool Subscribed = false;
         public static DataNetBase.Settings.SettingsFile BaseSettings = DataNetBase.Settings.SettingsFile.BaseSettings;
+        public static string AllUsersPath => DataNetBase.Settings.SettingsFile.AllUsersPath;
+        public static DeviceManager DeviceManager => DataNetBase.Settings.SettingsFile.DeviceManager;
+        public static CFR.CFRDataBase CFRDB => DataNetBase.Settings.SettingsFile.CFRDB;
+        public static bool DisableDataNet => DataNetBase.Settings.SettingsFile.DisableDataNet;
+        public static bool LabProcessDataFilesSaveEveryMinute => DataNetBase.Settings.SettingsFile.LabProcessDataFilesSaveEveryMinute;
+        public static bool LabProcessDisconnectionEmails => DataNetBase.Settings.SettingsFile.LabProcessDisconnectionEmails;
+        public static void WriteToDisconnectionsLog(string Text) => DataNetBase.Settings.SettingsFile.WriteToDisconnectionsLog(Text);
         /// <summary>
         /// Shared live instance. RestoreDefault and LoadSettings replace it, and SaveSettings
         /// always writes this instance whichever object the call goes through.

@@ -5,8 +5,6 @@ using System.Resources;
 using System.ComponentModel;
 using System.Drawing.Design;
 
-using Common;
-using AuxiliaryLibrary.TypeConverterLibrary;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 

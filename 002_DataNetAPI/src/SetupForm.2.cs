@@ -2,16 +2,11 @@ using System;
 using System.Windows.Forms;
 using DataNetBase.Forms;
 using System.Drawing;
-using SettingsFile = DataNetBase.BaseSettings;
 using LoggerStateResources = DataNetBase.LoggerStateResources.LoggerStatesResource;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 using DataNetBase.Communication;
-using DNRWorkAround;
-using AuxiliaryLibReduced;
 using DataNetBase;
-using AuxiliaryLib;
-using DataNetAPI.Forms;
 
 namespace DataNetAPI
 {
@@ -158,14 +153,14 @@ namespace DataNetAPI
                     // List.Find returns a single element, not a list, so the trailing [0] indexes
                     // into that device object rather than picking the first match; every lookup in
                     // this block depends on that indexer.
-                    DNL910Device = DataNetDeviceInfoList.Find(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL910 || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL910PA || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB910)[0];
+                    DNL910Device = DataNetDeviceInfoList.Find<DataNetDevice>(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL910 || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL910PA || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB910)[0];
                     // The DNL920 entry has priority as the primary device; when it is missing the
                     // checks below fall back in the order 910, 810, 808, 804, and the first one
                     // present becomes DataNetDeviceInfo.
-                    DataNetDeviceInfo = DNL920Device = DNL920Device_local = DataNetDeviceInfoList.Find(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL920 || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL920PA || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB920)[0];
-                    DNL804Device = DataNetDeviceInfoList.Find(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804)[0];
-                    DNL808Device = DataNetDeviceInfoList.Find(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL808)[0];
-                    DNL810Device = DataNetDeviceInfoList.Find(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL810)[0];
+                    DataNetDeviceInfo = DNL920Device = DNL920Device_local = DataNetDeviceInfoList.Find<DataNetDevice>(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL920 || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL920PA || SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB920)[0];
+                    DNL804Device = DataNetDeviceInfoList.Find<DataNetDevice>(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804)[0];
+                    DNL808Device = DataNetDeviceInfoList.Find<DataNetDevice>(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL808)[0];
+                    DNL810Device = DataNetDeviceInfoList.Find<DataNetDevice>(SearchedDataNetDeviceInfo => SearchedDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL810)[0];
 
                     if (DataNetDeviceInfo == null)
                     {

@@ -9,37 +9,6 @@ namespace DataNetAPI
 {
 	partial class SetupForm
 	{
-		private DataNetDevice DataNetDeviceInfo;
-		private TextBox CommentTextBox;
-		private CheckBox TemperatureCheckBox;
-		private CheckBox HumidityCheckBox;
-		private DateTimePicker TimeBetweenSamplesDateTimePicker;
-		private CheckBox External1CheckBox;
-		private CheckBox External2CheckBox;
-		private CheckBox External3CheckBox;
-		private CheckBox External4CheckBox;
-		private TextBox TemperatureLowAlarmTextBox;
-		private TextBox HumidityLowAlarmTextBox;
-		private TextBox HumidityHighAlarmTextBox;
-		private TextBox TemperatureHighAlarmTextBox;
-		private ComboBox TimeBetweenTransmissionsComboBox;
-		private TextBox TemperatureLowWarningTextBox;
-		private TextBox HumidityLowWarningTextBox;
-		private TextBox HumidityHighWarningTextBox;
-		private TextBox TemperatureHighWarningTextBox;
-		private CheckBox HumidityHighWarningCheckBox;
-		private CheckBox TemperatureHighWarningCheckBox;
-		private CheckBox HumidityLowWarningCheckBox;
-		private CheckBox TemperatureLowWarningCheckBox;
-		private CheckBox HumidityLowAlarmCheckBox;
-		private CheckBox TemperatureLowAlarmCheckBox;
-		private CheckBox HumidityHighAlarmCheckBox;
-		private CheckBox TemperatureHighAlarmCheckBox;
-		private Label InternalHumidityLabel;
-		private Label InternalTemperatureLabel;
-		private ComboBox ExternalCurrentComboBox;
-		private Label TransmissionsIntervalLabel;
-		private byte LastNumberOfSamplesBetweenTransmissions = 0;
 
 		private void UpdatnorsaLixInfo(byte SensorIndex, SensorInformation SensorInfo, Label SensorLabel, CheckBox SensorCheckBox, ComboBox SensorComboBox, TextBox SensorNameTextBox, CheckBox SensorHighAlarmCheckBox, TextBox SensorHighAlarmTextBox, CheckBox SensorHighWarningCheckBox, TextBox SensorHighWarningTextBox, CheckBox SensorLowAlarmCheckBox, TextBox SensorLowAlarmTextBox, CheckBox SensorLowWarningCheckBox, TextBox SensorLowWarningTextBox)
 		{

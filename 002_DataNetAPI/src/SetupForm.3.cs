@@ -4,12 +4,8 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using AuxiliaryLibrary.Tools;
-using Software;
 using CFR;
 using DataNetBase.Sensors;
-using DataNetBase.Remote;
-using DataNetBase.Gateway;
-using AuxiliaryLibrary.Units;
 using SysInfo;
 using DataNetBase.Forms;
 

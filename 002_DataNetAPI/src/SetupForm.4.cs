@@ -7,10 +7,6 @@ using AuxiliaryLibrary;
 using DataNetBase;
 using DataNetBase.Forms;
 using SysInfo;
-using CFR = CFR_11.Functions;
-using CFR_11;
-using CFR_11.LogLib;
-using Software;
 using DataNetBase.Sensors;
 using DataNetBase.Devices;
 

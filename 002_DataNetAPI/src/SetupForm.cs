@@ -3,7 +3,6 @@ namespace DataNetAPI
     using DataNetAPI.Controls;
     using DataNetBase;
     using DataNetBase.Devices;
-    using DataNetBase.Devices.ExternalSensors;
     using DataNetBase.Forms;
     using DataNetBase.Sensors;
     using DataNetBase.Settings;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using DataNetBase;
 using DataNetBase.Forms;
 using DataNetBase.Sensors;
-using SettingsFile;
+using static DataNetAPI.SettingsFile;
 
 namespace DataNetAPI
 {

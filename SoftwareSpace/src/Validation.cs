@@ -6,13 +6,12 @@ namespace AuxiliaryLibrary.Tools
 
 	public static class Validation
 	{
-		/// <summary>False for characters that names and comments may not hold: control characters, space, " &amp; ' \ ~ and non-ASCII; editing keys pass.</summary>
+		/// <summary>False for characters that device comments and sensor names may not hold: control characters, " &amp; ' \ ~ and non-ASCII; editing keys pass. (User names of the audit trail also refuse the space: CFRSettingsFile.ValidateKey.)</summary>
 		public static bool ValidateKey(byte AsciiChar)
 		{
 			if ((AsciiChar < 32 || AsciiChar > 127 ||
 				AsciiChar == 34 || AsciiChar == 38 || AsciiChar == 39 || AsciiChar == 92
-				|| AsciiChar == 126
-				|| AsciiChar == 32)
+				|| AsciiChar == 126)
 				&& (AsciiChar != 27 && AsciiChar != 13 && AsciiChar != 3
 				&& AsciiChar != 8 && AsciiChar != 22 && AsciiChar != 24
 				&& AsciiChar != 176))

@@ -407,10 +407,10 @@ namespace DataNetBase.Sensors
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public static SystemSensorInformation GetSystemSensorInfo(SensorTypeEnum SensorType)
         {
-            // Returns null before the table has been built or when it is empty.
+            // Returns null before the table has been built, when it is empty or has no entry of this type.
             if ((SystemSensorInfoList == null) || (SystemSensorInfoList.Count == 0))
                 return null;
-            return SystemSensorInfoList[SensorType] as SystemSensorInformation;
+            return SystemSensorInfoList.Find(ssi => ssi.SensorType == SensorType);
         }
         [System.ComponentModel.Browsable(false)]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
