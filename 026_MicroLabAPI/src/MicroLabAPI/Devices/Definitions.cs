@@ -28,12 +28,13 @@ namespace MicroLabAPI.Devices
     }
 
     /// <summary>
-    /// How far a newly connected logger has been identified (status read, type known).
+    /// How far a newly connected logger has been identified (status read, type known). A new device
+    /// is marked NewDeviceFound and its first status is taken as Undefined: one stage.
     /// </summary>
     public enum IdentificationStages
     {
         Undefined,
-        NewDeviceFound,
+        NewDeviceFound = Undefined,
         PerformDownload,
         Identified,
     }
