@@ -1,0 +1,338 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CFR;
+using DataNetAPI;
+using DataNetBase.Devices;
+using DataNetBase.Sensors;
+using DatPass;
+using SettingsFile = DataNetBase.Settings.SettingsFile;
+using MicroLabSettingsFile = MicroLabAPI.Settings.SettingsFile;
+
+namespace DataSuite
+{
+    /// <summary>
+    /// The main window: loads the base settings, hands the modules the delegates the program owns,
+    /// creates the module bus users (DataNetAPI with this window's handle, MicroLabAPI through
+    /// DeviceManagerReady) and lists the devices they report, each with the commands its
+    /// capabilities name. Saves the settings on exit.
+    /// </summary>
+    public class MainForm : Form
+    {
+        /// <summary>Setting (application setting or environment variable): address of the MicroLab Wi-Fi server.</summary>
+        public const string WifiIPAddressSetting = "WifiIPAddress";
+
+        /// <summary>Setting (application setting or environment variable): port of the MicroLab Wi-Fi server.</summary>
+        public const string WiFiServerPortSetting = "WiFiServerPort";
+
+        /// <summary>One device command: the capability name the module reports (the menu item's Tag) and what it does.</summary>
+        private class DeviceCommand
+        {
+            public readonly DeviceCapabilitiesEnum Capability;
+            public readonly string Text;
+            public readonly Func<GenericDevice, object> Action;
+            public readonly DeviceCommand[] Children;
+
+            public DeviceCommand(DeviceCapabilitiesEnum Capability, string Text, Func<GenericDevice, object> Action, params DeviceCommand[] Children)
+            {
+                this.Capability = Capability;
+                this.Text = Text;
+                this.Action = Action;
+                this.Children = Children;
+            }
+        }
+
+        private static readonly DeviceCommand[] DeviceCommands =
+        {
+            new DeviceCommand(DeviceCapabilitiesEnum.DeviceRun, "Run / Stop", null,
+                new DeviceCommand(DeviceCapabilitiesEnum.StartLogger, "Start", d => d.Run()),
+                new DeviceCommand(DeviceCapabilitiesEnum.StopLogger, "Stop", d => d.Stop(false))),
+            new DeviceCommand(DeviceCapabilitiesEnum.Run, "Run", d => d.Run()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanRun, "Run", d => d.Run()),
+            new DeviceCommand(DeviceCapabilitiesEnum.Stop, "Stop", d => d.Stop(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanStop, "Stop", d => d.Stop(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.Download, "Download", d => ((GenericLogger)d).Download()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanDownload, "Download", d => ((GenericLogger)d).Download()),
+            new DeviceCommand(DeviceCapabilitiesEnum.DownloadNewReadings, "Download new readings", d => ((DataNetDevice)d).DownloadUnsentData()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CancelDownload, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanCancelDownload, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CancelDownloadNewReadings, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
+            new DeviceCommand(DeviceCapabilitiesEnum.ResetAlarm, "Reset alarm", d => d.ResetAlarm()),
+            new DeviceCommand(DeviceCapabilitiesEnum.Reset, "Reset", d => d.Reset()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CalibrationScreen, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
+            new DeviceCommand(DeviceCapabilitiesEnum.Calibration, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanCalibrate, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CalibrationDefaults, "Default calibration", d => ((GenericLogger)d).ResetCalibration()),
+            new DeviceCommand(DeviceCapabilitiesEnum.ResetCalibration, "Default calibration", d => ((GenericLogger)d).ResetCalibration()),
+            new DeviceCommand(DeviceCapabilitiesEnum.SaveCalibrationAsFactoryDefault, "Save calibration as factory default", d => ((GenericLogger)d).SaveCalibrationInformationAsFactoryDefault()),
+            new DeviceCommand(DeviceCapabilitiesEnum.UpdateFirmware, "Update firmware", d => d.UpdateFirmware()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CancelFirmwareUpdate, "Cancel firmware update", d => d.CancelFirmwareUpdate()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CallReceiver, "Call", d => d.CallDevice()),
+            new DeviceCommand(DeviceCapabilitiesEnum.RequestLeave, "Leave network", d => d.RequestLeave()),
+            new DeviceCommand(DeviceCapabilitiesEnum.Remove, "Remove", d => d.Remove()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanRemoveDevice, "Remove", d => d.Remove()),
+        };
+
+        public DataNetNetworksManagerClass DataNetModule;
+        private readonly ListView DeviceListView = new ListView();
+        private readonly ContextMenuStrip DeviceMenu = new ContextMenuStrip();
+        private readonly ToolStripMenuItem SetupMenuItem = new ToolStripMenuItem("Setup...");
+        private readonly ToolStripMenuItem CFRMenu = new ToolStripMenuItem("Users");
+        private readonly ToolStripStatusLabel StatusLabel = new ToolStripStatusLabel();
+        private readonly Timer RefreshTimer = new Timer();
+        private bool ModulesStarted;
+
+        public MainForm()
+        {
+            Text = SettingsFile.BaseSettings.ProductName;
+            Width = 900;
+            Height = 500;
+
+            MenuStrip MainMenu = new MenuStrip();
+            ToolStripMenuItem FileMenu = new ToolStripMenuItem("File");
+            FileMenu.DropDownItems.Add("Save settings", null, (s, e) => SettingsFile.BaseSettings.SaveSettings());
+            FileMenu.DropDownItems.Add("Exit", null, (s, e) => Close());
+            ToolStripMenuItem DevicesMenu = new ToolStripMenuItem("Devices");
+            DevicesMenu.DropDownItems.Add("Scan for devices", null, (s, e) => ScanForDevices());
+            DevicesMenu.DropDownItems.Add("Setup of the selected devices...", null, (s, e) => OpenMultiSetupDialog());
+            DevicesMenu.DropDownItems.Add("Log window", null, (s, e) => OpenLogWindow());
+            CFRMenu.DropDownItems.Add("User administration...", null, (s, e) => new UserAdministrationForm().ShowDialog(this));
+            CFRMenu.DropDownItems.Add("Group administration...", null, (s, e) => new GroupAdministrationForm().ShowDialog(this));
+            CFRMenu.Visible = false;
+            MainMenu.Items.AddRange(new ToolStripItem[] { FileMenu, DevicesMenu, CFRMenu });
+
+            DeviceListView.Dock = DockStyle.Fill;
+            DeviceListView.View = View.Details;
+            DeviceListView.FullRowSelect = true;
+            foreach (string Column in new[] { "Device", "Serial number", "Comment", "State", "Battery", "Readings", "Last reading" })
+                DeviceListView.Columns.Add(Column, 120);
+            DeviceListView.ContextMenuStrip = DeviceMenu;
+
+            SetupMenuItem.Click += (s, e) => RunCommand(d => Do(d.OpenSetupDialog));
+            DeviceMenu.Items.Add(SetupMenuItem);
+            foreach (DeviceCommand Command in DeviceCommands)
+                DeviceMenu.Items.Add(CreateMenuItem(Command));
+            DeviceMenu.Opening += DeviceMenu_Opening;
+
+            StatusStrip Status = new StatusStrip();
+            Status.Items.Add(StatusLabel);
+            Controls.Add(DeviceListView);
+            Controls.Add(MainMenu);
+            Controls.Add(Status);
+            MainMenuStrip = MainMenu;
+
+            RefreshTimer.Interval = 1000;
+            RefreshTimer.Tick += (s, e) => RefreshDeviceList();
+        }
+
+        /// <summary>
+        /// Fills the sensor catalogue and the base settings' defaults, loads the base settings (the
+        /// modules' settings subscribe to that load first), hands the modules the program's
+        /// delegates and creates both modules on the device manager.
+        /// </summary>
+        public void StartModules()
+        {
+            if (ModulesStarted)
+                return;
+            ModulesStarted = true;
+
+            Directory.CreateDirectory(SettingsFile.AllUsersPath);
+            // The sensor catalogue and the base settings' defaults come first: the module settings
+            // and the devices they load are built on them.
+            SensorInformation.InitSystemSensorInfoList();
+            SettingsFile.BaseSettings.Initialize();
+            GC.KeepAlive(DataNetAPI.SettingsFile.DataNetAPISettings);
+            MicroLabSettingsFile.MicroLabAPISettings.Initialize();
+            SettingsFile.BaseSettings.LoadSettings();
+            SettingsFile.BaseSettings.GetIcon = () => Icon;
+
+            string WifiIPAddress = GetSetting(WifiIPAddressSetting);
+            if (!string.IsNullOrEmpty(WifiIPAddress))
+                MicroLabSettingsFile.MicroLabAPISettings.WifiIPAddress = WifiIPAddress;
+            int WiFiServerPort;
+            if (int.TryParse(GetSetting(WiFiServerPortSetting), out WiFiServerPort))
+                MicroLabSettingsFile.MicroLabAPISettings.WiFiServerPort = WiFiServerPort;
+
+            // CFR mode: the audit database of the settings, and the administration of its users.
+            if (SettingsFile.BaseSettings.CFRModeRegistered)
+            {
+                SettingsFile.CFRDB = new CFRDataBase(SettingsFile.BaseSettings.CFRDBPath ?? SettingsFile.AllUsersPath);
+                SettingsFile.CFRDB.UsersName = Environment.UserName;
+                CFRSettingsFile.CFRDB = SettingsFile.CFRDB;
+                SettingsFile.BaseSettings.AddActionToDataBase = SettingsFile.CFRDB.AddActionToDataBase;
+                CFRMenu.Visible = true;
+            }
+
+            DataNetModule = new DataNetNetworksManagerClass(Handle);
+            SettingsFile.DeviceManager.Ready(this);
+            SettingsFile.DeviceManager.FinishedScanningForDevices += Software => BeginInvokeIfReady(() => StatusLabel.Text = "Scan finished: " + Software.Description);
+            RefreshTimer.Start();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            StartModules();
+            ScanForDevices();
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            RefreshTimer.Stop();
+            if (ModulesStarted)
+            {
+                SettingsFile.BaseSettings.SaveSettings();
+                DataNetModule.Shutdown();
+                MicroLabSettingsFile.MicroLabAPISettings.Shutdown();
+            }
+            base.OnFormClosing(e);
+        }
+
+        public void ScanForDevices()
+        {
+            StatusLabel.Text = "Scanning for devices...";
+            SettingsFile.DeviceManager.ScanForDevices();
+        }
+
+        /// <summary>The devices the modules report, as the list shows them.</summary>
+        public List<GenericDevice> Devices
+        {
+            get { return SettingsFile.DeviceManager.Where(d => d != null && !d.Removed).ToList(); }
+        }
+
+        public void RefreshDeviceList()
+        {
+            List<GenericDevice> Current = Devices;
+            DeviceListView.BeginUpdate();
+            for (int i = DeviceListView.Items.Count - 1; i >= 0; i--)
+                if (!Current.Contains((GenericDevice)DeviceListView.Items[i].Tag))
+                    DeviceListView.Items.RemoveAt(i);
+            foreach (GenericDevice Device in Current)
+            {
+                ListViewItem Item = DeviceListView.Items.Cast<ListViewItem>().FirstOrDefault(it => it.Tag == Device);
+                if (Item == null)
+                {
+                    Item = new ListViewItem(new string[7]) { Tag = Device };
+                    DeviceListView.Items.Add(Item);
+                }
+                string[] Texts = DescribeDevice(Device);
+                for (int c = 0; c < Texts.Length; c++)
+                    if (Item.SubItems[c].Text != Texts[c])
+                        Item.SubItems[c].Text = Texts[c];
+            }
+            DeviceListView.EndUpdate();
+        }
+
+        /// <summary>Type, serial number, comment, state, battery, number of readings and the last reading of a device.</summary>
+        public static string[] DescribeDevice(GenericDevice Device)
+        {
+            GenericLogger Logger = Device as GenericLogger;
+            string State = Device.Offline ? "Offline" : Logger != null && Logger.StatusRun ? "Running" : "Online";
+            int Readings = 0;
+            string LastReading = "";
+            if (Logger != null)
+            {
+                foreach (SensorInformation Sensor in Logger.SensorInfoList)
+                {
+                    Readings += Sensor.SampleValueArray.Count;
+                    if (Sensor.SampleValueArray.Count > 0 && LastReading == "")
+                        LastReading = Sensor.SampleValueArray[Sensor.SampleValueArray.Count - 1].ToString("0.##") + " " + Sensor.SensorUnit +
+                            " (" + Sensor.SampleTimeArray[Sensor.SampleTimeArray.Count - 1].ToString("T") + ")";
+                }
+            }
+            return new[] { Device.DeviceTypeName, Device.SerialNumberString, Device.Comment, State, Device.BatteryLevel + "%", Readings.ToString(), LastReading };
+        }
+
+        private GenericDevice SelectedDevice
+        {
+            get { return DeviceListView.SelectedItems.Count > 0 ? (GenericDevice)DeviceListView.SelectedItems[0].Tag : null; }
+        }
+
+        private ToolStripMenuItem CreateMenuItem(DeviceCommand Command)
+        {
+            ToolStripMenuItem Item = new ToolStripMenuItem(Command.Text) { Tag = Command.Capability.ToString() };
+            if (Command.Action != null)
+                Item.Click += (s, e) => RunCommand(Command.Action);
+            foreach (DeviceCommand Child in Command.Children)
+                Item.DropDownItems.Add(CreateMenuItem(Child));
+            return Item;
+        }
+
+        /// <summary>Shows only the commands that the selected device's capabilities name.</summary>
+        private void DeviceMenu_Opening(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            GenericDevice Device = SelectedDevice;
+            if (Device == null)
+            {
+                e.Cancel = true;
+                return;
+            }
+            SetupMenuItem.Enabled = Device.IsSetupEnabled();
+            DeviceCapabilityList Capabilities = Device.WhatCanDeviceDo(DeviceListView.SelectedItems.Count > 1);
+            foreach (ToolStripItem Item in DeviceMenu.Items)
+                if (Item != SetupMenuItem)
+                    Capabilities.SetCapabilities((ToolStripMenuItem)Item);
+        }
+
+        private void RunCommand(Func<GenericDevice, object> Action)
+        {
+            GenericDevice Device = SelectedDevice;
+            if (Device == null)
+                return;
+            try
+            {
+                object Result = Action(Device);
+                StatusLabel.Text = Device.SerialNumberString + ": " + (Result ?? "done");
+            }
+            catch (Exception ex)
+            {
+                StatusLabel.Text = Device.SerialNumberString + ": " + ex.Message;
+            }
+        }
+
+        private static object Do(Action Action)
+        {
+            Action();
+            return null;
+        }
+
+        private void OpenMultiSetupDialog()
+        {
+            DeviceList<GenericDevice> Selected = new DeviceList<GenericDevice>();
+            foreach (ListViewItem Item in DeviceListView.SelectedItems)
+                Selected.Add((GenericDevice)Item.Tag);
+            if (Selected.Count > 0)
+                SettingsFile.DeviceManager.OpenMultiSetupDialog(Selected, Selected[0]);
+        }
+
+        /// <summary>The modules' debug and communication log windows; messages are written to them from now on.</summary>
+        private void OpenLogWindow()
+        {
+            SettingsFile.BaseSettings.PrintDEBUGMessages = true;
+            DataNetModule.LoadDebugView(this);
+            SettingsFile.DeviceManager.LoadDebugView(this);
+        }
+
+        private void BeginInvokeIfReady(Action Action)
+        {
+            if (IsHandleCreated && !IsDisposed)
+                BeginInvoke(Action);
+        }
+
+        private static string GetSetting(string Name)
+        {
+            string Value = null;
+            try
+            {
+                Value = ConfigurationManager.AppSettings[Name];
+            }
+            catch (ConfigurationErrorsException)
+            {
+            }
+            return string.IsNullOrEmpty(Value) ? Environment.GetEnvironmentVariable(Name) : Value;
+        }
+    }
+}
