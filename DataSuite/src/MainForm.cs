@@ -59,7 +59,7 @@ namespace DataSuite
             new DeviceCommand(DeviceCapabilitiesEnum.DownloadNewReadings, "Download new readings", d => ((DataNetDevice)d).DownloadUnsentData()),
             new DeviceCommand(DeviceCapabilitiesEnum.CancelDownload, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
             new DeviceCommand(DeviceCapabilitiesEnum.CanCancelDownload, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
-            new DeviceCommand(DeviceCapabilitiesEnum.CancelDownloadNewReadings, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CancelDownloadNewReadings, "Cancel download of new readings", d => ((GenericLogger)d).CancelDownload()),
             new DeviceCommand(DeviceCapabilitiesEnum.ResetAlarm, "Reset alarm", d => d.ResetAlarm()),
             new DeviceCommand(DeviceCapabilitiesEnum.Reset, "Reset", d => d.Reset()),
             new DeviceCommand(DeviceCapabilitiesEnum.CalibrationScreen, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
