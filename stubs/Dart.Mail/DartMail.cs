@@ -45,11 +45,10 @@ namespace Dart.Mail
         public Security Security { get; } = new Security();
     }
 
-    /// <summary>The link of a component; Abort closes it.</summary>
+    /// <summary>The link of a component; the stand-in never connects, so Abort has nothing to close.</summary>
     public class Connection
     {
-        public bool Connected { get; private set; }
-        public void Abort() { Connected = false; }
+        public void Abort() { }
     }
 
     /// <summary>SMTP component: holds the session. Authenticate does not log in (the stand-in never
@@ -64,11 +63,6 @@ namespace Dart.Mail
         {
             if (!string.IsNullOrEmpty(Session.Username) && string.IsNullOrEmpty(Session.Password))
                 OnError(new AuthenticationException("No password for " + Session.Username));
-        }
-
-        protected void OnProgress(bool final)
-        {
-            Progress?.Invoke(this, new SmtpProgressEventArgs(final));
         }
     }
 

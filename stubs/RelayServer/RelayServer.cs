@@ -32,7 +32,7 @@ namespace RelayServer
         private volatile bool Running;
 
         /// <summary>Minutes a client is told to wait when the logger is busy.</summary>
-        public int BusyRetryMinutes { get; set; }
+        private readonly int BusyRetryMinutes;
 
         public int ClientPort { get { return ((IPEndPoint)ClientListener.LocalEndpoint).Port; } }
         public int DevicePort { get { return ((IPEndPoint)DeviceListener.LocalEndpoint).Port; } }

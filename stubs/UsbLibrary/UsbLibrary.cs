@@ -99,14 +99,6 @@ namespace UsbLibrary
         }
 
         /// <summary>
-        /// The connected HID devices with this vendor/product pair (not opened yet).
-        /// </summary>
-        public static IEnumerable<SpecifiedDevice> FindDevices(uint vid, uint pid)
-        {
-            return DeviceList.Local.GetHidDevices((int)vid, (int)pid).Select(d => new SpecifiedDevice(d));
-        }
-
-        /// <summary>
         /// Every connected HID device (vendor, product, path).
         /// </summary>
         public static IEnumerable<SpecifiedDevice> FindDevices()

@@ -9,36 +9,27 @@ namespace wclBluetooth
 {
   public enum wclBluetoothLeScanningMode
   {
-    smPassive,
     smActive
   }
 
   public enum wclGattOperationFlag
   {
-    goNone,
-    goReadFromDevice,
-    goReadFromCache
+    goNone
   }
 
   public enum wclGattProtectionLevel
   {
-    plNone,
-    plAuthentication,
-    plEncryption,
-    plEncryptionAndAuthentication
+    plNone
   }
 
   public enum wclGattSubscribeKind
   {
-    skReading,
-    skNotification,
-    skIndication
+    skReading
   }
 
   public enum wclGattWriteKind
   {
-    wkCommand,
-    wkRequest
+    wkCommand
   }
 
   public static class wclBluetoothErrors
@@ -67,8 +58,6 @@ namespace wclBluetooth
   {
     private bool FActive;
 
-    public bool Active { get { return FActive; } }
-
     public int Open(bool UseMessageProcessing = true)
     {
       FActive = true;
@@ -95,8 +84,6 @@ namespace wclBluetooth
   /// </summary>
   public class wclBluetoothRadio
   {
-    public bool Available { get { return false; } }
-
     public bool LeSupported { get { return false; } }
 
     public int TurnOn()
@@ -121,23 +108,17 @@ namespace wclBluetooth
 
   public struct wclGattUuid
   {
-    public bool IsShortUuid;
-    public ushort ShortUuid;
     public Guid LongUuid;
   }
 
   public struct wclGattService
   {
     public wclGattUuid Uuid;
-    public ushort Handle;
   }
 
   public struct wclGattCharacteristic
   {
     public wclGattUuid Uuid;
-    public ushort ServiceHandle;
-    public ushort Handle;
-    public ushort ValueHandle;
   }
 
   /// <summary>
@@ -149,23 +130,12 @@ namespace wclBluetooth
 
     public ushort ScanInterval { get; set; }
 
-    public ushort ScanWindow { get; set; }
-
     public wclBluetoothLeScanningMode ScanningMode { get; set; }
-
-    public bool Monitoring { get; private set; }
 
     public int Start(wclBluetoothRadio Radio)
     {
       if (Radio == null || !Radio.LeSupported)
         return wclBluetoothErrors.WCL_E_BLUETOOTH_RADIO_UNAVAILABLE;
-      Monitoring = true;
-      return wclErrors.WCL_E_SUCCESS;
-    }
-
-    public int Stop()
-    {
-      Monitoring = false;
       return wclErrors.WCL_E_SUCCESS;
     }
   }
