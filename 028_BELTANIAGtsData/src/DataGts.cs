@@ -226,9 +226,8 @@ namespace BELTANIA.GtsData
                     // Changed from null... Saving as null leaves instance values in place - may be misleading.
                     myDataGts.DataPlanProv.PrepForDCPlanName = "SAMPLE 401K PLAN";
 
-                    // After this assignment the version reads as ExpectedGtsDatafileVersion, and
-                    // each later check compares against that value.
-                    myDataGts.Gts_DataFileVersion = ExpectedGtsDatafileVersion;
+                    // Each step stamps the version it upgrades to, so every later check still runs.
+                    myDataGts.Gts_DataFileVersion = "90161221";
                     deInfo = new DataErrorInfo(DataErrorInfo.SUCCESS, "");
                 }   // End - 90161221 version update
 
@@ -237,7 +236,7 @@ namespace BELTANIA.GtsData
                 {
                     curUpdateDesc = "Updating GTS data set from source version " + currVersion + " to version 90200928";
 
-                    myDataGts.Gts_DataFileVersion = ExpectedGtsDatafileVersion;
+                    myDataGts.Gts_DataFileVersion = "90200928";
                     deInfo = new DataErrorInfo(DataErrorInfo.SUCCESS, "");
                 }   // End - 90200928 version update
 
@@ -247,7 +246,7 @@ namespace BELTANIA.GtsData
                     curUpdateDesc = "Updating GTS data set from source version " + currVersion + " to version 90201217";
 
                     myDataGts.DataAssumptions.IRC401a26Exempt = myDataGts.DataAssumptions.IRC401a26Exempt;
-                    myDataGts.Gts_DataFileVersion = ExpectedGtsDatafileVersion;
+                    myDataGts.Gts_DataFileVersion = "90201217";
                     deInfo = new DataErrorInfo(DataErrorInfo.SUCCESS, "");
                 }   // End - 90201217 version update
 
@@ -258,7 +257,7 @@ namespace BELTANIA.GtsData
                     curUpdateDesc = "Updating GTS data set from source version " + currVersion + " to version 90210112";
 
                     myDataGts.DataAssumptions.IRC401aGatewayExempt = myDataGts.DataAssumptions.IRC401aGatewayExempt;
-                    myDataGts.Gts_DataFileVersion = ExpectedGtsDatafileVersion;
+                    myDataGts.Gts_DataFileVersion = "90210112";
                     deInfo = new DataErrorInfo(DataErrorInfo.SUCCESS, "");
                 }   // End - 90210112 version update
 
@@ -270,7 +269,7 @@ namespace BELTANIA.GtsData
                     myDataGts.DataPlanProv.IRC416PerformCalc = myDataGts.DataPlanProv.IRC416PerformCalc;
                     myDataGts.DataPlanProv.IRC416TotalAmtDC = myDataGts.DataPlanProv.IRC416TotalAmtDC;
                     myDataGts.DataPlanProv.IRC416TotalAmtKey = myDataGts.DataPlanProv.IRC416TotalAmtKey;
-                    myDataGts.Gts_DataFileVersion = ExpectedGtsDatafileVersion;
+                    myDataGts.Gts_DataFileVersion = "90220606";
                     deInfo = new DataErrorInfo(DataErrorInfo.SUCCESS, "");
                 }   // End - 90220606 version update
 

@@ -17,7 +17,7 @@ class Program
         DataGts gts = null;
         DataErrorInfo info = DataGts.DeSerializeFromXML(File.ReadAllText(args[0]), ref gts);
         Console.WriteLine("error info: " + info.ErrCode + " '" + info.ErrMsg + "'");
-        if (gts == null)
+        if (gts == null || info.ErrCode == DataErrorInfo.FAILURE)
             return 1;
         Console.WriteLine("system " + gts.BELTANIA_SystemId + " " + gts.BELTANIA_SystemDesc + ", version " + gts.Gts_DataFileVersion);
         Console.WriteLine("plan effective " + gts.DataPlanProv.EffDt.ToShortDateString() + ", DC plan type '" + gts.DataPlanProv.DC_PlanType + "'");

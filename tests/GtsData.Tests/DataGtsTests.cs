@@ -36,6 +36,7 @@ public class DataGtsTests
         Assert.Equal("Non 401(K) DC plan", back.DataPlanProv.DC_PlanType);
         Assert.Equal(new DateTime(2020, 1, 1), back.DataPlanProv.DC_EffDt);
         Assert.Equal(65, back.DataPlanProv.DC_NRAge);
+        Assert.Equal(1, back.DataEEColl[0].ExclEEFromGatewayOpt);
     }
 
     [Fact]
