@@ -3,7 +3,6 @@
 # runs the example, then stops both.
 set -e
 cd "$(dirname "$0")"
-dotnet build -v q -nologo Updater.csproj >/dev/null
 work=$(mktemp -d)
 mkdir "$work/ftp"
 port=$(/usr/bin/python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
