@@ -9,6 +9,7 @@ using DataNetAPI;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 using DatPass;
+using MicroLabAPI.Devices;
 using SettingsFile = DataNetBase.Settings.SettingsFile;
 using MicroLabSettingsFile = MicroLabAPI.Settings.SettingsFile;
 
@@ -74,6 +75,37 @@ namespace DataSuite
             new DeviceCommand(DeviceCapabilitiesEnum.RequestLeave, "Leave network", d => d.RequestLeave()),
             new DeviceCommand(DeviceCapabilitiesEnum.Remove, "Remove", d => d.Remove()),
             new DeviceCommand(DeviceCapabilitiesEnum.CanRemoveDevice, "Remove", d => d.Remove()),
+            // The names of the MicroLab loggers (026): USB, Bluetooth and Wi-Fi.
+            new DeviceCommand(DeviceCapabilitiesEnum.RUN, "Run", d => d.Run()),
+            new DeviceCommand(DeviceCapabilitiesEnum.StartLogger, "Start", d => d.Run()),
+            new DeviceCommand(DeviceCapabilitiesEnum.STOP, "Stop", d => d.Stop(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.PauseLogger, "Pause", d => d.Stop(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.DOWNLOAD, "Download", d => ((GenericLogger)d).Download()),
+            new DeviceCommand(DeviceCapabilitiesEnum.DownloadDevice, "Download", d => ((GenericLogger)d).Download()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanDownloadLast, "Download new readings", d => ((BT06Device)d).DownloadLastData()),
+            new DeviceCommand(DeviceCapabilitiesEnum.RestartDownload, "Download again", d => ((GenericLogger)d).DownloadAll()),
+            new DeviceCommand(DeviceCapabilitiesEnum.StopDownload, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
+            new DeviceCommand(DeviceCapabilitiesEnum.StopDownloading, "Cancel download", d => ((GenericLogger)d).CancelDownload()),
+            SetupTemplateCommand(DeviceCapabilitiesEnum.DEVICE_SETUP),
+            SetupTemplateCommand(DeviceCapabilitiesEnum.Setup),
+            SetupTemplateCommand(DeviceCapabilitiesEnum.CanSetup),
+            new DeviceCommand(DeviceCapabilitiesEnum.LoadSetup, "Load setup template...", d => Do(d.LoadDeviceConfiguration)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CalibratnorsaLix, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
+            new DeviceCommand(DeviceCapabilitiesEnum.UntimedCalibration, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
+            new DeviceCommand(DeviceCapabilitiesEnum.STP_DEVICE_STATUS, "Read status", d => ((MicroXDevice)d).GetStatus()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanRefresh, "Refresh", d => ((MicroXDevice)d).GetStatus()),
+            new DeviceCommand(DeviceCapabilitiesEnum.GetInfo, "Information", d => d.CreateStringInfoWithData(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.ViewProperties, "Properties", d => d.CreateStringInfoWithData(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanProperties, "Properties", d => d.CreateStringInfoWithData(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.STP_CLEAR, "Clear memory", d => d.EraseEprom()),
+            new DeviceCommand(DeviceCapabilitiesEnum.STP_RESTART, "Restart", d => d.Reset(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.STP_POWER_SAVING, "Power saving", d => d.PowerSaving()),
+            new DeviceCommand(DeviceCapabilitiesEnum.STP_FIRMWARE_UPGRADE, "Upgrade firmware...", d => ChooseFirmwareFile() && d.AddOrCancelUpdateFirmware(true)),
+            new DeviceCommand(DeviceCapabilitiesEnum.UploadFirmware, "Upgrade firmware...", d => ChooseFirmwareFile() && d.UploadFirmware(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.STP_FIRMWARE_CANCEL, "Cancel firmware upgrade", d => d.AddOrCancelUpdateFirmware(false)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanActivateDevice, "Activate", d => d.ActivateDevice()),
+            new DeviceCommand(DeviceCapabilitiesEnum.CanDeactivateDevice, "Deactivate", d => d.DeactivateDevice()),
+            new DeviceCommand(DeviceCapabilitiesEnum.RemoveFromList, "Remove", d => d.Remove()),
         };
 
         public DataNetNetworksManagerClass DataNetModule;
@@ -297,6 +329,27 @@ namespace DataSuite
         {
             Action();
             return null;
+        }
+
+        /// <summary>A device's setup templates (MicroLab): save the setup as one, load one, set up from the last one.</summary>
+        private static DeviceCommand SetupTemplateCommand(DeviceCapabilitiesEnum Capability)
+        {
+            return new DeviceCommand(Capability, "Setup template", null,
+                new DeviceCommand(Capability, "Save setup as template...", d => Do(d.SaveDeviceConfiguration)),
+                new DeviceCommand(Capability, "Load setup template...", d => Do(d.LoadDeviceConfiguration)),
+                new DeviceCommand(Capability, "Set up from the last template", d => Do(d.StartInitialSetupWizard)));
+        }
+
+        /// <summary>Asks for a firmware file (the FirmwareWrapperFile text format) and puts it where the modules read it.</summary>
+        private static bool ChooseFirmwareFile()
+        {
+            using (OpenFileDialog Dialog = new OpenFileDialog { Filter = "Firmware file (*.fwr)|*.fwr|All files (*.*)|*.*" })
+            {
+                if (Dialog.ShowDialog() != DialogResult.OK)
+                    return false;
+                File.Copy(Dialog.FileName, SettingsFile.BaseSettings.FirmwareFilePath, true);
+                return true;
+            }
         }
 
         private void OpenMultiSetupDialog()

@@ -1,7 +1,8 @@
 // Stand-in for a Wi-Fi data logger (MicroAir) of 026 MicroLabAPI; it is a device, so it is not
 // rebuilt, only answered for. The program connects over TCP to the module's Wi-Fi server, introduces
 // itself and answers every report of the PC from what the report holds (status, setup, run, stop,
-// download, calibration), while it records a temperature and humidity sample every interval.
+// download, calibration, firmware upload, memory erase), while it records a temperature and
+// humidity sample every interval.
 // Report layouts follow 026's opcode classes (OpCodes/EC8xx, DorbeRio/OpCodes/EC8xx,
 // Communication/WiFiServer.cs).
 //
@@ -69,6 +70,7 @@ namespace LoggerDevice
         public int DownloadIndex;
         public DateTime NextSleepRequest = DateTime.Now.AddSeconds(60);
         public bool Downloading;
+        public int FirmwareBytes, FirmwareStart;
         private Stream Link;
         private readonly object StateLock = new object();
 
@@ -138,11 +140,13 @@ namespace LoggerDevice
                     break;
                 case 0x13: // run
                     StartRecording();
+                    Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": running");
                     Send(Ack(0x13));
                     break;
                 case 0x14: // stop
                     SetupFields[1] &= 0xFE;
                     NextSampleTime = DateTime.MaxValue;
+                    Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": stopped, " + Samples.Count + " samples in memory");
                     Send(Ack(0x14));
                     break;
                 case 0x15: // download: 0 next, 1 anew, 2 cancel, 3 information
@@ -161,6 +165,23 @@ namespace LoggerDevice
                         DefaultCalibrationMode = report[2];
                     Send(Report(0x2A, new[] { DefaultCalibrationMode }));
                     Send(Ack(0x1C));
+                    break;
+                case 0x31: // firmware segment: address (2) and 32 bytes, echoed back as taken
+                    if (FirmwareBytes == 0)
+                        FirmwareStart = report[1] << 8 | report[2];
+                    FirmwareBytes += 32;
+                    Send(Report(0x32, Slice(report, 1, 34)));
+                    break;
+                case 0x33: // firmware upload done
+                    Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": firmware received, " + FirmwareBytes + " bytes from address 0x" + FirmwareStart.ToString("X4"));
+                    FirmwareBytes = 0;
+                    Send(Ack(0x33));
+                    break;
+                case 0xEE: // erase the memory
+                    Samples.Clear();
+                    DownloadIndex = 0;
+                    Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": memory erased");
+                    Send(Ack(0xEE));
                     break;
                 case 0x16: // serial number
                     uint serialNumber;
@@ -261,6 +282,13 @@ namespace LoggerDevice
             Link.Flush();
         }
 
+        private static byte[] Slice(byte[] report, int index, int count)
+        {
+            byte[] part = new byte[count];
+            Array.Copy(report, index, part, 0, count);
+            return part;
+        }
+
         private static byte[] Report(byte opCode, byte[] content)
         {
             byte[] report = new byte[ReportSize];
@@ -348,6 +376,7 @@ namespace LoggerDevice
             while (DownloadIndex < Samples.Count)
                 Send(DataPacket());
             Downloading = false;
+            Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": download sent, " + Samples.Count + " samples");
             Send(Report(0x23, new byte[] { 15 }));
             Send(Ack(0x15));
         }

@@ -240,7 +240,7 @@ namespace MicroLabAPI.Devices.SubTypes
         ReturnValue.Add(DeviceCapabilitiesEnum.DOWNLOAD, true, Running && !Downloading && !WaitingForWakeup);
         // Run is also withheld while push-run or timer-run is enabled on the device.
         ReturnValue.Add(DeviceCapabilitiesEnum.RUN, true, !Downloading && !UpdatingFirmware && !Running && !OpCodes.Status.PushRun && !OpCodes.Status.TimerRunEnabled && !WaitingForWakeup);
-        ReturnValue.Add(DeviceCapabilitiesEnum.STOP, true, !Downloading && !Running && !UpdatingFirmware && !WaitingForWakeup);
+        ReturnValue.Add(DeviceCapabilitiesEnum.STOP, true, !Downloading && Running && !UpdatingFirmware && !WaitingForWakeup);
         ReturnValue.Add(DeviceCapabilitiesEnum.STP_CLEAR, true, !Running && !UpdatingFirmware && !WaitingForWakeup);
         ReturnValue.Add(DeviceCapabilitiesEnum.STP_DEVICE_STATUS, true, !Running && !UpdatingFirmware && !WaitingForWakeup);
         ReturnValue.Add(DeviceCapabilitiesEnum.STP_RESTART, SettingsFile.BaseSettings.ProductionMode, !Running && !UpdatingFirmware && !WaitingForWakeup);
