@@ -136,6 +136,7 @@ namespace LoggerDevice
                     break;
                 case 0x11: // setup
                     ApplySetup(report);
+                    Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": setup, interval " + Interval + " s, comment \"" + Comment + "\"" + (Running ? ", running" : ""));
                     Send(Ack(0x11));
                     break;
                 case 0x13: // run
@@ -166,10 +167,11 @@ namespace LoggerDevice
                     Send(Report(0x2A, new[] { DefaultCalibrationMode }));
                     Send(Ack(0x1C));
                     break;
-                case 0x31: // firmware segment: address (2) and 32 bytes, echoed back as taken
+                case 0x31: // firmware segment: address (2) and 32 bytes; acknowledged, then echoed back as taken
                     if (FirmwareBytes == 0)
                         FirmwareStart = report[1] << 8 | report[2];
                     FirmwareBytes += 32;
+                    Send(Ack(0x31));
                     Send(Report(0x32, Slice(report, 1, 34)));
                     break;
                 case 0x33: // firmware upload done
