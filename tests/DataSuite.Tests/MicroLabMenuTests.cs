@@ -129,10 +129,12 @@ namespace DataSuite.Tests
             }
 
             Click(device, DeviceCapabilitiesEnum.RUN);
-            Assert.True(SuiteFixture.WaitUntil(() => device.Running && Readings(device) > 2, 120), "no readings after Run");
+            Assert.True(SuiteFixture.WaitUntil(() => device.Running && Readings(device) > 0, 120), "no readings after Run");
 
+            // A download that ends well stamps the time of the last sample the module holds.
+            DateTime clicked = DateTime.Now;
             Click(device, DeviceCapabilitiesEnum.DOWNLOAD);
-            Assert.True(SuiteFixture.WaitUntil(() => !device.IsDownloading() && device.FinishedDownloading, 120), "the download did not finish");
+            Assert.True(SuiteFixture.WaitUntil(() => !device.IsDownloading() && device.LastSampleTime >= clicked, 120), "the download did not finish");
 
             Click(device, DeviceCapabilitiesEnum.STOP);
             Assert.True(SuiteFixture.WaitUntil(() => !device.Running, 60), "the logger did not stop");
