@@ -6,6 +6,8 @@ using System.Linq;
 using System.Windows.Forms;
 using CFR;
 using DataNetAPI;
+using DataNetBase.Communication;
+using DataNetBase.DeviceIconBox;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 using DatPass;
@@ -18,7 +20,8 @@ namespace DataSuite
     /// The main window: loads the base settings, hands the modules the delegates the program owns,
     /// creates the module bus users (DataNetAPI with this window's handle, MicroLabAPI through
     /// DeviceManagerReady) and lists the devices they report, each with the commands its
-    /// capabilities name. Saves the settings on exit.
+    /// capabilities name, and each device's icon on the map beside the list. Connects the relay
+    /// list of the remote receivers. Saves the settings on exit.
     /// </summary>
     public class MainForm : Form
     {
@@ -27,6 +30,12 @@ namespace DataSuite
 
         /// <summary>Setting (application setting or environment variable): port of the MicroLab Wi-Fi server.</summary>
         public const string WiFiServerPortSetting = "WiFiServerPort";
+
+        /// <summary>Setting (application setting or environment variable): address of the relay server of the remote receivers.</summary>
+        public const string RelayServerAddressSetting = "RelayServerAddress";
+
+        /// <summary>Setting (application setting or environment variable): client port of the relay server.</summary>
+        public const string RelayServerPortSetting = "RelayServerPort";
 
         /// <summary>One device command: the capability name the module reports (the menu item's Tag) and what it does.</summary>
         private class DeviceCommand
@@ -78,6 +87,7 @@ namespace DataSuite
 
         public DataNetNetworksManagerClass DataNetModule;
         private readonly ListView DeviceListView = new ListView();
+        private readonly FlowLayoutPanel MapPanel = new FlowLayoutPanel();
         private readonly ContextMenuStrip DeviceMenu = new ContextMenuStrip();
         private readonly ToolStripMenuItem SetupMenuItem = new ToolStripMenuItem("Setup...");
         private readonly ToolStripMenuItem CFRMenu = new ToolStripMenuItem("Users");
@@ -110,6 +120,10 @@ namespace DataSuite
             foreach (string Column in new[] { "Device", "Serial number", "Comment", "State", "Battery", "Readings", "Last reading" })
                 DeviceListView.Columns.Add(Column, 120);
             DeviceListView.ContextMenuStrip = DeviceMenu;
+            MapPanel.Dock = DockStyle.Right;
+            MapPanel.Width = 360;
+            MapPanel.FlowDirection = FlowDirection.TopDown;
+            MapPanel.BorderStyle = BorderStyle.FixedSingle;
 
             SetupMenuItem.Click += (s, e) => RunCommand(d => Do(d.OpenSetupDialog));
             DeviceMenu.Items.Add(SetupMenuItem);
@@ -120,6 +134,7 @@ namespace DataSuite
             StatusStrip Status = new StatusStrip();
             Status.Items.Add(StatusLabel);
             Controls.Add(DeviceListView);
+            Controls.Add(MapPanel);
             Controls.Add(MainMenu);
             Controls.Add(Status);
             MainMenuStrip = MainMenu;
@@ -168,6 +183,18 @@ namespace DataSuite
 
             DataNetModule = new DataNetNetworksManagerClass(Handle);
             SettingsFile.DeviceManager.Ready(this);
+
+            // The relay list of the remote receivers (the saved one, else a new one on the relay
+            // the settings name) reports their links to the DataNet module and connects them.
+            TCPDeviceList RelayList = SettingsFile.BaseSettings.TCPToComDeviceList;
+            uint RelayServerPort;
+            uint.TryParse(GetSetting(RelayServerPortSetting), out RelayServerPort);
+            if (RelayList == null)
+                RelayList = SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList(RelayServerPort, GetSetting(RelayServerAddressSetting) ?? "", ProductVersion, DataNetModule.TCPIPWasConnected, DataNetModule.TCPIPWasDisconnected);
+            else
+                RelayList.Initialize(DataNetModule.TCPIPWasConnected, DataNetModule.TCPIPWasDisconnected);
+            DataNetAPI.SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.OnDeviceAddedToListEvent += RelayList.OnDeviceAddedToList;
+            RelayList.ConnectAll();
             SettingsFile.DeviceManager.FinishedScanningForDevices += Software => BeginInvokeIfReady(() => StatusLabel.Text = "Scan finished: " + Software.Description);
             RefreshTimer.Start();
         }
@@ -209,9 +236,14 @@ namespace DataSuite
             DeviceListView.BeginUpdate();
             for (int i = DeviceListView.Items.Count - 1; i >= 0; i--)
                 if (!Current.Contains((GenericDevice)DeviceListView.Items[i].Tag))
+                {
+                    RemoveIcon((GenericDevice)DeviceListView.Items[i].Tag);
                     DeviceListView.Items.RemoveAt(i);
+                }
             foreach (GenericDevice Device in Current)
             {
+                if (Device.DeviceIconBox == null && Device.IsDeviceIconBoxLoadable)
+                    AddIcon(Device);
                 ListViewItem Item = DeviceListView.Items.Cast<ListViewItem>().FirstOrDefault(it => it.Tag == Device);
                 if (Item == null)
                 {
@@ -224,6 +256,23 @@ namespace DataSuite
                         Item.SubItems[c].Text = Texts[c];
             }
             DeviceListView.EndUpdate();
+        }
+
+        /// <summary>Puts the device's icon on the map; the module draws the device's state through it.</summary>
+        private void AddIcon(GenericDevice Device)
+        {
+            Device.DeviceIconBox = new DeviceBox(Device);
+            MapPanel.Controls.Add(Device.DeviceIconBox);
+            Device.UpdateIconState();
+        }
+
+        /// <summary>Takes the icon (and its label) of a device that went off the map.</summary>
+        private static void RemoveIcon(GenericDevice Device)
+        {
+            DeviceBox Box = Device.DeviceIconBox;
+            Device.DeviceIconBox = null;
+            if (Box != null)
+                Box.Dispose();
         }
 
         /// <summary>Type, serial number, comment, state, battery, number of readings and the last reading of a device.</summary>

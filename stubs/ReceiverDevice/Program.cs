@@ -8,11 +8,19 @@
 //
 // The suite then finds the receiver on /tmp/ttyDataNet (setting AdditionalCOMPorts). Without a path
 // the program uses its standard input and output (socat ... EXEC:"mono ReceiverDevice.exe").
+//
+// As a remote receiver it reaches the program through the relay server (stubs/RelayServer): it
+// connects to the relay's device port, sends its serial number on one line and then answers the
+// frames the relay pipes through, as on the pty. Serial numbers of the receiver and its two loggers
+// may be given (another network than the one on the pty):
+//
+//   mono ReceiverDevice.exe --relay 127.0.0.1 29751 [receiver logger1 logger2]
 namespace ReceiverDevice
 {
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Net.Sockets;
     using System.Threading;
 
     public static class Program
@@ -20,7 +28,10 @@ namespace ReceiverDevice
         public static int Main(string[] args)
         {
             Stream input, output;
-            if (args.Length > 0)
+            bool relay = args.Length > 2 && args[0] == "--relay";
+            if (relay)
+                input = output = new TcpClient(args[1], int.Parse(args[2])).GetStream();
+            else if (args.Length > 0)
             {
                 FileStream port = new FileStream(args[0], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
                 input = output = port;
@@ -31,6 +42,17 @@ namespace ReceiverDevice
                 output = Console.OpenStandardOutput();
             }
             Network network = new Network(new FrameLink(output));
+            if (relay && args.Length > 5)
+            {
+                network.Receiver.SerialNumber = uint.Parse(args[3]);
+                network.Loggers[0].SerialNumber = uint.Parse(args[4]);
+                network.Loggers[1].SerialNumber = uint.Parse(args[5]);
+            }
+            if (relay)
+            {
+                byte[] serialNumber = System.Text.Encoding.ASCII.GetBytes(network.Receiver.SerialNumber.ToString("00000000") + "\n");
+                output.Write(serialNumber, 0, serialNumber.Length);
+            }
             Console.Error.WriteLine("ReceiverDevice: receiver " + network.Receiver.SerialNumber + ", loggers " +
                 string.Join(", ", network.Loggers.ConvertAll(l => l.SerialNumber.ToString()).ToArray()));
             FrameReader reader = new FrameReader();
@@ -44,13 +66,15 @@ namespace ReceiverDevice
                 }
                 catch (IOException)
                 {
+                    if (relay)
+                        return 0;
                     // The other end of the pty is closed between two scans; wait for the next open.
                     Thread.Sleep(50);
                     continue;
                 }
                 if (count <= 0)
                 {
-                    if (args.Length == 0)
+                    if (args.Length == 0 || relay)
                         return 0;
                     Thread.Sleep(50);
                     continue;
