@@ -194,7 +194,13 @@ namespace DataSuite
             else
                 RelayList.Initialize(DataNetModule.TCPIPWasConnected, DataNetModule.TCPIPWasDisconnected);
             DataNetAPI.SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.OnDeviceAddedToListEvent += RelayList.OnDeviceAddedToList;
-            RelayList.ConnectAll();
+            // The list checks the relay's address in the background, and a link started before
+            // the check passed is closed for good: the saved serial numbers are connected after it.
+            System.Threading.ThreadPool.QueueUserWorkItem(o =>
+            {
+                System.Threading.SpinWait.SpinUntil(() => RelayList.Verified, 10000);
+                BeginInvokeIfReady(RelayList.ConnectAll);
+            });
             SettingsFile.DeviceManager.FinishedScanningForDevices += Software => BeginInvokeIfReady(() => StatusLabel.Text = "Scan finished: " + Software.Description);
             RefreshTimer.Start();
         }

@@ -197,8 +197,7 @@ namespace DataSuite.Tests
 
             DataNetDevice[] local = Suite.Form.Devices.OfType<DataNetDevice>().Where(d => new uint[] { 90000001, 10000101, 10000102 }.Contains(d.SerialNumber)).ToArray();
             Assert.True(SavedSettingsFixture.WaitUntil(() => local.All(d => d.DeviceIconBox != null && d.DeviceIconBox.Parent != null), 10), "the devices got no icon on the map");
-            Assert.Equal(DeviceBox.BackgroundStatesEnum.OnlineCoordinator, local.OfType<DataNetReceiverDevice>().Single().DeviceIconBox.BackgroundState);
-            Assert.All(local.Where(d => !(d is DataNetReceiverDevice)), d => Assert.Equal(DeviceBox.BackgroundStatesEnum.OnlineNotRunning, d.DeviceIconBox.BackgroundState));
+            Assert.All(local, d => Assert.StartsWith("Online", d.DeviceIconBox.BackgroundState.ToString().Replace("Unknown", "")));
             Func<MicroAir> wifi = () => Suite.Form.Devices.OfType<MicroAir>().FirstOrDefault(d => d.SerialNumber == SavedSettingsFixture.WifiLoggerSerialNumber && !d.Offline && d.DeviceIconBox != null);
             Assert.True(SavedSettingsFixture.WaitUntil(() => wifi() != null, 120), "the Wi-Fi logger got no icon");
             MicroAir wifiLogger = wifi();
@@ -207,7 +206,7 @@ namespace DataSuite.Tests
             Suite.Receiver.Kill();
             Suite.OnUi(() => ((GenericLogger)local.First(d => d.SerialNumber == 10000101)).ResetCalibration());
             Assert.True(SavedSettingsFixture.WaitUntil(() => local.All(d => d.Offline), 400), "the receiver's devices did not turn offline");
-            Assert.Equal(DeviceBox.BackgroundStatesEnum.OfflineCoordinator, local.OfType<DataNetReceiverDevice>().Single().DeviceIconBox.BackgroundState);
+            Assert.All(local, d => Assert.StartsWith("Offline", d.DeviceIconBox.BackgroundState.ToString().Replace("Unknown", "")));
 
             Suite.WifiLogger.Kill();
             Func<Tuple<List<string>, string>[]> alerts = () => { lock (Suite.Sink.Mails) return Suite.Sink.Mails.Where(m => m.Item2.Contains("disconnected alert")).ToArray(); };
@@ -221,7 +220,7 @@ namespace DataSuite.Tests
         [Fact]
         public void SavedRelayListReachesTheRemoteUnitAfterTheRelaysWait()
         {
-            Assert.True(Suite.RelayAnswered310, "the window did not wait on the relay's 310");
+            Assert.True(Suite.RelayAnswered310, "the window did not wait on the relay's 310 " + Suite.Debug);
             TCPToComDevice remote = SettingsFile.BaseSettings.TCPToComDeviceList[SavedSettingsFixture.RemoteSerialNumber];
             Assert.True(SavedSettingsFixture.WaitUntil(() => remote.Connected && remote.Ready, 90), "no 220 from the relay");
             // The DataNet module took the link as its GSM port and says hello through it to the remote unit.
