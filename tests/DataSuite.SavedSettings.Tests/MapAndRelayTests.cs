@@ -220,7 +220,7 @@ namespace DataSuite.Tests
         [Fact]
         public void SavedRelayListReachesTheRemoteUnitAfterTheRelaysWait()
         {
-            Assert.True(Suite.RelayAnswered310, "the window did not wait on the relay's 310 " + Suite.Debug);
+            Assert.True(Suite.RelayAnswered310, "the window did not wait on the relay's 310");
             TCPToComDevice remote = SettingsFile.BaseSettings.TCPToComDeviceList[SavedSettingsFixture.RemoteSerialNumber];
             Assert.True(SavedSettingsFixture.WaitUntil(() => remote.Connected && remote.Ready, 90), "no 220 from the relay");
             // The DataNet module took the link as its GSM port and says hello through it to the remote unit.
