@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using DataNetAPI;
 using DataNetBase;
 using DataNetBase.Communication;
-using DataNetBase.DeviceIconBox;
 using DataNetBase.Devices;
 using DataNetBase.Sensors;
 using DataNetBase.Tests;
@@ -196,6 +195,7 @@ namespace DataSuite.Tests
             Suite.OnUi(() => { Suite.Form.ScanForDevices(); return 0; });
 
             DataNetDevice[] local = Suite.Form.Devices.OfType<DataNetDevice>().Where(d => new uint[] { 90000001, 10000101, 10000102 }.Contains(d.SerialNumber)).ToArray();
+            Assert.Equal(3, local.Length);
             Assert.True(SavedSettingsFixture.WaitUntil(() => local.All(d => d.DeviceIconBox != null && d.DeviceIconBox.Parent != null), 10), "the devices got no icon on the map");
             Assert.All(local, d => Assert.StartsWith("Online", d.DeviceIconBox.BackgroundState.ToString().Replace("Unknown", "")));
             Func<MicroAir> wifi = () => Suite.Form.Devices.OfType<MicroAir>().FirstOrDefault(d => d.SerialNumber == SavedSettingsFixture.WifiLoggerSerialNumber && !d.Offline && d.DeviceIconBox != null);
