@@ -230,20 +230,41 @@ namespace LoggerDevice
             }
         }
 
-        /// <summary>Samples due since the last one: temperature and humidity in fixed point (integer byte, hundredths byte; temperature + 50).</summary>
+        /// <summary>
+        /// Samples due since the last one, each after the logger's calibration and printed:
+        /// temperature and humidity in fixed point (integer byte, hundredths byte; temperature + 50).
+        /// </summary>
         public void TakeSamples(DateTime now)
         {
             while (Running && NextSampleTime <= now)
             {
                 double minutes = (NextSampleTime - DateTime.Today).TotalMinutes;
                 List<ushort> values = new List<ushort>();
+                string printed = "";
                 if (TemperatureActive)
-                    values.Add(FixedPoint(50 + 21.5 + 1.5 * Math.Sin(minutes / 7.0)));
+                {
+                    double temperature = Calibrated(21.5 + 1.5 * Math.Sin(minutes / 7.0), 0);
+                    values.Add(FixedPoint(50 + temperature));
+                    printed += " " + temperature.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " °C";
+                }
                 if (HumidityActive)
-                    values.Add(FixedPoint(45 + 5 * Math.Cos(minutes / 11.0)));
+                {
+                    double humidity = Calibrated(45 + 5 * Math.Cos(minutes / 11.0), 4);
+                    values.Add(FixedPoint(humidity));
+                    printed += " " + humidity.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " %";
+                }
+                Console.Error.WriteLine("LoggerDevice " + SerialNumber + " " + NextSampleTime.ToString("T") + ":" + printed);
                 Samples.Add(new Sample { Time = NextSampleTime, Values = values.ToArray() });
                 NextSampleTime = NextSampleTime.AddSeconds(Math.Max((int)Interval, 1));
             }
+        }
+
+        /// <summary>A sensor's value through its gain (0x8000 = 1) and offset (hundredths) at the given calibration bytes.</summary>
+        private double Calibrated(double value, int index)
+        {
+            int gain = Calibration[index] << 8 | Calibration[index + 1];
+            short offset = (short)(Calibration[index + 2] << 8 | Calibration[index + 3]);
+            return Math.Round(value * gain / 0x8000 + offset / 100.0, 2);
         }
 
         private static ushort FixedPoint(double value)

@@ -92,7 +92,11 @@ namespace ReceiverDevice
             }
         }
 
-        /// <summary>Takes the samples that are due: a slow temperature swing around the logger's own level.</summary>
+        /// <summary>
+        /// Takes the samples that are due: the internal temperature swings slowly around the
+        /// logger's own level (odd serial numbers a cold room near 4 °C, even ones a freezer near
+        /// -18 °C) and is printed; the external inputs give raw counts.
+        /// </summary>
         public void TakeSamples(DateTime now)
         {
             while (Running && NextSampleTime <= now)
@@ -103,9 +107,39 @@ namespace ReceiverDevice
                     sample.Values[i] = (ushort)(0x1800 + (SerialNumber % 7) * 16 + i * 64 + (int)(40 * Math.Sin(minutes / 5.0)));
                 Samples.Add(sample);
                 if (sample.Values.Length > 0 && (InternalSensorsStatus & 0x02) != 0)
+                {
+                    sample.Values[0] = Pt100Count((SerialNumber % 2 == 1 ? 4.3 : -18.2) + 0.4 * Math.Sin(minutes / 5.0));
+                    Console.Error.WriteLine(Comment + " " + SerialNumber + " " + sample.Time.ToString("T") + ": " +
+                        Pt100Temperature(sample.Values[0]).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " °C");
                     CheckAlarm(sample.Values[0]);
+                }
                 NextSampleTime = NextSampleTime.AddSeconds(Math.Max((int)TimeBetweenSamples, 1));
             }
+        }
+
+        /// <summary>
+        /// The internal sensor is a PT100 read as hundredths of an ohm, linearized between the
+        /// IEC 60751 resistances of every 10 °C from -200 °C (R0 = 100 ohm): the count of a row.
+        /// </summary>
+        private static double Pt100RowCount(double row)
+        {
+            return Math.Round(10000 * (1 + 3.9083e-3 * row - 5.775e-7 * row * row + (row < 0 ? -4.183e-12 * (row - 100) * row * row * row : 0)));
+        }
+
+        private static ushort Pt100Count(double t)
+        {
+            double row = Math.Floor(t / 10) * 10, low = Pt100RowCount(row);
+            return (ushort)Math.Round(low + (t - row) / 10 * (Pt100RowCount(row + 10) - low));
+        }
+
+        /// <summary>The temperature a count stands for (the value the logger reports).</summary>
+        private static double Pt100Temperature(ushort count)
+        {
+            double row = -200;
+            while (Pt100RowCount(row + 10) <= count)
+                row += 10;
+            double low = Pt100RowCount(row);
+            return row + 10 * (count - low) / (Pt100RowCount(row + 10) - low);
         }
 
         private void CheckAlarm(ushort value)

@@ -131,6 +131,11 @@ namespace MicroLabAPI
             if (SensorsPage != null)
             {
                 setup.AlarmDelay = SensorsPage.AlarmDelay;
+                // The sensors ticked on the page record; a sensor the page does not show keeps its status.
+                setup.InternalTemperaturnorsaLixActive = SensorsPage.GetSensor(SensorIndexEnum.TEMPERATURE_SENSOR.ToString())?.Checked ?? setup.InternalTemperaturnorsaLixActive;
+                setup.InternalHumiditySensorActive = SensorsPage.GetSensor(SensorIndexEnum.HUMIDITY_SENSOR.ToString())?.Checked ?? setup.InternalHumiditySensorActive;
+                setup.DisplayDewPoint = SensorsPage.GetSensor(SensorIndexEnum.DEW_POINT_SENSOR.ToString())?.Checked ?? setup.DisplayDewPoint;
+                setup.ExternalSensorActive = SensorsPage.GetSensor(SensorIndexEnum.EXTERNAL_SENSOR.ToString())?.Checked ?? setup.ExternalSensorActive;
                 if (SensorsPage.GetSensor(SensorIndexEnum.EXTERNAL_SENSOR.ToString()) != null)
                 {
                     setup.ExternalSensorType = SensorsPage.ExternalSensorType;
