@@ -241,16 +241,17 @@ namespace LoggerDevice
                 double minutes = (NextSampleTime - DateTime.Today).TotalMinutes;
                 List<ushort> values = new List<ushort>();
                 string printed = "";
+                double temperature = 0;
                 if (TemperatureActive)
                 {
-                    double temperature = Calibrated(21.5 + 1.5 * Math.Sin(minutes / 7.0), 0);
+                    temperature = Calibrated(21.5 + 1.5 * Math.Sin(minutes / 7.0), 0);
                     values.Add(FixedPoint(50 + temperature));
                     printed += " " + temperature.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " °C";
                 }
                 if (HumidityActive)
                 {
-                    double humidity = Calibrated(45 + 5 * Math.Cos(minutes / 11.0), 4);
-                    values.Add(FixedPoint(humidity));
+                    double humidity;
+                    values.Add(HumidityReading(Calibrated(45 + 5 * Math.Cos(minutes / 11.0), 4), temperature, out humidity));
                     printed += " " + humidity.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " %";
                 }
                 Console.Error.WriteLine("LoggerDevice " + SerialNumber + " " + NextSampleTime.ToString("T") + ":" + printed);
@@ -265,6 +266,21 @@ namespace LoggerDevice
             int gain = Calibration[index] << 8 | Calibration[index + 1];
             short offset = (short)(Calibration[index + 2] << 8 | Calibration[index + 3]);
             return Math.Round(value * gain / 0x8000 + offset / 100.0, 2);
+        }
+
+        /// <summary>
+        /// The humidity sensor gives its linear reading; the temperature compensation of the sensor,
+        /// RH = (T - 25) (0.01 + 0.00008 SO) + RH linear (SO the reading as sent), is left to the PC.
+        /// The humidity the reading stands for comes out with two decimals.
+        /// </summary>
+        private static ushort HumidityReading(double humidity, double temperature, out double reported)
+        {
+            double linear = humidity;
+            for (int i = 0; i < 4; i++)
+                linear = humidity - (temperature - 25) * (0.01 + 0.00008 * FixedPoint(linear));
+            ushort reading = FixedPoint(linear);
+            reported = Math.Floor(((temperature - 25) * (0.01 + 0.00008 * reading) + (reading >> 8) + (reading & 0xFF) / 100.0) * 100 + 0.5) / 100;
+            return reading;
         }
 
         private static ushort FixedPoint(double value)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -26,6 +27,8 @@ namespace DataSuite.Tests
         public const uint WifiLoggerSerialNumber = 20000301;
 
         public MainForm Form;
+        /// <summary>What the stand-ins print (their measured values among it).</summary>
+        public static readonly List<string> StandInLines = new List<string>();
         public readonly int WifiPort;
         private readonly string Folder;
         private readonly Process Socat, Receiver, WifiLogger;
@@ -87,16 +90,16 @@ namespace DataSuite.Tests
             return false;
         }
 
-        private static string StandIn(string name)
+        internal static string StandIn(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
         }
 
-        private static Process Start(string file, string arguments)
+        internal static Process Start(string file, string arguments)
         {
             ProcessStartInfo info = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true };
             Process process = Process.Start(info);
-            process.ErrorDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { lock (StandInLines) StandInLines.Add(e.Data); };
             process.BeginErrorReadLine();
             return process;
         }
