@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using DataNetAPI;
@@ -17,13 +18,20 @@ namespace DataSuite.Tests
     /// a logger of the receiver stand-in, and Wi-Fi loggers (MicroAir) of logger stand-ins of these tests.
     /// </summary>
     [Collection("Suite")]
-    public class ReadingTests
+    public class ReadingTests : IDisposable
     {
         private readonly SuiteFixture Suite;
+        private Process WifiLogger;
 
         public ReadingTests(SuiteFixture suite)
         {
             Suite = suite;
+        }
+
+        public void Dispose()
+        {
+            if (WifiLogger != null && !WifiLogger.HasExited)
+                WifiLogger.Kill();
         }
 
         private static bool Printed(string prefix, string line)
@@ -44,7 +52,7 @@ namespace DataSuite.Tests
         {
             MicroAir known = new MicroAir(serialNumber.ToString()) { DeviceType = DeviceTypes.Enums.MicroAir, SerialNumber = serialNumber, Offline = true };
             MicroLabSettingsFile.MicroLabAPISettings.MainCoordinator.Devices.Add(known);
-            SuiteFixture.Start("mono", "\"" + SuiteFixture.StandIn("LoggerDevice.exe") + "\" 127.0.0.1 " + Suite.WifiPort + " " + serialNumber);
+            WifiLogger = SuiteFixture.Start("mono", "\"" + SuiteFixture.StandIn("LoggerDevice.exe") + "\" 127.0.0.1 " + Suite.WifiPort + " " + serialNumber);
             Suite.OnUi(() => { Suite.Form.ScanForDevices(); return 0; });
             Func<MicroAir> logger = () => Suite.Form.Devices.OfType<MicroAir>().FirstOrDefault(d => d.SerialNumber == serialNumber && d.ReceivedStatus && !d.Offline);
             Assert.True(SuiteFixture.WaitUntil(() => logger() != null, 120), "the Wi-Fi logger did not report");
