@@ -224,6 +224,18 @@ namespace DataNetAPI
             }
         }
 
+        /// <summary>
+        /// Shows the coordinator's communication log window (the frames both ways and what is
+        /// made of them), created as WriteToLog creates it.
+        /// </summary>
+        [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
+        public void LoadDebugView()
+        {
+            if (myLogFileForm is null)
+                myLogFileForm = new LogFileForm("Coordinator " + CoordinatorID, true);
+            myLogFileForm.MakeLogFormVisible(true);
+        }
+
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public void DispalyInfoMessage(object sender, InfoMessageEventArgs e)
         {

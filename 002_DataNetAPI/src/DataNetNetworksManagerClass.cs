@@ -673,7 +673,8 @@ namespace DataNetAPI
         #endregion
 
         /// <summary>
-        /// Shows the module's log window, created on first use like the one of the debug messages.
+        /// Shows the module's log window, created on first use like the one of the debug messages,
+        /// and the communication log of each coordinator.
         /// </summary>
         public override void LoadDebugView(System.Windows.Forms.Form ParentForm)
         {
@@ -682,6 +683,10 @@ namespace DataNetAPI
                 this.myLogFileForm = new LogFileForm("DataNetNetworksManager", true);
             }
             this.myLogFileForm.MakeLogFormVisible(true);
+            foreach (Coordinator currentCoordinator in this.DataNetNetworkList)
+            {
+                currentCoordinator.LoadDebugView();
+            }
         }
 
         #region NewDeviceWasFoundCoordinatorEvent

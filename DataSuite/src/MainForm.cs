@@ -74,6 +74,15 @@ namespace DataSuite
             new DeviceCommand(DeviceCapabilitiesEnum.RequestLeave, "Leave network", d => d.RequestLeave()),
             new DeviceCommand(DeviceCapabilitiesEnum.Remove, "Remove", d => d.Remove()),
             new DeviceCommand(DeviceCapabilitiesEnum.CanRemoveDevice, "Remove", d => d.Remove()),
+            new DeviceCommand(DeviceCapabilitiesEnum.SetNetworkName, "Set network name...", d => Ask("Network name", ((DataNetReceiverDevice)d).NetworkName, Name => ((DataNetReceiverDevice)d).SetReceiverNetworkName(Name))),
+            new DeviceCommand(DeviceCapabilitiesEnum.SetNetworkId, "Set network ID...", d => Ask("Network ID", d.SerialNumber.ToString(), Id => ((DataNetReceiverDevice)d).SetReceiverNetworkNameSerialNumber(((DataNetReceiverDevice)d).NetworkName, uint.Parse(Id)))),
+            new DeviceCommand(DeviceCapabilitiesEnum.ChangeNetworkIDName, "Change network ID and name...", d => Ask("Network name", ((DataNetReceiverDevice)d).NetworkName, Name => Ask("Network ID", d.SerialNumber.ToString(), Id => ((DataNetReceiverDevice)d).SetReceiverNetworkNameSerialNumber(Name, uint.Parse(Id))))),
+            new DeviceCommand(DeviceCapabilitiesEnum.ToggleLoggerRepeater, "Logger / repeater", d => ((DataNetDevice)d).ToggleLoggerRepeaterMode()),
+            new DeviceCommand(DeviceCapabilitiesEnum.SignalTest, "Signal test", d => ((DataNetDevice)d).IsMiniDataNet ? ((DataNetDevice)d).SignalTest() : d.CallDevice()),
+            new DeviceCommand(DeviceCapabilitiesEnum.TransmissionLevelTest, "Transmission level test", d => ((DataNetDevice)d).RepeaterTransmissionLevelTest()),
+            new DeviceCommand(DeviceCapabilitiesEnum.AlarmSetup, "Alarm setup...", d => OpenSetupDialogOn(d, "AlarmSetupPage")),
+            new DeviceCommand(DeviceCapabilitiesEnum.GSMUpdateReceiversClock, "Update the receivers' clock", d => ((DataNetDevice)d).UpdateReceiversClock()),
+            new DeviceCommand(DeviceCapabilitiesEnum.DownloadMaintenanceLog, "Download maintenance log", d => ((DataNetDevice)d).DownloadMaintenanceLog()),
         };
 
         public DataNetNetworksManagerClass DataNetModule;
@@ -111,7 +120,7 @@ namespace DataSuite
                 DeviceListView.Columns.Add(Column, 120);
             DeviceListView.ContextMenuStrip = DeviceMenu;
 
-            SetupMenuItem.Click += (s, e) => RunCommand(d => Do(d.OpenSetupDialog));
+            SetupMenuItem.Click += (s, e) => RunCommand(d => Do(d.OpenSetupDialog), d => d.IsSetupEnabled());
             DeviceMenu.Items.Add(SetupMenuItem);
             foreach (DeviceCommand Command in DeviceCommands)
                 DeviceMenu.Items.Add(CreateMenuItem(Command));
@@ -255,7 +264,7 @@ namespace DataSuite
         {
             ToolStripMenuItem Item = new ToolStripMenuItem(Command.Text) { Tag = Command.Capability.ToString() };
             if (Command.Action != null)
-                Item.Click += (s, e) => RunCommand(Command.Action);
+                Item.Click += (s, e) => RunCommand(Command.Action, d => d.WhatCanDeviceDo(DeviceListView.SelectedItems.Count > 1).Exists(c => c.Capability == Command.Capability && c.Visible && c.Enabled));
             foreach (DeviceCommand Child in Command.Children)
                 Item.DropDownItems.Add(CreateMenuItem(Child));
             return Item;
@@ -277,25 +286,60 @@ namespace DataSuite
                     Capabilities.SetCapabilities((ToolStripMenuItem)Item);
         }
 
-        private void RunCommand(Func<GenericDevice, object> Action)
+        /// <summary>Runs a command on every selected device that offers it.</summary>
+        private void RunCommand(Func<GenericDevice, object> Action, Func<GenericDevice, bool> Offers)
         {
-            GenericDevice Device = SelectedDevice;
-            if (Device == null)
-                return;
-            try
+            List<string> Results = new List<string>();
+            foreach (GenericDevice Device in DeviceListView.SelectedItems.Cast<ListViewItem>().Select(it => (GenericDevice)it.Tag).Where(Offers).ToList())
             {
-                object Result = Action(Device);
-                StatusLabel.Text = Device.SerialNumberString + ": " + (Result ?? "done");
+                try
+                {
+                    object Result = Action(Device);
+                    Results.Add(Device.SerialNumberString + ": " + (Result ?? "done"));
+                }
+                catch (Exception ex)
+                {
+                    Results.Add(Device.SerialNumberString + ": " + ex.Message);
+                }
             }
-            catch (Exception ex)
-            {
-                StatusLabel.Text = Device.SerialNumberString + ": " + ex.Message;
-            }
+            if (Results.Count > 0)
+                StatusLabel.Text = string.Join("; ", Results);
         }
 
         private static object Do(Action Action)
         {
             Action();
+            return null;
+        }
+
+        /// <summary>A plain input of the one value a command needs; the command runs with it unless the user cancels.</summary>
+        private static object Ask(string Caption, string Value, Func<string, object> Action)
+        {
+            using (Form Dialog = new Form { Text = Caption, Width = 320, Height = 100, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent })
+            {
+                TextBox Input = new TextBox { Name = "Input", Text = Value, Dock = DockStyle.Top };
+                Button OkButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+                Dialog.Controls.AddRange(new Control[] { Input, OkButton });
+                Dialog.AcceptButton = OkButton;
+                return Dialog.ShowDialog() == DialogResult.OK ? Action(Input.Text) : "cancelled";
+            }
+        }
+
+        /// <summary>The module's setup dialog of the device, opened on the named page (chosen once the modal dialog is up).</summary>
+        private static object OpenSetupDialogOn(GenericDevice Device, string PageName)
+        {
+            EventHandler SelectPage = null;
+            SelectPage = (s, e) =>
+            {
+                foreach (Control Page in Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.Find(PageName, true)).ToList())
+                {
+                    Application.Idle -= SelectPage;
+                    ((TabControl)Page.Parent).SelectedTab = (TabPage)Page;
+                }
+            };
+            Application.Idle += SelectPage;
+            Device.OpenSetupDialog();
+            Application.Idle -= SelectPage;
             return null;
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for the receiver and its two wireless loggers (devices of 002 DataNetAPI). Every reply
 // is computed from the frame received and from the state the earlier frames left: hello, receiver
-// commands (acknowledged), the routing-table refresh and the PC coming up (each logger in the
+// commands (acknowledged), its network parameters after its hello, the routing-table refresh and the PC coming up (each logger in the
 // network announces itself), and per logger: status, sensor status, setup, run/stop, download,
-// reset alarm, calibration. A running logger takes a sample every TimeBetweenSamples seconds and
+// reset alarm, calibration, logger-router mode, transmission level test. A running logger takes a sample every TimeBetweenSamples seconds and
 // sends its online data after NumberOfSamplesBetweenTransmissions samples. Byte layouts follow
 // the encoders and decoders in 002 (Coordinator.*.cs, CoordinatorReceiveMassageFuncsEx.cs,
 // SerialPortManager.cs).
@@ -137,6 +137,8 @@ namespace ReceiverDevice
         public string NetworkName = "DataNet stand-in";
         public bool Locked;
         public byte ExternalAlarm;
+        public byte Channel = 15;
+        public byte[] NetworkID = { 0x3C, 0x5A };
     }
 
     public class Network
@@ -174,6 +176,7 @@ namespace ReceiverDevice
                     case 0x11: // PC hello: acknowledge, then the receiver introduces itself
                         SendAck(frame[2]);
                         SendReceiverHello();
+                        SendNetworkParameters();
                         // The loggers of the network join again a moment after the PC has come
                         // up (once for a burst of hellos during the PC's port scan).
                         AnnounceTimer.Change(3000, Timeout.Infinite);
@@ -299,8 +302,12 @@ namespace ReceiverDevice
                 case 0x93: // leave the network
                     logger.LeftNetwork = true;
                     break;
-                case 0x97: // logger-router mode
+                case 0x97: // logger-router mode: the logger resets and joins the network again
                     logger.Mode = (byte)(frame[parameters] != 0 ? logger.Mode | 0x02 : logger.Mode & 0xFD);
+                    AnnounceTimer.Change(2000, Timeout.Infinite);
+                    break;
+                case 0xF2: // transmission level test of the mode asked for
+                    SendTransmissionLevelTestReply(logger, frame[parameters]);
                     break;
             }
         }
@@ -394,6 +401,12 @@ namespace ReceiverDevice
             body.Add(Receiver.StackBuild);
             AddText(body, Receiver.NetworkName, 22);
             Link.Send(body);
+        }
+
+        /// <summary>Network parameters (0x91): channel, network ID (2), then 0 when the network is locked.</summary>
+        private void SendNetworkParameters()
+        {
+            Link.Send(new List<byte> { 0x91, Receiver.Channel, Receiver.NetworkID[0], Receiver.NetworkID[1], (byte)(Receiver.Locked ? 0 : 1) });
         }
 
         private void AnnounceLoggers()
@@ -531,6 +544,19 @@ namespace ReceiverDevice
                     foreach (ushort value in sample.Values)
                         AddWord(body, value);
             }
+            Link.Send(body);
+        }
+
+        /// <summary>
+        /// Transmission level test reply (0xF5): short header, the mode of the request and six level
+        /// samples in percent, measured on the logger's reception; mode 3 only ends the test (zeros).
+        /// </summary>
+        private void SendTransmissionLevelTestReply(Logger logger, byte mode)
+        {
+            List<byte> body = ShortHeader(0xF5, logger);
+            body.Add(mode);
+            for (int i = 0; i < 6; i++)
+                body.Add((byte)(mode == 3 ? 0 : logger.Reception * 100 / 255));
             Link.Send(body);
         }
 
