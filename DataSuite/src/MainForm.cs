@@ -315,14 +315,16 @@ namespace DataSuite
         /// <summary>A plain input of the one value a command needs; the command runs with it unless the user cancels.</summary>
         private static object Ask(string Caption, string Value, Func<string, object> Action)
         {
+            string Answer;
             using (Form Dialog = new Form { Text = Caption, Width = 320, Height = 100, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent })
             {
                 TextBox Input = new TextBox { Name = "Input", Text = Value, Dock = DockStyle.Top };
                 Button OkButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
                 Dialog.Controls.AddRange(new Control[] { Input, OkButton });
                 Dialog.AcceptButton = OkButton;
-                return Dialog.ShowDialog() == DialogResult.OK ? Action(Input.Text) : "cancelled";
+                Answer = Dialog.ShowDialog() == DialogResult.OK ? Input.Text : null;
             }
+            return Answer == null ? "cancelled" : Action(Answer);
         }
 
         /// <summary>The module's setup dialog of the device, opened on the named page (chosen once the modal dialog is up).</summary>

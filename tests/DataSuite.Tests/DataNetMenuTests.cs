@@ -1,11 +1,13 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DataNetAPI;
 using DataNetBase;
 using DataNetBase.Devices;
 using Xunit;
+using SettingsFile = DataNetBase.Settings.SettingsFile;
 
 namespace DataSuite.Tests
 {
@@ -33,6 +35,17 @@ namespace DataSuite.Tests
         /// <summary>Selects the devices in the list, opens the right-click menu and clicks the item of the capability (the click itself is queued, so a dialog it opens cannot block the test).</summary>
         private void Click(string capability, params GenericDevice[] devices)
         {
+            // The module's command queues are not guarded against a command added from the window
+            // while its timer retires a finished queue (the command is lost): click when they have
+            // been idle for a second.
+            Func<bool> idle = () => Suite.Form.Devices.OfType<DataNetDevice>().All(d => d.CommandQueue == null);
+            Assert.True(SuiteFixture.WaitUntil(() =>
+            {
+                if (!idle())
+                    return false;
+                Thread.Sleep(1000);
+                return idle();
+            }, 60), "the command queues stay busy");
             Suite.OnUi(() =>
             {
                 Suite.Form.RefreshDeviceList();
@@ -51,7 +64,7 @@ namespace DataSuite.Tests
         /// <summary>Types the value into the command's input and confirms it.</summary>
         private void Answer(string value)
         {
-            Func<Form> input = () => Suite.OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Controls.ContainsKey("Input")));
+            Func<Form> input = () => Suite.OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Controls.ContainsKey("Input") && f.DialogResult == DialogResult.None));
             Assert.True(SuiteFixture.WaitUntil(() => input() != null, 20), "no input asked");
             Suite.OnUi(() =>
             {
@@ -130,6 +143,30 @@ namespace DataSuite.Tests
             Assert.True(SuiteFixture.WaitUntil(() => second.ExtraToolTipInfoString.Contains("3. Unit exited test mode successfully"), 60), "no answer to the transmission level test");
             Assert.Contains("1. Non PA channel:  78%: Pass", second.ExtraToolTipInfoString);
             Assert.Contains("2. PA channel:  78%: Pass", second.ExtraToolTipInfoString);
+        }
+
+        [Fact]
+        public void AlarmSetupOpensTheSetupDialogOnItsPage()
+        {
+            DataNetDevice logger = Online<DataNetDevice>(10000102);
+            // Alarm setup is offered in support mode.
+            SettingsFile.BaseSettings.SupportMode = true;
+            try
+            {
+                Click("AlarmSetup", logger);
+                Func<TabControl> tabs = () => Suite.OnUi(() => Application.OpenForms.OfType<SetupForm>().SelectMany(f => f.Controls.Find("SetupTabControl", true)).OfType<TabControl>().FirstOrDefault());
+                Assert.True(SuiteFixture.WaitUntil(() => tabs() != null && Suite.OnUi(() => tabs().SelectedTab.Name) == "AlarmSetupPage", 30), "the setup dialog is not on its alarm page");
+            }
+            finally
+            {
+                SettingsFile.BaseSettings.SupportMode = false;
+                Suite.OnUi(() =>
+                {
+                    foreach (SetupForm form in Application.OpenForms.OfType<SetupForm>().ToList())
+                        form.Close();
+                    return 0;
+                });
+            }
         }
     }
 }
