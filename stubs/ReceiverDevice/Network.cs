@@ -1,8 +1,9 @@
 // Stand-in for the receiver and its two wireless loggers (devices of 002 DataNetAPI). Every reply
-// is computed from the frame received and from the state the earlier frames left: hello, receiver
-// commands (acknowledged), its network parameters after its hello, the routing-table refresh and the PC coming up (each logger in the
-// network announces itself), and per logger: status, sensor status, setup, run/stop, download,
-// reset alarm, calibration, logger-router mode, transmission level test. A running logger takes a sample every TimeBetweenSamples seconds and
+// is computed from the frame received and from the state the earlier frames left: hello and the
+// network parameters, receiver commands (acknowledged), the routing-table refresh and the PC coming
+// up (each logger in the network announces itself), and per logger: status, sensor status, setup,
+// run/stop, download, reset alarm, calibration, logger-router mode (the logger joins again),
+// transmission level test. A running logger takes a sample every TimeBetweenSamples seconds and
 // sends its online data after NumberOfSamplesBetweenTransmissions samples. Byte layouts follow
 // the encoders and decoders in 002 (Coordinator.*.cs, CoordinatorReceiveMassageFuncsEx.cs,
 // SerialPortManager.cs).
