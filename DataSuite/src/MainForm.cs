@@ -214,6 +214,9 @@ namespace DataSuite
             }
 
             DataNetModule = new DataNetNetworksManagerClass(Handle);
+            // 002's connectivity alarm (sent also when a device comes back) mails the disconnection
+            // alert of a device that is offline. No SMS sender exists to hand in.
+            Coordinator.SendConnectivityAlarmEMail = Device => { if (Device.Offline) Device.SendDisconnectMessage(); };
             SettingsFile.DeviceManager.Ready(this);
 
             // The relay list of the remote receivers (the saved one, else a new one on the relay

@@ -177,6 +177,7 @@ namespace ReceiverDevice
     {
         public readonly Receiver Receiver = new Receiver();
         public readonly List<Logger> Loggers = new List<Logger>();
+        public Logger Remote;                       // relay mode: the logger on its own GSM link, no receiver
         private readonly FrameLink Link;
         private readonly object StateLock = new object();
         private readonly Timer SampleTimer;
@@ -193,7 +194,7 @@ namespace ReceiverDevice
 
         public Logger FindLogger(ushort networkID)
         {
-            return Loggers.Find(l => l.NetworkID == networkID && !l.LeftNetwork);
+            return Remote ?? Loggers.Find(l => l.NetworkID == networkID && !l.LeftNetwork);
         }
 
         /// <summary>Answers one frame of the PC ([0] length, [1] opcode, ..., checksum).</summary>
@@ -207,6 +208,11 @@ namespace ReceiverDevice
                 {
                     case 0x11: // PC hello: acknowledge, then the receiver introduces itself
                         SendAck(frame[2]);
+                        if (Remote != null)
+                        {
+                            SendLoggerHello(Remote);
+                            return;
+                        }
                         SendReceiverHello();
                         // The loggers of the network join again a moment after the PC has come
                         // up (once for a burst of hellos during the PC's port scan).
@@ -266,7 +272,9 @@ namespace ReceiverDevice
             int parameterCount = frame.Length - 1 - parameters;
             SendAck(sequence);
             Logger logger = FindLogger(networkID);
-            SendReceived(networkID, sequence, logger != null);
+            // A logger on its own link only acknowledges: the PC takes that as received.
+            if (Remote == null)
+                SendReceived(networkID, sequence, logger != null);
             if (logger == null)
                 return;
             logger.TakeSamples(DateTime.Now);
@@ -427,6 +435,21 @@ namespace ReceiverDevice
             body.Add(Receiver.Stack);
             body.Add(Receiver.StackBuild);
             AddText(body, Receiver.NetworkName, 22);
+            Link.Send(body);
+        }
+
+        /// <summary>Hello of a logger on its own link: address, type, PCB, firmware, serial, stack.</summary>
+        private void SendLoggerHello(Logger logger)
+        {
+            List<byte> body = new List<byte> { 0x2B };
+            AddAddress(body, logger.Address);
+            body.Add(logger.DeviceType);
+            body.Add(logger.Pcb);
+            body.Add(logger.FirmwareMajor);
+            body.Add(logger.FirmwareMinor);
+            AddSerialNumber(body, logger.SerialNumber);
+            body.Add(logger.Stack);
+            body.Add(logger.StackBuild);
             Link.Send(body);
         }
 

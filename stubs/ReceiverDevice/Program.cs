@@ -9,12 +9,12 @@
 // The suite then finds the receiver on /tmp/ttyDataNet (setting AdditionalCOMPorts). Without a path
 // the program uses its standard input and output (socat ... EXEC:"mono ReceiverDevice.exe").
 //
-// As a remote receiver it reaches the program through the relay server (stubs/RelayServer): it
-// connects to the relay's device port, sends its serial number on one line and then answers the
-// frames the relay pipes through, as on the pty. Serial numbers of the receiver and its two loggers
-// may be given (another network than the one on the pty):
+// As a remote unit it reaches the program through the relay server (stubs/RelayServer): a logger
+// with its own GSM link (the first logger, with the serial number given). It connects to the
+// relay's device port, sends its serial number on one line and then answers the frames the relay
+// pipes through as that logger does on the pty, itself saying hello and acknowledging:
 //
-//   mono ReceiverDevice.exe --relay 127.0.0.1 29751 [receiver logger1 logger2]
+//   mono ReceiverDevice.exe --relay 127.0.0.1 29751 [serial]
 namespace ReceiverDevice
 {
     using System;
@@ -42,19 +42,19 @@ namespace ReceiverDevice
                 output = Console.OpenStandardOutput();
             }
             Network network = new Network(new FrameLink(output));
-            if (relay && args.Length > 5)
-            {
-                network.Receiver.SerialNumber = uint.Parse(args[3]);
-                network.Loggers[0].SerialNumber = uint.Parse(args[4]);
-                network.Loggers[1].SerialNumber = uint.Parse(args[5]);
-            }
             if (relay)
             {
-                byte[] serialNumber = System.Text.Encoding.ASCII.GetBytes(network.Receiver.SerialNumber.ToString("00000000") + "\n");
+                network.Loggers.RemoveAt(1);
+                network.Remote = network.Loggers[0];
+                if (args.Length > 3)
+                    network.Remote.SerialNumber = uint.Parse(args[3]);
+                byte[] serialNumber = System.Text.Encoding.ASCII.GetBytes(network.Remote.SerialNumber.ToString("00000000") + "\n");
                 output.Write(serialNumber, 0, serialNumber.Length);
+                Console.Error.WriteLine("ReceiverDevice: remote logger " + network.Remote.SerialNumber + " (" + network.Remote.Comment + ")");
             }
-            Console.Error.WriteLine("ReceiverDevice: receiver " + network.Receiver.SerialNumber + ", loggers " +
-                string.Join(", ", network.Loggers.ConvertAll(l => l.SerialNumber.ToString()).ToArray()));
+            else
+                Console.Error.WriteLine("ReceiverDevice: receiver " + network.Receiver.SerialNumber + ", loggers " +
+                    string.Join(", ", network.Loggers.ConvertAll(l => l.SerialNumber.ToString()).ToArray()));
             FrameReader reader = new FrameReader();
             byte[] buffer = new byte[256];
             while (true)

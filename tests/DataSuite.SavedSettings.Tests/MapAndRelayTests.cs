@@ -62,6 +62,8 @@ namespace DataSuite.Tests
             SettingsFile.BaseSettings.EmailSettings = new EmailProfileInformationManager { new EmailProfileInformation("Sink") { Server = "127.0.0.1", Port = Sink.Port, From = "suite@example.com", Username = "", Password = "" } };
             SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList((uint)Relay.ClientPort, "127.0.0.1", "1", d => { }, d => { });
             SettingsFile.BaseSettings.TCPToComDeviceList.Add(RemoteSerialNumber);
+            DataNetAPI.SettingsFile.DataNetAPISettings.ReceptionAlarmDelayInMinutes = 0;
+            DataNetAPI.SettingsFile.DataNetAPISettings.OfflineReceiverAlarmDelayInMinutes = 0;
             SettingsFile.BaseSettings.SaveSettings();
             SettingsFile.BaseSettings.ContactsInfoList.Clear();
             SettingsFile.BaseSettings.TCPToComDeviceList = null;
@@ -92,7 +94,7 @@ namespace DataSuite.Tests
             // The receiver on the pty is found first; then the remote unit comes while the window waits on the relay's 310.
             WaitUntil(() => Form.Devices.Count(d => d is DataNetDevice && !d.Offline) == 3, 180);
             RelayAnswered310 = WaitUntil(() => SettingsFile.BaseSettings.TCPToComDeviceList[RemoteSerialNumber].Status == SettingsFile.BaseSettings.GetString("MSG1592"), 30);
-            Remote = Start("mono", "\"" + StandIn("ReceiverDevice.exe") + "\" --relay 127.0.0.1 " + Relay.DevicePort + " " + RemoteSerialNumber + " 10000201 10000202", RemoteReceived);
+            Remote = Start("mono", "\"" + StandIn("ReceiverDevice.exe") + "\" --relay 127.0.0.1 " + Relay.DevicePort + " " + RemoteSerialNumber, RemoteReceived);
         }
 
         public T OnUi<T>(Func<T> action)
@@ -210,11 +212,12 @@ namespace DataSuite.Tests
 
             Suite.WifiLogger.Kill();
             Func<Tuple<List<string>, string>[]> alerts = () => { lock (Suite.Sink.Mails) return Suite.Sink.Mails.Where(m => m.Item2.Contains("disconnected alert")).ToArray(); };
-            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && alerts().Length > 0, 120), "no disconnection alert arrived");
+            GenericDevice[] disconnected = local.Concat(new GenericDevice[] { wifiLogger }).ToArray();
+            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && alerts().Length >= disconnected.Length, 240), "no disconnection alert arrived");
             Thread.Sleep(5000);
-            Tuple<List<string>, string> alert = alerts().Single();
-            Assert.Equal(new[] { "night@example.com" }, alert.Item1);
-            Assert.Contains(wifiLogger.SerialNumberString, alert.Item2);
+            Assert.Equal(disconnected.Length, alerts().Length);
+            Assert.All(alerts(), a => Assert.Equal(new[] { "night@example.com" }, a.Item1));
+            Assert.All(disconnected, d => Assert.Single(alerts(), a => a.Item2.Contains(d.SerialNumberString)));
         }
 
         [Fact]
@@ -225,6 +228,8 @@ namespace DataSuite.Tests
             Assert.True(SavedSettingsFixture.WaitUntil(() => remote.Connected && remote.Ready, 90), "no 220 from the relay");
             // The DataNet module took the link as its GSM port and says hello through it to the remote unit.
             Assert.True(SavedSettingsFixture.WaitUntil(() => { lock (Suite.RemoteReceived) return Suite.RemoteReceived.Contains("PC -> 04-11-00-15"); }, 30), "the module sent nothing over the relay");
+            // The remote unit (a logger with its own link) is listed with the comment its status reported.
+            Assert.True(SavedSettingsFixture.WaitUntil(() => Suite.Form.Devices.OfType<DataNetDevice>().Any(d => d.SerialNumber == uint.Parse(SavedSettingsFixture.RemoteSerialNumber) && !d.Offline && d.Comment == "ColdRoom"), 60), "the remote unit is not listed");
         }
     }
 }
