@@ -48,6 +48,8 @@ namespace ReceiverDevice
                 network.Remote = network.Loggers[0];
                 if (args.Length > 3)
                     network.Remote.SerialNumber = uint.Parse(args[3]);
+                // Its own radio address (the PC knows a unit by it), apart from the pty's loggers.
+                network.Remote.Address = 0x0013A20040000000UL + network.Remote.SerialNumber;
                 byte[] serialNumber = System.Text.Encoding.ASCII.GetBytes(network.Remote.SerialNumber.ToString("00000000") + "\n");
                 output.Write(serialNumber, 0, serialNumber.Length);
                 Console.Error.WriteLine("ReceiverDevice: remote logger " + network.Remote.SerialNumber + " (" + network.Remote.Comment + ")");

@@ -54,19 +54,8 @@ namespace DataSuite.Tests
             Environment.SetEnvironmentVariable(AuxiliaryLibrary.Utilities.AllUsersPathSetting, Path.Combine(Folder, "AllUsers"));
             Relay.Start();
 
-            // What an earlier session kept in the settings file; the window gets only the file.
-            SensorInformation.InitSystemSensorInfoList();
-            SettingsFile.BaseSettings.Initialize();
-            Directory.CreateDirectory(SettingsFile.AllUsersPath);
-            SettingsFile.BaseSettings.ContactsInfoList.Add(new ContactInformation { Name = "night", Email = "night@example.com", ReceiveDisconnectionAlerts = true });
-            SettingsFile.BaseSettings.EmailSettings = new EmailProfileInformationManager { new EmailProfileInformation("Sink") { Server = "127.0.0.1", Port = Sink.Port, From = "suite@example.com", Username = "", Password = "" } };
-            SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList((uint)Relay.ClientPort, "127.0.0.1", "1", d => { }, d => { });
-            SettingsFile.BaseSettings.TCPToComDeviceList.Add(RemoteSerialNumber);
-            DataNetAPI.SettingsFile.DataNetAPISettings.ReceptionAlarmDelayInMinutes = 0;
-            DataNetAPI.SettingsFile.DataNetAPISettings.OfflineReceiverAlarmDelayInMinutes = 0;
-            SettingsFile.BaseSettings.SaveSettings();
-            SettingsFile.BaseSettings.ContactsInfoList.Clear();
-            SettingsFile.BaseSettings.TCPToComDeviceList = null;
+            // In a method of its own: Mono names the settings file when it compiles the method using it.
+            SaveEarlierSession();
 
             string port = Path.Combine(Folder, "ttyDataNet"), devicePort = Path.Combine(Folder, "ttyDataNetDevice");
             Socat = Start("socat", "pty,raw,echo=0,link=" + port + " pty,raw,echo=0,link=" + devicePort, null);
@@ -95,6 +84,23 @@ namespace DataSuite.Tests
             WaitUntil(() => Form.Devices.Count(d => d is DataNetDevice && !d.Offline) == 3, 180);
             RelayAnswered310 = WaitUntil(() => SettingsFile.BaseSettings.TCPToComDeviceList[RemoteSerialNumber].Status == SettingsFile.BaseSettings.GetString("MSG1592"), 30);
             Remote = Start("mono", "\"" + StandIn("ReceiverDevice.exe") + "\" --relay 127.0.0.1 " + Relay.DevicePort + " " + RemoteSerialNumber, RemoteReceived);
+        }
+
+        /// <summary>What an earlier session kept in the settings file; the window gets only the file.</summary>
+        private void SaveEarlierSession()
+        {
+            SensorInformation.InitSystemSensorInfoList();
+            SettingsFile.BaseSettings.Initialize();
+            Directory.CreateDirectory(SettingsFile.AllUsersPath);
+            SettingsFile.BaseSettings.ContactsInfoList.Add(new ContactInformation { Name = "night", Email = "night@example.com", ReceiveDisconnectionAlerts = true });
+            SettingsFile.BaseSettings.EmailSettings = new EmailProfileInformationManager { new EmailProfileInformation("Sink") { Server = "127.0.0.1", Port = Sink.Port, From = "suite@example.com", Username = "", Password = "" } };
+            SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList((uint)Relay.ClientPort, "127.0.0.1", "1", d => { }, d => { });
+            SettingsFile.BaseSettings.TCPToComDeviceList.Add(RemoteSerialNumber);
+            DataNetAPI.SettingsFile.DataNetAPISettings.ReceptionAlarmDelayInMinutes = 0;
+            DataNetAPI.SettingsFile.DataNetAPISettings.OfflineReceiverAlarmDelayInMinutes = 0;
+            SettingsFile.BaseSettings.SaveSettings();
+            SettingsFile.BaseSettings.ContactsInfoList.Clear();
+            SettingsFile.BaseSettings.TCPToComDeviceList = null;
         }
 
         public T OnUi<T>(Func<T> action)
