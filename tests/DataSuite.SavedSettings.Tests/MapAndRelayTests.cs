@@ -218,8 +218,9 @@ namespace DataSuite.Tests
 
             Suite.WifiLogger.Kill();
             Func<Tuple<List<string>, string>[]> alerts = () => { lock (Suite.Sink.Mails) return Suite.Sink.Mails.Where(m => m.Item2.Contains("disconnected alert")).ToArray(); };
-            GenericDevice[] disconnected = local.Concat(new GenericDevice[] { wifiLogger }).ToArray();
-            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && alerts().Length >= disconnected.Length, 240), "no disconnection alert arrived");
+            // 002 raises the connectivity alarm of the receiver (not of the loggers that went with it), 026 that of the Wi-Fi logger.
+            GenericDevice[] disconnected = { local.First(d => d.SerialNumber == 90000001), wifiLogger };
+            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && alerts().Length >= disconnected.Length, 240), "alerts: " + string.Join(" | ", alerts().Select(m => m.Item2)));
             Thread.Sleep(5000);
             Assert.Equal(disconnected.Length, alerts().Length);
             Assert.All(alerts(), a => Assert.Equal(new[] { "night@example.com" }, a.Item1));
