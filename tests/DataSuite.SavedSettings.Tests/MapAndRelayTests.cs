@@ -218,13 +218,14 @@ namespace DataSuite.Tests
 
             Suite.WifiLogger.Kill();
             Func<Tuple<List<string>, string>[]> alerts = () => { lock (Suite.Sink.Mails) return Suite.Sink.Mails.Where(m => m.Item2.Contains("disconnected alert")).ToArray(); };
-            // 002 raises the connectivity alarm of the receiver (not of the loggers that went with it), 026 that of the Wi-Fi logger.
-            GenericDevice[] disconnected = { local.First(d => d.SerialNumber == 90000001), wifiLogger };
-            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && alerts().Length >= disconnected.Length, 240), "alerts: " + string.Join(" | ", alerts().Select(m => m.Item2)));
+            // 002 raises the receiver's connectivity alarm, and a logger's only when it went offline while its receiver was
+            // still there (here the one the command went to, when it times out first); 026 that of the Wi-Fi logger.
+            GenericDevice receiver = local.First(d => d.SerialNumber == 90000001);
+            Func<GenericDevice, int> mails = d => alerts().Count(a => a.Item2.Contains(d.SerialNumberString));
+            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && mails(receiver) > 0 && mails(wifiLogger) > 0, 240), "alerts: " + string.Join(" | ", alerts().Select(m => m.Item2)));
             Thread.Sleep(5000);
-            Assert.Equal(disconnected.Length, alerts().Length);
             Assert.All(alerts(), a => Assert.Equal(new[] { "night@example.com" }, a.Item1));
-            Assert.All(disconnected, d => Assert.Single(alerts(), a => a.Item2.Contains(d.SerialNumberString)));
+            Assert.All(local.Concat(new GenericDevice[] { wifiLogger }), d => Assert.InRange(mails(d), d == receiver || d == wifiLogger ? 1 : 0, 1));
         }
 
         [Fact]
