@@ -54,17 +54,8 @@ namespace DataSuite.Tests
             Environment.SetEnvironmentVariable(AuxiliaryLibrary.Utilities.AllUsersPathSetting, Path.Combine(Folder, "AllUsers"));
             Relay.Start();
 
-            // What an earlier session kept in the settings file; the window gets only the file.
-            SensorInformation.InitSystemSensorInfoList();
-            SettingsFile.BaseSettings.Initialize();
-            Directory.CreateDirectory(SettingsFile.AllUsersPath);
-            SettingsFile.BaseSettings.ContactsInfoList.Add(new ContactInformation { Name = "night", Email = "night@example.com", ReceiveDisconnectionAlerts = true });
-            SettingsFile.BaseSettings.EmailSettings = new EmailProfileInformationManager { new EmailProfileInformation("Sink") { Server = "127.0.0.1", Port = Sink.Port, From = "suite@example.com", Username = "", Password = "" } };
-            SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList((uint)Relay.ClientPort, "127.0.0.1", "1", d => { }, d => { });
-            SettingsFile.BaseSettings.TCPToComDeviceList.Add(RemoteSerialNumber);
-            SettingsFile.BaseSettings.SaveSettings();
-            SettingsFile.BaseSettings.ContactsInfoList.Clear();
-            SettingsFile.BaseSettings.TCPToComDeviceList = null;
+            // In a method of its own: Mono names the settings file when it compiles the method using it.
+            SaveEarlierSession();
 
             string port = Path.Combine(Folder, "ttyDataNet"), devicePort = Path.Combine(Folder, "ttyDataNetDevice");
             Socat = Start("socat", "pty,raw,echo=0,link=" + port + " pty,raw,echo=0,link=" + devicePort, null);
@@ -92,7 +83,24 @@ namespace DataSuite.Tests
             // The receiver on the pty is found first; then the remote unit comes while the window waits on the relay's 310.
             WaitUntil(() => Form.Devices.Count(d => d is DataNetDevice && !d.Offline) == 3, 180);
             RelayAnswered310 = WaitUntil(() => SettingsFile.BaseSettings.TCPToComDeviceList[RemoteSerialNumber].Status == SettingsFile.BaseSettings.GetString("MSG1592"), 30);
-            Remote = Start("mono", "\"" + StandIn("ReceiverDevice.exe") + "\" --relay 127.0.0.1 " + Relay.DevicePort + " " + RemoteSerialNumber + " 10000201 10000202", RemoteReceived);
+            Remote = Start("mono", "\"" + StandIn("ReceiverDevice.exe") + "\" --relay 127.0.0.1 " + Relay.DevicePort + " " + RemoteSerialNumber, RemoteReceived);
+        }
+
+        /// <summary>What an earlier session kept in the settings file; the window gets only the file.</summary>
+        private void SaveEarlierSession()
+        {
+            SensorInformation.InitSystemSensorInfoList();
+            SettingsFile.BaseSettings.Initialize();
+            Directory.CreateDirectory(SettingsFile.AllUsersPath);
+            SettingsFile.BaseSettings.ContactsInfoList.Add(new ContactInformation { Name = "night", Email = "night@example.com", ReceiveDisconnectionAlerts = true });
+            SettingsFile.BaseSettings.EmailSettings = new EmailProfileInformationManager { new EmailProfileInformation("Sink") { Server = "127.0.0.1", Port = Sink.Port, From = "suite@example.com", Username = "", Password = "" } };
+            SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList((uint)Relay.ClientPort, "127.0.0.1", "1", d => { }, d => { });
+            SettingsFile.BaseSettings.TCPToComDeviceList.Add(RemoteSerialNumber);
+            DataNetAPI.SettingsFile.DataNetAPISettings.ReceptionAlarmDelayInMinutes = 0;
+            DataNetAPI.SettingsFile.DataNetAPISettings.OfflineReceiverAlarmDelayInMinutes = 0;
+            SettingsFile.BaseSettings.SaveSettings();
+            SettingsFile.BaseSettings.ContactsInfoList.Clear();
+            SettingsFile.BaseSettings.TCPToComDeviceList = null;
         }
 
         public T OnUi<T>(Func<T> action)
@@ -210,11 +218,14 @@ namespace DataSuite.Tests
 
             Suite.WifiLogger.Kill();
             Func<Tuple<List<string>, string>[]> alerts = () => { lock (Suite.Sink.Mails) return Suite.Sink.Mails.Where(m => m.Item2.Contains("disconnected alert")).ToArray(); };
-            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && alerts().Length > 0, 120), "no disconnection alert arrived");
+            // 002 raises the receiver's connectivity alarm, and a logger's only when it went offline while its receiver was
+            // still there (here the one the command went to, when it times out first); 026 that of the Wi-Fi logger.
+            GenericDevice receiver = local.First(d => d.SerialNumber == 90000001);
+            Func<GenericDevice, int> mails = d => alerts().Count(a => a.Item2.Contains(d.SerialNumberString));
+            Assert.True(SavedSettingsFixture.WaitUntil(() => wifiLogger.Offline && mails(receiver) > 0 && mails(wifiLogger) > 0, 240), "alerts: " + string.Join(" | ", alerts().Select(m => m.Item2)));
             Thread.Sleep(5000);
-            Tuple<List<string>, string> alert = alerts().Single();
-            Assert.Equal(new[] { "night@example.com" }, alert.Item1);
-            Assert.Contains(wifiLogger.SerialNumberString, alert.Item2);
+            Assert.All(alerts(), a => Assert.Equal(new[] { "night@example.com" }, a.Item1));
+            Assert.All(local.Concat(new GenericDevice[] { wifiLogger }), d => Assert.InRange(mails(d), d == receiver || d == wifiLogger ? 1 : 0, 1));
         }
 
         [Fact]
@@ -225,6 +236,8 @@ namespace DataSuite.Tests
             Assert.True(SavedSettingsFixture.WaitUntil(() => remote.Connected && remote.Ready, 90), "no 220 from the relay");
             // The DataNet module took the link as its GSM port and says hello through it to the remote unit.
             Assert.True(SavedSettingsFixture.WaitUntil(() => { lock (Suite.RemoteReceived) return Suite.RemoteReceived.Contains("PC -> 04-11-00-15"); }, 30), "the module sent nothing over the relay");
+            // The remote unit (a logger with its own link) is listed with the comment its status reported.
+            Assert.True(SavedSettingsFixture.WaitUntil(() => Suite.Form.Devices.OfType<DataNetDevice>().Any(d => d.SerialNumber == uint.Parse(SavedSettingsFixture.RemoteSerialNumber) && !d.Offline && d.Comment == "ColdRoom"), 60), "the remote unit is not listed");
         }
     }
 }
