@@ -23,6 +23,10 @@ namespace Service.Tests
     {
         public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
         public readonly ServiceHost Host;
+        // One client for all tests, as the example: on a busy machine Mono's net.tcp can leave a later
+        // connection's handshake unanswered. A load waits up to a minute for the engine, longer than
+        // the default send timeout.
+        public readonly PcmoverLoadClient Client = new PcmoverLoadClient(new NetTcpBinding { SendTimeout = TimeSpan.FromMinutes(2) }, new EndpointAddress("net.tcp://127.0.0.1:29722/PcmoverLoad/load"));
 
         public LoaderFixture()
         {
@@ -30,13 +34,9 @@ namespace Service.Tests
             Host = manager.CreateServiceHost();
         }
 
-        public PcmoverLoadClient Client()
-        {
-            return new PcmoverLoadClient(new NetTcpBinding(), new EndpointAddress("net.tcp://127.0.0.1:29722/PcmoverLoad/load"));
-        }
-
         public void Dispose()
         {
+            Client.Abort();
             Host?.Close();
         }
     }
@@ -52,8 +52,9 @@ namespace Service.Tests
 
         private static LoadState WaitWhile(PcmoverLoadClient client, LoadState state)
         {
+            // Up to 90 s: on a busy machine Mono can take up to a minute to end the engine's process.
             LoadState current = client.GetState();
-            for (int i = 0; i < 100 && current == state; i++)
+            for (int i = 0; i < 900 && current == state; i++)
             {
                 Thread.Sleep(100);
                 current = client.GetState();
@@ -65,52 +66,44 @@ namespace Service.Tests
         public void HostAnswersQueriesOverNetTcp()
         {
             Assert.NotNull(_loader.Host);
-            using (PcmoverLoadClient client = _loader.Client())
-            {
-                Assert.Equal(LoadState.Unloaded, client.GetState());
-                Assert.True(client.GetStartTime() <= DateTime.UtcNow);
-                LoaderMachineInfo info = client.GetMachineInfo(LoaderMachineInfoFlags.All);
-                Assert.Equal(Environment.OSVersion.Version, info.WindowsVersion);
-                Assert.True(info.Age > DateTime.MinValue);
-                Assert.NotEmpty(info.EnvironmentVariables);
-                Assert.Null(client.GetMachineInfo(LoaderMachineInfoFlags.Age).EnvironmentVariables);
-            }
+            PcmoverLoadClient client = _loader.Client;
+            Assert.Equal(LoadState.Unloaded, client.GetState());
+            Assert.True(client.GetStartTime() <= DateTime.UtcNow);
+            LoaderMachineInfo info = client.GetMachineInfo(LoaderMachineInfoFlags.All);
+            Assert.Equal(Environment.OSVersion.Version, info.WindowsVersion);
+            Assert.True(info.Age > DateTime.MinValue);
+            Assert.NotEmpty(info.EnvironmentVariables);
+            Assert.Null(client.GetMachineInfo(LoaderMachineInfoFlags.Age).EnvironmentVariables);
         }
 
         [Fact]
         public void LoadStartsEngineAndUnloadEndsIt()
         {
-            using (PcmoverLoadClient client = _loader.Client())
-            {
-                // The engine needs a sixth argument, the caller's announcement URI.
-                client.SetAnnouncementUri("net.tcp://127.0.0.1/Service.Tests");
-                Assert.Equal(LoadResult.Success, client.Load(null));
-                Assert.Equal(LoadState.Loaded, client.GetState());
-                Assert.Equal(LoadResult.BadState, client.Load(null));
-                Assert.Equal(LoadResult.Success, client.Unload());
-                Assert.Equal(LoadState.Unloaded, WaitWhile(client, LoadState.Unloading));
-                Assert.Equal(LoadResult.BadState, client.Unload());
-            }
+            PcmoverLoadClient client = _loader.Client;
+            // The engine needs a sixth argument, the caller's announcement URI.
+            client.SetAnnouncementUri("net.tcp://127.0.0.1/Service.Tests");
+            Assert.Equal(LoadResult.Success, client.Load(null));
+            Assert.Equal(LoadState.Loaded, client.GetState());
+            Assert.Equal(LoadResult.BadState, client.Load(null));
+            Assert.Equal(LoadResult.Success, client.Unload());
+            Assert.Equal(LoadState.Unloaded, WaitWhile(client, LoadState.Unloading));
+            Assert.Equal(LoadResult.BadState, client.Unload());
         }
 
         [Fact]
         public void LoadFromMissingFolderFails()
         {
-            using (PcmoverLoadClient client = _loader.Client())
-            {
-                client.SetAnnouncementUri("net.tcp://127.0.0.1/Service.Tests");
-                Assert.Equal(LoadResult.LaunchError, client.LoadFrom(Path.Combine(LoaderFixture.Folder, "missing"), null));
-                Assert.Equal(LoadState.Unloaded, client.GetState());
-            }
+            PcmoverLoadClient client = _loader.Client;
+            client.SetAnnouncementUri("net.tcp://127.0.0.1/Service.Tests");
+            Assert.Equal(LoadResult.LaunchError, client.LoadFrom(Path.Combine(LoaderFixture.Folder, "missing"), null));
+            Assert.Equal(LoadState.Unloaded, client.GetState());
         }
 
         [Fact]
         public void UninstallWithoutProductKeyGivesFalse()
         {
-            using (PcmoverLoadClient client = _loader.Client())
-            {
-                Assert.False(client.UninstallLoader());
-            }
+            PcmoverLoadClient client = _loader.Client;
+            Assert.False(client.UninstallLoader());
         }
     }
 
@@ -122,7 +115,7 @@ namespace Service.Tests
             ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(LoaderFixture.Folder, "PcmoverEngine.exe"), "\"" + LoaderFixture.Folder + "\" \"\" \"\" 0 0") { UseShellExecute = false };
             using (Process engine = Process.Start(startInfo))
             {
-                Assert.True(engine.WaitForExit(30000));
+                Assert.True(engine.WaitForExit(90000));
                 Assert.Equal((int)Elretra.PcmoverLoad.Contracts.LoadResult.BadArguments, engine.ExitCode);
             }
         }
