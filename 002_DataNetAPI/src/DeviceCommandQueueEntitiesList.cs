@@ -176,6 +176,19 @@ namespace DataNetAPI
         /// </summary>
         public bool AddCommandToQueue(CommandParameters CommandP, bool HighPriority)
         {
+            // Commands come from the window's thread too, while the send timer retires finished
+            // queues under the same lock.
+            lock (DeviceCommandQueueList)
+            {
+                return LockedAddCommandToQueue(CommandP, HighPriority);
+            }
+        }
+
+        /// <summary>
+        /// The caller must hold the lock on DeviceCommandQueueList.
+        /// </summary>
+        private bool LockedAddCommandToQueue(CommandParameters CommandP, bool HighPriority)
+        {
             byte Step = 0;
             DeviceCommandQueue CurrentDeviceCommandQueue = null;
 
@@ -694,8 +707,19 @@ namespace DataNetAPI
                                 if (DeviceCommandQueueList.Count == 1)
                                     CurrentDeviceCommandQueue.Reset();
 
-                                CurrentDeviceCommandQueue.DeleteQueue();
-                                DeviceCommandQueueList.Remove(CurrentDeviceCommandQueue);
+                                // A command added since the status was read (also to a new,
+                                // still empty queue) reopens the queue instead.
+                                lock (DeviceCommandQueueList)
+                                {
+                                    if (CurrentDeviceCommandQueue.CurrentCommandIndex < CurrentDeviceCommandQueue.GetCommandCount())
+                                    {
+                                        CurrentDeviceCommandQueue.QueueStatus = CommandQueueStatusEnum.WaitingToBeSent;
+                                        j = 0;
+                                        break;
+                                    }
+                                    CurrentDeviceCommandQueue.DeleteQueue();
+                                    DeviceCommandQueueList.Remove(CurrentDeviceCommandQueue);
+                                }
 
                                 j = 0;
                                 QueueWasSentEvent(this, new DataNetDeviceEventArgs(CurrentDevice));

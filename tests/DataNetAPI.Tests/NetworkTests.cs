@@ -302,6 +302,44 @@ namespace DataNetAPI.Tests
             }
         }
 
+        [Fact]
+        public void CommandAddedWhileItsQueueIsRetiredIsStillSent()
+        {
+            DeviceCommandQueueEntitiesList queues = new DeviceCommandQueueEntitiesList();
+            DataNetDevice device = new DataNetDevice();
+            CommandParameters first = new CommandParameters(device) { CommandOpCode = OpCodeEnum.PCHelloMSG };
+            CommandParameters second = new CommandParameters(device) { CommandOpCode = OpCodeEnum.PCHelloMSG };
+            // The window adds its command just as the send timer finds the device's queue sent.
+            bool added = false;
+            queues.InfoMessageEvent += (s, e) =>
+            {
+                if (!added && e.InfoMessage.Contains("+++ QueueWasSent"))
+                    added = queues.AddCommandToQueue(second) || true;
+            };
+            queues.QueueWasSentEvent += (s, e) => { };
+            queues.UpdateQueueProgressEvent += (s, e) => { };
+            CommandParameters next = null;
+            CommandQueueListStateEnum state = CommandQueueListStateEnum.NoCommands;
+            queues.AddCommandToQueue(first);
+            queues.GetNextCommandInfo(ref next, ref state);
+            Assert.Same(first, next);
+            queues.CommandWasSent(first);
+
+            // The step messages are raised only with debug messages on.
+            DataNetBase.Settings.SettingsFile.BaseSettings.PrintDEBUGMessages = true;
+            try
+            {
+                next = null;
+                queues.GetNextCommandInfo(ref next, ref state);
+            }
+            finally
+            {
+                DataNetBase.Settings.SettingsFile.BaseSettings.PrintDEBUGMessages = false;
+            }
+            Assert.True(added);
+            Assert.Same(second, next);
+        }
+
         private IEnumerable<Coordinator> Coordinators()
         {
             return SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.Select(d => d.MyCoordinator).Where(c => c != null).Distinct();

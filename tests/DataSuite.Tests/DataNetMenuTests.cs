@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
+using System.Text;
 using System.Windows.Forms;
 using DataNetAPI;
 using DataNetBase;
@@ -35,17 +35,6 @@ namespace DataSuite.Tests
         /// <summary>Selects the devices in the list, opens the right-click menu and clicks the item of the capability (the click itself is queued, so a dialog it opens cannot block the test).</summary>
         private void Click(string capability, params GenericDevice[] devices)
         {
-            // The module's command queues are not guarded against a command added from the window
-            // while its timer retires a finished queue (the command is lost): click when they have
-            // been idle for a second.
-            Func<bool> idle = () => Suite.Form.Devices.OfType<DataNetDevice>().All(d => d.CommandQueue == null);
-            Assert.True(SuiteFixture.WaitUntil(() =>
-            {
-                if (!idle())
-                    return false;
-                Thread.Sleep(1000);
-                return idle();
-            }, 60), "the command queues stay busy");
             Suite.OnUi(() =>
             {
                 Suite.Form.RefreshDeviceList();
@@ -80,9 +69,12 @@ namespace DataSuite.Tests
             return Suite.OnUi(() => Suite.Form.Controls.OfType<StatusStrip>().First().Items[0].Text);
         }
 
+        /// <summary>All that the coordinators' log windows have shown (each keeps only its last 500 characters).</summary>
+        private readonly StringBuilder Shown = new StringBuilder();
+
         private string CoordinatorLog()
         {
-            return Suite.OnUi(() => string.Join("\n", LogFileForm.LogFileFormList.Where(f => f.Text.StartsWith("Coordinator") && f.Visible).Select(f => f.LogTextBox.Text)));
+            return Suite.OnUi(() => Shown.ToString());
         }
 
         private static string Hex(string text)
@@ -98,6 +90,8 @@ namespace DataSuite.Tests
             {
                 ToolStripMenuItem devices = (ToolStripMenuItem)Suite.Form.MainMenuStrip.Items[1];
                 devices.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Log window").PerformClick();
+                foreach (LogFileForm form in LogFileForm.LogFileFormList.Where(f => f.Text.StartsWith("Coordinator")))
+                    form.LogTextBox.TextChanged += (s, e) => Shown.Append(form.LogTextBox.Text);
                 return 0;
             });
 
