@@ -314,7 +314,10 @@ namespace DataNetAPI.Tests
             queues.InfoMessageEvent += (s, e) =>
             {
                 if (!added && e.InfoMessage.Contains("+++ QueueWasSent"))
-                    added = queues.AddCommandToQueue(second) || true;
+                {
+                    added = true;
+                    queues.AddCommandToQueue(second);
+                }
             };
             queues.QueueWasSentEvent += (s, e) => { };
             queues.UpdateQueueProgressEvent += (s, e) => { };
