@@ -228,15 +228,25 @@ namespace DataSuite
             Coordinator.SendConnectivityAlarmEMail = Device => { if (Device.Offline) Device.SendDisconnectMessage(); };
             SettingsFile.DeviceManager.Ready(this);
 
-            // The relay list of the remote receivers (the saved one, else a new one on the relay
-            // the settings name) reports their links to the DataNet module and connects them.
+            // The relay list of the remote receivers (the saved one, else a new one) reports their
+            // links to the DataNet module and connects them. The relay the settings name is used
+            // whether or not a list was saved; the saved serial numbers stay.
             TCPDeviceList RelayList = SettingsFile.BaseSettings.TCPToComDeviceList;
+            string RelayServerAddress = GetSetting(RelayServerAddressSetting);
             uint RelayServerPort;
             uint.TryParse(GetSetting(RelayServerPortSetting), out RelayServerPort);
             if (RelayList == null)
-                RelayList = SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList(RelayServerPort, GetSetting(RelayServerAddressSetting) ?? "", ProductVersion, DataNetModule.TCPIPWasConnected, DataNetModule.TCPIPWasDisconnected);
+                RelayList = SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList(RelayServerPort, RelayServerAddress ?? "", ProductVersion, DataNetModule.TCPIPWasConnected, DataNetModule.TCPIPWasDisconnected);
             else
+            {
                 RelayList.Initialize(DataNetModule.TCPIPWasConnected, DataNetModule.TCPIPWasDisconnected);
+                if (!string.IsNullOrEmpty(RelayServerAddress))
+                {
+                    // The port first: assigning the address checks it on the list's port.
+                    RelayList.Port = RelayServerPort;
+                    RelayList.Address = RelayServerAddress;
+                }
+            }
             DataNetAPI.SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.OnDeviceAddedToListEvent += RelayList.OnDeviceAddedToList;
             // The list checks the relay's address in the background, and a link started before
             // the check passed is closed for good: the saved serial numbers are connected after it.

@@ -187,7 +187,9 @@ namespace RelayServer
             {
                 relay.Start();
                 Console.WriteLine("Relay on 127.0.0.1: clients " + relay.ClientPort + ", loggers " + relay.DevicePort + ". Enter ends.");
-                Console.ReadLine();
+                // Without a terminal (started with < /dev/null) it runs until it is killed.
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
         }
     }

@@ -29,9 +29,10 @@ namespace DataSuite.Tests
     /// <summary>
     /// The suite started on the settings an earlier session saved: a contact who takes disconnection
     /// alerts, an e-mail profile on an SMTP sink on loopback and a relay list holding a remote
-    /// unit's serial number. Beside it run the receiver stand-in on a pty, the Wi-Fi logger
-    /// stand-in and the relay stand-in; the remote unit (the receiver stand-in in relay mode)
-    /// connects once the window has been told 310 by the relay.
+    /// unit's serial number, saved without an address (the settings name the relay). Beside it run
+    /// the receiver stand-in on a pty, the Wi-Fi logger stand-in and the relay stand-in; the remote
+    /// unit (the receiver stand-in in relay mode) connects once the window has been told 310 by the
+    /// relay.
     /// </summary>
     public sealed class SavedSettingsFixture : IDisposable
     {
@@ -65,6 +66,8 @@ namespace DataSuite.Tests
             Environment.SetEnvironmentVariable("AdditionalCOMPorts", port);
             Environment.SetEnvironmentVariable(MainForm.WifiIPAddressSetting, "127.0.0.1");
             Environment.SetEnvironmentVariable(MainForm.WiFiServerPortSetting, wifiPort.ToString());
+            Environment.SetEnvironmentVariable(MainForm.RelayServerAddressSetting, "127.0.0.1");
+            Environment.SetEnvironmentVariable(MainForm.RelayServerPortSetting, Relay.ClientPort.ToString());
             WifiLogger = Start("mono", "\"" + StandIn("LoggerDevice.exe") + "\" 127.0.0.1 " + wifiPort + " " + WifiLoggerSerialNumber, null);
 
             ManualResetEventSlim shown = new ManualResetEventSlim();
@@ -94,7 +97,8 @@ namespace DataSuite.Tests
             Directory.CreateDirectory(SettingsFile.AllUsersPath);
             SettingsFile.BaseSettings.ContactsInfoList.Add(new ContactInformation { Name = "night", Email = "night@example.com", ReceiveDisconnectionAlerts = true });
             SettingsFile.BaseSettings.EmailSettings = new EmailProfileInformationManager { new EmailProfileInformation("Sink") { Server = "127.0.0.1", Port = Sink.Port, From = "suite@example.com", Username = "", Password = "" } };
-            SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList((uint)Relay.ClientPort, "127.0.0.1", "1", d => { }, d => { });
+            // As a start without the relay settings saves it: no address, port 0.
+            SettingsFile.BaseSettings.TCPToComDeviceList = new TCPDeviceList(0, "", "1", d => { }, d => { });
             SettingsFile.BaseSettings.TCPToComDeviceList.Add(RemoteSerialNumber);
             DataNetAPI.SettingsFile.DataNetAPISettings.ReceptionAlarmDelayInMinutes = 0;
             DataNetAPI.SettingsFile.DataNetAPISettings.OfflineReceiverAlarmDelayInMinutes = 0;
