@@ -64,6 +64,7 @@ namespace LoggerDevice
         /// <summary>Gain and offset of temperature, humidity and external sensor (gain 0x8000 = 1, offset 0).</summary>
         public byte[] Calibration = { 0x80, 0, 0, 0, 0x80, 0, 0, 0, 0x80, 0, 0, 0 };
         public byte DefaultCalibrationMode;
+        private static readonly System.Globalization.CultureInfo Invariant = System.Globalization.CultureInfo.InvariantCulture;
         public DateTime RecordingStart = DateTime.MinValue;
         public DateTime NextSampleTime = DateTime.MaxValue;
         public readonly List<Sample> Samples = new List<Sample>();
@@ -155,6 +156,9 @@ namespace LoggerDevice
                     break;
                 case 0x17: // set calibration
                     Array.Copy(report, 1, Calibration, 0, Calibration.Length);
+                    Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": calibration: temperature gain " + Gain(0).ToString("0.000000", Invariant) + " offset " + (Offset(0) / 100.0).ToString("0.00", Invariant) +
+                        " °C, humidity gain " + Gain(4).ToString("0.000000", Invariant) + " offset " + Offset(4) + " counts (" + (Offset(4) * 143 / 4096.0).ToString("0.00", Invariant) +
+                        " % below 57.77 %), external gain " + Gain(8).ToString("0.000000", Invariant) + " offset " + Offset(8));
                     Send(Ack(0x17));
                     break;
                 case 0x18: // get calibration: the values, then the acknowledgement that ends the request
@@ -274,7 +278,7 @@ namespace LoggerDevice
                 if (HumidityActive)
                 {
                     double humidity;
-                    values.Add(HumidityReading(Calibrated(45 + 5 * Math.Cos(minutes / 11.0), 4), temperature, out humidity));
+                    values.Add(HumidityReading(CalibratedHumidity(45 + 5 * Math.Cos(minutes / 11.0)), temperature, out humidity));
                     printed += " " + humidity.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " %";
                 }
                 Console.Error.WriteLine("LoggerDevice " + SerialNumber + " " + NextSampleTime.ToString("T") + ":" + printed);
@@ -283,12 +287,34 @@ namespace LoggerDevice
             }
         }
 
-        /// <summary>A sensor's value through its gain (0x8000 = 1) and offset (hundredths) at the given calibration bytes.</summary>
+        /// <summary>Gain (0x8000 = 1) at the given calibration bytes.</summary>
+        private double Gain(int index)
+        {
+            return (Calibration[index] << 8 | Calibration[index + 1]) / (double)0x8000;
+        }
+
+        /// <summary>Offset (signed) after the gain at the given calibration bytes.</summary>
+        private short Offset(int index)
+        {
+            return (short)(Calibration[index + 2] << 8 | Calibration[index + 3]);
+        }
+
+        /// <summary>A sensor's value through its gain and offset (hundredths) at the given calibration bytes (the temperature).</summary>
         private double Calibrated(double value, int index)
         {
-            int gain = Calibration[index] << 8 | Calibration[index + 1];
-            short offset = (short)(Calibration[index + 2] << 8 | Calibration[index + 3]);
-            return Math.Round(value * gain / 0x8000 + offset / 100.0, 2);
+            return Math.Round(value * Gain(index) + Offset(index) / 100.0, 2);
+        }
+
+        /// <summary>
+        /// The humidity through its gain and offset; the offset is in counts of the humidity curve the
+        /// PC converts it with (003 SensorInformation, InternalHumidity: 143/4096 % a count below
+        /// 57.77 %, 111/4096 above).
+        /// </summary>
+        private double CalibratedHumidity(double value)
+        {
+            double humidity = value * Gain(4);
+            double counts = (humidity < 57.76953 ? (humidity * 4096 + 8192) / 143 : (humidity * 4096 - 46288) / 111) + Offset(4);
+            return Math.Round(counts <= 0x6B0 ? (143 * counts - 8192) / 4096 : (111 * counts + 46288) / 4096, 2);
         }
 
         /// <summary>

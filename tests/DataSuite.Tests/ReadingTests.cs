@@ -90,19 +90,28 @@ namespace DataSuite.Tests
         {
             MicroAir device = RunningWifiLogger(20000303);
             SensorInformation humidity = device.SensorInfoList[1];
-            float before = humidity.SampleValueArray.Last();
+            Assert.True(SuiteFixture.WaitUntil(() => humidity.SampleValueArray.Count > 5, 60), "too few readings before the calibration");
             int count = humidity.SampleValueArray.Count;
+            DateTime firstTime = humidity.SampleTimeArray[0], lastTime = humidity.SampleTimeArray[count - 1];
+            float first = humidity.SampleValueArray[0], last = humidity.SampleValueArray[count - 1];
+            bool calibrated = false;
+            device.WaitForCalibrationToComplete((logger, success) => calibrated |= success);
 
-            // The calibration dialog's two points: references 0 and 100 % read as 2 and 98 %.
-            APIResult result = Suite.OnUi(() => device.CalibratnorsaLix2Points(humidity.SensorType, 1, new decimal[] { 0, 100 }, new decimal[] { 2, 98 }, Suite.Form, new ProcessingRequestMessages()));
+            // The calibration dialog's two points: references 10 and 90 % read as 12 and 82 %.
+            APIResult result = Suite.OnUi(() => device.CalibratnorsaLix2Points(humidity.SensorType, 1, new decimal[] { 10, 90 }, new decimal[] { 12, 82 }, Suite.Form, new ProcessingRequestMessages()));
             Assert.Equal(APIResult.Success, result);
+            Assert.True(SuiteFixture.WaitUntil(() => calibrated, 30), "the logger did not read back the calibration sent");
+            DateTime calibratedTime = DateTime.Now;
 
-            // The logger applies the new gain (100/96) to what it measures next; the window shows that.
-            Assert.True(SuiteFixture.WaitUntil(() => humidity.SampleValueArray.Count > count + 2 && humidity.SampleValueArray.Last() / before > 1.03, 60), "the readings were not corrected");
-            float after = humidity.SampleValueArray.Last();
-            Assert.InRange(after / before, 1.035, 1.05);
-            string time = humidity.SampleTimeArray.Last().ToString("T");
-            Assert.True(Printed("LoggerDevice 20000303 " + time + ": ", " " + after.ToString("0.##", CultureInfo.InvariantCulture) + " %"), after + " % at " + time + " is not what the logger measured");
+            // The logger applies the line through both points (gain 80/70, offset 90 - 82 x 80/70 = -3.71 %) to
+            // what it measures next: the trend of the readings before, through that line; the window shows that.
+            Assert.True(SuiteFixture.WaitUntil(() => humidity.SampleTimeArray.Last() > calibratedTime.AddSeconds(2), 60), "no readings after the calibration");
+            int index = Math.Min(humidity.SampleTimeArray.Count, humidity.SampleValueArray.Count) - 1;
+            DateTime time = humidity.SampleTimeArray[index];
+            float after = humidity.SampleValueArray[index];
+            double measured = last + (last - first) * (time - lastTime).TotalSeconds / (lastTime - firstTime).TotalSeconds;
+            Assert.InRange(after, 10 + (measured - 12) * 80 / 70 - 0.1, 10 + (measured - 12) * 80 / 70 + 0.1);
+            Assert.True(Printed("LoggerDevice 20000303 " + time.ToString("T") + ": ", " " + after.ToString("0.##", CultureInfo.InvariantCulture) + " %"), after + " % at " + time.ToString("T") + " is not what the logger measured");
         }
     }
 }

@@ -7,9 +7,10 @@ namespace DataNetBase.Sensors
     /// (index of SettingsFile.SensorSettingsArray), their values index the 32-entry calibration arrays
     /// and a DataNet wire nibble maps to FirstExternalSensor + nibble; the other names of the DataNet
     /// sensors share their values (internal ones go on the wire as themselves, the DaqLink names are
-    /// their calibration columns). The MicroLog internal sensors and the thermocouple column its
-    /// humidity is calibrated through share the values of the entries they are read like. The
-    /// members after them are the names the device modules use for their own sensors.
+    /// their calibration columns). The MicroLog internal sensors share the values of the entries
+    /// they are read like, and ExternalTC, the name their humidity is calibrated through, that of the
+    /// humidity (its column, its slot in GenericLogger.GetDigitalOffsetValue and its digital offset).
+    /// The members after them are the names the device modules use for their own sensors.
     /// </summary>
     [Serializable]
     public enum SensorTypeEnum
@@ -17,9 +18,9 @@ namespace DataNetBase.Sensors
         None = -1,
         MiniDataNet1SensorOnly = 0, PTCTemperature = 0, AnalogSensorInternalTemperature = 0, InternalTemperature = 0, Internal = 0,
         InternalDigitalTemperature = 1, DigitalInternalTemperature = 1, DigitalSensorInternalTemperature = 1, DigitalSensor = 1, DigitalTemperatureSystem = 1,
-        InternalHumidity = 2, DigitalInternalHumidity = 2, Humidity = 2, HumidityPercent = 2,
+        InternalHumidity = 2, DigitalInternalHumidity = 2, Humidity = 2, HumidityPercent = 2, ExternalTC = 2,
         FirstExternalSensor = 3, Voltage = 3, Voltage_0_10mV_and_0_5V = 3,
-        Voltage0_50mV = 4, ThermoCouple = 4, ExternalTC = 4,
+        Voltage0_50mV = 4, ThermoCouple = 4,
         Current4_20mA = 5, Current = 5, RTD = 5,
         TemperaturePT_100 = 6, PT1000 = 6,
         TCJ = 7, AI01 = 7,

@@ -58,6 +58,25 @@ namespace MicroLabAPI.OpCodes.Generic
         {
         }
 
+        /// <summary>
+        /// Equal when the gains, offsets and coefficients are: the calibration read back equals the
+        /// one sent (MicroLogDevice.UpdateCalibration).
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            Calibration other = obj as Calibration;
+            return other != null &&
+                _InternalTemperatureGain == other._InternalTemperatureGain && _InternalTemperatureOffset == other._InternalTemperatureOffset &&
+                _InternalHumidityGain == other._InternalHumidityGain && _InternalHumidityOffset == other._InternalHumidityOffset &&
+                _ExternalSensorGain == other._ExternalSensorGain && _ExternalSensorOffset == other._ExternalSensorOffset &&
+                Temperature.Equals(other.Temperature) && Humidity.Equals(other.Humidity) && External.Equals(other.External);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
         protected virtual void PopulateGainOffset(ref int Index)
         {
             throw new NotSupportedException();
