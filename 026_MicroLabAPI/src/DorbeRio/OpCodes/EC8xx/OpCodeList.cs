@@ -95,8 +95,9 @@ namespace MicroLabAPI.OpCodes.EC8xx
             }
         }
         /// <summary>
-        /// The version-dependent opcodes are re-bound to the device before the base initialization
-        /// runs.
+        /// The version-dependent opcodes and the MicroAir commands (whose answers set the device's
+        /// state; a list loaded from a setup template holds the device it was saved with) are
+        /// re-bound to the device before the base initialization runs.
         /// </summary>
         public override void     Initialize(MicroXDevice deviceInfo, SendDelegate Method, AddSensorReadingDelegate AddSensorReading, AddTimeStampDelegate AddTimeStamp)
         {
@@ -105,6 +106,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
             SetCalibration.Initialize(deviceInfo);
             GetCalibration.Initialize(deviceInfo);
             OnlineDataPacket.Initialize(deviceInfo);
+            MicroAirCommands.Initialize(deviceInfo);
             base.Initialize(deviceInfo, Method, AddSensorReading, AddTimeStamp);
         }
 
