@@ -1,8 +1,8 @@
 // Stand-in for a Wi-Fi data logger (MicroAir) of 026 MicroLabAPI; it is a device, so it is not
 // rebuilt, only answered for. The program connects over TCP to the module's Wi-Fi server, introduces
 // itself and answers every report of the PC from what the report holds (status, setup, run, stop,
-// download, calibration, firmware upload, memory erase), while it records a temperature and
-// humidity sample every interval.
+// download, calibration, firmware upload, memory erase, power saving mode), while it records a
+// temperature and humidity sample every interval. It starts with its alarms off.
 // Report layouts follow 026's opcode classes (OpCodes/EC8xx, DorbeRio/OpCodes/EC8xx,
 // Communication/WiFiServer.cs).
 //
@@ -64,6 +64,7 @@ namespace LoggerDevice
         /// <summary>Gain and offset of temperature, humidity and external sensor (gain 0x8000 = 1, offset 0).</summary>
         public byte[] Calibration = { 0x80, 0, 0, 0, 0x80, 0, 0, 0, 0x80, 0, 0, 0 };
         public byte DefaultCalibrationMode;
+        public byte PowerSavingMode;                // 0 off, 1 on
         public DateTime RecordingStart = DateTime.MinValue;
         public DateTime NextSampleTime = DateTime.MaxValue;
         public readonly List<Sample> Samples = new List<Sample>();
@@ -79,6 +80,15 @@ namespace LoggerDevice
             SerialNumber = serialNumber;
             SetupFields[2] = 0x03;                  // internal temperature and humidity measured
             SetupFields[9] = 2;                     // interval 2 s, low byte first
+            // Alarms off (temperature, humidity, dew point, external), as 026 reads them back: their
+            // active bits of the second setup byte clear, and limits no reading passes, high 32767.00
+            // and low -32768.00 (integer part low byte first, hundredths), outside every sensor's range.
+            for (int alarm = 11; alarm < 35; alarm += 6)
+            {
+                SetupFields[alarm] = 0xFF;
+                SetupFields[alarm + 1] = 0x7F;
+                SetupFields[alarm + 4] = 0x80;
+            }
         }
 
         public bool Running { get { return (SetupFields[1] & 0x01) != 0; } }
@@ -127,6 +137,8 @@ namespace LoggerDevice
         /// <summary>Answers one report of the PC (opcode first; the report ID is not on the Wi-Fi link).</summary>
         public void Handle(byte[] report)
         {
+            int length = report.Length;
+            Array.Resize(ref report, Math.Max(length, ReportSize));
             TakeSamples(DateTime.Now);
             switch (report[0])
             {
@@ -191,9 +203,21 @@ namespace LoggerDevice
                         SerialNumber = serialNumber;
                     Send(Ack(0x16));
                     break;
-                case 0x45: // Wi-Fi commands: download next, power saving answer (no reply), others acknowledged
-                    if (report[1] == 0x16)
+                case 0x45: // Wi-Fi commands: download next (a bare 45 16); power saving mode set (45 16 mode) or
+                           // asked (45 17), answered with the mode after the command byte (one byte later when set,
+                           // where 026 reads it); power saving answer (no reply); others acknowledged
+                    if (report[1] == 0x16 && length == 2)
                         Download(0);
+                    else if (report[1] == 0x16 || report[1] == 0x17)
+                    {
+                        if (report[1] == 0x16)
+                        {
+                            PowerSavingMode = report[2];
+                            Console.Error.WriteLine("LoggerDevice " + SerialNumber + ": power saving " + (PowerSavingMode == 1 ? "on" : "off"));
+                        }
+                        Send(Report(0x45, report[1] == 0x16 ? new byte[] { 0x16, 0, PowerSavingMode } : new byte[] { 0x17, PowerSavingMode }));
+                        Send(Report(0x28, new byte[] { 0x45, report[1] }));
+                    }
                     else if (report[1] != 0x20)
                         Send(Report(0x28, new byte[] { 0x45, report[1] }));
                     break;
@@ -477,7 +501,7 @@ namespace LoggerDevice
         #endregion
     }
 
-    /// <summary>Reports from the PC: BC 9E, a length byte, the report (opcode first), then zero padding.</summary>
+    /// <summary>Reports from the PC: BC 9E, a length byte, the report (opcode first, as long as the length says), then zero padding.</summary>
     public class ReportReader
     {
         private readonly List<byte> Pending = new List<byte>();
@@ -503,7 +527,7 @@ namespace LoggerDevice
                 int length = Pending[start + 2];
                 if (start + 3 + length > Pending.Count)
                     break;
-                byte[] report = new byte[Math.Max(length, Logger.ReportSize)];
+                byte[] report = new byte[length];
                 Pending.CopyTo(start + 3, report, 0, length);
                 Pending.RemoveRange(0, start + 3 + length);
                 reports.Add(report);

@@ -4,7 +4,8 @@
 // up (each logger in the network announces itself), and per logger: status, sensor status, setup,
 // run/stop, download, reset alarm, calibration, logger-router mode (the logger joins again),
 // transmission level test. A running logger takes a sample every TimeBetweenSamples seconds and
-// sends its online data after NumberOfSamplesBetweenTransmissions samples. Byte layouts follow
+// sends its online data after NumberOfSamplesBetweenTransmissions samples; when its alarm sets it
+// sends the alarm status change. Byte layouts follow
 // the encoders and decoders in 002 (Coordinator.*.cs, CoordinatorReceiveMassageFuncsEx.cs,
 // SerialPortManager.cs).
 namespace ReceiverDevice
@@ -49,6 +50,7 @@ namespace ReceiverDevice
         public byte[] Calibration2 = DefaultCalibration(34, new[] { 0 });
         public byte[] FactoryCalibration1, FactoryCalibration2;
         public byte AlarmCode;                      // latched alarm of the internal temperature: 1 high, 2 low
+        public Sample AlarmSample;                  // the sample that set the alarm, until the PC is told
         public DateTime NextSampleTime = DateTime.MaxValue;
         public readonly List<Sample> Samples = new List<Sample>();
         public int UnsentIndex;
@@ -112,7 +114,8 @@ namespace ReceiverDevice
                     sample.Values[0] = Pt100Count((SerialNumber % 2 == 1 ? 4.3 : -18.2) + 0.4 * Math.Sin(minutes / 5.0));
                     Console.Error.WriteLine(Comment + " " + SerialNumber + " " + sample.Time.ToString("T") + ": " +
                         Pt100Temperature(sample.Values[0]).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " °C");
-                    CheckAlarm(sample.Values[0]);
+                    if (CheckAlarm(sample.Values[0]))
+                        AlarmSample = sample;
                 }
                 NextSampleTime = NextSampleTime.AddSeconds(Math.Max((int)TimeBetweenSamples, 1));
             }
@@ -143,14 +146,17 @@ namespace ReceiverDevice
             return row + 10 * (count - low) / (Pt100RowCount(row + 10) - low);
         }
 
-        private void CheckAlarm(ushort value)
+        /// <summary>Latches the alarm of the internal temperature; true when it sets now.</summary>
+        private bool CheckAlarm(ushort value)
         {
+            byte before = AlarmCode;
             ushort highAlarm = (ushort)(Thresholds[0] * 256 + Thresholds[1]);
             ushort lowAlarm = (ushort)(Thresholds[4] * 256 + Thresholds[5]);
             if ((AlarmMask & 0x01) != 0 && value > highAlarm)
                 AlarmCode = 1;
             else if ((AlarmMask & 0x08) != 0 && value < lowAlarm)
                 AlarmCode = 2;
+            return before == 0 && AlarmCode != 0;
         }
 
         public void UpdateUnsentFlag()
@@ -308,6 +314,7 @@ namespace ReceiverDevice
                     break;
                 case 0x47: // reset alarm
                     logger.AlarmCode = 0;
+                    Console.Error.WriteLine(logger.Comment + " " + logger.SerialNumber + ": alarm reset");
                     break;
                 case 0x48: // stop
                     logger.Mode &= 0xFE;
@@ -407,6 +414,8 @@ namespace ReceiverDevice
                         if (logger.LeftNetwork || !logger.Running)
                             continue;
                         logger.TakeSamples(DateTime.Now);
+                        if (logger.AlarmSample != null)
+                            SendAlarmStatusChange(logger);
                         int transmission = Math.Max((int)logger.SamplesBetweenTransmissions, 1);
                         if (logger.Samples.Count - logger.UnsentIndex >= transmission)
                             SendOnlineData(logger);
@@ -549,6 +558,25 @@ namespace ReceiverDevice
         private void SendOnlineData(Logger logger)
         {
             SendSamples(logger, false, ++logger.OnlineSequence);
+        }
+
+        /// <summary>
+        /// Alarm status change (0x56) in the layout 002 reads from a logger of firmware above 1.37
+        /// (as these loggers report): short header, the alarm codes, time of the sample that set the
+        /// alarm, its place among the samples (1: that sample), then the samples' fixed places, of
+        /// which the first, the internal temperature, is the one whose alarm the logger computes.
+        /// </summary>
+        private void SendAlarmStatusChange(Logger logger)
+        {
+            Sample sample = logger.AlarmSample;
+            logger.AlarmSample = null;
+            Console.Error.WriteLine(logger.Comment + " " + logger.SerialNumber + ": alarm " + (logger.AlarmCode == 1 ? "high" : logger.AlarmCode == 2 ? "low" : "off"));
+            List<byte> body = ShortHeader(0x56, logger);
+            AddAlarms(body, logger);
+            AddTime(body, sample.Time);
+            body.Add(1);
+            AddWord(body, sample.Values[0]);
+            Link.Send(body);
         }
 
         /// <summary>
