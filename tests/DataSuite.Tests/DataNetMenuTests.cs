@@ -140,6 +140,22 @@ namespace DataSuite.Tests
         }
 
         [Fact]
+        public void AlarmOfARunningLoggerIsOfferedForResetAndResetAtTheLogger()
+        {
+            DataNetDevice logger = Online<DataNetDevice>(10000101);
+            // Setup and run with a high alarm below the cold room's temperature (about 4.3 °C).
+            SetupCommandParameters setup = new SetupCommandParameters(logger);
+            setup.DataLoggerMode = (byte)(setup.DataLoggerMode | 0x01);
+            setup.InternalTemperatureActiveHighAlarm = true;
+            setup.InternalTemperatureHighAlarmValue = 3;
+            Assert.Equal(APIResult.Ok, Suite.OnUi(() => logger.Setup(setup)));
+            Assert.True(SuiteFixture.WaitUntil(() => logger.AlarmStatus, 60), "the logger's alarm did not reach the program");
+
+            Click("ResetAlarm", logger);
+            Assert.True(SuiteFixture.WaitUntil(() => { lock (SuiteFixture.StandInLines) return SuiteFixture.StandInLines.Contains("ColdRoom 10000101: alarm reset"); }, 30), "the alarm was not reset at the logger");
+        }
+
+        [Fact]
         public void AlarmSetupOpensTheSetupDialogOnItsPage()
         {
             DataNetDevice logger = Online<DataNetDevice>(10000102);

@@ -71,6 +71,21 @@ namespace DataSuite.Tests
             });
         }
 
+        /// <summary>Whether the device's menu shows the item of the capability ticked.</summary>
+        private bool Ticked(GenericDevice Device, DeviceCapabilitiesEnum Capability)
+        {
+            return Suite.OnUi(() =>
+            {
+                ListView list = Suite.Form.Controls.OfType<ListView>().First();
+                foreach (ListViewItem row in list.Items)
+                    row.Selected = row.Tag == Device;
+                list.ContextMenuStrip.Show(list, 10, 10);
+                bool ticked = list.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => (string)i.Tag == Capability.ToString()).Checked;
+                list.ContextMenuStrip.Close();
+                return ticked;
+            });
+        }
+
         /// <summary>
         /// Answers the next file dialog with the path (typed into its file name box, then Open/Save);
         /// a dialog still open after a minute is closed, so no test hangs on it.
@@ -139,6 +154,19 @@ namespace DataSuite.Tests
             Click(device, DeviceCapabilitiesEnum.STOP);
             Assert.True(SuiteFixture.WaitUntil(() => !device.Running, 60), "the logger did not stop");
             Assert.Equal("Online", MainForm.DescribeDevice(device)[3]);
+        }
+
+        [Fact]
+        public void PowerSavingTicksAndUnticksAsTheLoggerAnswers()
+        {
+            MicroAir device = WifiLogger();
+            bool before = Ticked(device, DeviceCapabilitiesEnum.STP_POWER_SAVING);
+            // The tick is the mode the logger answers (a sleep granted meanwhile waits for its next request).
+            foreach (bool wanted in new[] { !before, before })
+            {
+                Click(device, DeviceCapabilitiesEnum.STP_POWER_SAVING);
+                Assert.True(SuiteFixture.WaitUntil(() => Ticked(device, DeviceCapabilitiesEnum.STP_POWER_SAVING) == wanted, 90), "Power saving is not " + (wanted ? "ticked" : "unticked"));
+            }
         }
 
         [Fact]
