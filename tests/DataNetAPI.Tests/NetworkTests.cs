@@ -245,6 +245,9 @@ namespace DataNetAPI.Tests
                 Control Find(string name) => form.Controls.Find(name, true).Single();
                 Find("CommentTextBox").Text = "Cold room";
                 ((RadioButton)Find("FahrenheitRadioButton")).Checked = true;
+                // A DNL910's limits are checked and rounded as its internal PT100 reads them.
+                ((CheckBox)Find("TemperatureLowAlarmCheckBox")).Checked = true;
+                Find("TemperatureLowAlarmTextBox").Text = "-20.00";
                 // The confirmation box is answered Yes when it shows.
                 using (System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer { Interval = 200 })
                 {
@@ -257,6 +260,8 @@ namespace DataNetAPI.Tests
                 Assert.Equal("Cold room", cmd.Comment);
                 Assert.Equal(logger.TimeBetweenSamples, cmd.TimeBetweenSamples);
                 Assert.Equal(0x20, cmd.DataLoggerMode & 0x21); // Fahrenheit, not run
+                Assert.True(cmd.InternalTemperatureActiveLowAlarm);
+                Assert.Equal(-20.0, cmd.InternalTemperatureLowAlarmValue, 2);
             }
         }
 

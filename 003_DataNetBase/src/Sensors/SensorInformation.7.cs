@@ -45,7 +45,6 @@ namespace DataNetBase.Sensors
         /// </summary>
         private static readonly Dictionary<SensorTypeEnum, SensorTypeEnum[]> DeviceModuleSensorTypes = new Dictionary<SensorTypeEnum, SensorTypeEnum[]>
         {
-            { SensorTypeEnum.InternalDigitalTemperature, new[] { SensorTypeEnum.DigitalTemperaturnorsaLix, SensorTypeEnum.Temperature } },
             { SensorTypeEnum.Voltage0_10V_EC8xx, new[] { SensorTypeEnum.Voltage0_10V, SensorTypeEnum.Voltage_0_10V_Sensor, SensorTypeEnum.STC_INPUT_DC_VOLTAGE } },
             { SensorTypeEnum.Current4_20mA_EC8xx, new[] { SensorTypeEnum.Current_4_20mA_Sensor, SensorTypeEnum.STC_INPUT_CURRENT } },
             { SensorTypeEnum.ExternalNTC_EC8xx, new[] { SensorTypeEnum.NTC, SensorTypeEnum.S_NTC, SensorTypeEnum.NTC_Sensor, SensorTypeEnum.STC_INPUT_THERMISTOR } },
