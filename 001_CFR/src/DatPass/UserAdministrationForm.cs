@@ -88,8 +88,12 @@ namespace DatPass
     {
       try
       {
-        // With no selection, reading SelectedItems[0] throws. The exception is caught and written
-        // to the console, leaving the button states as they were.
+        // With no selection there is no user to act on, so the buttons are disabled.
+        if( UsersListView.SelectedItems.Count == 0 )
+        {
+          PropertiesButton.Enabled = DeactivateButton.Enabled = RenewPasswordButton.Enabled = false;
+          return;
+        }
         if( UsersListView.SelectedItems[0].SubItems[2].Text == "Administrator" )
         {
           DeactivateButton.Enabled = false;
