@@ -256,7 +256,7 @@ namespace DataNetAPI
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         void AddCommentToList(List<byte> CommandByteList, string Comment)
         {
-            byte ii = 0;
+            int ii = 0;
             if (Comment != null)
             {
                 for (; ii < Comment.Length; ii++)
@@ -342,6 +342,10 @@ namespace DataNetAPI
 
                         for (int ii = 0; ii < _CommandP.ContactInfoList[i].PhoneNumber.Length; ii++)
                             _CommandByteList.Add((byte)_CommandP.ContactInfoList[i].PhoneNumber[ii]);
+                    }
+                    else
+                    {
+                        _CommandByteList.Add(0);
                     }
                 }
                 else
