@@ -378,8 +378,8 @@ namespace DataNetAPI
 						NetworkInitializationCommandsWereAddedToQueue = false;
 						MyDeviceCommandQueueEntitiesList.InitFirstRefreshProcess();
 					}
-					DataNetReceiverDevice Device = (DataNetReceiverDevice)USBConnectedDeviceInfo;
-					if (Device.SupportsNetworkName)
+					DataNetReceiverDevice Device = USBConnectedDeviceInfo as DataNetReceiverDevice;
+					if (Device != null && Device.SupportsNetworkName)
 					{
 						string NameStr = "";
 						// The network name is a fixed 22-byte field. Zero bytes are dropped and
