@@ -222,7 +222,7 @@ namespace DataNetAPI
                                                         // new stamp 12:00:35. This adds 12:00:10, 12:00:20
                                                         // and 12:00:30 with the previous value.
                                                         DateTime sampleTimeOld = lastTime + samplingTimeTimeSpan;
-                                                        if (sampleTimeOld < SampleDateTime)
+                                                        if (samplingTimeTimeSpan > TimeSpan.Zero && sampleTimeOld < SampleDateTime)
                                                         {
                                                             float lastSampleValue = cdni.SensorInfoList[i].SampleValueArray[cdni.SensorInfoList[i].SampleTimeArray.Count - 1];
                                                             WriteToLog("\nSAMPLE COMPLETION - " + cdni.GetLogInfoStampStr() + " From: " + cdni.SensorInfoList[i].SampleTimeArray[cdni.SensorInfoList[i].SampleTimeArray.Count - 1].ToString() + "  To: " + SampleDateTime.ToString() + "\n");
