@@ -2655,11 +2655,11 @@ namespace DataNetAPI
 						TempNetworkID = SettingsFile.BaseSettings.GetString("MSG397");
 					}
 
-					// Builds the header line as "name header; ID header; " followed by a copy of
-					// itself; the data line below gets name and ID in front of the existing
+					// Builds the header line as "name header; ID header; " followed by the
+					// original header; the data line below gets name and ID in front of the existing
 					// values.
-					ResultInformation[0] = SettingsFile.BaseSettings.GetString("MSG1616") + ListSeparator;
-					ResultInformation[0] = ResultInformation[0] + SettingsFile.BaseSettings.GetString("MSG1946") + ListSeparator + ResultInformation[0];
+					ResultInformation[0] = SettingsFile.BaseSettings.GetString("MSG1946") + ListSeparator + ResultInformation[0];
+					ResultInformation[0] = SettingsFile.BaseSettings.GetString("MSG1616") + ListSeparator + ResultInformation[0];
 
 					ResultInformation[1] = TempNetworkName + ListSeparator + TempNetworkID + ListSeparator + ResultInformation[1];
 				}
