@@ -660,7 +660,10 @@ namespace DataNetAPI
             // Messages are passed on and logged only while debug messages are on.
             if (SettingsFile.BaseSettings.PrintDEBUGMessages)
             {
-                InfoMessageEvent(sender, e);
+                if (this.InfoMessageEvent != null)
+                {
+                    this.InfoMessageEvent(sender, e);
+                }
 
                 if (this.myLogFileForm == null)
                 {
