@@ -1456,9 +1456,10 @@ namespace DataNetAPI
 		}
 
 		/// <summary>
-		/// Download commands are not removed from the list. The index is stepped forward by one for
-		/// DownloadAll, and again for DownloadUnsentData, but only when the command is not already
-		/// in flight.
+		/// A DownloadAll waiting behind other commands is taken out of the list. A current
+		/// DownloadAll is not removed: the index is stepped forward by one for it, and again for
+		/// DownloadUnsentData (taken out instead when it waits further back), but only when the
+		/// command is not already in flight.
 		/// </summary>
 		public void RemoveDownloadCommands()
 		{
@@ -1470,6 +1471,11 @@ namespace DataNetAPI
 			int num = CommandList.FindIndex(CurrentCommandIndex, (CommandParameters CurrentCommandParameters) => CurrentCommandParameters.CommandOpCode == OpCodeEnum.DownloadAll);
 			if (num == -1)
 			{
+				return;
+			}
+			if (num > CurrentCommandIndex)
+			{
+				CommandList.RemoveAt(num);
 				return;
 			}
 			if (num == CurrentCommandIndex && QueueStatus != CommandQueueStatusEnum.WaitingToBeSent)
@@ -1488,6 +1494,11 @@ namespace DataNetAPI
 			num = CommandList.FindIndex(CurrentCommandIndex, (CommandParameters CurrentCommandParameters) => CurrentCommandParameters.CommandOpCode == OpCodeEnum.DownloadUnsentData);
 			if (num == -1)
 			{
+				return;
+			}
+			if (num > CurrentCommandIndex)
+			{
+				CommandList.RemoveAt(num);
 				return;
 			}
 			if (num == CurrentCommandIndex && QueueStatus != CommandQueueStatusEnum.WaitingToBeSent)
