@@ -928,6 +928,7 @@ namespace DataNetAPI
             }
             catch (Exception ex)
             {
+                infunc = false;
                 if (SettingsFile.BaseSettings.PrintDEBUGMessages)
                     InfoMessageEvent(this, new DataNetBase.InfoMessageEventArgs("ERROR GetNextCommandInfo " + Step.ToString() + "\r\n" + ex.Message + "\r\n"));
             }
