@@ -214,13 +214,12 @@ namespace DataNetAPI
 
         #region Serialization
         /// <summary>
-        /// The DaqLink flag picks the file name each time it is read, but FileIO below is created
-        /// once with the name in effect at type initialisation. IsDaqLink therefore has to be set
-        /// before this type is first touched.
+        /// The DaqLink flag picks the file name each time it is read, and FileIO below is created
+        /// with the name in effect at each use.
         /// </summary>
         public static string APISettingsFileName => (IsDaqLink ? DataNetBase.Settings.SettingsFile.AllUsersPath + "\\Settings.DaqLinkAPI" : DataNetBase.Settings.SettingsFile.AllUsersPath + "\\Settings.DataNetAPI");
         public static string APISettingsFileName_backup => APISettingsFileName + ".bak";
-        private static AuxiliaryLibrary.Tools.IO FileIO = new AuxiliaryLibrary.Tools.IO(APISettingsFileName);
+        private static AuxiliaryLibrary.Tools.IO FileIO => new AuxiliaryLibrary.Tools.IO(APISettingsFileName);
         /// <summary>
         /// Field names must match GetObjectData. The first seven fields are read in a fixed order,
         /// and if one is missing the rest of that group is skipped and left at its initial value.
@@ -373,8 +372,9 @@ namespace DataNetAPI
                         throw new Exception("Encoutered an error loading " + FileIO.FileName);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                GenericDevice.WriteToLog("ERROR DataNetAPI.SettingsFile LoadSettings - " + e.Message);
             }
         }
         public void UpdateLastKnowReceivers()
