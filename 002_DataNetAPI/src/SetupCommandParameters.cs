@@ -131,13 +131,15 @@ namespace DataNetAPI
                 NumberOfActivnorsaLixs++;
             for (byte j = 0; j < 4; j++)
             {
+                // A null slot has nothing to check and is skipped.
+                if (SensorInfoArray[j] == null)
+                    continue;
                 if (!ValidSensorSetupParameters(SensorInfoArray[j], ref ErrorString))
                 {
                     // Replaces whatever message ValidSensorSetupParameters set.
                     ErrorString = "ValidSensorSetupParameters is illegal";
                     return (false);
                 }
-                // Assumes all four slots are filled.
                 if (SensorInfoArray[j].ActivnorsaLix)
                     NumberOfActivnorsaLixs++;
             }
@@ -240,7 +242,9 @@ namespace DataNetAPI
             /* Sensors */
             for (byte j = 0; j < 4; j++)
             {
-                // Assumes all four slots are filled. A null slot throws here.
+                // A null slot has nothing to reset and is skipped.
+                if (SensorInfoArray[j] == null)
+                    continue;
                 SensorInfoArray[j].ActiveLowAlarm = SensorInfoArray[j].ActiveLowWarning = SensorInfoArray[j].ActiveHighAlarm = SensorInfoArray[j].ActiveHighWarning = false;
                 SensorInfoArray[j].ActivnorsaLix = false;
                 SensorInfoArray[j].UserDefinedSensor = false;
