@@ -209,9 +209,9 @@ namespace DataNetAPI
 			// the sampling period.
 			if (ValueInSeconds > 65535) { ValueInSeconds = 65535; }
 
-			// A zero sampling period (picker at 00:00:00) makes this modulo throw
-			// DivideByZeroException; the picker must hold at least one second here.
-			if ((ValueInSeconds % SamplingPeriod) != 0)
+			// A zero sampling period (picker at 00:00:00) leaves the delay as it is, since there
+			// is no period to align it to.
+			if ((SamplingPeriod != 0) && ((ValueInSeconds % SamplingPeriod) != 0))
 			{
 				// Rounds the delay down to a whole number of sampling periods. Example: delay
 				// 00:02:10 (130 s) with a 60 s period becomes 120 s, shown as 00:02:00.
