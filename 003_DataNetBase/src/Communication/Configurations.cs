@@ -292,9 +292,8 @@ namespace DataNetBase.Communication
         #region IEquatable<EmailProfileInformation> Members
 
         /// <summary>
-        /// Compares each declared property by its ToString text. A property that throws, for
-        /// example on a null value, is skipped, so two profiles can count as equal even though that
-        /// property differs.
+        /// Compares each declared property by its ToString text. A null value matches only another
+        /// null. A property that throws is skipped.
         /// </summary>
         public bool Equals(EmailProfileInformation other)
         {
@@ -307,7 +306,11 @@ namespace DataNetBase.Communication
                 {
                     try
                     {
-                        if (Info.GetValue(other, null).ToString() != Info.GetValue(this, null).ToString())
+                        object OtherValue = Info.GetValue(other, null);
+                        object ThisValue = Info.GetValue(this, null);
+                        if ((OtherValue == null) != (ThisValue == null))
+                            return false;
+                        if (OtherValue != null && OtherValue.ToString() != ThisValue.ToString())
                             return false;
                     }
                     catch (Exception) { }
