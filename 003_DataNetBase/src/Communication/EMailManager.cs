@@ -479,6 +479,7 @@ namespace DataNetBase.Communication
                     {
                         System.Threading.Thread.Sleep(5000);
                         client.Send(mail);
+                        SendingEMails = false;
                     }
                     else
                     {
