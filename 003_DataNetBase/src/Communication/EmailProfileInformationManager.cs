@@ -73,13 +73,13 @@ namespace DataNetBase.Communication
         }
         public void SendEmail(EMailMessageInformation MsgInfo)
         {
-            if (Active)
-                this[SelectedIndex].SendEmail(MsgInfo);
+            if (Active && SelectedProfile != null)
+                SelectedProfile.SendEmail(MsgInfo);
         }
         public void SendEmail(GenericDevice DeviceInfo, string Subject, string TextMessage, List<BaseContactInformation> ContactList, List<string> Attachments, bool CheckIfContactWorks)
         {
-            if (Active)
-                this[SelectedIndex].SendEmail(DeviceInfo, Subject, TextMessage, ContactList, Attachments, CheckIfContactWorks);
+            if (Active && SelectedProfile != null)
+                SelectedProfile.SendEmail(DeviceInfo, Subject, TextMessage, ContactList, Attachments, CheckIfContactWorks);
         }
         public void SendEmail(GenericDevice DeviceInfo, List<BaseContactInformation> ContactList, List<string> Attachments, bool CheckIfContactWorks)
         {
@@ -89,14 +89,14 @@ namespace DataNetBase.Communication
         }
         private string GetBody(string comment, string sn)
         {
-            if (Active)
-                return this[SelectedIndex].GetBody(new string[] { comment, sn });
+            if (Active && SelectedProfile != null)
+                return SelectedProfile.GetBody(new string[] { comment, sn });
             return string.Empty;
         }
         private string GetSubject(string sn)
         {
-            if (Active)
-                return this[SelectedIndex].GetSubject(new string[] { sn });
+            if (Active && SelectedProfile != null)
+                return SelectedProfile.GetSubject(new string[] { sn });
             return string.Empty;
         }
         public void SendTestEmail(EmailProfileInformation EmailProfileInfo, ContactInformation ContactInfo)
