@@ -56,6 +56,7 @@ namespace DataNetBase.Communication
         {
             public int Size;
             public DeviceType Type;
+            public int Reserved;
             public int Mask;
             public int Flags;
         }
