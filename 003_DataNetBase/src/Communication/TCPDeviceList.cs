@@ -103,6 +103,7 @@ namespace DataNetBase.Communication
         #region Constructor
         public TCPDeviceList(VirtualPortConnectionDelegate VPConnected, VirtualPortConnectionDelegate VPDisconnected)
         {
+            InitializeVerificationWorker();
             Initialize(VPConnected, VPDisconnected);
         }
         #endregion
@@ -420,9 +421,9 @@ namespace DataNetBase.Communication
         }
         private void VerificationWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A check that was cancelled and failed clears Address. An empty Address does not
-            // start a new check.
-            if (e.Cancelled && !Verified)//if cancelled
+            // A check that was cancelled and failed clears Address when no newer address is
+            // waiting. An empty Address does not start a new check.
+            if (e.Cancelled && !Verified && AddressesToVerify.Count == 0)//if cancelled
                 Address = string.Empty;
             if (AddressesToVerify.Count > 0)
                 VerificationWorker.RunWorkerAsync(AddressesToVerify.Dequeue());
