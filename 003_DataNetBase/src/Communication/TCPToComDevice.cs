@@ -402,6 +402,11 @@ namespace DataNetBase.Communication
                {
                   case ServerResponseEnum.Error:
                      {
+                        if (EmptyPacketsReceived >= MAXIMUM_NUMBER_OF_EMPTY_PACKETS)
+                        {
+                           e.Result = ServerResponseEnum.Reconnect;
+                           break;
+                        }
                         WriteToLog("Invalid server command. Awaiting further commands from server...");
                         break;
                      }
@@ -514,7 +519,7 @@ namespace DataNetBase.Communication
       /// </summary>
       private void PipeWorker_DoWork(object sender, DoWorkEventArgs e)
       {
-         // When not Ready it polls once per second; zero-byte reads are skipped without counting.
+         // When not Ready it polls once per second; a zero-byte read ends the loop as a drop.
          e.Result = false; // It will be disconnected gracefully if PipeWorker is cancelled
          while (!PipeWorker.CancellationPending)
             if (Ready)
@@ -524,7 +529,7 @@ namespace DataNetBase.Communication
                   int bytesread = server.Receive(buf);
                   if (bytesread == 0)  // There is a communication error.
                   {
-                     continue;
+                     return;
                   }
 
                   byte[] data = new byte[bytesread];
@@ -571,7 +576,7 @@ namespace DataNetBase.Communication
                }
                catch (Exception ex)
                {
-                  if (ConnectionWorker.CancellationPending) return;
+                  if (ConnectionWorker.CancellationPending) { Connecting = false; return; }
                   WriteToLog("@ConnectionWorker_DoWork " + ex.Message);
                }
 
@@ -583,7 +588,7 @@ namespace DataNetBase.Communication
 
             if (server is { Connected: false } && Retries > 0)
             {
-               if (ConnectionWorker.CancellationPending) return;
+               if (ConnectionWorker.CancellationPending) { Connecting = false; return; }
                WriteToLog("Entering 5 sec sleep...");
                Thread.Sleep(5000);
                Retries--;
