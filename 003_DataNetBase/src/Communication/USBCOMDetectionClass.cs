@@ -84,6 +84,7 @@ namespace DataNetBase.Communication
                   // 255-character field.
                   DEV_BROADCAST_PORT broadcastPORT = (DEV_BROADCAST_PORT)Marshal.PtrToStructure(aMessage.LParam, typeof(DEV_BROADCAST_PORT));
                   string comPortName = broadcastPORT.dbcp_name;
+                  bool raised = false;
                   try
                   {
                      if (wParam == Structures.DeviceEvent.Arrival)
@@ -96,6 +97,7 @@ namespace DataNetBase.Communication
                         SettingsFile.WriteToDisconnectionsLog("--- USBCOMPortWasDisonnectedEvent " + comPortName);
                         USBCOMPortWasDisonnectedEvent?.Invoke(comPortName);
                      }
+                     raised = true;
                   }
                   catch (Exception)
                   {
@@ -103,14 +105,14 @@ namespace DataNetBase.Communication
                      comPortName = broadcastPORT.dbcp_name;
                   }
 
-                  // This runs after the try block as well, so each subscriber gets every arrival
-                  // and removal twice, once inside and once here.
-                  if (wParam == Structures.DeviceEvent.Arrival)
+                  // This runs only when the try block did not finish raising the event,
+                  // so each subscriber gets every arrival and removal once.
+                  if (!raised && wParam == Structures.DeviceEvent.Arrival)
                   {
                      SettingsFile.WriteToDisconnectionsLog("+++ USBCOMPortWasDetectedEvent " + comPortName);
                      USBCOMPortWasDetectedEvent?.Invoke(comPortName);
                   }
-                  else
+                  else if (!raised)
                   {
                      SettingsFile.WriteToDisconnectionsLog("--- USBCOMPortWasDisonnectedEvent " + comPortName);
                      USBCOMPortWasDisonnectedEvent?.Invoke(comPortName);
