@@ -21,6 +21,7 @@ namespace DataNetBase.Controls
             this.Name = "ToolTipLabel";
             this.Padding = new System.Windows.Forms.Padding(5);
             this.Size = new System.Drawing.Size(0, 0);
+            this.AutoSize = true;
             this.TabIndex = 0;
             this.Text = "";
         }
