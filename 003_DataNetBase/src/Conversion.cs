@@ -136,8 +136,9 @@ namespace DataNetBase
                             catch (Exception e)
                             {
                                 // Each subscriber gets a chance to fill the field by hand. With no
-                                // subscribers the event is null and this throws, which is caught
-                                // by the outer handler and stops the remaining fields.
+                                // subscribers the event is null, so the handler loop
+                                // is skipped and the next field is tried.
+                                if (ClassConversionEvent != null)
                                 foreach (ClassConversionDelegate del in ClassConversionEvent.GetInvocationList())
                                 {
                                     // The target goes through an object variable because the
@@ -296,7 +297,7 @@ namespace DataNetBase
                     if (HighestFieldMark + HighestPropMark > 0)
                         try
                         {
-                            if (TarField != null)
+                            if (TarField != null && HighestFieldMark > HighestPropMark)
                                 TypeToUse = TarField.FieldType;
                             else if (TarProp != null)
                                 TypeToUse = TarProp.PropertyType;
