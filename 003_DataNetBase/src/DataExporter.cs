@@ -360,7 +360,7 @@ namespace DataNetBase
 						SensorInformation aSensorInformer = aPlotInformation.SensorInfo;
 
 						// If there is data left to be read for this sensor...
-						if (TimeIndexArray[j] < aSensorInformer.ProcessedSampleTimeArray.Count)
+						if (aSensorInformer.ProcessedSampleTimeArray != null && TimeIndexArray[j] < aSensorInformer.ProcessedSampleTimeArray.Count)
 						{
 							// ...AND it's sample time is equal to the current time
 							if (aSensorInformer.ProcessedSampleTimeArray[TimeIndexArray[j]] == CurrentRowTime)
