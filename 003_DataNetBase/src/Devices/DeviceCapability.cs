@@ -89,10 +89,10 @@ namespace DataNetBase.Devices
                         MenuItem.Text = cap.Text;
                     if (MenuItem.HasDropDownItems)
                     {
-                        // Every drop-down child is cast to ToolStripMenuItem, so a separator or
-                        // other item type throws here.
-                        foreach (var v in MenuItem.DropDownItems)
-                            SetCapabilities((ToolStripMenuItem)v);
+                        // Only ToolStripMenuItem children are visited; a separator or
+                        // other item type is skipped here.
+                        foreach (var v in MenuItem.DropDownItems.OfType<ToolStripMenuItem>())
+                            SetCapabilities(v);
                     }
                     return;
                 }
