@@ -2041,7 +2041,7 @@ namespace DataNetBase.Devices
                         // Merges this day's samples into the samples already loaded from the day's
                         // file, with the same kind of cursor walk as a sorted merge. An earlier
                         // time is inserted, an equal time keeps the stored time and takes the new
-                        // value, and a later time only moves the cursor on.
+                        // value, and a later time moves the cursor on and is compared again.
                         int FirstIndexToUpdate =
                             SerializedSensorInformation.SerializedTimeArray.FindIndex(delegate(DateTime SampleTime)
                             {
@@ -2089,7 +2089,10 @@ namespace DataNetBase.Devices
                                         FirstIndexToUpdate++;
                                     }
                                     else
+                                    {
                                         FirstIndexToUpdate++;
+                                        i--;
+                                    }
                                 }
                             }
                         }
@@ -2143,9 +2146,9 @@ namespace DataNetBase.Devices
                 }
                 else
                 {
-                    // Only time stamps earlier than one already stored are inserted. A time stamp
-                    // equal to or later than the stored one only moves the cursor on, so it is
-                    // never added and duplicates are not written twice.
+                    // Time stamps earlier than one already stored are inserted. A time stamp equal
+                    // to the stored one only moves the cursor on, so duplicates are not written
+                    // twice; a later one moves the cursor on and is compared again.
                     int FirstIndexToUpdate = SerializedSensorInformation.SerializedTimeStampArray.FindIndex(delegate(AnnotatedTimeStamp TimeStamp)
                     {
                         return TimeStamp.Time >= SensorInfo.TimeStampArray[FirstIndexOfTheDay].Time;
@@ -2175,8 +2178,13 @@ namespace DataNetBase.Devices
 
                                     FirstIndexToUpdate++;
                                 }
-                                else
+                                else if (SerializedSensorInformation.SerializedTimeStampArray[FirstIndexToUpdate].Time == SensorInfo.TimeStampArray[i].Time)
                                     FirstIndexToUpdate++;
+                                else
+                                {
+                                    FirstIndexToUpdate++;
+                                    i--;
+                                }
                             }
                         }
                     }
