@@ -140,11 +140,11 @@ namespace DataNetBase.Sensors
 
         public decimal Decalibrate (decimal SensorValue)
         {
-            if (Parent.Supports3PointCalibration)
+            if (Parent.Supports3PointCalibration || Gain == 0)
             {
                 return SensorValue;
             }
-            return SensorValue;
+            return (SensorValue - Offset) / Gain;
         }
 
         /// <summary>
