@@ -69,7 +69,8 @@ namespace DataNetBase.Sensors
 
                 // Draws the plan patch under the tile first, so the area outside the rounded
                 // corners shows the picture instead of a plain background.
-                g.DrawImage(ResizedPictureBoxImage, 0, 0, sourceRect, GraphicsUnit.Pixel);
+                if (ResizedPictureBoxImage != null)
+                    g.DrawImage(ResizedPictureBoxImage, 0, 0, sourceRect, GraphicsUnit.Pixel);
 
                 using (GraphicsPath path = CreateRoundedRectanglePath(rect, _cornerRadius))
                 {
