@@ -690,6 +690,8 @@ namespace DataNetBase.Sensors
                     Fraction = 999;
                 break;
             }
+            if (i == 121)
+                Integer = i - 41;
             // Fraction / 10 is integer division, so the third digit is dropped, not rounded. For
             // example, 567 becomes 56, which gives 0.56.
             var tFrac = Fraction / 10 / 100.0F;
@@ -788,6 +790,8 @@ namespace DataNetBase.Sensors
                     Fraction = 999;
                 break;
             } 
+            if (i == Table_Values.Length)
+                Integer = i - 51;
             // Integer division drops the third fraction digit before scaling, as in the internal
             // conversion.
             var tFrac = Fraction/10/100.0F;
