@@ -286,7 +286,7 @@ namespace DataNetBase.Sensors
 							{
 								DigitalValue -= 44;
 								intPart = DigitalValue / 2996;
-								DigitalValue = DigitalValue % 2995;
+								DigitalValue = DigitalValue % 2996;
 								fractionPart = DigitalValue * 10 / 299;
 							}
 							SensorValue = intPart + (fractionPart / 100f);
