@@ -297,10 +297,10 @@ namespace DataNetBase.Sensors
                         case SensorTypeEnum.Current4_20mA_MicroLiteII:
                             {
                                 // With newer firmware there is no clamping and no gain or offset.
-                                // The reading is scaled by 80.6*1000, reduced by 1.024, multiplied
+                                // The reading is scaled by 80.6/1000, reduced by 1.024, multiplied
                                 // by about 32000 and centred on 32768.
                                 if (deviceInfo != null && deviceInfo.FirmwareVersion >= 1.01f)
-                                    DigitalValue = Convert.ToUInt16((SensorValue * 80.6f * 1000f - 1.024f) * 31999.998f + 32768);
+                                    DigitalValue = Convert.ToUInt16((SensorValue * 80.6f / 1000f - 1.024f) * 31999.998f + 32768);
                                 else
                                 {
                                     if (InCalibrationMode == false)
