@@ -157,24 +157,26 @@ namespace DataNetBase.Sensors
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public void StopAlarmDelay(SensorInformation SensorInfo)
         {
-            // Only a Running worker is aborted. A worker that is sleeping through its delay
-            // reports WaitSleepJoin, so this check leaves it alone. All three workers must already
-            // exist, or this throws.
+            // A Running worker, or one sleeping through its delay (WaitSleepJoin), is aborted.
+            // All three workers must already exist, or this throws.
             switch (SensorInfo.AlarmHighDelayWorker.ThreadState)
             {
                 case ThreadState.Running:
+                case ThreadState.WaitSleepJoin:
                     SensorInfo.AlarmHighDelayWorker.Abort();
                     break;
             }
             switch (SensorInfo.AlarmLowDelayWorker.ThreadState)
             {
                 case ThreadState.Running:
+                case ThreadState.WaitSleepJoin:
                     SensorInfo.AlarmLowDelayWorker.Abort();
                     break;
             }
             switch (SensorInfo.AlarmNoneDelayWorker.ThreadState)
             {
                 case ThreadState.Running:
+                case ThreadState.WaitSleepJoin:
                     SensorInfo.AlarmNoneDelayWorker.Abort();
                     break;
             }
@@ -220,12 +222,13 @@ namespace DataNetBase.Sensors
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public void StartAlarmDelayAux(ThreadState threadState, SensorInformation SensorInfo, AlarmDelayWorkerStateEnum alarmDelayWorkerState, WorkerDelegate AlarmWorkerDelegate)
         {
-            // A Running worker is left to finish rather than restarted. In any other state a new
+            // A Running or sleeping worker is left to finish rather than restarted. In any other state a new
             // thread replaces the field, because a thread that has finished cannot be started
             // again.
             switch (threadState)
             {
                 case ThreadState.Running:
+                case ThreadState.WaitSleepJoin:
                     return;
             }
             InitializeAlarmDelay(alarmDelayWorkerState, SensorInfo, AlarmWorkerDelegate);
@@ -290,9 +293,8 @@ namespace DataNetBase.Sensors
                 // values make m infinite, so the values are rejected.
                 var m = Convert.ToSingle((definedFirstVal - definedSecondVal) / (realFirstVal - realSecondVal));
                 var b = Convert.ToSingle(-m * realFirstVal + definedFirstVal);
-                // Only infinity is tested, so a NaN slope, from both pairs being equal, is not
-                // rejected.
-                return !float.IsInfinity(m) && !float.IsInfinity(b);
+                // A NaN slope, from both pairs being equal, is rejected as well.
+                return !float.IsInfinity(m) && !float.IsInfinity(b) && !float.IsNaN(m) && !float.IsNaN(b);
             }
             catch
             {
