@@ -1219,7 +1219,7 @@ namespace DataNetBase.Settings
 
 				info.AddValue("BoomerangEnabled", BoomerangEnabled, typeof(bool));
 
-				info.AddValue("TimeZoneId", TimeZoneId, typeof(string));
+				info.AddValue("TimeZoneId", _TimeZoneId, typeof(string));
 
 				info.AddValue("DataFilesFolderPath", DataFilesFolderPath, typeof(string));
 
