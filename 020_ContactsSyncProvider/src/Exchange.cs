@@ -39,7 +39,7 @@ namespace ContactsSync.Provider
                 Util.DecryptString(ress.CalendarImportPassword, "DecryptionKeyPlaceholder"));
             // A resource-specific server URL takes precedence over the shared AdminServerUrl; the
             // hosted endpoint is used only when both are null or empty.
-            string adminServerUrl = ress.CalenderSyncServerURL ?? AdminServerUrl;
+            string adminServerUrl = string.IsNullOrEmpty(ress.CalenderSyncServerURL) ? AdminServerUrl : ress.CalenderSyncServerURL;
             if (string.IsNullOrEmpty(adminServerUrl))
             {
                 adminServerUrl = "https://outlook.office365.com/EWS/Exchange.asmx";
@@ -94,6 +94,7 @@ namespace ContactsSync.Provider
                     
                     System.Diagnostics.Stopwatch sw1 = new System.Diagnostics.Stopwatch();
                     sw1.Start();
+                    alreadyLoadedContacts = false;
                     ContactExist();
                     if (usersExistingContacts[ress.RessID].Count > 0)
                     {
@@ -373,7 +374,7 @@ namespace ContactsSync.Provider
 
 
 
-                        foreach (Contact contact in response.UpdatedItems)
+                        foreach (Contact contact in response.UpdatedItems.OfType<Contact>())
                         {
                             updatedItem.Add(contact);
                         }
