@@ -85,12 +85,11 @@ namespace MicroLabAPI.OpCodes.EC8xx
         protected override void CheckVersionIntegrity()
         {
             base.CheckVersionIntegrity();
-            // Below version 1.1 the boomerang and default-calibration opcodes are rebuilt, and
-            // SetBoomerang is given a GetBoomerang instance.
+            // Below version 1.1 the boomerang and default-calibration opcodes are rebuilt.
             if (Version < new Version(1, 1))
             {
                 GetBoomerang = new GetBoomerang(deviceInfo);
-                SetBoomerang = new GetBoomerang(deviceInfo);
+                SetBoomerang = new SetBoomerang(deviceInfo);
                 DefaultCalibration = new DefaultCalibration(deviceInfo);
             }
         }
