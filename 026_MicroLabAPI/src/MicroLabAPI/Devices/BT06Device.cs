@@ -676,7 +676,7 @@ namespace MicroLabAPI.Devices
                         AddCalibrateCommand(BT06Opcodes.BT06Commands.SetTemperatureCalibration2);
                     }
 
-                    if (humInfo.CalibrationInfo.Has3PointCalibration)
+                    else if (humInfo.CalibrationInfo.Has3PointCalibration)
                     {
                         if (calibrationParameterInfo.ResetCalibration)
                         {
@@ -1814,7 +1814,7 @@ namespace MicroLabAPI.Devices
                "", MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
                 Log("BluLite clock out of sync. Re-run.");
-                commandsQueue.Clear();
+                lock (commandsQueue) commandsQueue.Clear();
                 restartRun = true;
                 AddCommandToQueue(BT06Opcodes.BT06Commands.Stop);
 
@@ -2441,7 +2441,11 @@ namespace MicroLabAPI.Devices
                             Log("OnCommandsTimer " + Comment + " count:" + commandsQueue.Count + " " + commandsQueue.Peek());
                             try
                             {
-                                var cmd = commandsQueue.Dequeue();
+                                BT06Opcodes.BT06Commands cmd;
+                                lock (commandsQueue)
+                                {
+                                    cmd = commandsQueue.Dequeue();
+                                }
                                 PerformCommand(cmd);
                             }
                             catch (Exception e)
@@ -3239,7 +3243,7 @@ namespace MicroLabAPI.Devices
                 Client.Disconnect();
             }
 
-            commandsQueue.Clear();
+            lock (commandsQueue) commandsQueue.Clear();
             setupList.Clear();
             initList.Clear();
             runList.Clear();
@@ -3374,6 +3378,10 @@ namespace MicroLabAPI.Devices
                         alarmActive1 = true;
                         Log("BT06 InternalTemperature high alarm:" + TemperatureCelsiusToDisplayUnit(in_AdvertisedTemperature));
                     }
+                    else
+                    {
+                        SensorInfoList[0].AlarmStatus = AlarmStatusEnum.Okk;
+                    }
 
                     if (alarmActive1 != prevTemperatureAlarm)
                     {
@@ -3437,7 +3445,7 @@ namespace MicroLabAPI.Devices
             Log("DisconnectBT06");
             BluetoothConnected = false;
             StopKeepAliveTimer();
-            commandsQueue.Clear();
+            lock (commandsQueue) commandsQueue.Clear();
             setupList.Clear();
             initList.Clear();
             runList.Clear();
@@ -4071,7 +4079,10 @@ namespace MicroLabAPI.Devices
         
         private void AddCommandToQueue(BT06Opcodes.BT06Commands command)
         {
-            commandsQueue.Enqueue(command);
+            lock (commandsQueue)
+            {
+                commandsQueue.Enqueue(command);
+            }
         }
 
         private void AddSetupCommand(BT06Opcodes.BT06Commands command)
@@ -4274,7 +4285,7 @@ namespace MicroLabAPI.Devices
                     return APIResult.Error;
                 }
 
-                commandsQueue.Enqueue(BT06Opcodes.BT06Commands.Stop);
+                AddCommandToQueue(BT06Opcodes.BT06Commands.Stop);
 
             }
             else
