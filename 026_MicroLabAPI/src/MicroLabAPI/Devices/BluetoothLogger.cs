@@ -158,14 +158,14 @@ namespace MicroLabAPI.Devices
             DataNetBase.Devices.GenericDevice gd = (GenericDevice)this;
             gd.IsDeviceIconBoxLoadable = true;
             btAddress = UID;
-            if (this.SensorAlarmStatusChanged == null) this.SensorAlarmStatusChanged += new SensorAlarmStatusChangedEventHandler(this.SensorAlarmStatusChanged);
-            if (DeviceAlarmStatusChanged == null) DeviceAlarmStatusChanged += new DeviceAlarmStatusChangedEventHandler(this.DeviceAlarmStatusChanged);
+            if (this.SensorAlarmStatusChanged == null && ParentCoordinator != null) this.SensorAlarmStatusChanged = ParentCoordinator.SensorAlarmStatusChanged;
+            if (DeviceAlarmStatusChanged == null && ParentCoordinator != null) DeviceAlarmStatusChanged = ParentCoordinator.DeviceAlarmStatusChanged;
         }
 
         protected override void Initialize(string UID, SetDeviceDelegate SetDeviceMethod, Coordinator ParentCoordinator)
         {
-            if (this.SensorAlarmStatusChanged == null) this.SensorAlarmStatusChanged += new SensorAlarmStatusChangedEventHandler(this.SensorAlarmStatusChanged);
-            if (DeviceAlarmStatusChanged == null) DeviceAlarmStatusChanged += new DeviceAlarmStatusChangedEventHandler(this.DeviceAlarmStatusChanged);
+            if (this.SensorAlarmStatusChanged == null && ParentCoordinator != null) this.SensorAlarmStatusChanged = ParentCoordinator.SensorAlarmStatusChanged;
+            if (DeviceAlarmStatusChanged == null && ParentCoordinator != null) DeviceAlarmStatusChanged = ParentCoordinator.DeviceAlarmStatusChanged;
             this.UID = UID;
             btAddress = UID;
         }
