@@ -2162,7 +2162,8 @@ namespace MicroLabAPI.Devices
             {
                 try
                 {
-                    this.Setup(base.SerialNumber.ToString(), openConfigurationFileDialog.FileName);
+                    if (!this.Setup(base.SerialNumber.ToString(), openConfigurationFileDialog.FileName))
+                        MessageBox.Show(base.ParentForm, MicroLabAPI.Settings.SettingsFile.BaseSettings.GetString("MSG1929"));
                 }
                 catch (Exception)
                 {
@@ -3163,10 +3164,10 @@ namespace MicroLabAPI.Devices
                 return false;
             }
 
-            BurnFirmware_ST_CLI(fwPath);
+            APIResult burnResult = BurnFirmware_ST_CLI(fwPath);
 
             FinishUpdateML3Firmware();
-            return true;
+            return burnResult == APIResult.Valid;
         }
 
         private void FinishUpdateML3Firmware()
@@ -3324,7 +3325,7 @@ namespace MicroLabAPI.Devices
             else
             if (method == 2)//2
             {
-                param2 = "-d 0483:df11 -a \"@Internal Flash  /0x08018000/1536*128g\" -s 0x08000000 -D \"" + firmware + "\"";
+                param2 = "-d 0483:df11 -a \"@Internal Flash  /0x08018000/1536*128g\" -s 0x08018000 -D \"" + firmware + "\"";
             }
             else//0,1
             {
@@ -3621,10 +3622,10 @@ namespace MicroLabAPI.Devices
                 return false;
             }
 
-            BurnFirmware_ST_CLI(fwPath);
+            APIResult burnResult = BurnFirmware_ST_CLI(fwPath);
 
             FinishUpdateMicrologPRO3Firmware();
-            return true;
+            return burnResult == APIResult.Valid;
         }
 
         private void FinishUpdateMicrologPRO3Firmware()
@@ -3713,10 +3714,10 @@ namespace MicroLabAPI.Devices
                 return false;
             }
 
-            BurnFirmware_ST_CLI(fwPath);
+            APIResult burnResult = BurnFirmware_ST_CLI(fwPath);
 
             FinishUpdateMicrologPRO3Firmware();
-            return true;
+            return burnResult == APIResult.Valid;
         }
 
         private void FinishUpdateMicroAirFirmware()
@@ -3867,6 +3868,8 @@ namespace MicroLabAPI.Devices
         {
             MicroLabAPI.OpCodes.OpCodeList newOpCodes = (MicroLabAPI.OpCodes.OpCodeList)Activator.CreateInstance(this.GetOpCodeListClass, this);
             MicroXDevice.SetupStatusEnum status = MicroXDevice.LoadSetup(setupPath, this, out newOpCodes);
+            if (status != SetupStatusEnum.Valid)
+                return false;
             newOpCodes.SetSN.SerialNumber = serialNumber;
             // For device names containing "65535K", the memory size comes from the loaded file's
             // status. Otherwise the device keeps its current size.
