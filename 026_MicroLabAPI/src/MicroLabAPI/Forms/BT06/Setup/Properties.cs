@@ -20,6 +20,7 @@ namespace MicroLabAPI.Forms.BT06.Setup
         public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs) :
             base(MultiSetup, EnableSetupAndRun, GetNumberOfActivnorsaLixs)
         {
+            this.FahrenheitRadioButton.CheckedChanged += new System.EventHandler(this.FahrenheitRadioButton_CheckedChanged);
             if (MultiSetup)
             {
                 // In multi-device setup, serial number and comment are specific to each device, so
