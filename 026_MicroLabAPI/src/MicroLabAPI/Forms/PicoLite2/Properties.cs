@@ -111,8 +111,10 @@ namespace MicroLabAPI.Forms.PicoLite2
         protected override bool ValidateInterval()
         {
             // The lower bound comes from the device rather than being fixed at 1, and deviceInfo
-            // must already be set.
-            if (Convert.ToUInt16(this.Interval) < deviceInfo.MinimumInterval)
+            // must already be set. Text that is not a number in the UInt16 range shows the same
+            // tooltip.
+            ushort interval;
+            if (!UInt16.TryParse(this.Interval, out interval) || interval < deviceInfo.MinimumInterval)
             {
                 this.SetupView.Show(this);
                 this.ToolTipInfo.Show(SettingsFile.BaseSettings.GetString("MSG1350"), this.IntervalTimeBox, 2000);

@@ -157,9 +157,10 @@ namespace MicroLabAPI.Forms.BT06.Setup
         /// </summary>
         protected override bool ValidateInterval()
         {
-            // Throws if Interval is not a number from 0 to 65535; only the lower bound against the
-            // device minimum is checked here.
-            if (Convert.ToUInt16(Interval) < deviceInfo.MinimumInterval)
+            // Text that is not a number from 0 to 65535 shows the same tooltip; only the lower
+            // bound against the device minimum is checked here.
+            ushort interval;
+            if (!ushort.TryParse(Interval, out interval) || interval < deviceInfo.MinimumInterval)
             {
                 SetupView.Show(this);
                 ToolTipInfo.Show(DataNetBase.Settings.SettingsFile.BaseSettings.GetString("MSG1350"), IntervalTimeBox, 2000);

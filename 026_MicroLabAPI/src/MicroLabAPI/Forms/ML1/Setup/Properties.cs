@@ -34,9 +34,10 @@ namespace MicroLabAPI.Forms.ML1.Setup
         {
             // Before Initialize runs, deviceInfo is null and no duration is computed. The result
             // depends on interval, active sensors and capacity, so call this after any of them
-            // changes.
-            if (this.deviceInfo != null)
-                this.RecordingTime = this.deviceInfo.GetLoggingDuration(Convert.ToUInt32(this.Interval), this.GetNumberOfActivnorsaLixs(), deviceInfo.SampleCapacity).ToString();
+            // changes. Text that is not a number computes no duration either.
+            uint interval;
+            if (this.deviceInfo != null && UInt32.TryParse(this.Interval, out interval))
+                this.RecordingTime = this.deviceInfo.GetLoggingDuration(interval, this.GetNumberOfActivnorsaLixs(), deviceInfo.SampleCapacity).ToString();
         }
 
         public override void Initialize(MicroXDevice deviceInfo)
@@ -156,8 +157,9 @@ namespace MicroLabAPI.Forms.ML1.Setup
         protected override bool ValidateInterval()
         {
             // The interval must be at least 1. Text that is not a number in the UInt16 range
-            // throws here instead of showing a tooltip.
-            if (Convert.ToUInt16(this.Interval) < 1)
+            // shows the same tooltip.
+            ushort interval;
+            if (!UInt16.TryParse(this.Interval, out interval) || interval < 1)
             {
                 this.SetupView.Show(this);
                 this.ToolTipInfo.Show(SettingsFile.BaseSettings.GetString("MSG1350"), this.IntervalTimeBox, 2000);
