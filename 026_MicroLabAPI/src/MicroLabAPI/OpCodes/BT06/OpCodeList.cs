@@ -23,8 +23,8 @@ namespace MicroLabAPI.OpCodes.BT06
             DataPacket = new OpCodes.ML1.DataPacket(deviceInfo);
 
             GetBoomerang = new OpCodes.EC8xx.GetBoomerang(deviceInfo);
-            // SetBoomerang is given a GetBoomerang instance.
-            SetBoomerang = new OpCodes.EC8xx.GetBoomerang(deviceInfo);
+            // SetBoomerang is given a SetBoomerang instance.
+            SetBoomerang = new OpCodes.EC8xx.SetBoomerang(deviceInfo);
         }
 
         public override bool AutosetupSupported
