@@ -34,6 +34,10 @@ namespace MicroLabAPI.OpCodes
             this.OpCode = OpCode;
             PendingData.AddRange(data);
             this.ReportSize = ReportSize;
+            if (PendingData.Count > 0 && !IsPending)
+            {
+                ShelvePendingCommand();
+            }
         }
 
         void Initialize()
