@@ -191,35 +191,37 @@ namespace MicroLabAPI.OpCodes.EC8xx
       MicroXDevice.WriteToLogFile("Setup PopulateAlarm");
 
       // For a user defined external sensor, alarm limits are changed from user units to raw units
-      // before they are packed. AlarmValue is passed by ref, so the caller's alarm is changed too.
+      // before they are packed. The caller's alarm keeps its user unit values.
+      AuxiliaryLibrary.MathLib.IntegerFraction high = AlarmValue.High;
+      AuxiliaryLibrary.MathLib.IntegerFraction low = AlarmValue.Low;
       if (SensorIndex == MicroLogDevice.IndexExternal && this.UserDefined)
       {
         float temp = this.deviceInfo.OpCodes.SetDefinedSensor.ExternalSensorInfo.FromUserDefinedValue(AlarmValue.High.ToFloat(), this.deviceInfo.SupportsMivaraV1);
-        AlarmValue.High = new AuxiliaryLibrary.MathLib.IntegerFraction(temp);
+        high = new AuxiliaryLibrary.MathLib.IntegerFraction(temp);
 
         float temp1 = this.deviceInfo.OpCodes.SetDefinedSensor.ExternalSensorInfo.FromUserDefinedValue(AlarmValue.Low.ToFloat(), this.deviceInfo.SupportsMivaraV1);
-        AlarmValue.Low = new AuxiliaryLibrary.MathLib.IntegerFraction(temp1);
+        low = new AuxiliaryLibrary.MathLib.IntegerFraction(temp1);
       }
 
       // Each limit takes three bytes: a 16-bit integer part in host byte order, then one byte of
       // fraction, which must fit in 0..255.
-      if (AlarmValue.High.FractionalPartBaseMinus2 > 255)
+      if (high.FractionalPartBaseMinus2 > 255)
       {
         throw new Exception("Fractional part of AlarmValue exceeds expected value");
       }
-      Byte[] AlarmBytes = BitConverter.GetBytes(AlarmValue.High.IntegerPart);
+      Byte[] AlarmBytes = BitConverter.GetBytes(high.IntegerPart);
       OutReport[Index++] = AlarmBytes[0];
       OutReport[Index++] = AlarmBytes[1];
-      OutReport[Index++] = Convert.ToByte(AlarmValue.High.FractionalPartBaseMinus2);
+      OutReport[Index++] = Convert.ToByte(high.FractionalPartBaseMinus2);
 
-      if (AlarmValue.Low.FractionalPartBaseMinus2 > 255)
+      if (low.FractionalPartBaseMinus2 > 255)
       {
         throw new Exception("Fractional part of AlarmValue exceeds expected value");
       }
-      AlarmBytes = BitConverter.GetBytes(AlarmValue.Low.IntegerPart);
+      AlarmBytes = BitConverter.GetBytes(low.IntegerPart);
       OutReport[Index++] = AlarmBytes[0];
       OutReport[Index++] = AlarmBytes[1];
-      OutReport[Index++] = Convert.ToByte(AlarmValue.Low.FractionalPartBaseMinus2);
+      OutReport[Index++] = Convert.ToByte(low.FractionalPartBaseMinus2);
     }
 
     protected virtual void PopulateSetup2(ref int Index)
