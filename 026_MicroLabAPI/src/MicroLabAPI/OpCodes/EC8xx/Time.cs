@@ -70,20 +70,19 @@ namespace MicroLabAPI.OpCodes.EC8xx
                 MicroXDevice.WriteToLogFile("ParseDataPacketTime Found TIME STAMP");
             }
 
-            // This tests the date still held from before, not the one parsed below. A 29 February
-            // in a non-leap start year with year 14 or 15 is set to 16; otherwise the start year
-            // is used.
-            if ((this.Day == 29) && (this.Month == 2) && ((StartingTime.Year % 4) != 0))
-            {
-                MicroXDevice.WriteToLog("Fixing Found time stamp for leap year.");
-                if ((this.Year == 14) || (this.Year == 15))
-                    this.Year = 16;
-            }
-            else this.Year = StartingTime.Year;
+            // The start year is used. A 29 February parsed below in a non-leap start year is
+            // moved to the next leap year.
+            this.Year = StartingTime.Year;
 
             Month = (byte)((Report[Index++] & 0x03) << 2);
 
             ParseAux(Report, ref Index);
+
+            if ((this.Day == 29) && (this.Month == 2) && ((this.Year % 4) != 0))
+            {
+                MicroXDevice.WriteToLog("Fixing Found time stamp for leap year.");
+                this.Year = (byte)(this.Year + 4 - (this.Year % 4));
+            }
 
             // Automatically shift times if crossing the Hour 24 marker
             if (this.Hour == 24)
@@ -109,6 +108,8 @@ namespace MicroLabAPI.OpCodes.EC8xx
                 MicroXDevice.WriteToLogFile("Time is before start time:" + StartingTime.ToString() + " this time: " + this.ToString());
 
                 this.Year++;
+                if ((this.Day == 29) && (this.Month == 2) && ((this.Year % 4) != 0))
+                    this.Year = (byte)(this.Year + 4 - (this.Year % 4));
             }
 
             if (IsTimeStamp == 1)
