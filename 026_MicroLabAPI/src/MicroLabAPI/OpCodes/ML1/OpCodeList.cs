@@ -71,9 +71,10 @@ namespace MicroLabAPI.OpCodes.ML1
 					if(OpCodeKey == OpCodeAckEnum.None) continue;
                     string opCodeStr = Transformation.ByteArrayToHexString(OpCodes.Ack.GetOpCodeByteArray(OpCodeKey));
 					if(opCodeStr.Length < 1) continue;
-					// The search is on hex text, so a match can start at an odd character and fall
-					// between bytes.
+					// The search is on hex text, so a match starting at an odd character falls
+					// between bytes and is skipped.
 					int opCodeIndex = allDataStr.IndexOf(opCodeStr);
+					while (opCodeIndex > 0 && opCodeIndex % 2 != 0) opCodeIndex = allDataStr.IndexOf(opCodeStr, opCodeIndex + 1);
 					if (opCodeIndex != -1)
 					{
 						// Sizes are doubled because each byte is two hex characters, e.g. a
@@ -109,10 +110,10 @@ namespace MicroLabAPI.OpCodes.ML1
             AnalysisResultEnum result = AnalysisResultEnum.None;
             lock (AnalyzeLock)
             {
-                // The lock keeps one stream parse and queue drain running at a time; only the
-                // result of the last dequeued packet is returned.
+                // The lock keeps one stream parse and queue drain running at a time; the last
+                // result other than None is returned.
                 SortOutIncomingDataStream(data);
-                while (DataQueue.Count > 0) result = Analyze();
+                while (DataQueue.Count > 0) { AnalysisResultEnum packetResult = Analyze(); if (packetResult != AnalysisResultEnum.None) result = packetResult; }
             }
             return result;
         }
