@@ -20,9 +20,8 @@ namespace MicroLabAPI.OpCodes.ML1
         {
             bool outcome = base.ParseAck(ref data);
             int CurrentIndex = OpCodes.StartByte;
-            // Raised only when the ack verifies; invoked directly, so it throws if no handler is
-            // attached.
-            if (VerifyAck(ref CurrentIndex)) WrongChecksumOpCodeEvent();
+            // Raised only when the ack verifies and a handler is attached.
+            if (VerifyAck(ref CurrentIndex) && WrongChecksumOpCodeEvent != null) WrongChecksumOpCodeEvent();
             return outcome;
         }
 
