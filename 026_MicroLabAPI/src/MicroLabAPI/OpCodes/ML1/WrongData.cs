@@ -20,9 +20,8 @@ namespace MicroLabAPI.OpCodes.ML1
         {
             bool outcome = base.ParseAck(ref data);
             int CurrentIndex = OpCodes.StartByte;
-            // Raised only when the ack verifies; invoked directly, so it throws if no handler is
-            // attached.
-            if (VerifyAck(ref CurrentIndex)) WrongDataOpCodeEvent();
+            // Raised only when the ack verifies and a handler is attached.
+            if (VerifyAck(ref CurrentIndex) && WrongDataOpCodeEvent != null) WrongDataOpCodeEvent();
             return outcome;
         }
 
