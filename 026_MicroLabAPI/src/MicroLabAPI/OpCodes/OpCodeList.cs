@@ -344,9 +344,12 @@ namespace MicroLabAPI.OpCodes
                 deviceInfo.Log("Adding command [" + genericOpCode.ToString() + "] to queue...");
             }
             // Download is queued at most once at a time; other opcodes may be queued repeatedly.
-            if ((genericOpCode != GenericOpCodeEnum.Download) || (!OpCodeQueue.Contains(genericOpCode)))
+            lock (InvokeOpCodeLock)
             {
-                OpCodeQueue.Enqueue(genericOpCode);
+                if ((genericOpCode != GenericOpCodeEnum.Download) || (!OpCodeQueue.Contains(genericOpCode)))
+                {
+                    OpCodeQueue.Enqueue(genericOpCode);
+                }
             }
 
             return APIResult.Success;

@@ -66,13 +66,16 @@ namespace MicroLabAPI.OpCodes.BT06
             if (genericOpCode != GenericOpCodeEnum.DownloadNext)
                 deviceInfo.Log("Adding command BT[" + genericOpCode.ToString() + "] to queue...");
 
-            if (!OpCodeQueue.Contains(genericOpCode))
+            lock (InvokeOpCodeLock)
             {
-                GenericOpCodeEnum[] opCodeArray = OpCodeQueue.ToArray();
-                OpCodeQueue.Clear();
-                OpCodeQueue.Enqueue(genericOpCode);
-                foreach (GenericOpCodeEnum gocEnum in opCodeArray)
-                    OpCodeQueue.Enqueue(gocEnum);
+                if (!OpCodeQueue.Contains(genericOpCode))
+                {
+                    GenericOpCodeEnum[] opCodeArray = OpCodeQueue.ToArray();
+                    OpCodeQueue.Clear();
+                    OpCodeQueue.Enqueue(genericOpCode);
+                    foreach (GenericOpCodeEnum gocEnum in opCodeArray)
+                        OpCodeQueue.Enqueue(gocEnum);
+                }
             }
 
             return APIResult.Success;

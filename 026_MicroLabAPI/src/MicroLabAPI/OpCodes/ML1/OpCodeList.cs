@@ -125,12 +125,15 @@ namespace MicroLabAPI.OpCodes.ML1
         public APIResult AddWakeUpToList(GenericOpCodeEnum genericOpCode)
         {
             if (genericOpCode != GenericOpCodeEnum.DownloadNext) deviceInfo.Log("Adding command ML1[" + genericOpCode + "] to queue...");
-            if (!OpCodeQueue.Contains(genericOpCode))
+            lock (InvokeOpCodeLock)
             {
-                GenericOpCodeEnum[] TmpOpCodeQueue = OpCodeQueue.ToArray();
-                OpCodeQueue.Clear();
-                OpCodeQueue.Enqueue(genericOpCode);
-                foreach (var op in TmpOpCodeQueue) OpCodeQueue.Enqueue(op);
+                if (!OpCodeQueue.Contains(genericOpCode))
+                {
+                    GenericOpCodeEnum[] TmpOpCodeQueue = OpCodeQueue.ToArray();
+                    OpCodeQueue.Clear();
+                    OpCodeQueue.Enqueue(genericOpCode);
+                    foreach (var op in TmpOpCodeQueue) OpCodeQueue.Enqueue(op);
+                }
             }
             return APIResult.Ok;
         }
