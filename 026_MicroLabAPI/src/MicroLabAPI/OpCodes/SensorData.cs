@@ -17,14 +17,14 @@ namespace MicroLabAPI.OpCodes
         public float CustomRealValue;
         /// <summary>
         /// The fraction digits are shifted right of the point, e.g. RefInteger 23, RefFraction 45
-        /// gives 23.45; a fraction of exactly 10 stays 10 because the loop needs it above 1.
+        /// gives 23.45; a fraction of exactly 10 gives 0.1 because the loop runs until it is below 1.
         /// </summary>
         public float RealValue
         {
             get
             {
                 float Tmp = Fraction;
-                while (Tmp > 1) Tmp /= 10;
+                while (Tmp >= 1) Tmp /= 10;
                 return Integer + Tmp;
             }
         }
