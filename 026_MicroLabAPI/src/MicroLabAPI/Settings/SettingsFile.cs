@@ -95,6 +95,8 @@ namespace MicroLabAPI.Settings
 		{
 			// Initialized is static, so subscriptions happen once per process even though every
 			// new SettingsFile (RestoreDefault, deserialization) calls this.
+			AutocorrectSampleTime = true;
+
 			if (!Initialized)
 			{
 				Initialized = true;
@@ -104,8 +106,6 @@ namespace MicroLabAPI.Settings
 
 				Settings.DeviceManager.Subscribe(new DeviceManagerReadyDelegate(DeviceManagerReady), DataNetBase.Devices.DeviceManager.SubscriptionType.AddDeviceHandler);
 				Settings.DeviceManager.Subscribe(new GetDeviceNameListDelegate(GetDeviceNameList), DataNetBase.Devices.DeviceManager.SubscriptionType.GetDeviceNameList);
-
-				AutocorrectSampleTime = true;
 
 				string path = Path.GetDirectoryName( Application.ExecutablePath);
 			}
@@ -318,7 +318,9 @@ namespace MicroLabAPI.Settings
 			catch (Exception)
 			{
 				// Falls back to a fresh instance of the requested type, e.g. 0 for UInt32; for
-				// String this call throws, because String has no parameterless constructor.
+				// String, which has no parameterless constructor, null is returned.
+				if (type == typeof(String))
+					return null;
 				return Activator.CreateInstance(type);
 			}
 		}

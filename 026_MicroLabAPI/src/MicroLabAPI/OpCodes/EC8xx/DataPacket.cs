@@ -140,7 +140,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
         // The sample clock is only checked against a stamp that opens a sample group, not a time
         // stamp item.
-        if (!TimeStampItem && ExpectedPacketTime != null && PacketStampTime != ExpectedPacketTime)
+        if (!TimeStampItem && ExpectedPacketTime != null && PacketStampTime.ToDateTime() != ExpectedPacketTime.ToDateTime())
         {
           if (deviceInfo.OpCodes.Download.MessageType == Download.MessageTypeEnum.MemoryFull)
           {
