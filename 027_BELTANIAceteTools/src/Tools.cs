@@ -319,6 +319,7 @@ namespace BELTANIA.ceteTools
                 inclHeader = inclHeader,
                 inclFooter = inclFooter,
                 sysRelNo = sysRelNo,
+                pgHeightReduction = pgHeightReduction,
                 headerUnderline = headerUnderline,
                 footerUnderline = footerUnderline,
                 pageSize = pageSize,
@@ -887,7 +888,7 @@ namespace BELTANIA.ceteTools
                     switch (dataPage.headerImageData.horizAlign)
                     {
                         case Align.Center:
-                            imgHeader.X = dataPage.headerTable.X + 0.5f * dataPage.headerTable.Width - 0.5f * imgHeader.Height;
+                            imgHeader.X = dataPage.headerTable.X + 0.5f * dataPage.headerTable.Width;
                             break;
                         case Align.Left:
                             imgHeader.X = dataPage.headerTable.X + ptMargin;
@@ -937,7 +938,7 @@ namespace BELTANIA.ceteTools
                     switch (dataPage.footerImageData.horizAlign)
                     {
                         case Align.Center:
-                            imgFooter.X = dataPage.footerTable.X + 0.5f * dataPage.footerTable.Width - 0.5f * imgFooter.Height;
+                            imgFooter.X = dataPage.footerTable.X + 0.5f * dataPage.footerTable.Width;
                             break;
                         case Align.Left:
                             imgFooter.X = dataPage.footerTable.X;
