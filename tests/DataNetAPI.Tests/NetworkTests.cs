@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DataNetBase.Sensors;
 using Xunit;
@@ -345,6 +347,74 @@ namespace DataNetAPI.Tests
                 DataNetBase.Settings.SettingsFile.BaseSettings.PrintDEBUGMessages = false;
             }
             Assert.True(added);
+            Assert.Same(second, next);
+        }
+
+        [Fact]
+        public void CommentLongerThan255CharactersIsWrittenInFull()
+        {
+            Coordinator c = ConnectedReceiver().MyCoordinator;
+            MethodInfo add = typeof(Coordinator).GetMethod("AddCommentToList", BindingFlags.Instance | BindingFlags.NonPublic);
+            List<byte> bytes = new List<byte>();
+            Task copy = Task.Run(() => add.Invoke(c, new object[] { bytes, new string('a', 300) }));
+            Assert.True(copy.Wait(5000), "the comment copy does not end");
+            Assert.Equal(300, bytes.Count);
+        }
+
+        [Fact]
+        public void OnlineFrameWithoutSamplingTimeAfterStoredDataIsStored()
+        {
+            DataNetDevice logger = RunningLogger();
+            try
+            {
+                // A sample just after the run, then one a minute later whose frame gives sampling time 0.
+                DateTime first = DateTime.Now.AddSeconds(1);
+                byte[] t = PackedTime(first);
+                byte[] u = PackedTime(first.AddMinutes(1));
+                M.Receiver.Send(ReceiverStandIn.Frame(0x63, 0x12, 0x34, 90, 0, 1, 1, 0, 60, 0, t[0], t[1], t[2], t[3], 0x01, 0x00));
+                M.Receiver.Send(ReceiverStandIn.Frame(0x63, 0x12, 0x34, 90, 0, 1, 1, 0, 0, 0, u[0], u[1], u[2], u[3], 0x01, 0x00));
+                DateTime second = new DateTime(first.Year, first.Month, first.Day, first.Hour, first.Minute, first.Second).AddMinutes(1);
+                Assert.NotNull(ModuleFixture.Wait(() => { lock (M.Data) return M.Data.FirstOrDefault(d => d.DataNetDeviceInfo == logger && d.SensorsDataArray[0].Any(s => s.SampleTime == second)); }, 5000));
+            }
+            finally
+            {
+                logger.ArchiveOnlineData(); // the later tests start from an empty history
+            }
+        }
+
+        [Fact]
+        public void RemovingDownloadsKeepsTheCurrentCommandWhenTheDownloadWaitsBehindIt()
+        {
+            DataNetDevice device = new DataNetDevice();
+            DeviceCommandQueue queue = new DeviceCommandQueue(device);
+            CommandParameters stop = new CommandParameters(device) { CommandOpCode = OpCodeEnum.StopLogger };
+            queue.AddCommand(stop);
+            queue.AddCommand(new CommandParameters(device) { CommandOpCode = OpCodeEnum.DownloadAll });
+            queue.RemoveDownloadCommands();
+            Assert.Same(stop, queue.GetCurrentCommand());
+            Assert.DoesNotContain(queue.CommandList, c => c.CommandOpCode == OpCodeEnum.DownloadAll);
+        }
+
+        [Fact]
+        public void CommandsAreStillHandedOutAfterAQueueWasSentHandlerFails()
+        {
+            DeviceCommandQueueEntitiesList queues = new DeviceCommandQueueEntitiesList();
+            DataNetDevice device = new DataNetDevice();
+            CommandParameters first = new CommandParameters(device) { CommandOpCode = OpCodeEnum.PCHelloMSG };
+            CommandParameters second = new CommandParameters(device) { CommandOpCode = OpCodeEnum.PCHelloMSG };
+            bool failed = false;
+            queues.QueueWasSentEvent += (s, e) => { if (!failed) { failed = true; throw new InvalidOperationException("handler failed"); } };
+            queues.UpdateQueueProgressEvent += (s, e) => { };
+            CommandParameters next = null;
+            CommandQueueListStateEnum state = CommandQueueListStateEnum.NoCommands;
+            queues.AddCommandToQueue(first);
+            queues.GetNextCommandInfo(ref next, ref state);
+            queues.CommandWasSent(first);
+            queues.GetNextCommandInfo(ref next, ref state); // retires the sent queue; the handler throws
+            Assert.True(failed);
+            queues.AddCommandToQueue(second);
+            next = null;
+            queues.GetNextCommandInfo(ref next, ref state);
             Assert.Same(second, next);
         }
 
