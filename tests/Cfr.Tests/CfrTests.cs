@@ -102,6 +102,26 @@ namespace Cfr.Tests
     }
 
     [Fact]
+    public void UserButtonsAreDisabledWhenTheSelectionIsCleared()
+    {
+      Scalar( "INSERT INTO GroupTable (GroupIndex, GroupName) VALUES (2, 'Operators')" );
+      Scalar( "INSERT INTO UsersTable (UserName, GroupIndex) VALUES ('op1', 2)" );
+
+      using( var form = new UserAdministrationForm() )
+      {
+        form.Show();
+        var list = Ui.Get<ListView>( form, "UsersListView" );
+        var buttons = new[] { "PropertiesButton", "DeactivateButton", "RenewPasswordButton" }.Select( b => Ui.Get<Button>( form, b ) ).ToList();
+
+        Select( list, "op1" );
+        Assert.All( buttons, b => Assert.True( b.Enabled ) );
+        list.SelectedItems.Clear();
+        Assert.All( buttons, b => Assert.False( b.Enabled, b.Name ) );
+        form.Close();
+      }
+    }
+
+    [Fact]
     public void GroupDeletionIsRefusedForAdministratorAndGroupsInUse()
     {
       Scalar( "INSERT INTO GroupTable (GroupIndex, GroupName) VALUES (2, 'Operators')" );

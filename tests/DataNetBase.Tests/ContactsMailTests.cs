@@ -62,5 +62,22 @@ namespace DataNetBase.Tests
                 Assert.Contains("Subject: High alarm", mail.Item2);
             }
         }
+
+        [Fact]
+        public void AlarmMailIsSentWhenTheSelectedProfileIsPastTheList()
+        {
+            using (SmtpSink sink = new SmtpSink())
+            {
+                EmailProfileInformation profile = new EmailProfileInformation("Test") { Server = "127.0.0.1", Port = sink.Port, From = "logger@example.com", Username = "", Password = "" };
+                profile.Reload();
+                // Settings saved when there were more profiles keep a higher index.
+                EmailProfileInformationManager manager = new EmailProfileInformationManager { profile };
+                manager.SelectedIndex = 3;
+
+                manager.SendEmail(new TestLogger(4711), "High alarm", "text", new List<BaseContactInformation> { Working("day", true) }, null, true);
+
+                Assert.Equal(new[] { "day@example.com" }, sink.Mails.Single().Item1);
+            }
+        }
     }
 }

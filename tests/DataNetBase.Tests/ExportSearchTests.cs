@@ -86,6 +86,28 @@ namespace DataNetBase.Tests
         }
 
         [Fact]
+        public void DayMergeKeepsASampleLaterThanTheStoredOnes()
+        {
+            TestLogger logger = new TestLogger(4242);
+            SensorInformation sensor = logger.SensorInfoList[0];
+            DateTime day = new DateTime(2030, 3, 4, 10, 0, 0);
+            SerializableDataItem<SensorInformation> stored = new SerializableDataItem<SensorInformation> { Instance = sensor };
+            stored.SerializedTimeArray.AddRange(new[] { day, day.AddMinutes(20) });
+            stored.SerializedValueArray.AddRange(new[] { 1f, 2f });
+            stored.SerializedTimeStampArray.AddRange(new[] { new AnnotatedTimeStamp(day, 1f), new AnnotatedTimeStamp(day.AddMinutes(20), 2f) });
+            logger.SerializedSensorInfoList.Add(stored);
+            sensor.Add(day, 1.5f);
+            sensor.Add(day.AddMinutes(30), 3f);
+            sensor.TimeStampArray.AddRange(new[] { new AnnotatedTimeStamp(day, 1.5f), new AnnotatedTimeStamp(day.AddMinutes(30), 3f) });
+
+            logger.SetSensorData(sensor, day);
+
+            Assert.Equal(new[] { day, day.AddMinutes(20), day.AddMinutes(30) }, stored.SerializedTimeArray);
+            Assert.Equal(new[] { 1.5f, 2f, 3f }, stored.SerializedValueArray);
+            Assert.Equal(new[] { day, day.AddMinutes(20), day.AddMinutes(30) }, stored.SerializedTimeStampArray.Select(t => t.Time));
+        }
+
+        [Fact]
         public void SearchFindsDevicesOfTheModules()
         {
             TestModule module = new TestModule();

@@ -49,6 +49,20 @@ namespace DataNetBase.Tests
         }
 
         [Fact]
+        public void ReadingConversionsReachTheEndsOfTheirRanges()
+        {
+            // The NTC tables top out at 80 °C (internal) and 150 °C (external).
+            Assert.Equal(80f, Sensor(SensorTypeEnum.InternalNTC_EC8xx).GetSensorValueFromDigitalValue(SensorInformation.Table_Int_NTC_EC8xx[120], true, false));
+            Assert.Equal(150f, Sensor(SensorTypeEnum.ExternalNTC_EC8xx).GetSensorValueFromDigitalValue(SensorInformation.Table_Ext_NTC_EC8xx[200], true, false));
+            // 16-bit 4-20 mA: 44 counts of zero, then 2996 counts a unit; 4 units and 2995 counts read 5.
+            Assert.Equal(5f, Sensor(SensorTypeEnum.Current4_20mA_EC8xx_16Bit).GetSensorValueFromDigitalValue(44 + 4 * 2996 + 2995, true, false), 2);
+            // MicroLite II 4-20 mA on firmware 1.01 and later: 1.024 V over 80.6 ohm is the centre code 32768.
+            SensorInformation microLite = Sensor(SensorTypeEnum.Current4_20mA_MicroLiteII);
+            microLite.deviceInfo = new TestLogger(1) { FirmwareVersion = 1.01f };
+            Assert.InRange(microLite.GetDigitalValueFromSensorValue(1.024f / 0.0806f, false, true), 32766, 32770);
+        }
+
+        [Fact]
         public void UserDefinedSensorIsLinear()
         {
             SensorInformation sensor = Sensor(SensorTypeEnum.Current4_20mA);
