@@ -83,6 +83,37 @@ namespace ContactsSync.Tests
         }
 
         [Fact]
+        public void ChangedItemThatIsNoContactIsPassedOverByTheNextSync()
+        {
+            // E.g. a distribution list kept in the contacts folder.
+            var mailbox = Mailbox(Url);
+            ItemId list = mailbox.CreateItem(new Item());
+            Exchange.Sync(ress);
+            mailbox.UpdateItem(list, new PropertyCollection { new Property(Util.wbLastUpdated, "changed") }, ConflictResolution.AutoResolve);
+            Sql("UPDATE CalenderSyncResourceContactList SET ResourceName = 'Renamed', ResourceLastUpdated = @p0 WHERE ResourceId = 2", DateTime.Now.AddMinutes(1));
+
+            Exchange.Sync(ress);
+            mailbox.DeleteItem(new ItemIdCollection { list });
+            Assert.Equal(new[] { "Resource 1", "Renamed" }, Contacts(Url).Select(x => x.DisplayName));
+        }
+
+        [Fact]
+        public void FullResyncAfterAnotherResourceSyncedReplacesStaleContacts()
+        {
+            Mailbox(Url).CreateItem(Tagged(1));
+            Sql("UPDATE CalenderSyncResourceContactList SET ResourceName = 'Renamed' WHERE ResourceId = 1");
+            Exchange.Sync(new Ress
+            {
+                RessID = Interlocked.Increment(ref lastRessId),
+                CalendarImportUser = Guid.NewGuid().ToString("N") + "@test",
+                CalendarImportPassword = ress.CalendarImportPassword,
+            });
+
+            Exchange.Sync(ress);
+            Assert.Equal(new[] { "Renamed", "Resource 2" }, Contacts(Url).Select(x => x.DisplayName));
+        }
+
+        [Fact]
         public void ResourceServerUrlComesBeforeTheSharedOneAndGetsSchemeAndPath()
         {
             ress.CalenderSyncServerURL = "localhost:8443";

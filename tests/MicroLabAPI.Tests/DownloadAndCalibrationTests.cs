@@ -70,6 +70,21 @@ namespace MicroLabAPI.Tests
             Assert.Equal(new[] { new DateTime(2024, 3, 1, 10, 1, 30) }, stamps);
         }
 
+        [Theory]
+        [InlineData(2022, 2024)]
+        [InlineData(2024, 2028)]
+        public void EC8xxPacketTimeOn29FebruaryGetsTheNextLeapYear(int startYear, int leapYear)
+        {
+            EC8xx.Time start = new EC8xx.Time(new DateTime(startYear, 6, 1));
+            byte[] bytes = PacketTime(new DateTime(leapYear, 2, 29, 10, 0, 0), false);
+            EC8xx.Time time = new EC8xx.Time();
+            long index = 0;
+
+            time.ParseDataPacketTime(bytes, ref index, start);
+
+            Assert.Equal(new DateTime(leapYear, 2, 29, 10, 0, 0), time.ToDateTime());
+        }
+
         [Fact]
         public void TwoPointCalibrationGivesGainAndOffset()
         {

@@ -61,6 +61,32 @@ namespace MicroLabAPI.Tests
         }
 
         [Fact]
+        public void EC8xxSetupSentTwiceCarriesTheSameUserDefinedAlarmLimits()
+        {
+            EC850 device = NewEC850();
+            SystemSensorInformation sensor = new SystemSensorInformation();
+            sensor.SetSensorTypeInfo(SensorTypeEnum.Current4_20mA);
+            sensor.UserDefinedSensor = true;
+            sensor.StartValue = -50;
+            sensor.StepValue = 0.5f;
+            sensor.DefinedSecondValue = 400;
+            device.OpCodes.SetDefinedSensor.ExternalSensorInfo = sensor;
+            MicroLabAPI.OpCodes.Generic.Setup setup = device.OpCodes.Setup;
+            setup.UserDefined = true;
+            setup.InternalTemperatureAlarm = setup.InternalHumidityAlarm = setup.DewPointAlarm = new Alarm { High = new IntegerFraction(), Low = new IntegerFraction() };
+            setup.ExternalSensorAlarm = new Alarm { High = new IntegerFraction(50, 0), Low = new IntegerFraction(10, 0) };
+            List<byte[]> sent = new List<byte[]>();
+            setup.Send = report => sent.Add(report);
+
+            setup.Run();
+            setup.Run();
+
+            // The external sensor's limits are the last six alarm bytes, before the UTC byte.
+            Assert.Equal(sent[0].Skip(30).Take(6), sent[1].Skip(30).Take(6));
+            Assert.Equal(50f, setup.ExternalSensorAlarm.High.ToFloat());
+        }
+
+        [Fact]
         public void ML1StatusIsReassembledFromTheStreamAndChecked()
         {
             // The serial logger needs its port to be built; the command set only needs a device
@@ -94,6 +120,28 @@ namespace MicroLabAPI.Tests
                 Assert.True(parsed.RunMode);
                 Assert.Equal(MicroXDevice.SampleCapacityKEnum.K16, parsed.SampleCapacityK);
                 Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), parsed.CurrentTime.ToDateTime());
+            }
+            finally
+            {
+                opCodes.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ML1StatusIsFoundAfterNoiseHoldingItsOpCodeBetweenBytes()
+        {
+            EC850 device = NewEC850();
+            ML1.OpCodeList opCodes = new ML1.OpCodeList(device);
+            device.Offline = true;
+            opCodes.Initialize(report => { }, (i, v, t) => true, (i, t) => true);
+            try
+            {
+                // The hex text of the noise, 0E5A55A0, holds the status op code E5A55A at an odd place.
+                byte[] noise = { 0x0E, 0x5A, 0x55, 0xA0 };
+                ErrorCodeEnum error;
+                opCodes.Analyze(noise.Concat(ML1Status(interval: 120, sn: "1234", comment: "cold room")).ToArray(), out error);
+
+                Assert.Equal(120, opCodes.Status.Interval);
             }
             finally
             {

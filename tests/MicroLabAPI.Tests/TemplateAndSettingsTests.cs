@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using AuxiliaryLibrary.Tools;
+using DataNetBase.Devices;
 using MicroLabAPI.Devices;
 using MicroLabAPI.Devices.SubTypes;
 using Xunit;
@@ -39,6 +41,39 @@ namespace MicroLabAPI.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void SetupFromAMissingOrCorruptTemplateReportsFailure()
+        {
+            EC850 device = ProtocolTests.NewEC850();
+            string path = Path.Combine(Path.GetTempPath(), "template-" + Guid.NewGuid().ToString("N") + ModuleSettings.SetupFileExtension);
+            try
+            {
+                Assert.False(device.Setup("1234", path));
+                File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
+                Assert.False(device.Setup("1234", path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void OlderModuleSettingsWithoutTheTestKeysStillLoadTheLaterOnes()
+        {
+            // A file of an older module: no template path and no test keys.
+            SerializationInfo info = new SerializationInfo(typeof(ModuleSettings), new FormatterConverter());
+            info.AddValue("MicroLabFrameList", new SList<Coordinator>(), typeof(SList<Coordinator>));
+            info.AddValue("WiFiServerPort", 31234, typeof(int));
+            info.AddValue("WifiIPAddress", "127.0.0.1", typeof(string));
+
+            ModuleSettings loaded = new ModuleSettings(info, new StreamingContext());
+
+            Assert.Equal(31234, loaded.WiFiServerPort);
+            Assert.Equal("127.0.0.1", loaded.WifiIPAddress);
+            Assert.True(loaded.AutocorrectSampleTime);
         }
 
         [Fact]
