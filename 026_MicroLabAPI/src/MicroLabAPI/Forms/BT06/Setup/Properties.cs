@@ -20,6 +20,7 @@ namespace MicroLabAPI.Forms.BT06.Setup
         public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs) :
             base(MultiSetup, EnableSetupAndRun, GetNumberOfActivnorsaLixs)
         {
+            this.FahrenheitRadioButton.CheckedChanged += new System.EventHandler(this.FahrenheitRadioButton_CheckedChanged);
             if (MultiSetup)
             {
                 // In multi-device setup, serial number and comment are specific to each device, so
@@ -156,9 +157,10 @@ namespace MicroLabAPI.Forms.BT06.Setup
         /// </summary>
         protected override bool ValidateInterval()
         {
-            // Throws if Interval is not a number from 0 to 65535; only the lower bound against the
-            // device minimum is checked here.
-            if (Convert.ToUInt16(Interval) < deviceInfo.MinimumInterval)
+            // Text that is not a number from 0 to 65535 shows the same tooltip; only the lower
+            // bound against the device minimum is checked here.
+            ushort interval;
+            if (!ushort.TryParse(Interval, out interval) || interval < deviceInfo.MinimumInterval)
             {
                 SetupView.Show(this);
                 ToolTipInfo.Show(DataNetBase.Settings.SettingsFile.BaseSettings.GetString("MSG1350"), IntervalTimeBox, 2000);
