@@ -374,7 +374,7 @@ namespace DataNetAPI
                 // Only active sensors that are not already Normal are reset. With CFR mode on,
                 // each reset is written to the audit database.
                 for (int j = 0; j < D.GetMaximumNumberOfSensors(); j++)
-                    if (D.SensorInfoList[j].ActivnorsaLix && (D.SensorInfoList[j].AlarmStatus != AlarmStatusEnum.Normal))
+                    if (D.SensorInfoList[j].ActiveSensor && (D.SensorInfoList[j].AlarmStatus != AlarmStatusEnum.Normal))
                     {
                         D.SensorInfoList[j].AlarmStatus = AlarmStatusEnum.Normal;
 

@@ -241,7 +241,7 @@ namespace DataNetAPI
                 // it collides with that flag. For example, type 5 at index 2 gives 0x22, or 0xA2
                 // when active.
                 b = (byte)(((int)CommandP.SensorInfo.SensorType - 3) + CommandP.ExternalSensorIndex * 16);
-                if (CommandP.SensorInfo.ActivnorsaLix == true)
+                if (CommandP.SensorInfo.ActiveSensor == true)
                     b |= 0x80;
                 Lb.Add(b);
                 us = 0;

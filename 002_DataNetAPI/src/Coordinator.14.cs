@@ -325,7 +325,7 @@ namespace DataNetAPI
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         [Browsable(false)]
-        public APIResult CalibratnorsaLixOffset(DataNetDevice DataNetDeviceInfo, SensorTypeEnum SensorType, bool AllInputs, byte InputNumber, float NewOffset, bool ApplyToAllTC)
+        public APIResult CalibrateSensorOffset(DataNetDevice DataNetDeviceInfo, SensorTypeEnum SensorType, bool AllInputs, byte InputNumber, float NewOffset, bool ApplyToAllTC)
         {
             if (DataNetDeviceInfo != null && !DataNetDeviceInfo.IsRepeaterOrCoordinator() && !DataNetDeviceInfo.Offline)
             {
@@ -338,7 +338,7 @@ namespace DataNetAPI
 
         [EditorBrowsable(EditorBrowsableState.Never)]
         [Browsable(false)]
-        public APIResult CalibratnorsaLix2Points(DataNetDevice DataNetDeviceInfo, SensorTypeEnum SensorType, bool AllInputs, byte InputNumber, double Ref1, double Ref2, double Measured1, double Measured2, bool ApplyToAllTC)
+        public APIResult CalibrateSensor2Points(DataNetDevice DataNetDeviceInfo, SensorTypeEnum SensorType, bool AllInputs, byte InputNumber, double Ref1, double Ref2, double Measured1, double Measured2, bool ApplyToAllTC)
         {
             if (DataNetDeviceInfo != null && !DataNetDeviceInfo.IsRepeaterOrCoordinator() && !DataNetDeviceInfo.Offline)
             {
@@ -552,17 +552,17 @@ namespace DataNetAPI
                     // Sensor setup commands are built before anything is queued. If building
                     // fails, the stop commands above may already be queued even though the method
                     // returns InvalidDeviceInformation.
-                    List<CommandParameters> sensorCommands = SetupCommand.CreatnorsaLixSetupCommadsList(ref reason);
+                    List<CommandParameters> sensorCommands = SetupCommand.CreateSensorSetupCommadsList(ref reason);
                     if (sensorCommands == null)
                     {
-                        WriteToLog("<><> " + DataNetDeviceInfo.GetLogInfoStampStr() + " - SetupLoggerAndSensors - CreatnorsaLixSetupCommadsList failed - " + reason + "\n");
+                        WriteToLog("<><> " + DataNetDeviceInfo.GetLogInfoStampStr() + " - SetupLoggerAndSensors - CreateSensorSetupCommadsList failed - " + reason + "\n");
                         return APIResult.InvalidDeviceInformation;
                     }
                     foreach (CommandParameters command in sensorCommands)
                     {
                         // Sensor setups are queued before the logger setup, so the logger setup is
                         // sent last.
-                        AddCommandToQueue(CreatnorsaLixSetupCommand(command));
+                        AddCommandToQueue(CreateSensorSetupCommand(command));
                     }
                     AddCommandToQueue(CreateDataLoggerSetupCommand(SetupCommand));
                     if (SettingsFile.BaseSettings.PrintDEBUGMessages) WriteToLog("<><> " + DataNetDeviceInfo.GetLogInfoStampStr() + " - SetupLoggerAndSensors - queued setup commands (sensors=" + sensorCommands.Count.ToString() + ")\n");
@@ -591,7 +591,7 @@ namespace DataNetAPI
                     }
                 }
                 SensorSetupCommand.DataNetDeviceInfo = DataNetDeviceInfo;
-                AddCommandToQueue(CreatnorsaLixSetupCommand(SensorSetupCommand));
+                AddCommandToQueue(CreateSensorSetupCommand(SensorSetupCommand));
             }
             else return APIResult.InvalidDeviceInformation;
             return APIResult.Ok;

@@ -128,7 +128,7 @@ namespace DataNetAPI
                         SendDataLoggerStatusRequestCommand(CurrentCommand);
                         break;
 
-                    case OpCodeEnum.RequestZigBenorsaLixStatus:
+                    case OpCodeEnum.RequestZigBeeSensorStatus:
                         CatchClauseNumber = 17;
                         SendSensorStatusRequestCommand(CurrentCommand);
                         break;
@@ -263,7 +263,7 @@ namespace DataNetAPI
                         SendMiniDataNetStartSignalTestCommand(CurrentCommand);
                         break;
 
-                    case OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup:
+                    case OpCodeEnum.MiniDataNetTemperatureSensorSetup:
                         CatchClauseNumber = 42;
                         SendDataLoggerSetupCommand(CurrentCommand);
                         break;

@@ -13,7 +13,7 @@ namespace DataNetAPI
         #region private_function
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public void SetDevicnorsaLixs(DataNetDevice DataNetDeviceInfo)
+        public void SetDeviceSensors(DataNetDevice DataNetDeviceInfo)
         {
             // Each case writes SensorInfoList indexes 0 to 5 directly, so the list must hold at
             // least six entries. With fewer entries, the IndexOutOfRange exception ends in the
@@ -36,12 +36,12 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = enable;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = enable;
 
-                            DataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[2].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = enable;
+                            DataNetDeviceInfo.SensorInfoList[0].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[2].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = enable;
                         }
                         break;
                     case DeviceTypeEnum.ZigBeeRouter:
@@ -54,12 +54,12 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = enable;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = enable;
 
-                            DataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[2].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = enable;
+                            DataNetDeviceInfo.SensorInfoList[0].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[2].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = enable;
                         }
                         break;
                     case DeviceTypeEnum.DNR800:
@@ -72,17 +72,17 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = enable;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = enable;
 
-                            DataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[2].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = enable;
+                            DataNetDeviceInfo.SensorInfoList[0].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[2].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = enable;
                         }
                         break;
                     case DeviceTypeEnum.DNL910:
                         {
-                            // All six channels exist except channel 1. ActivnorsaLix is written
+                            // All six channels exist except channel 1. ActiveSensor is written
                             // only for channel 1, so channels 0 and 2 to 5 keep their previous
                             // active state.
                             bool enable = true;
@@ -94,12 +94,12 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = enable;
 
                             DataNetDeviceInfo.SensorInfoList[1].SensorExists = false;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = false;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = false;
                         }
                         break;
                     case DeviceTypeEnum.DNL920:
                         {
-                            // All six channels exist. ActivnorsaLix is not touched, so the active
+                            // All six channels exist. ActiveSensor is not touched, so the active
                             // state comes from whatever set it before.
                             bool enable = true;
                             DataNetDeviceInfo.SensorInfoList[0].SensorExists = enable;
@@ -123,7 +123,7 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = enable;
 
                             DataNetDeviceInfo.SensorInfoList[1].SensorExists = false;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = false;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = false;
                         }
                         break;
                     case DeviceTypeEnum.DNL920PA:
@@ -151,7 +151,7 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = enable;
 
                             DataNetDeviceInfo.SensorInfoList[1].SensorExists = false;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = false;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = false;
                         }
                         break;
                     case DeviceTypeEnum.USB920:
@@ -178,12 +178,12 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = false;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = false;
 
-                            DataNetDeviceInfo.SensorInfoList[2].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = enable;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = enable;
+                            DataNetDeviceInfo.SensorInfoList[2].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[0].ActiveSensor = enable;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = enable;
                         }
                         break;
                     case DeviceTypeEnum.DNL808:
@@ -191,7 +191,7 @@ namespace DataNetAPI
                             // Channel 2 is the only channel. SensorType is set, and the type info
                             // is rebuilt for relative humidity so that the two stay consistent.
                             bool enable = true;
-                            DataNetDeviceInfo.SensorInfoList[2].ActivnorsaLix = enable;
+                            DataNetDeviceInfo.SensorInfoList[2].ActiveSensor = enable;
                             DataNetDeviceInfo.SensorInfoList[2].SensorExists = enable;
                             DataNetDeviceInfo.SensorInfoList[2].SensorType = SensorTypeEnum.RelativeHumidity;
                             DataNetDeviceInfo.SensorInfoList[2].SetSensorTypeInfo(SensorTypeEnum.RelativeHumidity);
@@ -202,11 +202,11 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = false;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = false;
 
-                            DataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = false;
+                            DataNetDeviceInfo.SensorInfoList[0].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = false;
                         }
                         break;
                     case DeviceTypeEnum.DNL804:
@@ -218,11 +218,11 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = false;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = false;
 
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = false;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = false;
 
-                            DataNetDeviceInfo.SensorInfoList[2].ActivnorsaLix = true;
+                            DataNetDeviceInfo.SensorInfoList[2].ActiveSensor = true;
                             DataNetDeviceInfo.SensorInfoList[2].SensorExists = true;
                             if (DataNetDeviceInfo.UnknownDevice)
                             {
@@ -239,11 +239,11 @@ namespace DataNetAPI
                             DataNetDeviceInfo.SensorInfoList[4].SensorExists = false;
                             DataNetDeviceInfo.SensorInfoList[5].SensorExists = false;
 
-                            DataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[3].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[4].ActivnorsaLix = false;
-                            DataNetDeviceInfo.SensorInfoList[5].ActivnorsaLix = false;
+                            DataNetDeviceInfo.SensorInfoList[0].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[1].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[3].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[4].ActiveSensor = false;
+                            DataNetDeviceInfo.SensorInfoList[5].ActiveSensor = false;
                         }
                         break;
                 }
@@ -253,11 +253,11 @@ namespace DataNetAPI
                 // Errors go both to the shared device log and to this coordinator's log. A message
                 // box appears only when PrintDEBUGMessages is on, so normal runs do not stop on
                 // these errors.
-                DataNetBase.Devices.GenericDevice.WriteToLog("ERROR DataNetAPI.Coordinator SetDevicnorsaLixs - " + e.Message);
-                WriteToLog("ERROR SetDevicnorsaLixs\n" + e.Message + "\n");
+                DataNetBase.Devices.GenericDevice.WriteToLog("ERROR DataNetAPI.Coordinator SetDeviceSensors - " + e.Message);
+                WriteToLog("ERROR SetDeviceSensors\n" + e.Message + "\n");
                 if (BaseSettings.PrintDEBUGMessages)
                 {
-                    MessageBox.Show("ERROR SetDevicnorsaLixs\n" + e.Message, BaseSettings.ProductName);
+                    MessageBox.Show("ERROR SetDeviceSensors\n" + e.Message, BaseSettings.ProductName);
                 }
             }
         }

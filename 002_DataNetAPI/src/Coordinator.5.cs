@@ -103,19 +103,19 @@ public partial class Coordinator
 			{
 				if (CurrentDataNetDeviceInfo.SensorInfoList[2].SensorExists)
 				{
-					AddCommandToQueue(CreatnorsaLixStatusRequestCommand(CurrentDataNetDeviceInfo, 0));
+					AddCommandToQueue(CreateSensorStatusRequestCommand(CurrentDataNetDeviceInfo, 0));
 				}
 				if (CurrentDataNetDeviceInfo.SensorInfoList[3].SensorExists)
 				{
-					AddCommandToQueue(CreatnorsaLixStatusRequestCommand(CurrentDataNetDeviceInfo, 1));
+					AddCommandToQueue(CreateSensorStatusRequestCommand(CurrentDataNetDeviceInfo, 1));
 				}
 				if (CurrentDataNetDeviceInfo.SensorInfoList[4].SensorExists)
 				{
-					AddCommandToQueue(CreatnorsaLixStatusRequestCommand(CurrentDataNetDeviceInfo, 2));
+					AddCommandToQueue(CreateSensorStatusRequestCommand(CurrentDataNetDeviceInfo, 2));
 				}
 				if (CurrentDataNetDeviceInfo.SensorInfoList[5].SensorExists)
 				{
-					AddCommandToQueue(CreatnorsaLixStatusRequestCommand(CurrentDataNetDeviceInfo, 3));
+					AddCommandToQueue(CreateSensorStatusRequestCommand(CurrentDataNetDeviceInfo, 3));
 				}
 				// Both calibration pages are requested only when the device connected by USB is
 				// not one of the DNL logger types. A null USB device means no calibration request
@@ -132,7 +132,7 @@ public partial class Coordinator
 			}
 			if (CurrentDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804)
 			{
-				AddCommandToQueue(CreatnorsaLixStatusRequestCommand(CurrentDataNetDeviceInfo, 0));
+				AddCommandToQueue(CreateSensorStatusRequestCommand(CurrentDataNetDeviceInfo, 0));
 			}
 			if (!CurrentDataNetDeviceInfo.IsRepeater)
 			{
@@ -531,10 +531,10 @@ public partial class Coordinator
 				ZigBeeDataLoggerStatusFunc(e.DataReceived);
 				break;
 			case OpCodeEnum.ZigBeeDataLoggerSensorStatus:
-				ZigBenorsaLixStatusFunc(e.DataReceived);
+				ZigBeeSensorStatusFunc(e.DataReceived);
 				break;
 			case OpCodeEnum.MiniDataNetExternalSensorSensorStatus:
-				ZigBenorsaLixStatusFunc(e.DataReceived);
+				ZigBeeSensorStatusFunc(e.DataReceived);
 				break;
 			case OpCodeEnum.ZigBeeOnlineData:
 			{
@@ -635,7 +635,7 @@ public partial class Coordinator
 			case OpCodeEnum.MiniDataNetCalibration:
 				ZigBeeMiniDataNetCalibrationDataFunc(e.DataReceived);
 				break;
-			case OpCodeEnum.MiniDataNetTemperaturnorsaLixStatus:
+			case OpCodeEnum.MiniDataNetTemperatureSensorStatus:
 				ZigBeeDataLoggerStatusFunc(e.DataReceived);
 				break;
 			case OpCodeEnum.CoordinatorAsksForClock:

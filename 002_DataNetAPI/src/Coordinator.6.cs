@@ -335,7 +335,7 @@ namespace DataNetAPI
 					NextIndex = 14;
 					uint SN = DecodeSerialNumber(DataMessage, ref NextIndex);
 					USBConnectedDeviceInfo.SerialNumber = SN;
-					SetDevicnorsaLixs(USBConnectedDeviceInfo);
+					SetDeviceSensors(USBConnectedDeviceInfo);
 					SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.Add(USBConnectedDeviceInfo);
 				}
 				else
@@ -420,7 +420,7 @@ namespace DataNetAPI
 					USBConnectedDeviceInfo.DeviceType = TempDeviceType;
 					USBConnectedDeviceInfo.Offline = false;
 					USBConnectedDeviceInfo.DeviceState = DeviceStateEnum.Idle;
-					SetDevicnorsaLixs(USBConnectedDeviceInfo);
+					SetDeviceSensors(USBConnectedDeviceInfo);
 					USBConnectedDeviceInfo.SetInternalSensorsTypes();
 					if (NewDeviceWasFoundEvent != null)
 						NewDeviceWasFoundEvent(this, new DataNetDeviceEventArgs(USBConnectedDeviceInfo));
@@ -494,7 +494,7 @@ namespace DataNetAPI
 					USBConnectedDeviceInfo = new DataNetDevice(TempDeviceType, this);
 				}
 				USBConnectedDeviceInfo.Address = TempAdr;
-				SetDevicnorsaLixs(USBConnectedDeviceInfo);
+				SetDeviceSensors(USBConnectedDeviceInfo);
 				SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.Add(USBConnectedDeviceInfo);
 			}
 			USBConnectedDeviceInfo.Offline = false;

@@ -212,7 +212,7 @@ namespace DataNetAPI
 					StageDebug = 111;
 					WriteToLog("Unknown ZigBee was Found (NetworkID = " + CurrentDataNetDeviceInfo.NetworkID.ToString("X4") + ")\n");
 					StageDebug = 112;
-					SetDevicnorsaLixs(CurrentDataNetDeviceInfo);
+					SetDeviceSensors(CurrentDataNetDeviceInfo);
 					StageDebug = 113;
 					if (!CheckIfLoggerIsAllowed(CurrentDataNetDeviceInfo))
 					{
@@ -246,7 +246,7 @@ namespace DataNetAPI
 					{
 						CurrentDataNetDeviceInfo.DeviceType = (DeviceTypeEnum)DataMessage[10];
 						StageDebug = 2;
-						SetDevicnorsaLixs(CurrentDataNetDeviceInfo);
+						SetDeviceSensors(CurrentDataNetDeviceInfo);
 					}
 					StageDebug = 222;
 					// A type byte of 0 from a device stored as a coordinator changes the stored

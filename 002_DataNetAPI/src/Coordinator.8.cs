@@ -258,7 +258,7 @@ namespace DataNetAPI
 
         [System.ComponentModel.Browsable(false)]
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        private void ZigBenorsaLixStatusFunc(byte[] DataMessage)
+        private void ZigBeeSensorStatusFunc(byte[] DataMessage)
         {
             try
             {
@@ -287,11 +287,11 @@ namespace DataNetAPI
                     // The low nibble is offset by 3 to give the sensor type. In the example above,
                     // 0x35 gives 5 + 3 = 8.
                     CurrentSensorInfo.SensorType = (SensorTypeEnum)((DataMessage[ByteIndex] & 0x0F) + 3);
-                    CurrentSensorInfo.ActivnorsaLix = ((DataMessage[ByteIndex] & 0x80) != 0);
+                    CurrentSensorInfo.ActiveSensor = ((DataMessage[ByteIndex] & 0x80) != 0);
                     // On this model the sensor is always treated as active, whatever the active
                     // bit says.
                     if (CurrentDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804)
-                        CurrentSensorInfo.ActivnorsaLix = true;
+                        CurrentSensorInfo.ActiveSensor = true;
                     ByteIndex++;
 
                     // The name is a fixed-width field. Zero bytes are skipped rather than ending
@@ -377,8 +377,8 @@ namespace DataNetAPI
                     #endregion
 
                     // A failure is only logged. The thresholds are still converted afterwards.
-                    if (!CurrentSensorInfo.UpdatnorsaLixMinMax())
-                        WriteToLog("ERROR - ZigBenorsaLixStatusFunc (UpdatnorsaLixMinMax)\nCurrentSensorInfo.SensorType = " + CurrentSensorInfo.SensorType.ToString() + "\n");
+                    if (!CurrentSensorInfo.UpdateSensorMinMax())
+                        WriteToLog("ERROR - ZigBeeSensorStatusFunc (UpdateSensorMinMax)\nCurrentSensorInfo.SensorType = " + CurrentSensorInfo.SensorType.ToString() + "\n");
 
                     // The thresholds are converted after start, step and limits are set, so they
                     // use the scaling just received, not the previous one.
@@ -397,7 +397,7 @@ namespace DataNetAPI
                         CommandParameters CCP = (CommandParameters)CurrentDataNetDeviceInfo.CommandQueue.GetCurrentCommand();
                         // This completes the pending command only if it asked for this same
                         // external sensor. The index is mapped back from slot to sensor number.
-                        if ((CCP != null) && (CCP.CommandOpCode == OpCodeEnum.RequestZigBenorsaLixStatus) && (CCP.ExternalSensorIndex == (SensorIndex - 2)))
+                        if ((CCP != null) && (CCP.CommandOpCode == OpCodeEnum.RequestZigBeeSensorStatus) && (CCP.ExternalSensorIndex == (SensorIndex - 2)))
                         {
                             AnswerReceived(CurrentDataNetDeviceInfo);
                         }

@@ -91,13 +91,13 @@ namespace DataNetAPI
                                 WriteToLog(cdni.GetLogInfoStampStr() + " (" + QueueProgress.ToString() + ")\n");
 
                                 byte i;
-                                byte NumberOfActivnorsaLixs = 0;
+                                byte NumberOfActiveSensors = 0;
                                 // The active-sensor count scans the six fixed sensor slots. The
                                 // sample loop must use the same test so the byte layout matches.
                                 for (i = 0; i < 6; i++)
                                 {
-                                    if (cdni.SensorInfoList[i].SensorExists && cdni.SensorInfoList[i].ActivnorsaLix)
-                                        NumberOfActivnorsaLixs++;
+                                    if (cdni.SensorInfoList[i].SensorExists && cdni.SensorInfoList[i].ActiveSensor)
+                                        NumberOfActiveSensors++;
                                 }
 
                                 // Each frame carries all its samples for every active sensor as
@@ -105,17 +105,17 @@ namespace DataNetAPI
                                 // Example: 2 frames, 3 samples, 2 active sensors need 24 bytes
                                 // after idx. A zero sample count or a short message is logged and
                                 // the device returned without storing anything.
-                                if ((NumberOfSamplesForEachSensor == 0) || (idx + NumberOfFrames * NumberOfSamplesForEachSensor * NumberOfActivnorsaLixs * 2 > DataMessage.Length))
+                                if ((NumberOfSamplesForEachSensor == 0) || (idx + NumberOfFrames * NumberOfSamplesForEachSensor * NumberOfActiveSensors * 2 > DataMessage.Length))
                                 {
                                     WriteToLog("Online Data Error in " + cdni.GetLogInfoStampStr() + "\n");
                                     if (NumberOfSamplesForEachSensor == 0)
                                         WriteToLog("NumberOfSamplesForEachSensor == 0");
                                     else
                                     {
-                                        WriteToLog("Expected " + (NumberOfFrames * NumberOfSamplesForEachSensor * NumberOfActivnorsaLixs * 2).ToString() + " Bytes.  Current index is" + idx.ToString() + ".  Message length is" + DataMessage.Length.ToString() + " Bytes");
+                                        WriteToLog("Expected " + (NumberOfFrames * NumberOfSamplesForEachSensor * NumberOfActiveSensors * 2).ToString() + " Bytes.  Current index is" + idx.ToString() + ".  Message length is" + DataMessage.Length.ToString() + " Bytes");
                                         WriteToLog("NumberOfSamplesForEachSensor = " + NumberOfSamplesForEachSensor.ToString());
                                         WriteToLog("NumberOfFrames = " + NumberOfFrames.ToString());
-                                        WriteToLog("NumberOfActivnorsaLixs = " + NumberOfActivnorsaLixs.ToString());
+                                        WriteToLog("NumberOfActiveSensors = " + NumberOfActiveSensors.ToString());
                                     }
                                     cdni.UpdateIconState();
                                     return cdni;
@@ -172,7 +172,7 @@ namespace DataNetAPI
 
                                         for (i = 0; i < 6; i++)
                                         {
-                                            if (cdni.SensorInfoList[i].SensorExists && cdni.SensorInfoList[i].ActivnorsaLix)
+                                            if (cdni.SensorInfoList[i].SensorExists && cdni.SensorInfoList[i].ActiveSensor)
                                             {
                                                 if (firstSample)
                                                 {

@@ -310,7 +310,7 @@ namespace DataNetAPI
             if( myCommand.DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804 )
                 newCommandParameters.CommandOpCode = OpCodeEnum.MiniDataNetExternalSensorLoggerSetup;
             else if ( myCommand.DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL808 )
-                newCommandParameters.CommandOpCode = OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup;
+                newCommandParameters.CommandOpCode = OpCodeEnum.MiniDataNetTemperatureSensorSetup;
             else if ( myCommand.DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL810 )
                 newCommandParameters.CommandOpCode = OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup;
             else
@@ -379,7 +379,7 @@ namespace DataNetAPI
 
         [Browsable(false)]
         [EditorBrowsableAttribute(EditorBrowsableState.Never)]
-        public CommandParameters CreatnorsaLixSetupCommand( CommandParameters myCommand )
+        public CommandParameters CreateSensorSetupCommand( CommandParameters myCommand )
         {
             CommandParameters newCommandParameters = new CommandParameters();
 
@@ -410,7 +410,7 @@ namespace DataNetAPI
             newCommandParameters.SensorInfo.SensorType = myCommand.SensorInfo.SensorType;
             newCommandParameters.SensorInfo.SensorName = myCommand.SensorInfo.SensorName;
             newCommandParameters.SensorInfo.SensorUnit = myCommand.SensorInfo.SensorUnit;
-            newCommandParameters.SensorInfo.ActivnorsaLix = myCommand.SensorInfo.ActivnorsaLix;
+            newCommandParameters.SensorInfo.ActiveSensor = myCommand.SensorInfo.ActiveSensor;
             newCommandParameters.SensorInfo.SensorType = myCommand.SensorInfo.SensorType;
             newCommandParameters.SensorInfo.UserDefinedSensor = myCommand.SensorInfo.UserDefinedSensor;
             newCommandParameters.SensorInfo.StartValue = myCommand.SensorInfo.StartValue;
@@ -467,10 +467,10 @@ namespace DataNetAPI
 
         [Browsable(false)]
         [EditorBrowsableAttribute(EditorBrowsableState.Never)]
-        public CommandParameters CreatnorsaLixStatusRequestCommand( DataNetDevice DataNetDeviceInfo, byte ExternalSensorIndex )
+        public CommandParameters CreateSensorStatusRequestCommand( DataNetDevice DataNetDeviceInfo, byte ExternalSensorIndex )
         {
             CommandParameters newCommandParameters = new CommandParameters();
-            newCommandParameters.CommandOpCode = OpCodeEnum.RequestZigBenorsaLixStatus;
+            newCommandParameters.CommandOpCode = OpCodeEnum.RequestZigBeeSensorStatus;
             newCommandParameters.DataNetDeviceInfo = DataNetDeviceInfo;
             newCommandParameters.ExternalSensorIndex = ExternalSensorIndex;
             return newCommandParameters;

@@ -71,7 +71,7 @@ namespace DataNetAPI
 
                         if (TheDataNetDevice.DeviceType != DeviceTypeEnum.DNL808)
                         {
-                            TheDataNetDevice.SensorInfoList[0].ActivnorsaLix = ((TheDataNetDevice.InternalSensorsStatus & 2) == 2);
+                            TheDataNetDevice.SensorInfoList[0].ActiveSensor = ((TheDataNetDevice.InternalSensorsStatus & 2) == 2);
                             TheDataNetDevice.SensorInfoList[0].SensorUnit = SettingsFile.BaseSettings.GetString("MSG113");
 
                             if (TheDataNetDevice.DigitalInternalTemperatureExists)
@@ -85,7 +85,7 @@ namespace DataNetAPI
                                 TheDataNetDevice.SensorInfoList[0].SensorType = SensorTypeEnum.PTCTemperature;
                             }
 
-                            TheDataNetDevice.SensorInfoList[1].ActivnorsaLix = ((TheDataNetDevice.InternalSensorsStatus & 32) == 32);
+                            TheDataNetDevice.SensorInfoList[1].ActiveSensor = ((TheDataNetDevice.InternalSensorsStatus & 32) == 32);
                             TheDataNetDevice.SensorInfoList[1].SensorName = "RH";
                             TheDataNetDevice.SensorInfoList[1].SensorUnit = "%";
                             TheDataNetDevice.SensorInfoList[1].SensorType = SensorTypeEnum.DigitalInternalHumidity;
@@ -99,7 +99,7 @@ namespace DataNetAPI
                         }
                         else
                         {
-                            TheDataNetDevice.SensorInfoList[1].UpdatnorsaLixMinMax();
+                            TheDataNetDevice.SensorInfoList[1].UpdateSensorMinMax();
 
                             TheDataNetDevice.SensorInfoList[1].ActiveHighAlarm = ((TempByte & 0x10) != 0);
                             TheDataNetDevice.SensorInfoList[1].ActiveHighWarning = ((TempByte & 0x20) != 0);
@@ -107,7 +107,7 @@ namespace DataNetAPI
                             TheDataNetDevice.SensorInfoList[1].ActiveLowAlarm = ((TempByte & 0x80) != 0);
                         }
 
-                        TheDataNetDevice.SensorInfoList[SensorIndex].UpdatnorsaLixMinMax();
+                        TheDataNetDevice.SensorInfoList[SensorIndex].UpdateSensorMinMax();
                         TheDataNetDevice.SensorInfoList[SensorIndex].ActiveHighAlarm = ((TempByte & 0x01) != 0);
                         TheDataNetDevice.SensorInfoList[SensorIndex].ActiveHighWarning = ((TempByte & 0x02) != 0);
                         TheDataNetDevice.SensorInfoList[SensorIndex].ActiveLowWarning = ((TempByte & 0x04) != 0);

@@ -488,7 +488,7 @@ namespace DataNetAPI
             else if (DataNetDeviceInfoSource.DeviceType == DeviceTypeEnum.DNL810)
                 CommandOpCode = OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup;
             else
-                CommandOpCode = OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup;
+                CommandOpCode = OpCodeEnum.MiniDataNetTemperatureSensorSetup;
 
             DataNetDeviceInfo = DataNetDeviceInfoSource;
 
@@ -504,8 +504,8 @@ namespace DataNetAPI
             if ((DataNetDeviceInfoSource.SensorInfoList != null) && (DataNetDeviceInfoSource.SensorInfoList.Count >= 2))
             {
                 // A DNL808 always gets internal temperature switched on, whatever the sensor's own
-                // ActivnorsaLix flag says.
-                if ((DataNetDeviceInfoSource.SensorInfoList[0].ActivnorsaLix) || (DataNetDeviceInfoSource.DeviceType == DeviceTypeEnum.DNL808))
+                // ActiveSensor flag says.
+                if ((DataNetDeviceInfoSource.SensorInfoList[0].ActiveSensor) || (DataNetDeviceInfoSource.DeviceType == DeviceTypeEnum.DNL808))
                     InternalTemperatureState = InternalTemperatureStateEnum.InternalTemperatureOnSendData;
                 else
                     InternalTemperatureState = InternalTemperatureStateEnum.InternalTemperatureOff;
@@ -519,7 +519,7 @@ namespace DataNetAPI
                 InternalTemperatureActiveLowAlarm = DataNetDeviceInfoSource.SensorInfoList[0].ActiveLowAlarm;
                 InternalTemperatureActiveLowWarning = DataNetDeviceInfoSource.SensorInfoList[0].ActiveLowWarning;
 
-                if (DataNetDeviceInfoSource.SensorInfoList[1].ActivnorsaLix)
+                if (DataNetDeviceInfoSource.SensorInfoList[1].ActiveSensor)
                     InternalHumidityState = InternalHumidityStateEnum.InternalHumidityOnSendData;
                 else
                     InternalHumidityState = InternalHumidityStateEnum.InternalHumidityOff;
@@ -586,15 +586,15 @@ namespace DataNetAPI
 
             // Only the setup-related fields of the source sensor are carried over, into a new
             // SensorInformation built on the same SensorInput.
-            SensorInfo = CreatnorsaLixInfoCommandParameters(SensorInfoSource);
+            SensorInfo = CreateSensorInfoCommandParameters(SensorInfoSource);
         }
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public SensorInformation	CreatnorsaLixInfoCommandParameters(SensorInformation SensorInfoSource)
+        public SensorInformation	CreateSensorInfoCommandParameters(SensorInformation SensorInfoSource)
         {
             SensorInformation RetSensorInfo = new SensorInformation(SensorInfoSource.SensorInput)
             { 
-                SensorExists = SensorInfoSource.SensorExists, ActivnorsaLix = SensorInfoSource.ActivnorsaLix,
+                SensorExists = SensorInfoSource.SensorExists, ActiveSensor = SensorInfoSource.ActiveSensor,
                 SensorType = SensorInfoSource.SensorType, SensorName = SensorInfoSource.SensorName,
                 SensorUnit = SensorInfoSource.SensorUnit, 
                 UserDefinedSensor = SensorInfoSource.UserDefinedSensor, StartValue = SensorInfoSource.StartValue, 
@@ -627,15 +627,15 @@ namespace DataNetAPI
             }
             // Internal temperature and humidity are counted here on top of the device's active
             // external sensors. The total sets the transmission limit in the overload below.
-            int NumberOfActivnorsaLixs = DataNetDeviceInfo.GetNumberOfActiveExternalSensors();
+            int NumberOfActiveSensors = DataNetDeviceInfo.GetNumberOfActiveExternalSensors();
             if (InternalTemperatureActive == true)
-                NumberOfActivnorsaLixs++;
+                NumberOfActiveSensors++;
             if (InternalHumidityActive == true)
-                NumberOfActivnorsaLixs++;
+                NumberOfActiveSensors++;
 
             // The overload repeats the null check on the device and sets ErrorString on every
             // failure path.
-            return ValidDataLoggerSetupParameters(NumberOfActivnorsaLixs, ref ErrorString);
+            return ValidDataLoggerSetupParameters(NumberOfActiveSensors, ref ErrorString);
 
         }
 
@@ -645,7 +645,7 @@ namespace DataNetAPI
         /// <param name="ErrorString">String that holds a message about the error if exists.</param>
         /// <returns>if the data logger setup parameters are valid or not.</returns>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public bool ValidDataLoggerSetupParameters(int NumberOfActivnorsaLixs, ref string ErrorString)
+        public bool ValidDataLoggerSetupParameters(int NumberOfActiveSensors, ref string ErrorString)
         {
             if (DataNetDeviceInfo == null)
             {
@@ -673,15 +673,15 @@ namespace DataNetAPI
                 ErrorString = "TimeBetweenSamples error. should be between 1 to 64800";
                 return false;
             }
-            if (NumberOfActivnorsaLixs < 1)
+            if (NumberOfActiveSensors < 1)
             {
-                ErrorString = "NumberOfActivnorsaLixs < 1";
+                ErrorString = "NumberOfActiveSensors < 1";
                 return false;
             }
             // Each active sensor is budgeted two units out of 50, and integer division rounds
             // down. One sensor allows up to 25 samples per transmission, two allow 12, three allow
             // 8. More than 25 active sensors gives 0, so no count of samples can pass.
-            int MaxNumberOfSamplesBetweenTransmissions = 50 / (NumberOfActivnorsaLixs*2);
+            int MaxNumberOfSamplesBetweenTransmissions = 50 / (NumberOfActiveSensors*2);
             if ((NumberOfSamplesBetweenTransmissions < 1) || (NumberOfSamplesBetweenTransmissions > MaxNumberOfSamplesBetweenTransmissions))
             {
                 ErrorString = "Device NumberOfSamplesBetweenTransmissions is illegal";
@@ -793,59 +793,59 @@ namespace DataNetAPI
         /// <param name="ErrorString">String that holds a message about the error if exists.</param>
         /// <returns>if the external sensor setup parameters are valid or not.</returns>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public bool ValidSensorSetupParameters(SensorInformation ValidatnorsaLixInfo, ref string ErrorString)
+        public bool ValidSensorSetupParameters(SensorInformation ValidateSensorInfo, ref string ErrorString)
         {
             // A sensor that does not exist passes without any further checks. ErrorString keeps
             // whatever value the caller left in it.
-            if (ValidatnorsaLixInfo.SensorExists == false)
+            if (ValidateSensorInfo.SensorExists == false)
             {
                 return true;
             }
-            if (ValidatnorsaLixInfo.SensorType < 0)
+            if (ValidateSensorInfo.SensorType < 0)
             {
                 ErrorString = "SensorType is illegal";
                 return false;
             }
             // SensorType must lie in 0..15 as an integer.
-            if ((int)ValidatnorsaLixInfo.SensorType > 15)
+            if ((int)ValidateSensorInfo.SensorType > 15)
             {
                 ErrorString = "SensorType is illegal";
                 return false;
             }
-            if (Validation.ValidateString(ValidatnorsaLixInfo.SensorName) == false)
+            if (Validation.ValidateString(ValidateSensorInfo.SensorName) == false)
             {
                 ErrorString = "SensorName is illegal";
                 return false;
             }
-            if (Validation.ValidateString(ValidatnorsaLixInfo.SensorUnit) == false)
+            if (Validation.ValidateString(ValidateSensorInfo.SensorUnit) == false)
             {
                 ErrorString = "SensorUnit is illegal";
                 return false;
             }
 
             // Same strict ordering of the four limits as for the internal sensors. It is enforced
-            // only when the sensor is active, and the ActivnorsaLix flag is set independently of
+            // only when the sensor is active, and the ActiveSensor flag is set independently of
             // SensorExists.
             ErrorString = "External sensor Alarm configuration is illegal";
-            if (ValidatnorsaLixInfo.ActivnorsaLix)
+            if (ValidateSensorInfo.ActiveSensor)
             {
-                if (ValidatnorsaLixInfo.ActiveHighAlarm)
+                if (ValidateSensorInfo.ActiveHighAlarm)
                 {
-                    if ((ValidatnorsaLixInfo.ActiveHighWarning) && (ValidatnorsaLixInfo.HighAlarmValue <= ValidatnorsaLixInfo.HighWarningValue))
+                    if ((ValidateSensorInfo.ActiveHighWarning) && (ValidateSensorInfo.HighAlarmValue <= ValidateSensorInfo.HighWarningValue))
                         return false;
-                    if ((ValidatnorsaLixInfo.ActiveLowWarning) && (ValidatnorsaLixInfo.HighAlarmValue <= ValidatnorsaLixInfo.LowWarningValue))
+                    if ((ValidateSensorInfo.ActiveLowWarning) && (ValidateSensorInfo.HighAlarmValue <= ValidateSensorInfo.LowWarningValue))
                         return false;
-                    if ((ValidatnorsaLixInfo.ActiveLowAlarm) && (ValidatnorsaLixInfo.HighAlarmValue <= ValidatnorsaLixInfo.LowAlarmValue))
+                    if ((ValidateSensorInfo.ActiveLowAlarm) && (ValidateSensorInfo.HighAlarmValue <= ValidateSensorInfo.LowAlarmValue))
                         return false;
                 }
-                if (ValidatnorsaLixInfo.ActiveHighWarning)
+                if (ValidateSensorInfo.ActiveHighWarning)
                 {
-                    if ((ValidatnorsaLixInfo.ActiveLowWarning) && (ValidatnorsaLixInfo.HighWarningValue <= ValidatnorsaLixInfo.LowWarningValue))
+                    if ((ValidateSensorInfo.ActiveLowWarning) && (ValidateSensorInfo.HighWarningValue <= ValidateSensorInfo.LowWarningValue))
                         return false;
-                    if ((ValidatnorsaLixInfo.ActiveLowAlarm) && (ValidatnorsaLixInfo.HighWarningValue <= ValidatnorsaLixInfo.LowAlarmValue))
+                    if ((ValidateSensorInfo.ActiveLowAlarm) && (ValidateSensorInfo.HighWarningValue <= ValidateSensorInfo.LowAlarmValue))
                         return false;
                 }
-                if ((ValidatnorsaLixInfo.ActiveLowWarning) && (ValidatnorsaLixInfo.ActiveLowAlarm) && (ValidatnorsaLixInfo.LowWarningValue <= ValidatnorsaLixInfo.LowAlarmValue))
+                if ((ValidateSensorInfo.ActiveLowWarning) && (ValidateSensorInfo.ActiveLowAlarm) && (ValidateSensorInfo.LowWarningValue <= ValidateSensorInfo.LowAlarmValue))
                     return false;
             }
 

@@ -1232,10 +1232,10 @@ namespace DataNetAPI
         }
 
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public static int CalculateMaximumNumberOfSamples(int NumberOfActivnorsaLixs, int NumberOfSamplesInEachTransmission)
+		public static int CalculateMaximumNumberOfSamples(int NumberOfActiveSensors, int NumberOfSamplesInEachTransmission)
 		{
 			//Size of one transmission packet: 2 bytes per sensor sample plus 4 bytes of sample info.
-			int NumberOfRows = (NumberOfActivnorsaLixs * 2 * NumberOfSamplesInEachTransmission) + 4;
+			int NumberOfRows = (NumberOfActiveSensors * 2 * NumberOfSamplesInEachTransmission) + 4;
 
 			// Two memory regions of 32768 and 31104 bytes, the first counted three times; each
 			// region holds whole packets only (integer division), and each packet carries
@@ -1244,10 +1244,10 @@ namespace DataNetAPI
         }
 
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public static TimeSpan CalculateRecordingTime(int NumberOfActivnorsaLixs, int NumberOfSamplesInEachTransmission, int TimeBetweenSamplesInSeconds)
+		public static TimeSpan CalculateRecordingTime(int NumberOfActiveSensors, int NumberOfSamplesInEachTransmission, int TimeBetweenSamplesInSeconds)
 		{
 			//Size of one transmission packet: 2 bytes per sensor sample plus 4 bytes of sample info.
-			int NumberOfRows = (NumberOfActivnorsaLixs * 2 * NumberOfSamplesInEachTransmission) + 4;
+			int NumberOfRows = (NumberOfActiveSensors * 2 * NumberOfSamplesInEachTransmission) + 4;
 
 			// Example: 2 sensors, 1 sample per transmission: packet = 2*2*1+4 = 8 bytes, 32768/8*3
 			// + 31104/8 = 12288 + 3888 = 16176 samples.
@@ -1426,7 +1426,7 @@ namespace DataNetAPI
 							ResultInformation.Add(DeviceCapabilitiesEnum.CalibrationDefaults, true, TempBoolean);
 							ResultInformation.Add(DeviceCapabilitiesEnum.CalibrationSetupPage, true, TempBoolean);
 							ResultInformation.Add(DeviceCapabilitiesEnum.SaveCalibrationAsFactoryDefault, true, TempBoolean);
-							ResultInformation.Add(DeviceCapabilitiesEnum.SetDigitalInternalTemperaturnorsaLixMode, SettingsFile.BaseSettings.ProductionMode, TempBoolean);
+							ResultInformation.Add(DeviceCapabilitiesEnum.SetDigitalInternalTemperatureSensorMode, SettingsFile.BaseSettings.ProductionMode, TempBoolean);
 
 							TempBoolean = CommandQueue != null && CommandQueue.DownloadIsScheduled();
 							ResultInformation.Add(DeviceCapabilitiesEnum.DownloadNewReadings, true, TempBoolean);
@@ -1775,7 +1775,7 @@ namespace DataNetAPI
 			// Returns 0 when the input is missing, inactive, of another type or has no samples
 			// yet.
 			if ((SensorInfoList != null) && (SensorInfoList.Count > InputIndex) &&
-				(SensorInfoList[InputIndex].ActivnorsaLix) && (SensorInfoList[InputIndex].SensorType == SensorType) &&
+				(SensorInfoList[InputIndex].ActiveSensor) && (SensorInfoList[InputIndex].SensorType == SensorType) &&
 				(SensorInfoList[InputIndex].SampleValueArray != null) && (SensorInfoList[InputIndex].SampleValueArray.Count > 0))
 			{
 				return (SensorInfoList[InputIndex].GetLastSample());
@@ -2293,13 +2293,13 @@ namespace DataNetAPI
 		}
 
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public byte MaximumSamplesInOneTransmission(byte NumberOfActivnorsaLixs)
+		public byte MaximumSamplesInOneTransmission(byte NumberOfActiveSensors)
 		{
 			byte Result = 1;
 			// With no active sensors the result stays 1 instead of dividing by zero.
-			if(NumberOfActivnorsaLixs > 0)
+			if(NumberOfActiveSensors > 0)
 			{
-				Result = (byte)(SettingsFile.DataNetAPISettings.MaximumNumberOfSamplesInDataPacket / NumberOfActivnorsaLixs);
+				Result = (byte)(SettingsFile.DataNetAPISettings.MaximumNumberOfSamplesInDataPacket / NumberOfActiveSensors);
 			}
 			return (Result);
 		}
@@ -2403,7 +2403,7 @@ namespace DataNetAPI
 			{
 				SensorInformation sensorInformation = SensorInfoList[i];
 				// One active, existing sensor is enough for the setup to count as legal.
-				if (sensorInformation.SensorExists && sensorInformation.ActivnorsaLix)
+				if (sensorInformation.SensorExists && sensorInformation.ActiveSensor)
 				{
 					return (true);
 				}
@@ -2489,7 +2489,7 @@ namespace DataNetAPI
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
 		public override TimeSpan CalculateRecordingTime()
         {
-			return (DataNetDevice.CalculateRecordingTime(GetNumberOfActivnorsaLixs(), this.NumberOfSamplesBetweenTransmissions, this.TimeBetweenSamples));
+			return (DataNetDevice.CalculateRecordingTime(GetNumberOfActiveSensors(), this.NumberOfSamplesBetweenTransmissions, this.TimeBetweenSamples));
 		}
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
@@ -3114,7 +3114,7 @@ namespace DataNetAPI
 
 				    		SensorsInformation = SensorsInformation + sensorInformation.SensorName + ": ";
 
-						    if (sensorInformation.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+						    if (sensorInformation.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 						    {
 							    SensorsInformation = SensorsInformation + 
                                     TemperatureConverter.CelsiusToFahrenheit(sensorInformation.SampleValueArray[sensorInformation.SampleValueArray.Count - 1]).
@@ -3163,7 +3163,7 @@ namespace DataNetAPI
 						{
 							SensorInformation sensorInformation = this.SensorInfoList[i];
 
-							if (sensorInformation.ActivnorsaLix)
+							if (sensorInformation.ActiveSensor)
 							{
 								ResultInformation += sensorInformation.SensorName + SettingsFile.BaseSettings.GetString("MSG530") + sensorInformation.AlarmStatus.ToString() + "\r\n";
 							}
@@ -3805,7 +3805,7 @@ namespace DataNetAPI
 		/// nothing to fill in here; they have no setup wizard and no configuration file either.
 		/// </summary>
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public override void PopulatnorsaLixInfo()
+		public override void PopulateSensorInfo()
 		{
 		}
 
@@ -4304,14 +4304,14 @@ namespace DataNetAPI
 		/// <param name="ApplyToAllTC"></param>
 		/// <returns>The function returns true if the operation was successful, false otherwise.</returns>
 
-		public APIResult CalibratnorsaLixOffset(SensorTypeEnum SensorType, bool AllInputs, byte InputNumber, float NewOffset, bool ApplyToAllTC)
+		public APIResult CalibrateSensorOffset(SensorTypeEnum SensorType, bool AllInputs, byte InputNumber, float NewOffset, bool ApplyToAllTC)
 		{
 			if (MyCoordinator == null)
 			{
 				return (APIResult.Failure);
 			}
 
-			return (MyCoordinator.CalibratnorsaLixOffset(this, SensorType, AllInputs, InputNumber, NewOffset, ApplyToAllTC));
+			return (MyCoordinator.CalibrateSensorOffset(this, SensorType, AllInputs, InputNumber, NewOffset, ApplyToAllTC));
 		}
 
 		/// <summary>
@@ -4327,14 +4327,14 @@ namespace DataNetAPI
 		/// <param name="ApplyToAllTC"></param>
 		/// <returns>The function returns true if the operation was successful, false otherwise.</returns>
 
-		public APIResult CalibratnorsaLix2Points(SensorTypeEnum SensorType, bool AllInputs, SensorIndexEnum SensorIndex, double Ref1, double Ref2, double Measured1, double Measured2, bool ApplyToAllTC)
+		public APIResult CalibrateSensor2Points(SensorTypeEnum SensorType, bool AllInputs, SensorIndexEnum SensorIndex, double Ref1, double Ref2, double Measured1, double Measured2, bool ApplyToAllTC)
 		{
 			if (MyCoordinator == null)
 			{
 				return (APIResult.Failure);
 			}
 
-			return (MyCoordinator.CalibratnorsaLix2Points(this, SensorType, AllInputs, (byte)SensorIndex, Ref1, Ref2, Measured1, Measured2, ApplyToAllTC));
+			return (MyCoordinator.CalibrateSensor2Points(this, SensorType, AllInputs, (byte)SensorIndex, Ref1, Ref2, Measured1, Measured2, ApplyToAllTC));
 		}
 
 		/// <summary>

@@ -199,7 +199,7 @@ namespace DataNetAPI
 			}
 			// These requests return their data in a separate full answer, so the queue skips the
 			// received-message stage and waits for FullAnswerWasReceived.
-			if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBenorsaLixStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.FileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.DirectFileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestGSMContactInformation || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestDNSAddressPort || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestCalibrationData)
+			if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeSensorStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.FileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.DirectFileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestGSMContactInformation || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestDNSAddressPort || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestCalibrationData)
 			{
 				QueueStatus = CommandQueueStatusEnum.WaitingForFullAnswer;
 			}
@@ -287,7 +287,7 @@ namespace DataNetAPI
 			{
 				// These requests still owe a full answer, so the received message only moves the
 				// state forward. It does not advance the queue.
-				if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBenorsaLixStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.FileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.DirectFileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestRepeaterTransmissionLevelTest || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestGSMContactInformation || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestDNSAddressPort || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestCalibrationData)
+				if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeSensorStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.FileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.DirectFileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestRepeaterTransmissionLevelTest || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestGSMContactInformation || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestDNSAddressPort || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestCalibrationData)
 				{
 					QueueStatus = CommandQueueStatusEnum.WaitingForFullAnswer;
 					return result;
@@ -331,15 +331,15 @@ namespace DataNetAPI
 							sensorInformation2.StepValue = sensorInfo.StepValue;
 							sensorInformation2.DefinedSensorDecimalPointLocation = sensorInfo.DefinedSensorDecimalPointLocation;
 							sensorInformation2.SensorType = sensorInfo.SensorType;
-							if (!sensorInformation2.UpdatnorsaLixMinMax() && SettingsFile.BaseSettings.PrintDEBUGMessages)
+							if (!sensorInformation2.UpdateSensorMinMax() && SettingsFile.BaseSettings.PrintDEBUGMessages)
 							{
-								InfoMessageEvent(this, new InfoMessageEventArgs("ERROR - ZigBenorsaLixStatusFunc (UpdatnorsaLixMinMax)\nNewSensorInfo.SensorType = " + sensorInformation2.SensorType, false));
+								InfoMessageEvent(this, new InfoMessageEventArgs("ERROR - ZigBeeSensorStatusFunc (UpdateSensorMinMax)\nNewSensorInfo.SensorType = " + sensorInformation2.SensorType, false));
 							}
 							// From here on, the alarm and warning settings go to the object now in
 							// the slot, which is the copy when one was made.
 							sensorInformation = sensorInformation2;
 						}
-						sensorInformation.ActivnorsaLix = sensorInfo.ActivnorsaLix;
+						sensorInformation.ActiveSensor = sensorInfo.ActiveSensor;
 						sensorInformation.HighAlarmValue = sensorInfo.HighAlarmValue;
 						sensorInformation.LowAlarmValue = sensorInfo.LowAlarmValue;
 						sensorInformation.HighWarningValue = sensorInfo.HighWarningValue;
@@ -361,9 +361,9 @@ namespace DataNetAPI
 							sensorInformation.StartValue = sensorInfo.StartValue;
 							sensorInformation.StepValue = sensorInfo.StepValue;
 							sensorInformation.DefinedSensorDecimalPointLocation = sensorInfo.DefinedSensorDecimalPointLocation;
-							if (!sensorInformation.UpdatnorsaLixMinMax() && SettingsFile.BaseSettings.PrintDEBUGMessages)
+							if (!sensorInformation.UpdateSensorMinMax() && SettingsFile.BaseSettings.PrintDEBUGMessages)
 							{
-								InfoMessageEvent(this, new InfoMessageEventArgs("ERROR - ZigBenorsaLixStatusFunc 222 (UpdatnorsaLixMinMax)\nNewSensorInfo.SensorType = " + sensorInformation.SensorType, false));
+								InfoMessageEvent(this, new InfoMessageEventArgs("ERROR - ZigBeeSensorStatusFunc 222 (UpdateSensorMinMax)\nNewSensorInfo.SensorType = " + sensorInformation.SensorType, false));
 							}
 						}
 						// A setup-history entry is added only when the history for that slot
@@ -375,7 +375,7 @@ namespace DataNetAPI
 						}
 						DataNetDeviceInfo.NewDataWasAddedSinceLastSave = true;
 					}
-					else if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.SetupZigBeeDataLogger || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetExternalSensorLoggerSetup || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup)
+					else if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.SetupZigBeeDataLogger || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetExternalSensorLoggerSetup || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperatureSensorSetup)
 					{
 						WaitForMoreComm = false;
 						CommandParameters commandParameters = CommandList[CurrentCommandIndex];
@@ -436,12 +436,12 @@ namespace DataNetAPI
 							}
 							else
 							{
-								dataNetDeviceInfo.SensorInfoList[0].ActivnorsaLix = commandParameters.InternalTemperatureState == InternalTemperatureStateEnum.InternalTemperatureOnSendData;
-								dataNetDeviceInfo.SensorInfoList[1].ActivnorsaLix = commandParameters.InternalHumidityState == InternalHumidityStateEnum.InternalHumidityOnSendData;
+								dataNetDeviceInfo.SensorInfoList[0].ActiveSensor = commandParameters.InternalTemperatureState == InternalTemperatureStateEnum.InternalTemperatureOnSendData;
+								dataNetDeviceInfo.SensorInfoList[1].ActiveSensor = commandParameters.InternalHumidityState == InternalHumidityStateEnum.InternalHumidityOnSendData;
 								num2 = 0;
 								// Min and max are refreshed before the alarm limits are written,
 								// so the limits are not immediately overwritten by that refresh.
-								dataNetDeviceInfo.SensorInfoList[1].UpdatnorsaLixMinMax();
+								dataNetDeviceInfo.SensorInfoList[1].UpdateSensorMinMax();
 								dataNetDeviceInfo.SensorInfoList[1].HighAlarmValue = commandParameters.InternalHumidityHighAlarmValue;
 								dataNetDeviceInfo.SensorInfoList[1].HighWarningValue = commandParameters.InternalHumidityHighWarningValue;
 								dataNetDeviceInfo.SensorInfoList[1].LowAlarmValue = commandParameters.InternalHumidityLowAlarmValue;
@@ -451,7 +451,7 @@ namespace DataNetAPI
 								dataNetDeviceInfo.SensorInfoList[1].ActiveLowAlarm = commandParameters.InternalHumidityActiveLowAlarm;
 								dataNetDeviceInfo.SensorInfoList[1].ActiveLowWarning = commandParameters.InternalHumidityActiveLowWarning;
 							}
-							dataNetDeviceInfo.SensorInfoList[num2].UpdatnorsaLixMinMax();
+							dataNetDeviceInfo.SensorInfoList[num2].UpdateSensorMinMax();
 							dataNetDeviceInfo.SensorInfoList[num2].HighAlarmValue = commandParameters.InternalTemperatureHighAlarmValue;
 							dataNetDeviceInfo.SensorInfoList[num2].HighWarningValue = commandParameters.InternalTemperatureHighWarningValue;
 							dataNetDeviceInfo.SensorInfoList[num2].LowAlarmValue = commandParameters.InternalTemperatureLowAlarmValue;
@@ -475,7 +475,7 @@ namespace DataNetAPI
 						dataNetDeviceInfo.AlarmDuration = commandParameters.AlarmDuration;
 						// The two Mini DataNet internal-sensor setups always add a device
 						// setup-history entry. The other setup opcodes add one only on change.
-						if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup)
+						if (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.MiniDataNetTemperatureSensorSetup)
 						{
 							dataNetDeviceInfo.SetupInfoList.AddDeviceSetupInfoAnyway(CommandList[CurrentCommandIndex].DataNetDeviceInfo);
 						}
@@ -734,7 +734,7 @@ namespace DataNetAPI
 			{
 				MoveToNextCommand();
 			}
-			else if (QueueStatus == CommandQueueStatusEnum.WaitingForReceivedMessage && (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBenorsaLixStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.FileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.DirectFileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestRepeaterTransmissionLevelTest || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestGSMContactInformation || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestDNSAddressPort || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestCalibrationData))
+			else if (QueueStatus == CommandQueueStatusEnum.WaitingForReceivedMessage && (CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestZigBeeSensorStatus || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.FileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.DirectFileUploadPacket || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestRepeaterTransmissionLevelTest || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestGSMContactInformation || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestDNSAddressPort || CommandList[CurrentCommandIndex].CommandOpCode == OpCodeEnum.RequestCalibrationData))
 			{
 				MoveToNextCommand();
 			}
@@ -1234,7 +1234,7 @@ namespace DataNetAPI
 					case OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup:
 						text = text + b + ". " + SettingsFile.BaseSettings.GetString("MSG032") + "\n";
 						break;
-					case OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup:
+					case OpCodeEnum.MiniDataNetTemperatureSensorSetup:
 						text = text + b + ". " + SettingsFile.BaseSettings.GetString("MSG032") + "\n";
 						break;
 					case OpCodeEnum.SetupZigBeeDataLoggerSensor:
@@ -1246,7 +1246,7 @@ namespace DataNetAPI
 					case OpCodeEnum.RequestZigBeeStatus:
 						text = text + b + ". " + SettingsFile.BaseSettings.GetString("MSG630") + "\n";
 						break;
-					case OpCodeEnum.RequestZigBenorsaLixStatus:
+					case OpCodeEnum.RequestZigBeeSensorStatus:
 						text = text + b + ". " + SettingsFile.BaseSettings.GetString("MSG631") + " " + (commandParameters.ExternalSensorIndex + 1) + ")\n";
 						break;
 					case OpCodeEnum.RequestZigBeeBeep:
@@ -1576,7 +1576,7 @@ namespace DataNetAPI
 			}
 			// A pending setup with the run bit (0x01) set also counts as a run command, but only
 			// the last setup in the list is checked, and only if it is still pending.
-			int num = CommandList.FindLastIndex((CommandParameters CurrentCommand) => CurrentCommand.CommandOpCode == OpCodeEnum.SetupZigBeeDataLogger || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup);
+			int num = CommandList.FindLastIndex((CommandParameters CurrentCommand) => CurrentCommand.CommandOpCode == OpCodeEnum.SetupZigBeeDataLogger || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperatureSensorSetup);
 			if (num < CommandList.Count && num >= CurrentCommandIndex && (CommandList[num].DataLoggerMode & 1) != 0)
 			{
 				return true;
@@ -1594,7 +1594,7 @@ namespace DataNetAPI
 			{
 				return true;
 			}
-			int num = CommandList.FindLastIndex((CommandParameters CurrentCommand) => CurrentCommand.CommandOpCode == OpCodeEnum.SetupZigBeeDataLogger || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperaturnorsaLixSetup);
+			int num = CommandList.FindLastIndex((CommandParameters CurrentCommand) => CurrentCommand.CommandOpCode == OpCodeEnum.SetupZigBeeDataLogger || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperatureHumiditySensorSetup || CurrentCommand.CommandOpCode == OpCodeEnum.MiniDataNetTemperatureSensorSetup);
 			if (num < CommandList.Count && num >= CurrentCommandIndex && (CommandList[num].DataLoggerMode & 1) == 0)
 			{
 				return true;
@@ -1679,7 +1679,7 @@ namespace DataNetAPI
 			{
 			case OpCodeEnum.RequestDNSAddressPort:
 			case OpCodeEnum.RequestZigBeeStatus:
-			case OpCodeEnum.RequestZigBenorsaLixStatus:
+			case OpCodeEnum.RequestZigBeeSensorStatus:
 			case OpCodeEnum.RequestGSMContactInformation:
 			case OpCodeEnum.RequestCalibrationData:
 				return true;

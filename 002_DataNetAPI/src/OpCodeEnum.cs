@@ -42,7 +42,7 @@ namespace DataNetAPI{
         SetupZigBeeDataLogger = 0x41,
         SetupZigBeeDataLoggerSensor = 0x42,
         RequestZigBeeStatus = 0x43,
-        RequestZigBenorsaLixStatus = 0x44,
+        RequestZigBeeSensorStatus = 0x44,
         RequestZigBeeBeep = 0x45,
         SetSerialNumber = 0x46,
         PCResetAlarm = 0x47,
@@ -117,11 +117,11 @@ namespace DataNetAPI{
         /// Lies outside the 0xb2 to 0xbb run used by the other MiniDataNet codes.
         /// </summary>
         MiniDataNetTemperatureHumiditySensorSetup = 0xc1,
-        MiniDataNetTemperaturnorsaLixSetup = 0xb2,
+        MiniDataNetTemperatureSensorSetup = 0xb2,
         MiniDataNetExternalSensorLoggerSetup = 0xb3,
         MiniDataNetExternalSensorSensorSetup = 0xb4,
         MiniDataNetTemperatureHumiditySensorStatus = 0xb5,
-        MiniDataNetTemperaturnorsaLixStatus = 0xb6,
+        MiniDataNetTemperatureSensorStatus = 0xb6,
         MiniDataNetExternalSensorLoggerStatus = 0xb7,
         MiniDataNetExternalSensorSensorStatus = 0xb8,
         SetMiniDataNetCalibration = 0xb9,

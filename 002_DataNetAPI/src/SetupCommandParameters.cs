@@ -26,7 +26,7 @@ namespace DataNetAPI
             {
                 // A slot stays null when the device lists fewer than j + 3 sensors.
                 if ((DataNetDeviceInfoSource.SensorInfoList != null) && (DataNetDeviceInfoSource.SensorInfoList.Count > (j + 2)))
-                    SensorInfoArray[j] = CreatnorsaLixInfoCommandParameters(DataNetDeviceInfoSource.SensorInfoList[(j + 2)]);
+                    SensorInfoArray[j] = CreateSensorInfoCommandParameters(DataNetDeviceInfoSource.SensorInfoList[(j + 2)]);
             }
         }
 
@@ -36,7 +36,7 @@ namespace DataNetAPI
 
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public void UpdatnorsaLixParameters(CommandParameters SensorCommandParameters)
+        public void UpdateSensorParameters(CommandParameters SensorCommandParameters)
         {
             // Requests with an index outside 0 to 3 are ignored.
             if ((SensorCommandParameters.ExternalSensorIndex < 0) || (SensorCommandParameters.ExternalSensorIndex > 3))
@@ -46,7 +46,7 @@ namespace DataNetAPI
 
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public void UpdatnorsaLixParameters(SensorInformation SensorInfo, int SensorIndex)
+        public void UpdateSensorParameters(SensorInformation SensorInfo, int SensorIndex)
         {
             // On a DNL808, index 0 refers to the internal temperature sensor, not to external slot
             // 0.
@@ -122,13 +122,13 @@ namespace DataNetAPI
         /// </summary>
         public bool IsSetupCommandParametersValid(ref string ErrorString)
         {
-            Int16 NumberOfActivnorsaLixs = 0;
+            Int16 NumberOfActiveSensors = 0;
 
             /* Number of active sensors */
             if (InternalTemperatureActive)
-                NumberOfActivnorsaLixs++;
+                NumberOfActiveSensors++;
             if (InternalHumidityActive)
-                NumberOfActivnorsaLixs++;
+                NumberOfActiveSensors++;
             for (byte j = 0; j < 4; j++)
             {
                 // A null slot has nothing to check and is skipped.
@@ -140,15 +140,15 @@ namespace DataNetAPI
                     ErrorString = "ValidSensorSetupParameters is illegal";
                     return (false);
                 }
-                if (SensorInfoArray[j].ActivnorsaLix)
-                    NumberOfActivnorsaLixs++;
+                if (SensorInfoArray[j].ActiveSensor)
+                    NumberOfActiveSensors++;
             }
-            return (ValidDataLoggerSetupParameters(NumberOfActivnorsaLixs, ref ErrorString));
+            return (ValidDataLoggerSetupParameters(NumberOfActiveSensors, ref ErrorString));
         }
 
         [Browsable(false)]
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public List<CommandParameters> CreatnorsaLixSetupCommadsList(ref string ErrorString)
+        public List<CommandParameters> CreateSensorSetupCommadsList(ref string ErrorString)
         {
             // Returns null, not an empty list, when the parameters are invalid.
             if (!IsSetupCommandParametersValid(ref ErrorString)) // check if there are any illegal parameters
@@ -203,7 +203,7 @@ namespace DataNetAPI
                 return false;
             if (SensorInfoCommand1.SensorUnit != SensorInfoCommand2.SensorUnit)
                 return false;
-            if (SensorInfoCommand1.ActivnorsaLix != SensorInfoCommand2.ActivnorsaLix)
+            if (SensorInfoCommand1.ActiveSensor != SensorInfoCommand2.ActiveSensor)
                 return false;
             if (SensorInfoCommand1.ActiveHighAlarm != SensorInfoCommand2.ActiveHighAlarm)
                 return false;
@@ -246,7 +246,7 @@ namespace DataNetAPI
                 if (SensorInfoArray[j] == null)
                     continue;
                 SensorInfoArray[j].ActiveLowAlarm = SensorInfoArray[j].ActiveLowWarning = SensorInfoArray[j].ActiveHighAlarm = SensorInfoArray[j].ActiveHighWarning = false;
-                SensorInfoArray[j].ActivnorsaLix = false;
+                SensorInfoArray[j].ActiveSensor = false;
                 SensorInfoArray[j].UserDefinedSensor = false;
             }
         }

@@ -143,8 +143,8 @@ namespace DataNetAPI
 
                 CelsiusRadioButton.Checked = DataNetDeviceInfo.ShowTemperatureInCelsius;
                 FahrenheitRadioButton.Checked = !DataNetDeviceInfo.ShowTemperatureInCelsius;
-                SensorInformation InternalTemperaturnorsaLix = DataNetDeviceInfo.SensorInfoList[0];
-                UpdatnorsaLixInfo(InternalTemperaturnorsaLix, InternalTemperatureLabel, TemperatureCheckBox, TemperatureHighAlarmCheckBox, TemperatureHighAlarmTextBox, TemperatureHighWarningCheckBox, TemperatureHighWarningTextBox, TemperatureLowAlarmCheckBox, TemperatureLowAlarmTextBox, TemperatureLowWarningCheckBox, TemperatureLowWarningTextBox);
+                SensorInformation InternalTemperatureSensor = DataNetDeviceInfo.SensorInfoList[0];
+                UpdateSensorInfo(InternalTemperatureSensor, InternalTemperatureLabel, TemperatureCheckBox, TemperatureHighAlarmCheckBox, TemperatureHighAlarmTextBox, TemperatureHighWarningCheckBox, TemperatureHighWarningTextBox, TemperatureLowAlarmCheckBox, TemperatureLowAlarmTextBox, TemperatureLowWarningCheckBox, TemperatureLowWarningTextBox);
 
                 if (DataNetDeviceInfoList != null)
                 {
@@ -203,25 +203,25 @@ namespace DataNetAPI
 
                     if (TemperatureMultiDevice != null)
                     {
-                        SensorInformation InternalTemperaturnorsaLixMultiLogger = TemperatureMultiDevice.SensorInfoList[0];
-                        UpdatnorsaLixInfo(InternalTemperaturnorsaLixMultiLogger, InternalTemperatureLabel, TemperatureCheckBox, TemperatureHighAlarmCheckBox, TemperatureHighAlarmTextBox, TemperatureHighWarningCheckBox, TemperatureHighWarningTextBox, TemperatureLowAlarmCheckBox, TemperatureLowAlarmTextBox, TemperatureLowWarningCheckBox, TemperatureLowWarningTextBox);
+                        SensorInformation InternalTemperatureSensorMultiLogger = TemperatureMultiDevice.SensorInfoList[0];
+                        UpdateSensorInfo(InternalTemperatureSensorMultiLogger, InternalTemperatureLabel, TemperatureCheckBox, TemperatureHighAlarmCheckBox, TemperatureHighAlarmTextBox, TemperatureHighWarningCheckBox, TemperatureHighWarningTextBox, TemperatureLowAlarmCheckBox, TemperatureLowAlarmTextBox, TemperatureLowWarningCheckBox, TemperatureLowWarningTextBox);
                     }
 
                     if (DNL920Device_local != null)
                     {
                         SensorInformation InternalHumiditySensor = DNL920Device_local.SensorInfoList[1];
-                        UpdatnorsaLixInfo(InternalHumiditySensor, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
+                        UpdateSensorInfo(InternalHumiditySensor, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
                     }
                     else
                     {
                         SensorInformation InternalHumiditySensor = DataNetDeviceInfo.SensorInfoList[1];
-                        UpdatnorsaLixInfo(InternalHumiditySensor, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
+                        UpdateSensorInfo(InternalHumiditySensor, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
                     }
                 }
                 else
                 {
                     SensorInformation InternalHumiditySensor = DataNetDeviceInfo.SensorInfoList[1];
-                    UpdatnorsaLixInfo(InternalHumiditySensor, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
+                    UpdateSensorInfo(InternalHumiditySensor, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
 
                     if (DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL910 || DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL910PA || DataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB910)
                     {
@@ -253,16 +253,16 @@ namespace DataNetAPI
                 {
                     //Mostra interface com as entradas externas
                     SensorInformation ExternalInput1 = DataNetDeviceInfo.SensorInfoList[2];
-                    UpdatnorsaLixInfo(0, ExternalInput1, External1Label, External1CheckBox, External1ComboBox, External1NameTextBox, External1HighAlarmCheckBox, External1HighAlarmTextBox, External1HighWarningCheckBox, External1HighWarningTextBox, External1LowAlarmCheckBox, External1LowAlarmTextBox, External1LowWarningCheckBox, External1LowWarningTextBox);
+                    UpdateSensorInfo(0, ExternalInput1, External1Label, External1CheckBox, External1ComboBox, External1NameTextBox, External1HighAlarmCheckBox, External1HighAlarmTextBox, External1HighWarningCheckBox, External1HighWarningTextBox, External1LowAlarmCheckBox, External1LowAlarmTextBox, External1LowWarningCheckBox, External1LowWarningTextBox);
 
                     SensorInformation ExternalInput2 = DataNetDeviceInfo.SensorInfoList[3];
-                    UpdatnorsaLixInfo(1, ExternalInput2, External2Label, External2CheckBox, External2ComboBox, External2NameTextBox, External2HighAlarmCheckBox, External2HighAlarmTextBox, External2HighWarningCheckBox, External2HighWarningTextBox, External2LowAlarmCheckBox, External2LowAlarmTextBox, External2LowWarningCheckBox, External2LowWarningTextBox);
+                    UpdateSensorInfo(1, ExternalInput2, External2Label, External2CheckBox, External2ComboBox, External2NameTextBox, External2HighAlarmCheckBox, External2HighAlarmTextBox, External2HighWarningCheckBox, External2HighWarningTextBox, External2LowAlarmCheckBox, External2LowAlarmTextBox, External2LowWarningCheckBox, External2LowWarningTextBox);
 
                     SensorInformation ExternalInput3 = DataNetDeviceInfo.SensorInfoList[4];
-                    UpdatnorsaLixInfo(2, ExternalInput3, External3Label, External3CheckBox, External3ComboBox, External3NameTextBox, External3HighAlarmCheckBox, External3HighAlarmTextBox, External3HighWarningCheckBox, External3HighWarningTextBox, External3LowAlarmCheckBox, External3LowAlarmTextBox, External3LowWarningCheckBox, External3LowWarningTextBox);
+                    UpdateSensorInfo(2, ExternalInput3, External3Label, External3CheckBox, External3ComboBox, External3NameTextBox, External3HighAlarmCheckBox, External3HighAlarmTextBox, External3HighWarningCheckBox, External3HighWarningTextBox, External3LowAlarmCheckBox, External3LowAlarmTextBox, External3LowWarningCheckBox, External3LowWarningTextBox);
 
                     SensorInformation ExternalInput4 = DataNetDeviceInfo.SensorInfoList[5];
-                    UpdatnorsaLixInfo(3, ExternalInput4, External4Label, External4CheckBox, External4ComboBox, External4NameTextBox, External4HighAlarmCheckBox, External4HighAlarmTextBox, External4HighWarningCheckBox, External4HighWarningTextBox, External4LowAlarmCheckBox, External4LowAlarmTextBox, External4LowWarningCheckBox, External4LowWarningTextBox);
+                    UpdateSensorInfo(3, ExternalInput4, External4Label, External4CheckBox, External4ComboBox, External4NameTextBox, External4HighAlarmCheckBox, External4HighAlarmTextBox, External4HighWarningCheckBox, External4HighWarningTextBox, External4LowAlarmCheckBox, External4LowAlarmTextBox, External4LowWarningCheckBox, External4LowWarningTextBox);
 
                     // DNL808 and DNL804 members of a group provide their probe at index 2 of their
                     // own sensor list, and those panels are shown only when such a device is
@@ -270,34 +270,34 @@ namespace DataNetAPI
                     if (DNL808Device != null)
                     {
                         SensorInformation ExternalInputNTC10K = DNL808Device.SensorInfoList[2];
-                        UpdatnorsaLixInfo(ExternalInputNTC10K, null, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
+                        UpdateSensorInfo(ExternalInputNTC10K, null, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
                         ExternalNTC10KCheckBox.Checked = ExternalNTC10KCheckBox.Visible = true;
                     }
                     else
                     {
-                        UpdatnorsaLixInfo(null, ExternalNTC10KLabel, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
+                        UpdateSensorInfo(null, ExternalNTC10KLabel, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
                         ExternalNTC10KCheckBox.Checked = ExternalNTC10KCheckBox.Visible = false;
                     }
 
                     if (DNL804Device != null)
                     {
                         SensorInformation ExternalCurrentSensor = DNL804Device.SensorInfoList[2];
-                        UpdatnorsaLixInfo(0, ExternalCurrentSensor, null, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
+                        UpdateSensorInfo(0, ExternalCurrentSensor, null, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
                         ExternalCurrentCheckBox.Checked = ExternalCurrentCheckBox.Visible = true;
                     }
                     else
                     {
-                        UpdatnorsaLixInfo(0, null, ExternalCurrentLabel, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
+                        UpdateSensorInfo(0, null, ExternalCurrentLabel, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
                         ExternalCurrentCheckBox.Checked = ExternalCurrentCheckBox.Visible = false;
                     }
                 }
                 else
                 {
                     //Escondemos interface com as entradas externas
-                    UpdatnorsaLixInfo(0, null, External1Label, External1CheckBox, External1ComboBox, External1NameTextBox, External1HighAlarmCheckBox, External1HighAlarmTextBox, External1HighWarningCheckBox, External1HighWarningTextBox, External1LowAlarmCheckBox, External1LowAlarmTextBox, External1LowWarningCheckBox, External1LowWarningTextBox);
-                    UpdatnorsaLixInfo(1, null, External2Label, External2CheckBox, External2ComboBox, External2NameTextBox, External2HighAlarmCheckBox, External2HighAlarmTextBox, External2HighWarningCheckBox, External2HighWarningTextBox, External2LowAlarmCheckBox, External2LowAlarmTextBox, External2LowWarningCheckBox, External2LowWarningTextBox);
-                    UpdatnorsaLixInfo(2, null, External3Label, External3CheckBox, External3ComboBox, External3NameTextBox, External3HighAlarmCheckBox, External3HighAlarmTextBox, External3HighWarningCheckBox, External3HighWarningTextBox, External3LowAlarmCheckBox, External3LowAlarmTextBox, External3LowWarningCheckBox, External3LowWarningTextBox);
-                    UpdatnorsaLixInfo(3, null, External4Label, External4CheckBox, External4ComboBox, External4NameTextBox, External4HighAlarmCheckBox, External4HighAlarmTextBox, External4HighWarningCheckBox, External4HighWarningTextBox, External4LowAlarmCheckBox, External4LowAlarmTextBox, External4LowWarningCheckBox, External4LowWarningTextBox);
+                    UpdateSensorInfo(0, null, External1Label, External1CheckBox, External1ComboBox, External1NameTextBox, External1HighAlarmCheckBox, External1HighAlarmTextBox, External1HighWarningCheckBox, External1HighWarningTextBox, External1LowAlarmCheckBox, External1LowAlarmTextBox, External1LowWarningCheckBox, External1LowWarningTextBox);
+                    UpdateSensorInfo(1, null, External2Label, External2CheckBox, External2ComboBox, External2NameTextBox, External2HighAlarmCheckBox, External2HighAlarmTextBox, External2HighWarningCheckBox, External2HighWarningTextBox, External2LowAlarmCheckBox, External2LowAlarmTextBox, External2LowWarningCheckBox, External2LowWarningTextBox);
+                    UpdateSensorInfo(2, null, External3Label, External3CheckBox, External3ComboBox, External3NameTextBox, External3HighAlarmCheckBox, External3HighAlarmTextBox, External3HighWarningCheckBox, External3HighWarningTextBox, External3LowAlarmCheckBox, External3LowAlarmTextBox, External3LowWarningCheckBox, External3LowWarningTextBox);
+                    UpdateSensorInfo(3, null, External4Label, External4CheckBox, External4ComboBox, External4NameTextBox, External4HighAlarmCheckBox, External4HighAlarmTextBox, External4HighWarningCheckBox, External4HighWarningTextBox, External4LowAlarmCheckBox, External4LowAlarmTextBox, External4LowWarningCheckBox, External4LowWarningTextBox);
 
                     TemperatureUnitsLabel.Visible = CelsiusRadioButton.Visible = FahrenheitRadioButton.Visible = false;
                     SoundAlarmOnWarningCheckBox.Visible = false;
@@ -306,40 +306,40 @@ namespace DataNetAPI
                     // humidity sensor loaded earlier.
                     if (DataNetDeviceInfo.DeviceType != DeviceTypeEnum.DNL810)
                     {
-                        UpdatnorsaLixInfo(null, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
+                        UpdateSensorInfo(null, InternalHumidityLabel, HumidityCheckBox, HumidityHighAlarmCheckBox, HumidityHighAlarmTextBox, HumidityHighWarningCheckBox, HumidityHighWarningTextBox, HumidityLowAlarmCheckBox, HumidityLowAlarmTextBox, HumidityLowWarningCheckBox, HumidityLowWarningTextBox);
                     }
 
                     if (DNL808Device != null)
                     {
                         SensorInformation ExternalInputNTC10K = DNL808Device.SensorInfoList[2];
-                        UpdatnorsaLixInfo(ExternalInputNTC10K, null, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
+                        UpdateSensorInfo(ExternalInputNTC10K, null, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
                         ExternalNTC10KCheckBox.Checked = ExternalNTC10KCheckBox.Visible = true;
                     }
                     else if (DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL808)
                     {
-                        UpdatnorsaLixInfo(DataNetDeviceInfo.SensorInfoList[2], null, ExternalNTC10KCheckBox, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
+                        UpdateSensorInfo(DataNetDeviceInfo.SensorInfoList[2], null, ExternalNTC10KCheckBox, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
                         ExternalNTC10KCheckBox.Checked = ExternalNTC10KCheckBox.Visible = true;
                     }
                     else
                     {
-                        UpdatnorsaLixInfo(null, ExternalNTC10KLabel, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
+                        UpdateSensorInfo(null, ExternalNTC10KLabel, null, ExternalNTC10KHighAlarmCheckBox, ExternalNTC10KHighAlarmTextBox, ExternalNTC10KHighWarningCheckBox, ExternalNTC10KHighWarningTextBox, ExternalNTC10KLowAlarmCheckBox, ExternalNTC10KLowAlarmTextBox, ExternalNTC10KLowWarningCheckBox, ExternalNTC10KLowWarningTextBox);
                         ExternalNTC10KCheckBox.Checked = ExternalNTC10KCheckBox.Visible = false;
                     }
 
                     if (DNL804Device != null)
                     {
                         SensorInformation ExternalCurrentSensor = DNL804Device.SensorInfoList[2];
-                        UpdatnorsaLixInfo(0, ExternalCurrentSensor, null, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
+                        UpdateSensorInfo(0, ExternalCurrentSensor, null, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
                         ExternalCurrentCheckBox.Checked = ExternalCurrentCheckBox.Visible = true;
                     }
                     else if (DataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804)
                     {
-                        UpdatnorsaLixInfo(0, DataNetDeviceInfo.SensorInfoList[2], null, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
+                        UpdateSensorInfo(0, DataNetDeviceInfo.SensorInfoList[2], null, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
                         ExternalCurrentCheckBox.Checked = ExternalCurrentCheckBox.Visible = true;
                     }
                     else
                     {
-                        UpdatnorsaLixInfo(0, null, ExternalCurrentLabel, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
+                        UpdateSensorInfo(0, null, ExternalCurrentLabel, ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox, ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox, ExternalCurrentHighWarningCheckBox, ExternalCurrentHighWarningTextBox, ExternalCurrentLowAlarmCheckBox, ExternalCurrentLowAlarmTextBox, ExternalCurrentLowWarningCheckBox, ExternalCurrentLowWarningTextBox);
                         ExternalCurrentCheckBox.Checked = ExternalCurrentCheckBox.Visible = false;
                     }
 
@@ -348,7 +348,7 @@ namespace DataNetAPI
                     if (DNL920Device == null && DNL910Device == null && DNL810Device == null)
                     {
                         //Se já não existe o sensor de temperatura interno escondemos o sensor na flowlayout
-                        UpdatnorsaLixInfo(null, InternalTemperatureLabel, TemperatureCheckBox, TemperatureHighAlarmCheckBox, TemperatureHighAlarmTextBox, TemperatureHighWarningCheckBox, TemperatureHighWarningTextBox, TemperatureLowAlarmCheckBox, TemperatureLowAlarmTextBox, TemperatureLowWarningCheckBox, TemperatureLowWarningTextBox);
+                        UpdateSensorInfo(null, InternalTemperatureLabel, TemperatureCheckBox, TemperatureHighAlarmCheckBox, TemperatureHighAlarmTextBox, TemperatureHighWarningCheckBox, TemperatureHighWarningTextBox, TemperatureLowAlarmCheckBox, TemperatureLowAlarmTextBox, TemperatureLowWarningCheckBox, TemperatureLowWarningTextBox);
                     }
                 }
 

@@ -10,7 +10,7 @@ namespace DataNetAPI
 	partial class SetupForm
 	{
 
-		private void UpdatnorsaLixInfo(byte SensorIndex, SensorInformation SensorInfo, Label SensorLabel, CheckBox SensorCheckBox, ComboBox SensorComboBox, TextBox SensorNameTextBox, CheckBox SensorHighAlarmCheckBox, TextBox SensorHighAlarmTextBox, CheckBox SensorHighWarningCheckBox, TextBox SensorHighWarningTextBox, CheckBox SensorLowAlarmCheckBox, TextBox SensorLowAlarmTextBox, CheckBox SensorLowWarningCheckBox, TextBox SensorLowWarningTextBox)
+		private void UpdateSensorInfo(byte SensorIndex, SensorInformation SensorInfo, Label SensorLabel, CheckBox SensorCheckBox, ComboBox SensorComboBox, TextBox SensorNameTextBox, CheckBox SensorHighAlarmCheckBox, TextBox SensorHighAlarmTextBox, CheckBox SensorHighWarningCheckBox, TextBox SensorHighWarningTextBox, CheckBox SensorLowAlarmCheckBox, TextBox SensorLowAlarmTextBox, CheckBox SensorLowWarningCheckBox, TextBox SensorLowWarningTextBox)
 		{
 			if(SensorInfo != null)
 			{
@@ -38,7 +38,7 @@ namespace DataNetAPI
 							ExternalSensorInfoList.Add(SystemSensorInformation.SystemSensorInfoList[ISI]);
 							// If several entries match the sensor's type, the last match wins the
 							// selection.
-							if(SensorInfo.SamnorsaLixType(SystemSensorInformation.SystemSensorInfoList[ISI]))
+							if(SensorInfo.SameSensorType(SystemSensorInformation.SystemSensorInfoList[ISI]))
 							{
 								SensorComboBoxIndex = CurrentSensorIndex;
 							}
@@ -67,7 +67,7 @@ namespace DataNetAPI
 							{
 								ExternalSensorInfoList.Add(SettingsFile.BaseSettings.DefinedSensorList[DSI]);
 							}
-							if(SensorInfo.SamnorsaLixType(SettingsFile.BaseSettings.DefinedSensorList[DSI]))
+							if(SensorInfo.SameSensorType(SettingsFile.BaseSettings.DefinedSensorList[DSI]))
 							{
 								SensorComboBoxIndex = CurrentSensorIndex;
 							}
@@ -89,7 +89,7 @@ namespace DataNetAPI
 						SensorComboBox.SelectedIndex = 0;
 					}
 					SystemSensorInformation CurSenInfo = (SystemSensorInformation)SensorComboBox.Items[SensorComboBox.SelectedIndex];
-					if(SensorInfo.ActivnorsaLix)
+					if(SensorInfo.ActiveSensor)
 					{
 						SensorCheckBox.Checked = true;
 						SensorNameTextBox.Text = SensorInfo.Name;
@@ -136,7 +136,7 @@ namespace DataNetAPI
 								// Limits are held in Celsius and converted only for display. For
 								// example, a 25 °C high alarm shows as 77 when Fahrenheit is in
 								// use.
-								if(SensorInfo.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+								if(SensorInfo.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 								{
 									SensorHighAlarmTextBox.Text = TemperatureConverter.CelsiusToFahrenheit(SensorInfo.HighAlarmValue).ToString(CurSenInfo.FormatString);
 									SensorHighWarningTextBox.Text = TemperatureConverter.CelsiusToFahrenheit(SensorInfo.HighWarningValue).ToString(CurSenInfo.FormatString);
@@ -216,7 +216,7 @@ namespace DataNetAPI
 			UpdateRecordingTime();
 		}
 
-		private byte GetNumberOfActivnorsaLixs()
+		private byte GetNumberOfActiveSensors()
 		{
 			// DNL804 and DNL808 always count as one active sensor, whatever the check boxes show,
 			// so the samples-per-packet limit is never divided by more than one for them.
@@ -224,44 +224,44 @@ namespace DataNetAPI
 			{
 				return 1;
 			}
-			byte ActivnorsaLixs = 0;
+			byte ActiveSensors = 0;
 			if(TemperatureCheckBox.Checked)
 			{
-				ActivnorsaLixs++;
+				ActiveSensors++;
 			}
 			if(HumidityCheckBox.Checked)
 			{
-				ActivnorsaLixs++;
+				ActiveSensors++;
 			}
 			if(External1CheckBox.Checked)
 			{
-				ActivnorsaLixs++;
+				ActiveSensors++;
 			}
 			if(External2CheckBox.Checked)
 			{
-				ActivnorsaLixs++;
+				ActiveSensors++;
 			}
 			if(External3CheckBox.Checked)
 			{
-				ActivnorsaLixs++;
+				ActiveSensors++;
 			}
 			if(External4CheckBox.Checked)
 			{
-				ActivnorsaLixs++;
+				ActiveSensors++;
 			}
-			return ActivnorsaLixs;
+			return ActiveSensors;
 		}
 
 		private byte GetMaxSamplesInOneTransmission()
 		{
-			byte ActivnorsaLixs = GetNumberOfActivnorsaLixs();
+			byte ActiveSensors = GetNumberOfActiveSensors();
 			byte MaxSamples = 1;
-			if(ActivnorsaLixs > 0)
+			if(ActiveSensors > 0)
 			{
 				// The packet capacity is shared among the active sensors. For example, a limit of
 				// 60 with 4 sensors allows 15 samples per transmission. With no active sensor the
 				// result stays 1.
-				MaxSamples = (byte)(SettingsFile.DataNetAPISettings.MaximumNumberOfSamplesInDataPacket / ActivnorsaLixs);
+				MaxSamples = (byte)(SettingsFile.DataNetAPISettings.MaximumNumberOfSamplesInDataPacket / ActiveSensors);
 			}
 			return MaxSamples;
 		}
@@ -284,12 +284,12 @@ namespace DataNetAPI
 		{
 			if(DataNetDeviceInfo.IsDaqLink && !DataNetDeviceInfo.GSMSupported)
 			{
-				byte ActivnorsaLixs = GetNumberOfActivnorsaLixs();
+				byte ActiveSensors = GetNumberOfActiveSensors();
 				// NullDate is midnight, so its TimeOfDay is zero and the span equals the picker's
 				// time of day. For example, 00:05:00 gives 5 minutes.
 				DateTime NullDate = new DateTime(TimeBetweenSamplesDateTimePicker.Value.Year, TimeBetweenSamplesDateTimePicker.Value.Month, TimeBetweenSamplesDateTimePicker.Value.Day);
 				TimeSpan TransmissionTimeSpan = TimeBetweenSamplesDateTimePicker.Value.TimeOfDay - NullDate.TimeOfDay;
-				if(ActivnorsaLixs > 0)
+				if(ActiveSensors > 0)
 				{
 					TimeSpan TransmissionsInterval = TransmissionTimeSpan;
 					// Index 0 means a transmission after every sample, so the span stays one
@@ -317,13 +317,13 @@ namespace DataNetAPI
 
 		private void InitializeTimeBetweenTransmissions()
 		{
-			byte ActivnorsaLixs = GetNumberOfActivnorsaLixs();
+			byte ActiveSensors = GetNumberOfActiveSensors();
 			DateTime NullDate = new DateTime(TimeBetweenSamplesDateTimePicker.Value.Year, TimeBetweenSamplesDateTimePicker.Value.Month, TimeBetweenSamplesDateTimePicker.Value.Day);
 			TimeSpan TransmissionTimeSpan = TimeBetweenSamplesDateTimePicker.Value.TimeOfDay - NullDate.TimeOfDay;
-			if(ActivnorsaLixs > 0)
+			if(ActiveSensors > 0)
 			{
 				TimeBetweenTransmissionsComboBox.Enabled = true;
-				byte MaxSamples = (byte)(SettingsFile.DataNetAPISettings.MaximumNumberOfSamplesInDataPacket / ActivnorsaLixs);
+				byte MaxSamples = (byte)(SettingsFile.DataNetAPISettings.MaximumNumberOfSamplesInDataPacket / ActiveSensors);
 				byte TimeBetweenTransmissionComboBoxIndex = 0;
 				ArrayList TimeBetweenTransmissionsArrayList = new ArrayList();
 				// Non-GSM DaqLink units offer only two choices: every sample, or a full packet.

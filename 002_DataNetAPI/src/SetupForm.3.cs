@@ -295,28 +295,28 @@ namespace DataNetAPI
                 DataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB910 ||
                 DataNetDeviceInfo.DeviceType == DeviceTypeEnum.USB920)
             {
-                if (!UpdatnorsaLixInfoInCommand(0, 0, DataNetDeviceInfo.SensorInfoList[2],
+                if (!UpdateSensorInfoInCommand(0, 0, DataNetDeviceInfo.SensorInfoList[2],
                         External1CheckBox, External1ComboBox, External1NameTextBox,
                         External1HighAlarmCheckBox, External1HighAlarmTextBox,
                         External1HighWarningCheckBox, External1HighWarningTextBox,
                         External1LowAlarmCheckBox, External1LowAlarmTextBox,
                         External1LowWarningCheckBox, External1LowWarningTextBox))
                     return false;
-                if (!UpdatnorsaLixInfoInCommand(1, 1, DataNetDeviceInfo.SensorInfoList[3],
+                if (!UpdateSensorInfoInCommand(1, 1, DataNetDeviceInfo.SensorInfoList[3],
                         External2CheckBox, External2ComboBox, External2NameTextBox,
                         External2HighAlarmCheckBox, External2HighAlarmTextBox,
                         External2HighWarningCheckBox, External2HighWarningTextBox,
                         External2LowAlarmCheckBox, External2LowAlarmTextBox,
                         External2LowWarningCheckBox, External2LowWarningTextBox))
                     return false;
-                if (!UpdatnorsaLixInfoInCommand(2, 2, DataNetDeviceInfo.SensorInfoList[4],
+                if (!UpdateSensorInfoInCommand(2, 2, DataNetDeviceInfo.SensorInfoList[4],
                         External3CheckBox, External3ComboBox, External3NameTextBox,
                         External3HighAlarmCheckBox, External3HighAlarmTextBox,
                         External3HighWarningCheckBox, External3HighWarningTextBox,
                         External3LowAlarmCheckBox, External3LowAlarmTextBox,
                         External3LowWarningCheckBox, External3LowWarningTextBox))
                     return false;
-                if (!UpdatnorsaLixInfoInCommand(3, 3, DataNetDeviceInfo.SensorInfoList[5],
+                if (!UpdateSensorInfoInCommand(3, 3, DataNetDeviceInfo.SensorInfoList[5],
                         External4CheckBox, External4ComboBox, External4NameTextBox,
                         External4HighAlarmCheckBox, External4HighAlarmTextBox,
                         External4HighWarningCheckBox, External4HighWarningTextBox,
@@ -393,7 +393,7 @@ namespace DataNetAPI
                 CommandList[5].InternalTemperatureActive = CommandList[5].InternalHumidityActive = false;
                 // Index 5 of the system sensor list provides the existence check and the reset
                 // values for the current channel.
-                if (!UpdatnorsaLixInfoInCommand(5, 0,
+                if (!UpdateSensorInfoInCommand(5, 0,
                                                 SensorInformation.SystemSensorInfoList[5],
                                                 ExternalCurrentCheckBox, ExternalCurrentComboBox, ExternalCurrentNameTextBox,
                                                 ExternalCurrentHighAlarmCheckBox, ExternalCurrentHighAlarmTextBox,
@@ -517,7 +517,7 @@ namespace DataNetAPI
         /// Prepares the setup parameters in command class.
         /// </summary>
         /// <returns>False if the alarm levels are not valid, true otherwise.</returns>
-        private bool UpdatnorsaLixInfoInCommand(byte ListSensorIndex, byte ExternalSensorIndex,
+        private bool UpdateSensorInfoInCommand(byte ListSensorIndex, byte ExternalSensorIndex,
             SensorInformation SensorInfo, CheckBox SensorCheckBox,
             ComboBox SensorComboBox, TextBox SensorNameTextBox,
             CheckBox SensorHighAlarmCheckBox, TextBox SensorHighAlarmTextBox,
@@ -534,7 +534,7 @@ namespace DataNetAPI
                 // not always ListSensorIndex. For the current channel, (5, 0) writes to slot 0.
                 CommandList[ExternalSensorIndex].ExternalSensorIndex = ExternalSensorIndex;
                 SensorInformation CommandSensorInfo = CommandList[ListSensorIndex].SensorInfo;
-                CommandSensorInfo.ActivnorsaLix = SensorCheckBox.Checked;
+                CommandSensorInfo.ActiveSensor = SensorCheckBox.Checked;
                 if (SensorCheckBox.Checked)
                 {
                     // If the channel is checked but no type is selected, it is reset to the
@@ -605,7 +605,7 @@ namespace DataNetAPI
         private void ResetSensorCommand(byte SensorIndex, SensorInformation SensorInfo)
         {
             // The stored settings are restored for everything except the active flags, minimum,
-            // maximum and alarm activity. ActivnorsaLix keeps the value set from the check box.
+            // maximum and alarm activity. ActiveSensor keeps the value set from the check box.
             CommandList[SensorIndex].SensorInfo.SensorName = SensorInfo.SensorName;
             CommandList[SensorIndex].SensorInfo.SensorUnit = SensorInfo.SensorUnit;
             CommandList[SensorIndex].SensorInfo.SensorType = SensorInfo.SensorType;

@@ -26,14 +26,14 @@ namespace DataNetAPI
                 return false;
             }
 
-            if (CommandListSensorInfo.ActivnorsaLix != SensorInfo.ActivnorsaLix)
+            if (CommandListSensorInfo.ActiveSensor != SensorInfo.ActiveSensor)
             {
                 return true;
             }
 
             // The active flags are equal at this point, so this checks the shared state: when
             // inactive, no other field matters.
-            if (!SensorInfo.ActivnorsaLix)
+            if (!SensorInfo.ActiveSensor)
             {
                 return false;
             }
@@ -730,7 +730,7 @@ namespace DataNetAPI
                     // Celsius. A Fahrenheit entry is converted to Celsius, rounded and clamped
                     // there, and only then converted back for display. Clamping in Fahrenheit
                     // would compare against the wrong bounds.
-                    if ((SensorInfo.IsTemperaturnorsaLix()) &&
+                    if ((SensorInfo.IsTemperatureSensor()) &&
                         (!SettingsFile.BaseSettings.CelsiusMode))
                     {
                         // If we are displaying temperature in Fahrenheits, stantardize the calculation so that all results are saved

@@ -30,7 +30,7 @@ namespace DataNetAPI
             }
             else
             {
-                if (SensorInfo.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+                if (SensorInfo.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
                 {
                     SensorHighAlarm = TemperatureConverter.FahrenheitToCelsius(UpdateTextBoxValue(SensorHighAlarmTextBox, SensorInfo));
                     SensorHighWarning = TemperatureConverter.FahrenheitToCelsius(UpdateTextBoxValue(SensorHighWarningTextBox, SensorInfo));

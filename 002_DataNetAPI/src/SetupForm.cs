@@ -346,7 +346,7 @@ namespace DataNetAPI
             else if (CurrentDataNetDeviceInfo.DeviceType == DeviceTypeEnum.DNL804)
             {
                 NewSetup.UpdateLoggerParameters(CommandList[5]);
-                NewSetup.UpdatnorsaLixParameters(CommandList[5]);
+                NewSetup.UpdateSensorParameters(CommandList[5]);
             }
             else
             {
@@ -355,7 +355,7 @@ namespace DataNetAPI
                 NewSetup.UpdateLoggerParameters(CommandList[0]);
                 for (byte i = 0; i < 4; i++)
                 {
-                    NewSetup.UpdatnorsaLixParameters(CommandList[i]);
+                    NewSetup.UpdateSensorParameters(CommandList[i]);
                 }
             }
             if (DataNetDeviceInfoList != null && DataNetDeviceInfoList.Count > 0)

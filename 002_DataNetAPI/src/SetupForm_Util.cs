@@ -48,10 +48,10 @@ namespace DataNetAPI
 				return;
 			}
 
-			byte numberOfActivnorsaLixs = GetNumberOfActivnorsaLixs();
+			byte numberOfActiveSensors = GetNumberOfActiveSensors();
 
 			// With no active sensors no recording time is computed, and the label ends in a dash.
-			if (numberOfActivnorsaLixs < 1)
+			if (numberOfActiveSensors < 1)
 			{
 				RecordingTimeLabel.Text = BaseSettings.GetString(BaseSettings.GetString("MSG129") + " -");
 				return;
@@ -68,7 +68,7 @@ namespace DataNetAPI
 			int timeBetweenSamples = (TimeBetweenSamplesDateTimePicker.Value.Hour * 3600) +
 				(TimeBetweenSamplesDateTimePicker.Value.Minute * 60) +
 				(TimeBetweenSamplesDateTimePicker.Value.Second);
-			TimeSpan TotalRecordingTime = DataNetDevice.CalculateRecordingTime(numberOfActivnorsaLixs,
+			TimeSpan TotalRecordingTime = DataNetDevice.CalculateRecordingTime(numberOfActiveSensors,
 				numberOfSamplesBetweenTransmissions, timeBetweenSamples);
 
 			// estimated recording time
@@ -82,7 +82,7 @@ namespace DataNetAPI
 			if (BaseSettings.ProductionMode)
 			{
 				// maximum number of samples
-				RecordingTimeLabel.Text += "  -  " + DataNetDevice.CalculateMaximumNumberOfSamples(numberOfActivnorsaLixs, numberOfSamplesBetweenTransmissions).ToString() + " samples";
+				RecordingTimeLabel.Text += "  -  " + DataNetDevice.CalculateMaximumNumberOfSamples(numberOfActiveSensors, numberOfSamplesBetweenTransmissions).ToString() + " samples";
 			}
 		}
 
@@ -223,7 +223,7 @@ namespace DataNetAPI
 			}
 		}
 
-		private void UpdatnorsaLixInfo(SensorInformation SensorInfo, Label SensorLabel, CheckBox SensorCheckBox, CheckBox SensorHighAlarmCheckBox, TextBox SensorHighAlarmTextBox, CheckBox SensorHighWarningCheckBox, TextBox SensorHighWarningTextBox, CheckBox SensorLowAlarmCheckBox, TextBox SensorLowAlarmTextBox, CheckBox SensorLowWarningCheckBox, TextBox SensorLowWarningTextBox)
+		private void UpdateSensorInfo(SensorInformation SensorInfo, Label SensorLabel, CheckBox SensorCheckBox, CheckBox SensorHighAlarmCheckBox, TextBox SensorHighAlarmTextBox, CheckBox SensorHighWarningCheckBox, TextBox SensorHighWarningTextBox, CheckBox SensorLowAlarmCheckBox, TextBox SensorLowAlarmTextBox, CheckBox SensorLowWarningCheckBox, TextBox SensorLowWarningTextBox)
 		{
 			// A null sensor means it has no place on this device, so its controls are hidden; a
 			// sensor that exists but is not present only gets its controls disabled.
@@ -233,7 +233,7 @@ namespace DataNetAPI
 				{
 					// Limits are held in Celsius and converted for display only when Fahrenheit
 					// mode is on.
-					if (SensorInfo.IsTemperaturnorsaLix() && !BaseSettings.CelsiusMode)
+					if (SensorInfo.IsTemperatureSensor() && !BaseSettings.CelsiusMode)
 					{
 						SensorHighAlarmTextBox.Text = TemperatureConverter.CelsiusToFahrenheit(SensorInfo.HighAlarmValue).ToString(SensorInfo.FormatString);
 						SensorHighWarningTextBox.Text = TemperatureConverter.CelsiusToFahrenheit(SensorInfo.HighWarningValue).ToString(SensorInfo.FormatString);
@@ -255,7 +255,7 @@ namespace DataNetAPI
 					UpdateTextBoxValue(SensorLowAlarmTextBox, SensorInfo);
 					UpdateTextBoxValue(SensorLowWarningTextBox, SensorInfo);
 
-					if (SensorInfo.ActivnorsaLix)
+					if (SensorInfo.ActiveSensor)
 					{
 						// The label and the sensor check box may be null; the alarm and warning
 						// controls are always expected.

@@ -223,7 +223,7 @@ namespace DataNetBase
 					// not a missing one.
 					if (aSensorInformer.ActiveLowAlarm)
 					{
-						if (aSensorInformer.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+						if (aSensorInformer.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 							HeadersStringArray[3][SensorDataIndex] = TemperatureConverter.CelsiusToFahrenheit(aSensorInformer.LowAlarmValue).ToString(aSensorInformer.FormatString, decimalFormat);
 						else
 							HeadersStringArray[3][SensorDataIndex] = aSensorInformer.LowAlarmValue.ToString(aSensorInformer.FormatString, decimalFormat);
@@ -233,7 +233,7 @@ namespace DataNetBase
 
 					if (aSensorInformer.ActiveLowWarning)
 					{
-						if (aSensorInformer.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+						if (aSensorInformer.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 							HeadersStringArray[4][SensorDataIndex] = TemperatureConverter.CelsiusToFahrenheit(aSensorInformer.LowWarningValue).ToString(aSensorInformer.FormatString, decimalFormat);
 						else
 							HeadersStringArray[4][SensorDataIndex] = aSensorInformer.LowWarningValue.ToString(aSensorInformer.FormatString, decimalFormat);
@@ -243,7 +243,7 @@ namespace DataNetBase
 
 					if (aSensorInformer.ActiveHighWarning)
 					{
-						if (aSensorInformer.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+						if (aSensorInformer.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 							HeadersStringArray[5][SensorDataIndex] = TemperatureConverter.CelsiusToFahrenheit(aSensorInformer.HighWarningValue).ToString(aSensorInformer.FormatString, decimalFormat);
 						else
 							HeadersStringArray[5][SensorDataIndex] = aSensorInformer.HighWarningValue.ToString(aSensorInformer.FormatString, decimalFormat);
@@ -253,7 +253,7 @@ namespace DataNetBase
 
 					if (aSensorInformer.ActiveHighAlarm)
 					{
-						if (aSensorInformer.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+						if (aSensorInformer.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 							HeadersStringArray[6][SensorDataIndex] = TemperatureConverter.CelsiusToFahrenheit(aSensorInformer.HighAlarmValue).ToString(aSensorInformer.FormatString, decimalFormat);
 						else
 						{
@@ -384,7 +384,7 @@ namespace DataNetBase
 
 
 								// Add to the Excel Data
-								if (aSensorInformer.IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+								if (aSensorInformer.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
 									EdxcelDataArray[LastRowIndex, SensorDataIndex] =
 
 										TemperatureConverter.CelsiusToFahrenheit(sensorValue).ToString(aSensorInformer.FormatString, decimalFormat);

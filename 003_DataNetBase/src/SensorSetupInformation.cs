@@ -24,7 +24,7 @@ namespace DataNetBase
         public float StartValue { get; set; }
         public float StepValue { get; set; }
         public bool UserDefinedSensor { get; set; }
-        public bool ActivnorsaLix { get; set; }
+        public bool ActiveSensor { get; set; }
         public bool ActiveHighAlarm { get; set; }
         public bool ActiveLowAlarm { get; set; }
         public bool ActiveHighWarning { get; set; }
@@ -60,7 +60,7 @@ namespace DataNetBase
         {
             SetupTime = DateTime.Now;
 
-            ActivnorsaLix = CommandSensorInfoParameters.ActivnorsaLix;
+            ActiveSensor = CommandSensorInfoParameters.ActiveSensor;
             SensorInput = CommandSensorInfoParameters.SensorInput;
             SensorName = CommandSensorInfoParameters.SensorName;
             SensorUnit = CommandSensorInfoParameters.SensorUnit;
@@ -96,7 +96,7 @@ namespace DataNetBase
             else
                 SensorSetupInfo += Settings.SettingsFile.BaseSettings.GetString("MSG423") + (SensorInput - 1).ToString() + ListSeparator;
 
-            if (ActivnorsaLix)
+            if (ActiveSensor)
             {
                 Sensors.SystemSensorInformation currentSystemSensor = null;
                 // User-defined sensors are looked up in the defined-sensor list from the settings,
@@ -147,7 +147,7 @@ namespace DataNetBase
         /// </summary>
         public bool SameSetupInfo(SensorSetupInformation SensorSetupInfo)
         {
-            if (this.ActivnorsaLix != SensorSetupInfo.ActivnorsaLix) return false;
+            if (this.ActiveSensor != SensorSetupInfo.ActiveSensor) return false;
             if (this.SensorName != SensorSetupInfo.SensorName) return false;
             if (this.SensorUnit != SensorSetupInfo.SensorUnit) return false;
             if (this.SensorType != SensorSetupInfo.SensorType) return false;
@@ -196,7 +196,7 @@ namespace DataNetBase
                 this.StartValue = (float)info.GetValue("StartValue", typeof(float));
                 this.StepValue = (float)info.GetValue("StepValue", typeof(float));
                 this.UserDefinedSensor = (bool)info.GetValue("UserDefinedSensor", typeof(bool));
-                this.ActivnorsaLix = (bool)info.GetValue("ActivnorsaLix", typeof(bool));
+                this.ActiveSensor = (bool)info.GetValue("ActiveSensor", typeof(bool));
                 this.ActiveHighAlarm = (bool)info.GetValue("ActiveHighAlarm", typeof(bool));
                 this.ActiveLowAlarm = (bool)info.GetValue("ActiveLowAlarm", typeof(bool));
                 this.ActiveHighWarning = (bool)info.GetValue("ActiveHighWarning", typeof(bool));
@@ -238,7 +238,7 @@ namespace DataNetBase
                 info.AddValue("StartValue", this.StartValue, typeof(float));
                 info.AddValue("StepValue", this.StepValue, typeof(float));
                 info.AddValue("UserDefinedSensor", this.UserDefinedSensor, typeof(bool));
-                info.AddValue("ActivnorsaLix", this.ActivnorsaLix, typeof(bool));
+                info.AddValue("ActiveSensor", this.ActiveSensor, typeof(bool));
                 info.AddValue("ActiveHighAlarm", this.ActiveHighAlarm, typeof(bool));
                 info.AddValue("ActiveLowAlarm", this.ActiveLowAlarm, typeof(bool));
                 info.AddValue("ActiveHighWarning", this.ActiveHighWarning, typeof(bool));

@@ -99,7 +99,7 @@ namespace DataSuite
             SetupTemplateCommand(DeviceCapabilitiesEnum.Setup),
             SetupTemplateCommand(DeviceCapabilitiesEnum.CanSetup),
             new DeviceCommand(DeviceCapabilitiesEnum.LoadSetup, "Load setup template...", d => Do(d.LoadDeviceConfiguration)),
-            new DeviceCommand(DeviceCapabilitiesEnum.CalibratnorsaLix, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
+            new DeviceCommand(DeviceCapabilitiesEnum.CalibrateSensor, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
             new DeviceCommand(DeviceCapabilitiesEnum.UntimedCalibration, "Calibration...", d => Do(((GenericLogger)d).OpenCalibrationDialog)),
             new DeviceCommand(DeviceCapabilitiesEnum.STP_DEVICE_STATUS, "Read status", d => ((MicroXDevice)d).GetStatus()),
             new DeviceCommand(DeviceCapabilitiesEnum.CanRefresh, "Refresh", d => ((MicroXDevice)d).GetStatus()),

@@ -231,7 +231,7 @@ namespace DataNetAPI.Tests
         {
             DataNetDevice logger = RunningLogger();
             Coordinator c = logger.MyCoordinator;
-            SensorInformation probe = new SensorInformation(2) { SensorExists = true, ActivnorsaLix = true, SensorName = "Probe", SensorUnit = "C", SensorType = (SensorTypeEnum)16 };
+            SensorInformation probe = new SensorInformation(2) { SensorExists = true, ActiveSensor = true, SensorName = "Probe", SensorUnit = "C", SensorType = (SensorTypeEnum)16 };
             Assert.Equal(DataNetBase.Devices.APIResult.InvalidDeviceInformation, c.SetupSensor(logger, new CommandParameters(logger, probe)));
             probe.SensorType = SensorTypeEnum.TCK;
             Assert.Equal(DataNetBase.Devices.APIResult.Ok, c.SetupSensor(logger, new CommandParameters(logger, probe)));

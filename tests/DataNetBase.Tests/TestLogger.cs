@@ -78,7 +78,7 @@ namespace DataNetBase.Tests
         public override bool ShowLeftNetworkInReport() => throw No;
         public override bool BatteryAlarmCapable() => throw No;
         public override bool ConnectivityAlarmCapable() => throw No;
-        public override void PopulatnorsaLixInfo() => throw No;
+        public override void PopulateSensorInfo() => throw No;
         public override bool ShowOnSensorView() => throw No;
         public override bool ShowOnReports() => throw No;
         public override void OpenCalibrationDialog() => throw No;

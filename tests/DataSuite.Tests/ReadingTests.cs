@@ -98,7 +98,7 @@ namespace DataSuite.Tests
             device.WaitForCalibrationToComplete((logger, success) => calibrated |= success);
 
             // The calibration dialog's two points: references 10 and 90 % read as 12 and 82 %.
-            APIResult result = Suite.OnUi(() => device.CalibratnorsaLix2Points(humidity.SensorType, 1, new decimal[] { 10, 90 }, new decimal[] { 12, 82 }, Suite.Form, new ProcessingRequestMessages()));
+            APIResult result = Suite.OnUi(() => device.CalibrateSensor2Points(humidity.SensorType, 1, new decimal[] { 10, 90 }, new decimal[] { 12, 82 }, Suite.Form, new ProcessingRequestMessages()));
             Assert.Equal(APIResult.Success, result);
             Assert.True(SuiteFixture.WaitUntil(() => calibrated, 30), "the logger did not read back the calibration sent");
             DateTime calibratedTime = DateTime.Now;

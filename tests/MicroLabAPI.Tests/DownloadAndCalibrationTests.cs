@@ -45,7 +45,7 @@ namespace MicroLabAPI.Tests
             EC850 device = ProtocolTests.NewEC850();
             device.Ready = true;
             device.TimeBetweenSamples = 60;
-            device.OpCodes.Status.InternalTemperaturnorsaLixActive = true;
+            device.OpCodes.Status.InternalTemperatureSensorActive = true;
             device.OpCodes.Download.StartTimeDate = new EC8xx.Time(new DateTime(2024, 3, 1, 10, 0, 0));
             device.OpCodes.Download.NumberOfPackets = 1;
             List<DateTime> readings = new List<DateTime>();

@@ -32,10 +32,10 @@ namespace MicroLabAPI.Tests
             MicroLabAPI.OpCodes.Generic.Setup status = device.OpCodes.Status;
             status.Interval = 300;
             status.CyclicMode = true;
-            status.InternalTemperaturnorsaLixActive = true;
+            status.InternalTemperatureSensorActive = true;
             status.InternalTemperatureAlarm = status.InternalHumidityAlarm = status.DewPointAlarm = status.ExternalSensorAlarm =
                 new Alarm { High = new IntegerFraction(40, 0), Low = new IntegerFraction(-10, 0) };
-            device.SetDevicnorsaLixs();
+            device.SetDeviceSensors();
 
             using (SetupWrapper dialog = new SetupWrapper(device.UID, device))
                 Assert.Equal(DialogResult.OK, dialog.ShowDialog(null, true, false, null));
@@ -62,10 +62,10 @@ namespace MicroLabAPI.Tests
             device.OpCodes.Initialize(report => { }, (i, v, t) => true, (i, t) => true);
             MicroLabAPI.OpCodes.Generic.Setup status = device.OpCodes.Status;
             status.Interval = 300;
-            status.InternalTemperaturnorsaLixActive = status.InternalHumiditySensorActive = true;
+            status.InternalTemperatureSensorActive = status.InternalHumiditySensorActive = true;
             status.InternalTemperatureAlarm = status.InternalHumidityAlarm = status.DewPointAlarm = status.ExternalSensorAlarm =
                 new Alarm { High = new IntegerFraction(40, 0), Low = new IntegerFraction(-10, 0) };
-            device.SetDevicnorsaLixs();
+            device.SetDeviceSensors();
 
             using (SetupWrapper dialog = new SetupWrapper(device.UID, device))
             {

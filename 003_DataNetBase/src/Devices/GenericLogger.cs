@@ -274,7 +274,7 @@ namespace DataNetBase.Devices
         public abstract bool ConnectivityAlarmCapable();
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public abstract void PopulatnorsaLixInfo();
+        public abstract void PopulateSensorInfo();
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public abstract bool ShowOnSensorView();
@@ -346,18 +346,18 @@ namespace DataNetBase.Devices
         public byte NumberOfSamplesToAverage { get { return _NumberOfSamplesToAverage; } set { _NumberOfSamplesToAverage = value; } }
 
         /// <summary>
-        /// Description: ActivnorsaLixCount property.<br />
+        /// Description: ActiveSensorCount property.<br />
         /// Derived from: GenericDevice.<br />
         /// </summary>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public virtual byte ActivnorsaLixCount
+        public virtual byte ActiveSensorCount
         {
             get
             {
                 byte ActiveCount = 0;
 
                 foreach (SensorInformation SensorInfo in SensorInfoList)
-                    if (SensorInfo.ActivnorsaLix)
+                    if (SensorInfo.ActiveSensor)
                         ActiveCount++;
 
                 return ActiveCount;
@@ -365,17 +365,17 @@ namespace DataNetBase.Devices
         }
 
         /// <summary>
-        /// Description: HasTemperaturnorsaLix property.<br />
+        /// Description: HasTemperatureSensor property.<br />
         /// Determines whether the device has a temperature sensor or not.
         /// </summary>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public virtual bool HasTemperaturnorsaLix
+        public virtual bool HasTemperatureSensor
         {
             get
             {
                 foreach (SensorInformation sensor in SensorInfoList)
                 {
-                    if (sensor.SensorExists && sensor.IsTemperaturnorsaLix())
+                    if (sensor.SensorExists && sensor.IsTemperatureSensor())
                         return true;
                 }
                 return false;
@@ -484,11 +484,11 @@ namespace DataNetBase.Devices
             else
                 InputIndex += 2;
 
-            // The corresponding SensorInfo in SensorInfoList must be ActivnorsaLix,
+            // The corresponding SensorInfo in SensorInfoList must be ActiveSensor,
             // the same SensorType and has calibration information
             if (SensorInfoList != null &&
                 SensorInfoList.Count > InputIndex &&
-                SensorInfoList[InputIndex].ActivnorsaLix &&
+                SensorInfoList[InputIndex].ActiveSensor &&
                 SensorInfoList[InputIndex].SensorType == SensorType &&
                 ((!SensorInfoList[InputIndex].USBRunnable || (SensorInfoList[InputIndex].SampleValueArray != null && SensorInfoList[InputIndex].SampleValueArray.Count > 0)) ||
                     SensorInfoList[InputIndex].CalibrationValueExists))
@@ -611,7 +611,7 @@ namespace DataNetBase.Devices
                     // Setup Serialization for lists of the specific FileDate:
                     BeginSerialization(MobileSampleTime);
 
-                    if (SensorInfoList[j].IsTemperaturnorsaLix() && mobileData.TemperatureActive)
+                    if (SensorInfoList[j].IsTemperatureSensor() && mobileData.TemperatureActive)
                     {
                         double dTemp = (double)mobileData.temperatureSamples[i];
                         SensorInfoList[j].Add(MobileSampleTime, (float)dTemp);
@@ -895,13 +895,13 @@ namespace DataNetBase.Devices
                         // otherwise original values would be affected
                         SensorInformation SensorInfoAlarmCopy = SensorInformation.Create(SensorInfo, AlarmDelayWorkerMethod);
 
-                        SensorInfo.ActivnorsaLix = false;
+                        SensorInfo.ActiveSensor = false;
                         SensorInfoList.RemoveAt(i);
                         SensorInfoList.Insert(i,
                             SensorInfoAlarmCopy);
                         SensorInfoList.Add(SensorInfo);
 
-                        SensorInfo.ActivnorsaLix = false;
+                        SensorInfo.ActiveSensor = false;
 
                         if (SensorInfo.SensorButton != null)
                         {
@@ -933,24 +933,24 @@ namespace DataNetBase.Devices
         }
         #endregion GetAlarmDelayAsDateTime
 
-        #region GetNumberOfActivnorsaLixs
+        #region GetNumberOfActiveSensors
         /// <summary>
-        /// Описание: Метод GetNumberOfActivnorsaLixs.<br />
+        /// Описание: Метод GetNumberOfActiveSensors.<br />
         /// Перенято из GenericDevice.<br />
         /// </summary>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public virtual int GetNumberOfActivnorsaLixs()
+        public virtual int GetNumberOfActiveSensors()
         {
             int ActiveCount = 0;
             int MaxNumberOfSensors = (int)GetMaximumNumberOfSensors();
             for (int i = 0; i < Math.Min(MaxNumberOfSensors, (int)SensorInfoList.Count); i++)
             {
-                if (SensorInfoList[i].ActivnorsaLix)
+                if (SensorInfoList[i].ActiveSensor)
                     ActiveCount++;
             }
             return ActiveCount;
         }
-        #endregion GetNumberOfActivnorsaLixs
+        #endregion GetNumberOfActiveSensors
 
         #region GetNumberOfActiveExternalSensors
         /// <summary>
@@ -965,7 +965,7 @@ namespace DataNetBase.Devices
             // External sensors start at slot 2.
             for (int i = 2; i < Math.Min((int)MaxNumberOfSensors, (int)SensorInfoList.Count); i++)
             {
-                if (SensorInfoList[i].ActivnorsaLix)
+                if (SensorInfoList[i].ActiveSensor)
                     ActiveCount++;
             }
             return ActiveCount;
@@ -1325,10 +1325,10 @@ namespace DataNetBase.Devices
 
             try
             {
-                foreach (SensorSettingsInformation SinglnorsaLixSettingsInfo in SensorSettingsList)
+                foreach (SensorSettingsInformation SingleSensorSettingsInfo in SensorSettingsList)
                 {
-                    SinglnorsaLixSettingsInfo.SMSNotificationInfo.ContactList = SettingsFile.BaseSettings.GetRealContactList(SinglnorsaLixSettingsInfo.SMSNotificationInfo.ContactList);
-                    SinglnorsaLixSettingsInfo.EMailNotificationInfo.ContactList = SettingsFile.BaseSettings.GetRealContactList(SinglnorsaLixSettingsInfo.EMailNotificationInfo.ContactList);
+                    SingleSensorSettingsInfo.SMSNotificationInfo.ContactList = SettingsFile.BaseSettings.GetRealContactList(SingleSensorSettingsInfo.SMSNotificationInfo.ContactList);
+                    SingleSensorSettingsInfo.EMailNotificationInfo.ContactList = SettingsFile.BaseSettings.GetRealContactList(SingleSensorSettingsInfo.EMailNotificationInfo.ContactList);
                 }
             }
             catch (Exception E)
@@ -1764,20 +1764,20 @@ namespace DataNetBase.Devices
                 if (LoadedInformation != null)
                 {
                     int m_SensorIndex;
-                    foreach (SensorInformation FilnorsaLixInfo in LoadedInformation.SensorInfoList)
+                    foreach (SensorInformation FileSensorInfo in LoadedInformation.SensorInfoList)
                     {
                         m_SensorIndex = SensorInfoList.FindIndex(delegate(SensorInformation CurrentSensorInfo)
                         {
-                            return CurrentSensorInfo.Equals(FilnorsaLixInfo);
+                            return CurrentSensorInfo.Equals(FileSensorInfo);
                         });
                         if (m_SensorIndex < 0)
-                            SensorInfoList.Add(FilnorsaLixInfo);
+                            SensorInfoList.Add(FileSensorInfo);
                         else
                         {
                             // A matching sensor's arrays are replaced by the file's arrays, not
                             // merged with them.
-                            SensorInfoList[m_SensorIndex].SampleTimeArray = FilnorsaLixInfo.SampleTimeArray;
-                            SensorInfoList[m_SensorIndex].SampleValueArray = FilnorsaLixInfo.SampleValueArray;
+                            SensorInfoList[m_SensorIndex].SampleTimeArray = FileSensorInfo.SampleTimeArray;
+                            SensorInfoList[m_SensorIndex].SampleValueArray = FileSensorInfo.SampleValueArray;
                         }
                     }
                 }

@@ -44,7 +44,7 @@ namespace DataNetBase.Report
 
 			// Only temperature sensors in Fahrenheit mode are converted; all other ranges keep the
 			// sensor's own limits.
-			if (SystemSensorInfo.IsTemperaturnorsaLix() && !CelsiusMode)
+			if (SystemSensorInfo.IsTemperatureSensor() && !CelsiusMode)
 			{
 				StartValue = TemperatureConverter.CelsiusToFahrenheit(SystemSensorInfo.SensorMinimum);
 				EndValue = TemperatureConverter.CelsiusToFahrenheit(SystemSensorInfo.SensorMaximum);

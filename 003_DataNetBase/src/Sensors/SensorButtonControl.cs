@@ -23,11 +23,11 @@ namespace DataNetBase.Sensors
 
         public delegate void SensorButtonWasMovedEventHandler(object sender, EventArgs e);
         public delegate void SensorButtonMouseDownEventHandler(object sender, EventArgs e);
-        public delegate void RemovnorsaLixButtonEventHandler(object sender, EventArgs e);
+        public delegate void RemoveSensorButtonEventHandler(object sender, EventArgs e);
         public delegate void SensorButtonDoubleClickEventHandler(object sender, EventArgs e);
         public event SensorButtonWasMovedEventHandler SensorButtonWasMovedEvent;
         public event SensorButtonMouseDownEventHandler SensorButtonMouseDownEvent;
-        public event RemovnorsaLixButtonEventHandler RemovnorsaLixButtonEvent;
+        public event RemoveSensorButtonEventHandler RemoveSensorButtonEvent;
         public event SensorButtonDoubleClickEventHandler SensorButtonDoubleClickEvent;
 
         public SensorButtonControl()
@@ -46,7 +46,7 @@ namespace DataNetBase.Sensors
         {
             // Raising with no subscriber throws NullReferenceException; this holds for every event
             // in this class.
-            RemovnorsaLixButtonEvent(this, new EventArgs());
+            RemoveSensorButtonEvent(this, new EventArgs());
         }
 
         protected override void OnMouseDown(System.Windows.Forms.MouseEventArgs e)

@@ -12,7 +12,7 @@ namespace DataNetBase.Sensors
     /// humidity (its column, its slot in GenericLogger.GetDigitalOffsetValue and its digital offset).
     /// Temperature, what the DataNet setup checks a logger without the digital sensor against, is the
     /// analog PT100; InternalTemperature, what it checks one with it against and what BT06 takes its
-    /// internal sensor (DigitalTemperaturnorsaLix) as, is the digital sensor.
+    /// internal sensor (DigitalTemperatureSensor) as, is the digital sensor.
     /// The members after them are the names the device modules use for their own sensors.
     /// </summary>
     [Serializable]
@@ -21,7 +21,7 @@ namespace DataNetBase.Sensors
         None = -1,
         MiniDataNet1SensorOnly = 0, PTCTemperature = 0, AnalogSensorInternalTemperature = 0, Temperature = 0, Internal = 0,
         InternalDigitalTemperature = 1, DigitalInternalTemperature = 1, DigitalSensorInternalTemperature = 1, DigitalSensor = 1, DigitalTemperatureSystem = 1,
-        InternalTemperature = 1, DigitalTemperaturnorsaLix = 1,
+        InternalTemperature = 1, DigitalTemperatureSensor = 1,
         InternalHumidity = 2, DigitalInternalHumidity = 2, Humidity = 2, HumidityPercent = 2, ExternalTC = 2,
         FirstExternalSensor = 3, Voltage = 3, Voltage_0_10mV_and_0_5V = 3,
         Voltage0_50mV = 4, ThermoCouple = 4,

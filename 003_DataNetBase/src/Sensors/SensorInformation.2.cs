@@ -96,7 +96,7 @@ namespace DataNetBase.Sensors
         /// Is the sensor a temperature type sensor
         /// </summary>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public bool IsTemperaturnorsaLix()
+		public bool IsTemperatureSensor()
 		{
 			// Dew point counts as a temperature sensor here.
 			if (SensorType == SensorTypeEnum.FirstExternalSensor ||
@@ -165,7 +165,7 @@ namespace DataNetBase.Sensors
         /// Update sensor min max values
         /// </summary>
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public bool UpdatnorsaLixMinMax()
+        public bool UpdateSensorMinMax()
         {
             SystemSensorInformation systemInfo;
             if (UserDefinedSensor && DefinedSensorList != null)
@@ -238,7 +238,7 @@ namespace DataNetBase.Sensors
 		/// </summary>
 		/// <param name="SensorInfo">The other SensorInformation</param>
 		[Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-		public bool SamnorsaLixType(SensorInformation SensorInfo)
+		public bool SameSensorType(SensorInformation SensorInfo)
 		{
 			if (SensorType != SensorInfo.SensorType)
 				return false;

@@ -52,7 +52,7 @@ namespace DataNetBase.Sensors
 					// instead of raw counts, so none of the per-type conversions below apply to
 					// them.
 					SensorValue = IntegerFraction.ConvertFromFixedPoint(DigitalValue);
-					if (IsTemperaturnorsaLix())
+					if (IsTemperatureSensor())
 					{
 						// Temperatures in this path are carried with a +50 offset, so this
 						// subtraction keeps the range non-negative. For example, 75.0 becomes

@@ -418,7 +418,7 @@ namespace DataNetBase.Sensors
         {
             // A temperature sensor derived from a function parent keeps its own stored unit
             // instead of the Celsius/Fahrenheit label.
-            if ((IsTemperaturnorsaLix()) && (FunctionFatherSensorInfo == null))
+            if ((IsTemperatureSensor()) && (FunctionFatherSensorInfo == null))
                 return (CelsiusMode == true) ? Celsius : Fahrenheit;
             return _SensorUnit;
         }
@@ -435,7 +435,7 @@ namespace DataNetBase.Sensors
                 else
                     return SettingsFile.BaseSettings.GetString("MSG072");
             }
-            else if (IsTemperaturnorsaLix() == true)
+            else if (IsTemperatureSensor() == true)
             {
                 // Samples are stored in Celsius; Fahrenheit is produced only when formatting.
                 if (CelsiusMode == true)
@@ -453,7 +453,7 @@ namespace DataNetBase.Sensors
         {
             if (SensorType == SensorTypeEnum.Contact)
                 return SensorName;
-            else if (IsTemperaturnorsaLix() == true)
+            else if (IsTemperatureSensor() == true)
                 return SensorName + ((CelsiusMode == true) ? Celsius : Fahrenheit);
             else
                 return SensorName + " (" + SensorUnit + ")";
@@ -487,7 +487,7 @@ namespace DataNetBase.Sensors
                     else
                         return SettingsFile.BaseSettings.GetString("MSG072");
                 }
-                else if (IsTemperaturnorsaLix() == true)
+                else if (IsTemperatureSensor() == true)
                 {
                     if (SettingsFile.BaseSettings.CelsiusMode == true)
                         return "(" + SampleValueArray[SampleValueArray.Count - 1].ToString(FormatString) + "°C)";
@@ -510,7 +510,7 @@ namespace DataNetBase.Sensors
             if (USBRunnable == false)
                 return DummySampleValue;
             if ((SampleValueArray != null) && (SampleValueArray.Count > 0))
-                if ((IsTemperaturnorsaLix() == true) && (SettingsFile.BaseSettings.CelsiusMode == false))
+                if ((IsTemperatureSensor() == true) && (SettingsFile.BaseSettings.CelsiusMode == false))
                     return TemperatureConverter.CelsiusToFahrenheit(SampleValueArray[SampleValueArray.Count - 1]);
                 else
                     return SampleValueArray[SampleValueArray.Count - 1];
@@ -645,7 +645,7 @@ namespace DataNetBase.Sensors
         {
             // double.MaxValue marks "no MKT" for non-temperature sensors; callers must test for it
             // before displaying or averaging.
-            if (IsTemperaturnorsaLix() == false)
+            if (IsTemperatureSensor() == false)
                 return double.MaxValue;
 
             double sum = 0.0;
@@ -694,7 +694,7 @@ namespace DataNetBase.Sensors
                 ActiveLowAlarm = (Boolean)info.GetValue("ActiveLowAlarm", typeof(Boolean));
                 ActiveHighWarning = (Boolean)info.GetValue("ActiveHighWarning", typeof(Boolean));
                 ActiveLowWarning = (Boolean)info.GetValue("ActiveLowWarning", typeof(Boolean));
-                ActivnorsaLix = (Boolean)info.GetValue("ActivnorsaLix", typeof(Boolean));
+                ActiveSensor = (Boolean)info.GetValue("ActiveSensor", typeof(Boolean));
                 AlarmEnabled = (Boolean)info.GetValue("AlarmEnabled", typeof(Boolean));
                 UserDefinedSensor = (Boolean)info.GetValue("UserDefinedSensor", typeof(Boolean));
                 // Tag is cleared first so it stays null when the inner block fails before reading
@@ -764,11 +764,11 @@ namespace DataNetBase.Sensors
             // Recomputing min and max is skipped for clones; a failure is only reported when debug
             // messages are enabled and someone listens.
             if (Cloning == false)
-                if (UpdatnorsaLixMinMax() == false)
+                if (UpdateSensorMinMax() == false)
                     if (SettingsFile.BaseSettings.PrintDEBUGMessages == true)
                         if (InfoMessageEvent != null)
                         {
-                            InfoMessageEvent(this, new InfoMessageEventArgs(("ERROR - OnDeserializedMethod (UpdatnorsaLixMinMax)\nSensorType = " +
+                            InfoMessageEvent(this, new InfoMessageEventArgs(("ERROR - OnDeserializedMethod (UpdateSensorMinMax)\nSensorType = " +
                                 SensorType.ToString() + SettingsFile.BaseSettings.GetString("MSG461") + SensorName), false));
                             InfoMessageEvent(this, new InfoMessageEventArgs(("ERROR - OnDeserializedMethod UserDefinedSensor = " + UserDefinedSensor.ToString()), false));
                             InfoMessageEvent(this, new InfoMessageEventArgs(("ERROR - OnDeserializedMethod DefinedFirstValue = " + DefinedFirstValue.ToString()), false));

@@ -40,7 +40,7 @@ namespace DataNetBase.Sensors
                 info.AddValue("ActiveLowAlarm", ActiveLowAlarm, typeof(bool));
                 info.AddValue("ActiveHighWarning", ActiveHighWarning, typeof(bool));
                 info.AddValue("ActiveLowWarning", ActiveLowWarning, typeof(bool));
-                info.AddValue("ActivnorsaLix", ActivnorsaLix, typeof(bool));
+                info.AddValue("ActiveSensor", ActiveSensor, typeof(bool));
                 info.AddValue("AlarmEnabled", AlarmEnabled, typeof(bool));
                 info.AddValue("UserDefinedSensor", UserDefinedSensor, typeof(bool));
                 info.AddValue("Type", Type, typeof(byte));
@@ -106,7 +106,7 @@ namespace DataNetBase.Sensors
             // Values are kept in Celsius. They are converted only when shown, and only for
             // temperature sensors while Celsius mode is off.
             var f = CalibrationMode ? DummySampleValue : LastSampleValue;
-            if (IsTemperaturnorsaLix() && !SettingsFile.BaseSettings.CelsiusMode)
+            if (IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
                 f = TemperatureConverter.CelsiusToFahrenheit(f);
             return f;
         }
@@ -254,7 +254,7 @@ namespace DataNetBase.Sensors
                         return p;
                 }
                 else
-                if (SensorInfo.SamnorsaLixType(p))
+                if (SensorInfo.SameSensorType(p))
                     return p;
             return null;
         }
@@ -266,7 +266,7 @@ namespace DataNetBase.Sensors
             {
                 // A channel that is missing or inactive counts as matching, so it never fails the
                 // comparison.
-                if (!sensorInformation.SensorExists || !sensorInformation.ActivnorsaLix)
+                if (!sensorInformation.SensorExists || !sensorInformation.ActiveSensor)
                     return true;
                 if (sensorInformation.SensorName == SensorName)
                 {

@@ -146,7 +146,7 @@ namespace DataNetBase.Sensors
         public bool _ActiveLowWarning;
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
-        public bool _ActivnorsaLix;
+        public bool _ActiveSensor;
 
         [Browsable(false), EditorBrowsable(EditorBrowsableState.Never)]
         public bool _AlarmEnabled;
@@ -247,7 +247,7 @@ namespace DataNetBase.Sensors
             LowAlarmValue = SensorSetupInfo.LowAlarmValue;
             HighWarningValue = SensorSetupInfo.HighWarningValue;
             LowWarningValue = SensorSetupInfo.LowWarningValue;
-            ActivnorsaLix = SensorSetupInfo.ActivnorsaLix;
+            ActiveSensor = SensorSetupInfo.ActiveSensor;
             ActiveHighAlarm = SensorSetupInfo.ActiveHighAlarm;
             ActiveLowAlarm = SensorSetupInfo.ActiveLowAlarm;
             ActiveHighWarning = SensorSetupInfo.ActiveHighWarning;
@@ -283,7 +283,7 @@ namespace DataNetBase.Sensors
             LowAlarmValue = 0;
             HighWarningValue = 0;
             LowWarningValue = 0;
-            ActivnorsaLix = false;
+            ActiveSensor = false;
             ProcessedSampleTimeArrayForReport = new UTCProcessedList(this, "SampleTimeArray", GetReportUTCOffsetTotalMinutes);
             ProcessedSampleTimeArray = new UTCProcessedList(this, "SampleTimeArray", GetUTCOffsetTotalMinutes);
             SampleTimeArray = new List<DateTime>();
@@ -640,7 +640,7 @@ namespace DataNetBase.Sensors
             get
             {
                 //Due to #23347 problem report, we are making a final check at the last minute to prevent a custom named temperature sensor not to have a proper unit (see EGM firmware for more details about the initial bug).
-                if (IsTemperaturnorsaLix() && FunctionFatherSensorInfo == null)
+                if (IsTemperatureSensor() && FunctionFatherSensorInfo == null)
                     return SettingsFile.BaseSettings.CelsiusMode ? Celsius : Fahrenheit;
                 else
                     return _SensorUnit;
@@ -727,10 +727,10 @@ namespace DataNetBase.Sensors
             set { _ActiveLowWarning = value; }
         }
 
-        public bool ActivnorsaLix
+        public bool ActiveSensor
         {
-            get { return _ActivnorsaLix; }
-            set { _ActivnorsaLix = value; }
+            get { return _ActiveSensor; }
+            set { _ActiveSensor = value; }
         }
 
         public bool AlarmEnabled

@@ -1023,7 +1023,7 @@ namespace DataNetBase.Settings
 
 		public void Initialize()
 		{
-			InitializnorsaLixSettingsArray();
+			InitializeSensorSettingsArray();
 			InitializeDefinedSensorList();
 			InitializeContactsInfoList();
 			InitializeGroupContactsInfoList();
@@ -1049,7 +1049,7 @@ namespace DataNetBase.Settings
 			DateTimeFormat = DateFormat + " " + TimeFormat;
 		}
 
-		private void InitializnorsaLixSettingsArray()
+		private void InitializeSensorSettingsArray()
 		{
 			for(int i = SensorSettingsArray.Count; i < SensorInformation.SystemSensorInfoList.Count; i++)
 			{

@@ -382,7 +382,7 @@ namespace MicroLabAPI
                 MicroAirMEA.SensorAlarmStatusChanged = new SensorAlarmStatusChangedEventHandler(SensorAlarmStatusChanged);
                 MicroAirMEA.DeviceAlarmStatusChanged = new DeviceAlarmStatusChangedEventHandler(DeviceAlarmStatusChanged);
                 MicroAirMEA.IdentificationStage = IdentificationStages.NewDeviceFound;
-                MicroAirMEA.SetDevicnorsaLixs();
+                MicroAirMEA.SetDeviceSensors();
                 MicroAirMEA.ParentForm = this.Parent;
 
                 // Binds the existing TCP client to the new device object by serial number. When
@@ -442,7 +442,7 @@ namespace MicroLabAPI
                 newDevice.SensorAlarmStatusChanged = new SensorAlarmStatusChangedEventHandler(SensorAlarmStatusChanged);
                 newDevice.DeviceAlarmStatusChanged = new DeviceAlarmStatusChangedEventHandler(DeviceAlarmStatusChanged);
                 newDevice.IdentificationStage = IdentificationStages.NewDeviceFound;
-                newDevice.SetDevicnorsaLixs();
+                newDevice.SetDeviceSensors();
                 newDevice.ParentForm = this.Parent;
 
 
@@ -488,7 +488,7 @@ namespace MicroLabAPI
                 newDevice.SensorAlarmStatusChanged = new SensorAlarmStatusChangedEventHandler(SensorAlarmStatusChanged);
                 newDevice.DeviceAlarmStatusChanged = new DeviceAlarmStatusChangedEventHandler(DeviceAlarmStatusChanged);
                 newDevice.IdentificationStage = IdentificationStages.NewDeviceFound;
-                newDevice.SetDevicnorsaLixs();
+                newDevice.SetDeviceSensors();
                 newDevice.ParentForm = this.Parent;
 
                 MicroXDevice.WriteToLog("+ Found new device " + newDevice.UID.ToString());

@@ -371,7 +371,7 @@ namespace MicroLabAPI.Devices
             {
                 SetupForm = new SetupWrapper(UID, this);
             }
-            SetDevicnorsaLixs();
+            SetDeviceSensors();
         }
         #endregion
 
@@ -460,11 +460,11 @@ namespace MicroLabAPI.Devices
             }
 
             //Loop on sensors and show description
-            string offlinnorsaLixs = "";
+            string offlineSensors = "";
             if (in_AdvertisedTemperature > NO_VAL)
             {
                 SensorInformation sensor = SensorInfoList[0];
-                offlinnorsaLixs += sensor.SensorName + ": ";
+                offlineSensors += sensor.SensorName + ": ";
                 double value = in_AdvertisedTemperature;
 
                 // Values are stored in Celsius and converted only for display.
@@ -473,21 +473,21 @@ namespace MicroLabAPI.Devices
                     value = TemperatureConverter.CelsiusToFahrenheit(value);
                 }
 
-                offlinnorsaLixs += value.ToString(sensor.FormatString) + sensor.SensorUnit;
-                offlinnorsaLixs += "\r\n";
+                offlineSensors += value.ToString(sensor.FormatString) + sensor.SensorUnit;
+                offlineSensors += "\r\n";
             }
 
             if (in_AdvertisedHumidity > NO_VAL)
             {
                 SensorInformation sensor = SensorInfoList[1];
-                offlinnorsaLixs += sensor.SensorName + ": ";
+                offlineSensors += sensor.SensorName + ": ";
                 double value = in_AdvertisedHumidity;
 
-                offlinnorsaLixs += value.ToString(sensor.FormatString) + sensor.SensorUnit;
-                offlinnorsaLixs += "\r\n";
+                offlineSensors += value.ToString(sensor.FormatString) + sensor.SensorUnit;
+                offlineSensors += "\r\n";
             }
 
-            strInfo += offlinnorsaLixs;
+            strInfo += offlineSensors;
 
             return strInfo;
         }
@@ -2297,9 +2297,9 @@ namespace MicroLabAPI.Devices
         /// Ensures two slots exist, fills them with temperature and humidity, and marks every other
         /// sensor type as absent.
         /// </summary>
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
             lock (SetSensorLock)
             {
                 try
@@ -2312,7 +2312,7 @@ namespace MicroLabAPI.Devices
                         }
                     }
 
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddInternalHumiditySensor();
 
                     for (int i = 0; i < SensorInfoList.Count; i++)
@@ -2320,7 +2320,7 @@ namespace MicroLabAPI.Devices
                         if (SensorInfoList[i].SensorType == SensorTypeEnum.InternalTemperature
                             || SensorInfoList[i].SensorType == SensorTypeEnum.InternalHumidity)
                         {
-                            SensorInfoList[i].ActivnorsaLix = true;
+                            SensorInfoList[i].ActiveSensor = true;
                             if (inFirmwareVersion >= 2.04f)
                             {
                                 SensorInfoList[i].Use3PointCalibration = true;
@@ -2334,7 +2334,7 @@ namespace MicroLabAPI.Devices
                 }
                 catch (Exception ex)
                 {
-                    Log("ERROR BT06 SetDevicnorsaLixs - " + ex.Message);
+                    Log("ERROR BT06 SetDeviceSensors - " + ex.Message);
                 }
             }
 
@@ -2526,7 +2526,7 @@ namespace MicroLabAPI.Devices
             }
         }
 
-        public override bool HasTemperaturnorsaLix
+        public override bool HasTemperatureSensor
         {
             get { return true; }
         }

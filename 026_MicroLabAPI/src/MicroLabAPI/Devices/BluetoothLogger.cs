@@ -1053,21 +1053,21 @@ namespace MicroLabAPI.Devices
         #region << GenericLogger Overloads >>
 
         #region << Sensors >>
-        protected override void AddInternalDigitalTemperaturnorsaLix()
+        protected override void AddInternalDigitalTemperatureSensor()
         {
             // Slot 0 is replaced rather than appended, so SensorInfoList must be a List that
             // already holds at least one entry. Otherwise the cast or the index throws.
             List<SensorInformation> Sensors = (List<SensorInformation>)SensorInfoList;
-            Sensors[0] = SensorInformation.Create((SensorInformation)SensorInformation.SystemSensorInfoList[SensorTypeEnum.DigitalTemperaturnorsaLix], AlarmDelayWorker_DoWork);
+            Sensors[0] = SensorInformation.Create((SensorInformation)SensorInformation.SystemSensorInfoList[SensorTypeEnum.DigitalTemperatureSensor], AlarmDelayWorker_DoWork);
             Sensors[0].SensorInput = 0;
-            Sensors[0].SensorType = SensorTypeEnum.DigitalTemperaturnorsaLix;
+            Sensors[0].SensorType = SensorTypeEnum.DigitalTemperatureSensor;
             Sensors[0].SensorExists = true;
             // A device reference is attached only when SupportsMivaraV2 is true; otherwise
             // deviceInfo is null.
             Sensors[0].deviceInfo = (this as MicroXDevice)?.SupportsMivaraV2 == true ? this : null;
             // The null check comes first so that a logger without op-codes gets an inactive sensor
             // instead of a NullReferenceException.
-            Sensors[0].ActivnorsaLix = this.OpCodes != null && this.OpCodes.Status.InternalTemperatureAlarm.Active;
+            Sensors[0].ActiveSensor = this.OpCodes != null && this.OpCodes.Status.InternalTemperatureAlarm.Active;
             Sensors[0].Name = "Temperature";
             // The valid range is -20 to 60 for this sensor.
             Sensors[0].SensorMinimum = -20f;

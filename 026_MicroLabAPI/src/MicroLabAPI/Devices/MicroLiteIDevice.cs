@@ -333,7 +333,7 @@ namespace MicroLabAPI.Devices
             return base.LoadDataFromTo<MicroLiteIDevice>(StartDateTime, EndDateTime);
         }
 
-        public override void PopulatnorsaLixInfo()
+        public override void PopulateSensorInfo()
         {
             PopulateInternalTemperature();
         }
@@ -612,15 +612,15 @@ namespace MicroLabAPI.Devices
             base.Assimilate(deviceInfo, SetDeviceMethod, coordinator);
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                 }
                 catch (Exception E)
                 {
@@ -717,7 +717,7 @@ namespace MicroLabAPI.Devices
 
         #endregion
 
-        protected override void AddInternalDigitalTemperaturnorsaLix()
+        protected override void AddInternalDigitalTemperatureSensor()
         {
             // The alarm-only temperature sensor always occupies slot 0. InitializeAlarms must
             // follow, once the slot holds the new sensor.
@@ -726,7 +726,7 @@ namespace MicroLabAPI.Devices
             SensorInfoList[0].SensorType = SensorTypeEnum.InternalDigitalTemperature;
             SensorInfoList[0].SensorExists = true;
             SensorInfoList[0].deviceInfo = SupportsYuvalV2 ? (this as GenericLogger) : null;
-            SensorInfoList[0].ActivnorsaLix = OpCodes != null ? 
+            SensorInfoList[0].ActiveSensor = OpCodes != null ? 
                     ((MicroLabAPI.OpCodes.ML1.Status)OpCodes.Status).InternalTemperatureAlarm.Active : false; //On MicroLite I, there is no internal temperature sensor. It is used only for the alarms.
             InitializeAlarms(0);
         }
@@ -990,9 +990,9 @@ namespace MicroLabAPI.Devices
 
         protected override void CheckForDownloadAlarm()
         {
-            for (int i = 0; i < ActivnorsaLixCount; i++)
+            for (int i = 0; i < ActiveSensorCount; i++)
             {
-                if (SensorInfoList[i].ActivnorsaLix)
+                if (SensorInfoList[i].ActiveSensor)
                 {
                     try
                     {
@@ -1091,7 +1091,7 @@ namespace MicroLabAPI.Devices
                 }
                 else
                 {
-                    PopulatnorsaLixInfo();
+                    PopulateSensorInfo();
                     UpdateImage();
 
                     InvokeDataArrivedEvent(null, new GenericLoggerEventArgs(this)); // This is for the existing list

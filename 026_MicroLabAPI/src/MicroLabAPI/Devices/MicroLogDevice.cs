@@ -370,7 +370,7 @@ namespace MicroLabAPI.Devices
                 {
                     foreach (SensorInformation sensorInfo in SensorInfoList)
                     {
-                        if ((sensorInfo.ActivnorsaLix) && sensorInfo.HoleFound(TimeBetweenSamples))
+                        if ((sensorInfo.ActiveSensor) && sensorInfo.HoleFound(TimeBetweenSamples))
                             return true;
                     }
                 }
@@ -489,7 +489,7 @@ namespace MicroLabAPI.Devices
             return LoadDataFromTo<MicroLogDevice>(StartDateTime, EndDateTime);
         }
 
-        public override void PopulatnorsaLixInfo()
+        public override void PopulateSensorInfo()
         {
             // Sensors are populated only once the device has been identified, and under
             // SetSensorLock so they are not rebuilt twice at the same time.
@@ -506,7 +506,7 @@ namespace MicroLabAPI.Devices
                     }
                     catch (Exception e)
                     {
-                        WriteToLog("MicroLogDevice PopulatnorsaLixInfo exception + " + e.Message);
+                        WriteToLog("MicroLogDevice PopulateSensorInfo exception + " + e.Message);
                     }
                 }
             }
@@ -749,7 +749,7 @@ namespace MicroLabAPI.Devices
                 if (DeviceIconBox != null && DeviceIconBox.DeviceLabel != null)      // In case of auto setup right after unselecting VID PID DeviceIconBox and it's label are null.
                     DeviceIconBox.Caption = Comment;
 
-                PopulatnorsaLixInfo();
+                PopulateSensorInfo();
 
                 // During a download identification, a unit flagged as needing setup whose
                 // coordinator requires a calibration reset is switched into save-default mode and
@@ -1080,7 +1080,7 @@ namespace MicroLabAPI.Devices
         {
             #region V2
             // Indexes 0, 1 and 2 are taken as temperature, humidity and external, and must match
-            // how PopulatnorsaLixInfo builds SensorInfoList.
+            // how PopulateSensorInfo builds SensorInfoList.
             SensorInformation SensorInfoTemp = SensorInfoList[0];
             SensorInformation SensorInfoRH = SensorInfoList[1];
             SensorInformation SensorInfoExternal = SensorInfoList[2];
@@ -1819,7 +1819,7 @@ namespace MicroLabAPI.Devices
             OpCodes.Setup.StopOnKeyPress = false;
             OpCodes.Setup.TimerRunEnabled = false;
 
-            OpCodes.Setup.InternalTemperaturnorsaLixActive = false;
+            OpCodes.Setup.InternalTemperatureSensorActive = false;
             OpCodes.Setup.InternalHumiditySensorActive = false;
             OpCodes.Setup.ExternalSensorActive = false;
 
@@ -1853,10 +1853,10 @@ namespace MicroLabAPI.Devices
                     case SensorTypeEnum.NTCSystem:
                     case SensorTypeEnum.DigitalTemperatureSystem:
                         {
-                            OpCodes.Setup.InternalTemperaturnorsaLixActive = true;
+                            OpCodes.Setup.InternalTemperatureSensorActive = true;
 
                             OpCodes.Setup.InternalTemperatureAlarm.Active = false;
-                            OpCodes.Setup.InternalTemperatureAlarm.TemperaturnorsaLix = true;
+                            OpCodes.Setup.InternalTemperatureAlarm.TemperatureSensor = true;
                             OpCodes.Setup.InternalTemperatureAlarm.Fahrenheit = OpCodes.Setup.Fahrenheit;
                             OpCodes.Setup.InternalTemperatureAlarm.High = SensorInfo.SensorMaximum.ToString();
                             OpCodes.Setup.InternalTemperatureAlarm.Low = SensorInfo.SensorMinimum.ToString();
@@ -1873,10 +1873,10 @@ namespace MicroLabAPI.Devices
                             OpCodes.Setup.InternalHumidityAlarm.High = SensorInfo.SensorMaximum.ToString();
                             OpCodes.Setup.InternalHumidityAlarm.Low = SensorInfo.SensorMinimum.ToString();
 
-                            OpCodes.Setup.InternalTemperaturnorsaLixActive = true;
+                            OpCodes.Setup.InternalTemperatureSensorActive = true;
 
                             OpCodes.Setup.InternalTemperatureAlarm.Active = false;
-                            OpCodes.Setup.InternalTemperatureAlarm.TemperaturnorsaLix = true;
+                            OpCodes.Setup.InternalTemperatureAlarm.TemperatureSensor = true;
                             OpCodes.Setup.InternalTemperatureAlarm.Fahrenheit = OpCodes.Setup.Fahrenheit;
                             OpCodes.Setup.InternalTemperatureAlarm.High = SensorInfo.SensorMaximum.ToString();
                             OpCodes.Setup.InternalTemperatureAlarm.Low = SensorInfo.SensorMinimum.ToString();
@@ -2395,7 +2395,7 @@ namespace MicroLabAPI.Devices
             SensorInfoList[0].SensorExists = true;
             SensorInfoList[0].deviceInfo = this.SupportsYuvalV2 ? this : null;
             // With no opcode list the sensor starts inactive.
-            SensorInfoList[0].ActivnorsaLix = ((this.OpCodes != null) && this.OpCodes.Status.InternalTemperaturnorsaLixActive);
+            SensorInfoList[0].ActiveSensor = ((this.OpCodes != null) && this.OpCodes.Status.InternalTemperatureSensorActive);
             InitializeAlarms(0);
         }
 
@@ -2432,14 +2432,14 @@ namespace MicroLabAPI.Devices
             FillInExternalSensor(this, ref SensorInfo, ExternalSensorActive);
         }
 
-        protected override void AddInternalDigitalTemperaturnorsaLix()
+        protected override void AddInternalDigitalTemperatureSensor()
         {
             SensorInfoList[0] = SensorInformation.Create(SensorInformation.SystemSensorInfoList[SensorTypeEnum.DigitalTemperatureSystem], this.AlarmDelayWorker_DoWork);
             SensorInfoList[0].SensorInput = 0;
             SensorInfoList[0].SensorType = SensorTypeEnum.DigitalTemperatureSystem;
             SensorInfoList[0].SensorExists = true;
             SensorInfoList[0].deviceInfo = this.SupportsYuvalV2 ? this : null;
-            SensorInfoList[0].ActivnorsaLix = ((this.OpCodes != null) && this.OpCodes.Status.InternalTemperaturnorsaLixActive);
+            SensorInfoList[0].ActiveSensor = ((this.OpCodes != null) && this.OpCodes.Status.InternalTemperatureSensorActive);
             InitializeAlarms(0);
         }
 

@@ -162,7 +162,7 @@ namespace MicroLabAPI.Devices
 
         protected abstract void AddInternalNTCSensor();
 
-        protected abstract void AddInternalDigitalTemperaturnorsaLix();
+        protected abstract void AddInternalDigitalTemperatureSensor();
 
         public abstract SensorTypeEnum ConvertFromLocalSensorTypeEnum(ExternalSensorTypeEnum sensorType);
 
@@ -442,10 +442,10 @@ namespace MicroLabAPI.Devices
         /// The dew point is computed from other sensors, so it does not count as an active sensor.
         /// This matters for logging duration and for the per-sensor sample loops.
         /// </summary>
-        public override byte ActivnorsaLixCount
+        public override byte ActiveSensorCount
         {
             //If the dew point sensor is active, do not count it
-            get { return (byte)((byte)base.ActivnorsaLixCount - (SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].ActivnorsaLix ? 1 : 0)); }
+            get { return (byte)((byte)base.ActiveSensorCount - (SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].ActiveSensor ? 1 : 0)); }
         }
 
         public virtual bool SupportsMivaraV1 { get { return false; } }
@@ -1208,7 +1208,7 @@ namespace MicroLabAPI.Devices
         /// <summary>
         /// For 2 points calibration
         /// </summary>
-        public APIResult CalibratnorsaLix2Points(SensorTypeEnum sensorType, byte sensorIndex, decimal[] refs, decimal[] values, System.Windows.Forms.Form parent, ProcessingRequestMessages msgs)
+        public APIResult CalibrateSensor2Points(SensorTypeEnum sensorType, byte sensorIndex, decimal[] refs, decimal[] values, System.Windows.Forms.Form parent, ProcessingRequestMessages msgs)
         {
             if (this.Offline)
                 return APIResult.Failed;
@@ -1331,10 +1331,10 @@ namespace MicroLabAPI.Devices
             // With no status yet, the sensor is marked inactive and nothing else is touched.
             if (this.OpCodes.Status == null)
             {
-                SensorInfoList[(int)SensorIndexEnum.SENSOR_TI].ActivnorsaLix = false;
+                SensorInfoList[(int)SensorIndexEnum.SENSOR_TI].ActiveSensor = false;
                 return;
             }
-            SensorInfo.ActivnorsaLix = this.OpCodes.Status.InternalTemperaturnorsaLixActive;
+            SensorInfo.ActiveSensor = this.OpCodes.Status.InternalTemperatureSensorActive;
             SensorInfo.HighAlarmValue = this.OpCodes.Status.InternalTemperatureAlarm.CorrectedHigh.ToFloat();
             SensorInfo.LowAlarmValue = this.OpCodes.Status.InternalTemperatureAlarm.CorrectedLow.ToFloat();
             // On devices with this support the alarm flags come straight from the status.
@@ -1360,10 +1360,10 @@ namespace MicroLabAPI.Devices
 
             if (this.OpCodes.Status == null)
             {
-                SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].ActivnorsaLix = false;
+                SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].ActiveSensor = false;
                 return;
             }
-            SensorInfo.ActivnorsaLix = this.OpCodes.Status.InternalHumiditySensorActive;
+            SensorInfo.ActiveSensor = this.OpCodes.Status.InternalHumiditySensorActive;
             SensorInfo.HighAlarmValue = this.OpCodes.Status.InternalHumidityAlarm.CorrectedHigh.ToFloat();
             SensorInfo.LowAlarmValue = this.OpCodes.Status.InternalHumidityAlarm.CorrectedLow.ToFloat();
             SensorInfo.ActiveHighAlarm = SensorInfo.ActiveLowAlarm = SensorInfo.AlarmEnabled =
@@ -1379,10 +1379,10 @@ namespace MicroLabAPI.Devices
 
             if (this.OpCodes.Status == null)
             {
-                SensorInfo.ActivnorsaLix = false;
+                SensorInfo.ActiveSensor = false;
                 return;
             }
-            SensorInfo.ActivnorsaLix = this.OpCodes.Status.DisplayDewPoint;
+            SensorInfo.ActiveSensor = this.OpCodes.Status.DisplayDewPoint;
             SensorInfo.HighAlarmValue = this.OpCodes.Status.DewPointAlarm.CorrectedHigh.ToFloat();
             SensorInfo.LowAlarmValue = this.OpCodes.Status.DewPointAlarm.CorrectedLow.ToFloat();
             SensorInfo.ActiveHighAlarm = SensorInfo.ActiveLowAlarm = SensorInfo.AlarmEnabled =
@@ -1398,7 +1398,7 @@ namespace MicroLabAPI.Devices
                 SensorInformation SensorInfo;
                 if (this.OpCodes.Status == null)
                 {
-                    SensorInfoList[(int)SensorIndexEnum.SENSOR_AN].ActivnorsaLix = false;
+                    SensorInfoList[(int)SensorIndexEnum.SENSOR_AN].ActiveSensor = false;
                     return;
                 }
                 else
@@ -1448,7 +1448,7 @@ namespace MicroLabAPI.Devices
                 // are filled below.
                 if (SensorInfoList[(int)SensorIndexEnum.SENSOR_AN].SampleTimeArray.Count == 0)
                     SensorInfoList[(int)SensorIndexEnum.SENSOR_AN] = SensorInfo;
-                SensorInfo.ActivnorsaLix = this.OpCodes.Status.ExternalSensorActive;
+                SensorInfo.ActiveSensor = this.OpCodes.Status.ExternalSensorActive;
                 SensorInfo.HighAlarmValue = this.OpCodes.Status.ExternalSensorAlarm.CorrectedHigh.ToFloat();
                 SensorInfo.LowAlarmValue = this.OpCodes.Status.ExternalSensorAlarm.CorrectedLow.ToFloat();
 
@@ -1494,7 +1494,7 @@ namespace MicroLabAPI.Devices
             SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].SensorInput = (byte)SensorIndexEnum.SENSOR_IL;
             SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].SensorExists = true;
             SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].deviceInfo = SupportsMivaraV2 ? this : null;
-            SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].ActivnorsaLix = this.OpCodes != null && this.OpCodes.Status.InternalHumiditySensorActive;
+            SensorInfoList[(int)SensorIndexEnum.SENSOR_IL].ActiveSensor = this.OpCodes != null && this.OpCodes.Status.InternalHumiditySensorActive;
             InitializeAlarms((int)(SensorIndexEnum.SENSOR_IL));
         }
 
@@ -1504,7 +1504,7 @@ namespace MicroLabAPI.Devices
             SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].SensorInput = (byte)SensorIndexEnum.SENSOR_TD;
             SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].SensorExists = true;
             SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].deviceInfo = SupportsMivaraV2 ? this : null;
-            SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].ActivnorsaLix = this.OpCodes != null && this.OpCodes.Status.DisplayDewPoint;
+            SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].ActiveSensor = this.OpCodes != null && this.OpCodes.Status.DisplayDewPoint;
             InitializeAlarms((int)(SensorIndexEnum.SENSOR_TD));
         }
 
@@ -1521,7 +1521,7 @@ namespace MicroLabAPI.Devices
             SensorInfo.deviceInfo = device.SupportsMivaraV2 ? device : null;
             SensorInfo.SensorInput = (byte)SensorIndexEnum.SENSOR_AN;
             SensorInfo.SensorExists = true;
-            SensorInfo.ActivnorsaLix = ExternalSensorActive;
+            SensorInfo.ActiveSensor = ExternalSensorActive;
             SensorInfo.ActiveHighAlarm = SensorInfo.ActiveLowAlarm = false;
             SensorInfo.AlarmStatus = AlarmStatusEnum.AlarmOK;
             SensorInfo.AlarmDelayWorkerState = SensorInformation.AlarmDelayWorkerStateEnum.Stable;
@@ -1774,7 +1774,7 @@ namespace MicroLabAPI.Devices
                         for (int i = 0; i < 6; i++)
                         {
                             SensorInformation SensorInfo = SensorInfoList[i];
-                            if (SensorInfo.ActivnorsaLix)
+                            if (SensorInfo.ActiveSensor)
                                 InfoString = InfoString + SensorInfo.SensorName + MicroLabAPI.Settings.SettingsFile.BaseSettings.GetString("MSG530") + SensorInfo.AlarmStatus.ToString() + "\r\n";
                         }
                     }
@@ -1805,7 +1805,7 @@ namespace MicroLabAPI.Devices
                 DeviceCapabilities.Add(DeviceCapabilitiesEnum.GetInfo);
                 DeviceCapabilities.Add(DeviceCapabilitiesEnum.RestartDownload, true, !Downloading && !UpdatingFirmware);
                 DeviceCapabilities.Add(DeviceCapabilitiesEnum.StopDownload, true, Downloading);
-                DeviceCapabilities.Add(DeviceCapabilitiesEnum.CalibratnorsaLix, true, !Downloading && !UpdatingFirmware);
+                DeviceCapabilities.Add(DeviceCapabilitiesEnum.CalibrateSensor, true, !Downloading && !UpdatingFirmware);
                 DeviceCapabilities.Add(DeviceCapabilitiesEnum.ResetCalibration, true, !Downloading && !UpdatingFirmware);
                 DeviceCapabilities.Add(DeviceCapabilitiesEnum.ResendSetup, SettingsFile.BaseSettings.ProductionMode, !Downloading && !UpdatingFirmware);
                 DeviceCapabilities.Add(DeviceCapabilitiesEnum.Stop, true, Running && !Downloading);
@@ -2060,7 +2060,7 @@ namespace MicroLabAPI.Devices
         /// </summary>
         public override System.TimeSpan CalculateRecordingTime()
         {
-            return GetLoggingDuration(TimeBetweenSamples, ActivnorsaLixCount, SampleCapacity);
+            return GetLoggingDuration(TimeBetweenSamples, ActiveSensorCount, SampleCapacity);
         }
 
         //gets msg that a cup connected is true or false
@@ -2100,7 +2100,7 @@ namespace MicroLabAPI.Devices
             int sensorIndex = (int)sensorIndexEnum;
             // NaN means there is no usable last sample: the sensor is inactive or holds no
             // samples.
-            if (this.SensorInfoList != null && this.SensorInfoList[sensorIndex].ActivnorsaLix && this.SensorInfoList[sensorIndex].SampleValueArray != null && this.SensorInfoList[sensorIndex].SampleValueArray.Count > 0)
+            if (this.SensorInfoList != null && this.SensorInfoList[sensorIndex].ActiveSensor && this.SensorInfoList[sensorIndex].SampleValueArray != null && this.SensorInfoList[sensorIndex].SampleValueArray.Count > 0)
                 return this.SensorInfoList[sensorIndex].GetLastSample();
             return float.NaN;
         }
@@ -2108,7 +2108,7 @@ namespace MicroLabAPI.Devices
         public float GetLastTimeStampValue(SensorIndexEnum sensorIndexEnum)
         {
             int sensorIndex = (int)sensorIndexEnum;
-            if (this.SensorInfoList != null && this.SensorInfoList[sensorIndex].ActivnorsaLix && this.SensorInfoList[sensorIndex] != null)
+            if (this.SensorInfoList != null && this.SensorInfoList[sensorIndex].ActiveSensor && this.SensorInfoList[sensorIndex] != null)
                 return this.SensorInfoList[sensorIndex].LastTimeStamp.Value;
             return float.NaN;
         }
@@ -2311,7 +2311,7 @@ namespace MicroLabAPI.Devices
         /// Alarm delay workers are stopped through archiving before the sensor objects are
         /// replaced.
         /// </summary>
-        public virtual void SetDevicnorsaLixs()
+        public virtual void SetDeviceSensors()
         {
             //Cut Running Alarm Wait Threads
             ArchiveOnlineData(AlarmDelayWorker_DoWork);
@@ -2377,9 +2377,9 @@ namespace MicroLabAPI.Devices
 
         protected virtual void CheckForDownloadAlarm()
         {
-            for (int i = 0; i < ActivnorsaLixCount; i++)
+            for (int i = 0; i < ActiveSensorCount; i++)
             {
-                if (SensorInfoList[i].ActivnorsaLix)
+                if (SensorInfoList[i].ActiveSensor)
                 {
                     try
                     {
@@ -2476,7 +2476,7 @@ namespace MicroLabAPI.Devices
             // A full sensor list is rebuilt in place. A shorter one is replaced by the other
             // device's list.
             if (this.SensorInfoList.Count >= 6)
-                this.SetDevicnorsaLixs();
+                this.SetDeviceSensors();
             else
                 this.SensorInfoList = deviceInfo.SensorInfoList;
             this.Initialize(deviceInfo.UID, setDeviceMethod, coordinator);
@@ -2504,21 +2504,21 @@ namespace MicroLabAPI.Devices
         }
 
         /// <summary> Calculates the loggingtime based on sample interval, sample capacity and number of active sensors.</summary>
-        public System.TimeSpan GetLoggingDuration(uint SamplingInterval, int ActivnorsaLixs, int SampleCapacity)
+        public System.TimeSpan GetLoggingDuration(uint SamplingInterval, int ActiveSensors, int SampleCapacity)
         {
             // Zero active sensors falls back to the count from the current setup so the division
             // has a real divisor.
-            if (ActivnorsaLixs == 0)
-                ActivnorsaLixs = GetNumberOfActivnorsaLixs();
-            return GetLoggingDurationAux(SamplingInterval, ActivnorsaLixs, SampleCapacity);
+            if (ActiveSensors == 0)
+                ActiveSensors = GetNumberOfActiveSensors();
+            return GetLoggingDurationAux(SamplingInterval, ActiveSensors, SampleCapacity);
         }
 
-        public System.TimeSpan GetLoggingDurationAux(uint SamplingInterval, int ActivnorsaLixs, int SampleCapacity)
+        public System.TimeSpan GetLoggingDurationAux(uint SamplingInterval, int ActiveSensors, int SampleCapacity)
         {
             // TimeSpan counts 10^7 ticks per second. The capacity is shared between active
             // sensors, and the seconds are truncated before scaling. For example, a 60 s interval,
             // capacity 16000 and 2 sensors give 60 × 16000 / 2 = 480000 s, about 5.6 days.
-            return new System.TimeSpan(Convert.ToInt64(Math.Pow(10, 7)) * (long)((float)((long)SamplingInterval * SampleCapacity) / (float)ActivnorsaLixs));
+            return new System.TimeSpan(Convert.ToInt64(Math.Pow(10, 7)) * (long)((float)((long)SamplingInterval * SampleCapacity) / (float)ActiveSensors));
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace MicroLabAPI
 
         private Forms.Common.Setup.Properties PropertiesPage;
         private Display DisplayPage;
-        private ValvovikStylnorsaLixs SensorsPage;
+        private ValvovikStyleSensors SensorsPage;
         private Forms.Common.Setup.Boomerang BoomerangPage;
 
         public SetupWrapper(string UID, MicroXDevice deviceInfo)
@@ -37,7 +37,7 @@ namespace MicroLabAPI
             PagesTabControl.TabPages.Clear();
             bool multi = MultiSetups != null && MultiSetups.Length > 0;
             EnableSetupDelegate enableSetupAndRun = enable => SetupAndRunButton.Enabled = true;
-            GetNumberOfActivnorsaLixsDelegate activeSensors = () => SensorsPage != null ? SensorsPage.GetNumberOfActivnorsaLixs() : deviceInfo.GetNumberOfActivnorsaLixs();
+            GetNumberOfActiveSensorsDelegate activeSensors = () => SensorsPage != null ? SensorsPage.GetNumberOfActiveSensors() : deviceInfo.GetNumberOfActiveSensors();
 
             BoomerangPage = null;
             if (deviceInfo is MicroLiteIDevice)
@@ -65,7 +65,7 @@ namespace MicroLabAPI
             {
                 PropertiesPage = new Forms.ML2.Setup.Properties(multi, enableSetupAndRun, activeSensors);
                 DisplayPage = new Display();
-                SensorsPage = new ValvovikStylnorsaLixs();
+                SensorsPage = new ValvovikStyleSensors();
             }
 
             if (SensorsPage != null)
@@ -132,7 +132,7 @@ namespace MicroLabAPI
             {
                 setup.AlarmDelay = SensorsPage.AlarmDelay;
                 // The sensors ticked on the page record; a sensor the page does not show keeps its status.
-                setup.InternalTemperaturnorsaLixActive = SensorsPage.GetSensor(SensorIndexEnum.TEMPERATURE_SENSOR.ToString())?.Checked ?? setup.InternalTemperaturnorsaLixActive;
+                setup.InternalTemperatureSensorActive = SensorsPage.GetSensor(SensorIndexEnum.TEMPERATURE_SENSOR.ToString())?.Checked ?? setup.InternalTemperatureSensorActive;
                 setup.InternalHumiditySensorActive = SensorsPage.GetSensor(SensorIndexEnum.HUMIDITY_SENSOR.ToString())?.Checked ?? setup.InternalHumiditySensorActive;
                 setup.DisplayDewPoint = SensorsPage.GetSensor(SensorIndexEnum.DEW_POINT_SENSOR.ToString())?.Checked ?? setup.DisplayDewPoint;
                 setup.ExternalSensorActive = SensorsPage.GetSensor(SensorIndexEnum.EXTERNAL_SENSOR.ToString())?.Checked ?? setup.ExternalSensorActive;

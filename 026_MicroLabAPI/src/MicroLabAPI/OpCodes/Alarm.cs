@@ -11,7 +11,7 @@ namespace MicroLabAPI.OpCodes
         public AuxiliaryLibrary.MathLib.IntegerFraction Low;
         public AuxiliaryLibrary.MathLib.IntegerFraction High;
         public Boolean Fahrenheit { get; set; }
-        public Boolean TemperaturnorsaLix { get; set; }
+        public Boolean TemperatureSensor { get; set; }
         public Boolean Active { get; set; }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace MicroLabAPI.OpCodes
         {
             get
             {
-                if (!TemperaturnorsaLix)
+                if (!TemperatureSensor)
                 {
                     return Low;
                 }
@@ -41,7 +41,7 @@ namespace MicroLabAPI.OpCodes
         {
             get
             {
-                if (!TemperaturnorsaLix)
+                if (!TemperatureSensor)
                 {
                     return High;
                 }

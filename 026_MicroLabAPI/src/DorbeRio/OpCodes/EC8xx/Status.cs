@@ -105,7 +105,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 			BoomerangActive = Convert.ToBoolean(InReport[Index] & 0x80);
 			Index++;
 			
-			InternalTemperaturnorsaLixActive = Convert.ToBoolean(InReport[Index] & 0x01);
+			InternalTemperatureSensorActive = Convert.ToBoolean(InReport[Index] & 0x01);
 			InternalHumiditySensorActive = Convert.ToBoolean(InReport[Index] & 0x02);
 			DisplayDewPoint = Convert.ToBoolean(InReport[Index] & 0x04);
 			byte Average_Points = Convert.ToByte((InReport[Index] & 0x38) >> 3);
@@ -204,10 +204,10 @@ namespace MicroLabAPI.OpCodes.EC8xx
 		/// Layout is high then low, each a little-endian Int16 integer part followed by one
 		/// fraction byte.
 		/// </summary>
-		protected void PopulateAlarmsAux(ref int index, ref Alarm alarmValue, int sensorIndex, bool isTemperaturnorsaLix)
+		protected void PopulateAlarmsAux(ref int index, ref Alarm alarmValue, int sensorIndex, bool isTemperatureSensor)
 		{
 			alarmValue.Fahrenheit = Fahrenheit;
-			alarmValue.TemperaturnorsaLix = isTemperaturnorsaLix;
+			alarmValue.TemperatureSensor = isTemperatureSensor;
 			var integerPart = BitConverter.ToInt16(InReport, index);
 			index += 2;
 			var fractionPart = Convert.ToUInt16(InReport[index++]);

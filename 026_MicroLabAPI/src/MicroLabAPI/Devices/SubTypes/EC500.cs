@@ -24,9 +24,9 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.EC500;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
@@ -36,7 +36,7 @@ namespace MicroLabAPI.Devices.SubTypes
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR EC500 SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR EC500 SetDeviceSensors - " + e.Message);
                 }
             }
         }

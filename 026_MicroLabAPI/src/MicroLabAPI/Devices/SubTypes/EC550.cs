@@ -24,9 +24,9 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.EC550;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
@@ -37,7 +37,7 @@ namespace MicroLabAPI.Devices.SubTypes
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR EC550 SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR EC550 SetDeviceSensors - " + e.Message);
                 }
             }
         }

@@ -24,20 +24,20 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.EC800;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddExternalSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR EC800 SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR EC800 SetDeviceSensors - " + e.Message);
                 }
             }
         }

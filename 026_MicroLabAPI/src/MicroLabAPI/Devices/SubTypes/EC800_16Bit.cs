@@ -24,20 +24,20 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.EC800_16Bit;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddExternalSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR EC800_16Bit SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR EC800_16Bit SetDeviceSensors - " + e.Message);
                 }
             }
         }

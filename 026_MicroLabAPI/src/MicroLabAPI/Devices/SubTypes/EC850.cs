@@ -24,22 +24,22 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.EC850;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddInternalHumiditySensor();
                     AddDewPointSensor();
                     AddExternalSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR EC850 SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR EC850 SetDeviceSensors - " + e.Message);
                 }
             }
         }

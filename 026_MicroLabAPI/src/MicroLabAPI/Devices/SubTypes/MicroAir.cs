@@ -158,22 +158,22 @@ namespace MicroLabAPI.Devices.SubTypes
       return DeviceTypes.Enums.MicroAir;
     }
 
-    public override void SetDevicnorsaLixs()
+    public override void SetDeviceSensors()
     {
-      base.SetDevicnorsaLixs();
+      base.SetDeviceSensors();
 
       lock (SetSensorLock)
       {
         try
         {
-          AddInternalDigitalTemperaturnorsaLix();
+          AddInternalDigitalTemperatureSensor();
           AddInternalHumiditySensor();
           AddDewPointSensor();
           AddExternalSensor();
         }
         catch (Exception e)
         {
-          MicroLogDevice.WriteToLog("ERROR MicroAir SetDevicnorsaLixs - " + e.Message);
+          MicroLogDevice.WriteToLog("ERROR MicroAir SetDeviceSensors - " + e.Message);
         }
       }
     }
@@ -1111,13 +1111,13 @@ namespace MicroLabAPI.Devices.SubTypes
           for (int i = 0; i < NumberOfBasicSensors; i++)
           {
             sensorInformation = SensorInfoList[i];
-            if (sensorInformation != null && sensorInformation.ActivnorsaLix)
+            if (sensorInformation != null && sensorInformation.ActiveSensor)
             {
               switch (sensorInformation.SensorType)
               {
                 case SensorTypeEnum.InternalTemperaureC:
                   {
-                    if (OpCodes.Status.InternalTemperaturnorsaLixActive)
+                    if (OpCodes.Status.InternalTemperatureSensorActive)
                     {
                       SensorStatus += sensorInformation.SensorName + ": ";
                       SensorStatus += SnapshotTemperature.ToString(sensorInformation.FormatString) + sensorInformation.SensorUnit;
@@ -1174,7 +1174,7 @@ namespace MicroLabAPI.Devices.SubTypes
             for (int i = 0; i < 6; i++)
             {
               sensorInformation = SensorInfoList[i];
-              if (sensorInformation.ActivnorsaLix)
+              if (sensorInformation.ActiveSensor)
               {
                 Text += sensorInformation.SensorName + SettingsFile.BaseSettings.GetString("MSG530") + sensorInformation.AlarmStatus.ToString() + "\r\n";
               }
@@ -1259,7 +1259,7 @@ namespace MicroLabAPI.Devices.SubTypes
       int LastIndex = -1;
       for (int i = 0; i < SensorInfoList.Count; i++)
       {
-        if (SensorInfoList[i].ActivnorsaLix && SensorInfoList[i].ContainsSamples)
+        if (SensorInfoList[i].ActiveSensor && SensorInfoList[i].ContainsSamples)
         {
           LastIndex = SensorInfoList[i].SampleTimeArray.Count;
           break;

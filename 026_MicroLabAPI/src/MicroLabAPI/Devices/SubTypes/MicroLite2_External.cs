@@ -24,9 +24,9 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.MicroLite2_External;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
@@ -36,7 +36,7 @@ namespace MicroLabAPI.Devices.SubTypes
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR MicroLite2_External SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR MicroLite2_External SetDeviceSensors - " + e.Message);
                 }
             }
         }

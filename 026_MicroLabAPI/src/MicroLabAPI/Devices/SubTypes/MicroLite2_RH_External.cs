@@ -24,9 +24,9 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.MicroLite2_RH_External;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
@@ -37,7 +37,7 @@ namespace MicroLabAPI.Devices.SubTypes
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR MicroLite2_RH_External SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR MicroLite2_RH_External SetDeviceSensors - " + e.Message);
                 }
             }
         }

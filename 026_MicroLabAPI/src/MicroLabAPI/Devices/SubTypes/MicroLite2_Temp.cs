@@ -24,19 +24,19 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.MicroLite2_Temp;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR MicroLite2_Temp SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR MicroLite2_Temp SetDeviceSensors - " + e.Message);
                 }
             }
         }

@@ -24,20 +24,20 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.MicroLite2_Temp_External;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddExternalSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR MicroLite2_Temp_External SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR MicroLite2_Temp_External SetDeviceSensors - " + e.Message);
                 }
             }
         }

@@ -24,21 +24,21 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.MicroLite2_Temp_RH;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddInternalHumiditySensor();
                     AddDewPointSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR MicroLite2_Temp_RH SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR MicroLite2_Temp_RH SetDeviceSensors - " + e.Message);
                 }
             }
         }

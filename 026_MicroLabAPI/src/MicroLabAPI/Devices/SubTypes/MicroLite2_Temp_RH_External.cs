@@ -24,22 +24,22 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.MicroLite2_Temp_RH_External;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                     AddInternalHumiditySensor();
                     AddDewPointSensor();
                     AddExternalSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR MicroLite2_Temp_RH_External SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR MicroLite2_Temp_RH_External SetDeviceSensors - " + e.Message);
                 }
             }
         }

@@ -24,19 +24,19 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.PicoLite2;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR PicoLite2 SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR PicoLite2 SetDeviceSensors - " + e.Message);
                 }
             }
         }

@@ -24,19 +24,19 @@ namespace MicroLabAPI.Devices.SubTypes
             return DeviceTypes.Enums.WiPER;
         }
 
-        public override void SetDevicnorsaLixs()
+        public override void SetDeviceSensors()
         {
-            base.SetDevicnorsaLixs();
+            base.SetDeviceSensors();
 
             lock (SetSensorLock)
             {
                 try
                 {
-                    AddInternalDigitalTemperaturnorsaLix();
+                    AddInternalDigitalTemperatureSensor();
                 }
                 catch (Exception e)
                 {
-                    WriteToLog("ERROR WiPER SetDevicnorsaLixs - " + e.Message);
+                    WriteToLog("ERROR WiPER SetDeviceSensors - " + e.Message);
                 }
             }
         }

@@ -21,8 +21,8 @@ namespace MicroLabAPI.Forms.PicoLite2
     /// </summary>
     public class Properties : MicroLabAPI.Forms.ML2.Setup.Properties
     {
-        public Properties(bool MultiSetup, MicroLabAPI.Forms.Common.Setup.EnableSetupDelegate EnableSetupAndRun, MicroLabAPI.Forms.Common.Setup.GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs)
-            : base(MultiSetup, EnableSetupAndRun, GetNumberOfActivnorsaLixs)
+        public Properties(bool MultiSetup, MicroLabAPI.Forms.Common.Setup.EnableSetupDelegate EnableSetupAndRun, MicroLabAPI.Forms.Common.Setup.GetNumberOfActiveSensorsDelegate GetNumberOfActiveSensors)
+            : base(MultiSetup, EnableSetupAndRun, GetNumberOfActiveSensors)
         {
             if (MultiSetup)
                 this.SNTextBox.Enabled = this.CommentTextBox.Enabled = false;

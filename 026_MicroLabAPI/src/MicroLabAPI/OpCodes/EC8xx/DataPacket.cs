@@ -185,11 +185,11 @@ namespace MicroLabAPI.OpCodes.EC8xx
         {
           // Each entry takes two bytes per active sensor; this only logs the overflow, and parsing
           // still goes on.
-          if (Index + 2 * (deviceInfo.ActivnorsaLixCount) >= OpCodes.ReportSize)
+          if (Index + 2 * (deviceInfo.ActiveSensorCount) >= OpCodes.ReportSize)
           {
             deviceInfo.Log("Number of entries reported by device exceeds maximum allowed: " +
               "index" + Index +
-              " Sensors:" + deviceInfo.ActivnorsaLixCount +
+              " Sensors:" + deviceInfo.ActiveSensorCount +
               " ReportSize:" + OpCodes.ReportSize +
               "NumberOfEntries:" + EntriesThisPacket);
           }

@@ -120,7 +120,7 @@ namespace MicroLabAPI.OpCodes.EC8xx
 
       i = 0;
       OutReport[Index++] = (Byte)(
-        Convert.ToByte(InternalTemperaturnorsaLixActive) << i |
+        Convert.ToByte(InternalTemperatureSensorActive) << i |
           Convert.ToByte(InternalHumiditySensorActive) << i + 1 |
             Convert.ToByte(DisplayDewPoint) << i + 2 |
               Convert.ToByte(AveragePoints + getAverageOffset()) << i + 3);

@@ -106,7 +106,7 @@ namespace MicroLabAPI.OpCodes.Generic
                 // at least three bytes remain from Index.
                 if ((Index + 2) < InReport.Length)
                 {
-                    if (deviceInfo.OpCodes.Status.InternalTemperaturnorsaLixActive)
+                    if (deviceInfo.OpCodes.Status.InternalTemperatureSensorActive)
                     {
                         data1.SensorType = SensorTypeEnum.Temperature;
                         // Big-endian: bytes 0x01, 0x2C give a raw value of 300.

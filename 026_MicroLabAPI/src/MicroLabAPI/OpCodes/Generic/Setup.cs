@@ -82,7 +82,7 @@ namespace MicroLabAPI.OpCodes.Generic
         public bool MemoryFull { get; set; }
         public bool IncludeCalibration { get; set; }
 
-        public bool InternalTemperaturnorsaLixActive { get; set; }
+        public bool InternalTemperatureSensorActive { get; set; }
         public bool InternalHumiditySensorActive { get; set; }
         public bool ExternalSensorActive { get; set; }
         public bool DisplayDewPoint { get; set; }

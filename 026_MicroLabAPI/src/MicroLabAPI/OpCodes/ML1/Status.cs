@@ -62,7 +62,7 @@ namespace MicroLabAPI.OpCodes.ML1
                 PCBAssembly = InReport[Index++];
                 PopulateStringIn(ref Index, MicroLiteIDevice.SNLength, ref _SN);
                 PopulateStringIn(ref Index, MicroLiteIDevice.CommentLength, ref _Comment);
-                InternalTemperaturnorsaLixActive = true;
+                InternalTemperatureSensorActive = true;
 
                 OnStatusArrived(this);
             }
@@ -108,7 +108,7 @@ namespace MicroLabAPI.OpCodes.ML1
         protected override void PopulateAlarmsAux(ref int Index, ref Alarm AlarmValue, int SensorIndex)
         {
             AlarmValue.Fahrenheit = Fahrenheit;
-            AlarmValue.TemperaturnorsaLix = true;
+            AlarmValue.TemperatureSensor = true;
             AlarmValue.High = ParseLimit(ref Index);
             AlarmValue.Low = ParseLimit(ref Index);
         }

@@ -71,7 +71,7 @@ namespace MicroLabAPI.OpCodes.PicoLite2
                 PopulateGainOffset(ref ParsePosition);
                 PopulateStringIn(ref ParsePosition, MicroLogDevice.CommentLength, ref _Comment);
                 // This flag is set on every verified reply; nothing in the report decides it.
-                InternalTemperaturnorsaLixActive = true;                         // Only works on the Pico Lite2
+                InternalTemperatureSensorActive = true;                         // Only works on the Pico Lite2
 
                 OnStatusArrived(this);
             }
@@ -172,10 +172,10 @@ namespace MicroLabAPI.OpCodes.PicoLite2
         /// lie inside the sensor range, low is below high, and the span differs from the full
         /// sensor range. A full-range pair therefore reads as off.
         /// </summary>
-        protected void PopulateAlarmsAux(ref int index, ref Alarm alarmValue, int sensorIndex, bool isTemperaturnorsaLix)
+        protected void PopulateAlarmsAux(ref int index, ref Alarm alarmValue, int sensorIndex, bool isTemperatureSensor)
         {
             alarmValue.Fahrenheit = false;
-            alarmValue.TemperaturnorsaLix = isTemperaturnorsaLix;
+            alarmValue.TemperatureSensor = isTemperatureSensor;
 
             alarmValue.High = (IntegerFraction)deviceInfo.SensorInfoList[sensorIndex].GetSensorValueFromDigitalValue((uint)InReport[index++], true, false);
             alarmValue.Low = (IntegerFraction)deviceInfo.SensorInfoList[sensorIndex].GetSensorValueFromDigitalValue((uint)InReport[index++], true, false);

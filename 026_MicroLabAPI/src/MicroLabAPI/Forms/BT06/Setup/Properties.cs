@@ -17,8 +17,8 @@ namespace MicroLabAPI.Forms.BT06.Setup
     {
         private event UpdateTemperatureUnitDelegate TemperatureUnitChangeEvent;
 
-        public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs) :
-            base(MultiSetup, EnableSetupAndRun, GetNumberOfActivnorsaLixs)
+        public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActiveSensorsDelegate GetNumberOfActiveSensors) :
+            base(MultiSetup, EnableSetupAndRun, GetNumberOfActiveSensors)
         {
             this.FahrenheitRadioButton.CheckedChanged += new System.EventHandler(this.FahrenheitRadioButton_CheckedChanged);
             if (MultiSetup)

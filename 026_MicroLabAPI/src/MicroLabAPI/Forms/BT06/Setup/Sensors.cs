@@ -2,7 +2,7 @@ using MicroLabAPI.Forms.Common.Setup;
 
 namespace MicroLabAPI.Forms.BT06.Setup
 {
-    public class Sensors : ValvovikStylnorsaLixs
+    public class Sensors : ValvovikStyleSensors
     {
         #region Component Designer generated code
         private void InitializeComponent()
@@ -27,7 +27,7 @@ namespace MicroLabAPI.Forms.BT06.Setup
         /// Every sensor is kept enabled and checked; BluLite sensors are not configurable on this
         /// screen, so the user cannot switch them off.
         /// </summary>
-        protected override void UpdatnorsaLixCheckBoxState()
+        protected override void UpdateSensorCheckBoxState()
         {
             // Set all check boxes to be Enabled and Checked, sensors are not configurable in this screen in BluLite
             foreach (SensorControl sensorCtrl in SensorControls)

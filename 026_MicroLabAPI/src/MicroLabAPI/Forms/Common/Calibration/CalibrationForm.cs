@@ -95,7 +95,7 @@ namespace MicroLabAPI.Forms.Common.Calibration
                 Success = SettingsFile.BaseSettings.GetString("MSG1382"),
                 Fail = SettingsFile.BaseSettings.GetString("MSG1383"),
             };
-            deviceInfo.CalibratnorsaLix2Points(item.Sensor.SensorType, item.Index, refs, values, this, msgs);
+            deviceInfo.CalibrateSensor2Points(item.Sensor.SensorType, item.Index, refs, values, this, msgs);
         }
 
         private class SensorItem

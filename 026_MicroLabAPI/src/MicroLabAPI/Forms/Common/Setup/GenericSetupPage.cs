@@ -5,13 +5,13 @@ using MicroLabAPI.Devices;
 namespace MicroLabAPI.Forms.Common.Setup
 {
     public delegate void EnableSetupDelegate(bool enable);
-    public delegate int GetNumberOfActivnorsaLixsDelegate();
+    public delegate int GetNumberOfActiveSensorsDelegate();
     public delegate void UpdateTemperatureUnitDelegate(bool fahrenheit);
     public delegate void OnSensorSelectedDelegate(SensorControl sensor);
     public delegate void ShowSensorTabDelegate();
     public delegate void RegisterForUnitChangeDelegate(SensorControl sensor);
     public delegate void UpdateLoggingTimeDelegate();
-    public delegate void UpdatnorsaLixCheckBoxDelegate();
+    public delegate void UpdateSensorCheckBoxDelegate();
 
     /// <summary>
     /// A page whose content can be checked before the setup is sent.

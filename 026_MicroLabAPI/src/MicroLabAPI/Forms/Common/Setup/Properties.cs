@@ -51,13 +51,13 @@ namespace MicroLabAPI.Forms.Common.Setup
 
         protected readonly bool MultiSetup;
         protected EnableSetupDelegate EnableSetupAndRun;
-        protected GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs;
+        protected GetNumberOfActiveSensorsDelegate GetNumberOfActiveSensors;
 
-        public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs)
+        public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActiveSensorsDelegate GetNumberOfActiveSensors)
         {
             this.MultiSetup = MultiSetup;
             this.EnableSetupAndRun = EnableSetupAndRun ?? (enable => { });
-            this.GetNumberOfActivnorsaLixs = GetNumberOfActivnorsaLixs ?? (() => 1);
+            this.GetNumberOfActiveSensors = GetNumberOfActiveSensors ?? (() => 1);
             InitializeComponent();
             Text = SettingsFile.BaseSettings.GetString("MSG1340");
         }
@@ -175,7 +175,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         {
             uint interval;
             if (deviceInfo != null && uint.TryParse(Interval, out interval))
-                RecordingTime = deviceInfo.GetLoggingDuration(interval, GetNumberOfActivnorsaLixs(), deviceInfo.SampleCapacity).ToString();
+                RecordingTime = deviceInfo.GetLoggingDuration(interval, GetNumberOfActiveSensors(), deviceInfo.SampleCapacity).ToString();
         }
 
         protected virtual bool ValidateSN()

@@ -18,7 +18,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         private readonly MicroXDevice deviceInfo;
         private readonly OnSensorSelectedDelegate OnSensorSelected;
         private readonly ShowSensorTabDelegate ShowSensorTab;
-        private readonly UpdatnorsaLixCheckBoxDelegate UpdatnorsaLixCheckBox;
+        private readonly UpdateSensorCheckBoxDelegate UpdateSensorCheckBox;
 
         private readonly CheckBox SensorCheckBox = new CheckBox { AutoSize = true, Left = 5, Top = 5 };
         private readonly ComboBox SensorTypeComboBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Left = 150, Top = 3, Width = 150 };
@@ -32,13 +32,13 @@ namespace MicroLabAPI.Forms.Common.Setup
 
         public SensorControl(MicroXDevice deviceInfo, SensorInformation SensorInfo, OnSensorSelectedDelegate OnSensorSelected,
             ShowSensorTabDelegate ShowSensorTab, bool Fahrenheit, bool ShowSensorComboBox, bool ComboBoxSelectable,
-            UpdatnorsaLixCheckBoxDelegate UpdatnorsaLixCheckBox)
+            UpdateSensorCheckBoxDelegate UpdateSensorCheckBox)
         {
             this.deviceInfo = deviceInfo;
             this.SensorInfo = SensorInfo;
             this.OnSensorSelected = OnSensorSelected;
             this.ShowSensorTab = ShowSensorTab;
-            this.UpdatnorsaLixCheckBox = UpdatnorsaLixCheckBox;
+            this.UpdateSensorCheckBox = UpdateSensorCheckBox;
             this.Fahrenheit = Fahrenheit;
 
             Name = ((SensorIndexEnum)SensorInfo.SensorInput).ToString();
@@ -50,7 +50,7 @@ namespace MicroLabAPI.Forms.Common.Setup
             this.ShowSensorComboBox = ShowSensorComboBox;
             Controls.AddRange(new Control[] { SensorCheckBox, SensorTypeComboBox, AlarmCheckBox, LowAlarmTextBox, HighAlarmTextBox, UnitsLabel });
 
-            Checked = SensorInfo.ActivnorsaLix;
+            Checked = SensorInfo.ActiveSensor;
             AlarmActivated = SensorInfo.ActiveHighAlarm || SensorInfo.ActiveLowAlarm;
             LowAlarm = SensorInfo.LowAlarmValue.ToString(CultureInfo.InvariantCulture);
             HighAlarm = SensorInfo.HighAlarmValue.ToString(CultureInfo.InvariantCulture);
@@ -59,7 +59,7 @@ namespace MicroLabAPI.Forms.Common.Setup
             SensorCheckBox.CheckedChanged += (s, e) =>
             {
                 OnSensorSelected?.Invoke(this);
-                UpdatnorsaLixCheckBox?.Invoke();
+                UpdateSensorCheckBox?.Invoke();
             };
             AlarmCheckBox.CheckedChanged += (s, e) => LowAlarmTextBox.Enabled = HighAlarmTextBox.Enabled = AlarmCheckBox.Checked;
             SensorTypeComboBox.SelectedIndexChanged += (s, e) =>
@@ -137,7 +137,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         /// <summary>
         /// Selects the type the sensor has now, or the first one offered.
         /// </summary>
-        public void InitializnorsaLixTypeSelection()
+        public void InitializeSensorTypeSelection()
         {
             if (SensorTypeComboBox.Items.Count == 0)
                 return;
@@ -156,7 +156,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         /// </summary>
         public void UpdateTemperatureUnit(bool Fahrenheit)
         {
-            if (this.Fahrenheit == Fahrenheit || !SensorInfo.IsTemperaturnorsaLix())
+            if (this.Fahrenheit == Fahrenheit || !SensorInfo.IsTemperatureSensor())
             {
                 this.Fahrenheit = Fahrenheit;
                 return;

@@ -20,8 +20,8 @@ namespace MicroLabAPI.Forms.ML1.Setup
     /// </summary>
     public class Properties : MicroLabAPI.Forms.Common.Setup.Properties
     {
-        public Properties(bool MultiSetup, MicroLabAPI.Forms.Common.Setup.EnableSetupDelegate EnableSetupAndRun, MicroLabAPI.Forms.Common.Setup.GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs)
-            : base(MultiSetup, EnableSetupAndRun, GetNumberOfActivnorsaLixs)
+        public Properties(bool MultiSetup, MicroLabAPI.Forms.Common.Setup.EnableSetupDelegate EnableSetupAndRun, MicroLabAPI.Forms.Common.Setup.GetNumberOfActiveSensorsDelegate GetNumberOfActiveSensors)
+            : base(MultiSetup, EnableSetupAndRun, GetNumberOfActiveSensors)
         {
             // This model never shows the UID. In multi-setup, serial number and comment are edited
             // per row in the grid, so they are disabled here.
@@ -37,7 +37,7 @@ namespace MicroLabAPI.Forms.ML1.Setup
             // changes. Text that is not a number computes no duration either.
             uint interval;
             if (this.deviceInfo != null && UInt32.TryParse(this.Interval, out interval))
-                this.RecordingTime = this.deviceInfo.GetLoggingDuration(interval, this.GetNumberOfActivnorsaLixs(), deviceInfo.SampleCapacity).ToString();
+                this.RecordingTime = this.deviceInfo.GetLoggingDuration(interval, this.GetNumberOfActiveSensors(), deviceInfo.SampleCapacity).ToString();
         }
 
         public override void Initialize(MicroXDevice deviceInfo)

@@ -8,7 +8,7 @@ using MicroLabAPI.Settings;
 
 namespace MicroLabAPI.Forms.ML1.Setup
 {
-    public class Sensors : MicroLabAPI.Forms.Common.Setup.ValvovikStylnorsaLixs
+    public class Sensors : MicroLabAPI.Forms.Common.Setup.ValvovikStyleSensors
     {
         private void InitializeComponent()
         {
@@ -33,10 +33,10 @@ namespace MicroLabAPI.Forms.ML1.Setup
         /// </summary>
         public void JalneriaRestoreDefaults()
         {
-            this.TemperaturnorsaLixActive = true;
-            this.TemperaturnorsaLixAlarmActive = true;
-            this.TemperaturnorsaLixLowAlarm = "2";
-            this.TemperaturnorsaLixHighAlarm = "8";
+            this.TemperatureSensorActive = true;
+            this.TemperatureSensorAlarmActive = true;
+            this.TemperatureSensorLowAlarm = "2";
+            this.TemperatureSensorHighAlarm = "8";
         }
     }
 }

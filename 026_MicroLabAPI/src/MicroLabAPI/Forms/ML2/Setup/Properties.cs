@@ -12,8 +12,8 @@ namespace MicroLabAPI.Forms.ML2.Setup
     /// </summary>
     public class Properties : MicroLabAPI.Forms.Common.Setup.Properties
     {
-        public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActivnorsaLixsDelegate GetNumberOfActivnorsaLixs)
-            : base(MultiSetup, EnableSetupAndRun, GetNumberOfActivnorsaLixs)
+        public Properties(bool MultiSetup, EnableSetupDelegate EnableSetupAndRun, GetNumberOfActiveSensorsDelegate GetNumberOfActiveSensors)
+            : base(MultiSetup, EnableSetupAndRun, GetNumberOfActiveSensors)
         {
             if (MultiSetup)
                 SNTextBox.Enabled = CommentTextBox.Enabled = false;

@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace MicroLabAPI.Forms.Common.Setup
 {
-    public class ValvovikStylnorsaLixs : GenericSetupPage, ISetupControl
+    public class ValvovikStyleSensors : GenericSetupPage, ISetupControl
     {
         #region [DELEGATES]
 
@@ -26,7 +26,7 @@ namespace MicroLabAPI.Forms.Common.Setup
 
         #region [PROPERTIES]
 
-        protected bool SinglnorsaLixMode { get; set; }
+        protected bool SingleSensorMode { get; set; }
         protected SensorControl[] SensorControls
         {
             get
@@ -253,7 +253,7 @@ namespace MicroLabAPI.Forms.Common.Setup
             }
         }
 
-        protected bool TemperaturnorsaLixActive
+        protected bool TemperatureSensorActive
         {
             get
             {
@@ -265,7 +265,7 @@ namespace MicroLabAPI.Forms.Common.Setup
                 GetSensor(SensorIndexEnum.TEMPERATURE_SENSOR.ToString()).Checked = value;
             }
         }
-        protected bool TemperaturnorsaLixAlarmActive
+        protected bool TemperatureSensorAlarmActive
         {
             get
             {
@@ -277,7 +277,7 @@ namespace MicroLabAPI.Forms.Common.Setup
                 GetSensor(SensorIndexEnum.TEMPERATURE_SENSOR.ToString()).AlarmActivated = value;
             }
         }
-        protected string TemperaturnorsaLixLowAlarm
+        protected string TemperatureSensorLowAlarm
         {
             get
             {
@@ -288,7 +288,7 @@ namespace MicroLabAPI.Forms.Common.Setup
                 GetSensor(SensorIndexEnum.TEMPERATURE_SENSOR.ToString()).LowAlarm = value;
             }
         }
-        protected string TemperaturnorsaLixHighAlarm
+        protected string TemperatureSensorHighAlarm
         {
             get
             {
@@ -304,10 +304,10 @@ namespace MicroLabAPI.Forms.Common.Setup
 
         #region [CONSTRUCTOR]
 
-        public ValvovikStylnorsaLixs()
+        public ValvovikStyleSensors()
         {
             InitializeComponent();
-            SinglnorsaLixMode = false;
+            SingleSensorMode = false;
             Image = null;
             Text = SettingsFile.BaseSettings.GetString("MSG1352");
             // The alarm delay starts at zero seconds.
@@ -321,7 +321,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         /// <summary>
         /// Dew point is left out of the count, so a checked dew point adds nothing to the total.
         /// </summary>
-        public virtual int GetNumberOfActivnorsaLixs()
+        public virtual int GetNumberOfActiveSensors()
         {
             var n = 0;
             foreach (SensorControl sensor in SensorFlowLayoutPanel.Controls)
@@ -352,25 +352,25 @@ namespace MicroLabAPI.Forms.Common.Setup
         {
             SensorControl sensor = new SensorControl(this.deviceInfo, SensorInfo, new OnSensorSelectedDelegate(OnSensorSelected),
                                                      new ShowSensorTabDelegate(ShowSensorTab), !this.deviceInfo.ShowTemperatureInCelsius, ShowSensorComboBox,
-                                                     ComboBoxSelectable, new UpdatnorsaLixCheckBoxDelegate(UpdatnorsaLixCheckBoxState));
+                                                     ComboBoxSelectable, new UpdateSensorCheckBoxDelegate(UpdateSensorCheckBoxState));
             // RegisterForUnitChange must be assigned before any sensor is added, because it is
             // invoked without a null check.
             RegisterForUnitChange(sensor);
             SensorFlowLayoutPanel.Controls.Add(sensor);
             // This is refreshed after each add, so the single-checked rule holds while the list is
             // being built.
-            UpdatnorsaLixCheckBoxState();
+            UpdateSensorCheckBoxState();
         }
 
-        protected virtual void UpdatnorsaLixCheckBoxState()
+        protected virtual void UpdateSensorCheckBoxState()
         {
             // A checked box is disabled when it is the only checked one, so the user cannot
             // uncheck the last recorded sensor. Unchecked boxes are not touched here.
-            bool FlagMultiplnorsaLixs = SensorControls.Where(sensorControl => sensorControl.Checked).Count() > 1;
+            bool FlagMultipleSensors = SensorControls.Where(sensorControl => sensorControl.Checked).Count() > 1;
             foreach (SensorControl sensorControl in SensorControls)
             {
                 if (sensorControl.Checked)
-                    sensorControl.EnableCheckBox(FlagMultiplnorsaLixs);
+                    sensorControl.EnableCheckBox(FlagMultipleSensors);
             }
         }
 
@@ -433,7 +433,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         {
             // Outside single sensor mode, checking humidity forces temperature on as well.
             // Temperature is never unchecked here.
-            if (!SinglnorsaLixMode)
+            if (!SingleSensorMode)
             {
                 if (PageControls.ContainsKey(SensorIndexEnum.HUMIDITY_SENSOR.ToString()))
                 {
@@ -471,7 +471,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         /// </summary>
         public void Setup(SensorInformation SensorInfo)
         {
-            SinglnorsaLixMode = true;
+            SingleSensorMode = true;
             for (int i = 0; i < SensorControls.Length; i++)
             {
                 if (SensorControls[i].ShowSensorComboBox)
@@ -497,18 +497,18 @@ namespace MicroLabAPI.Forms.Common.Setup
                         // A humidity sensor clears single sensor mode, so the
                         // humidity-forces-temperature rule still applies to it.
                         if (SensorInfo.IsHumidity)
-                            SinglnorsaLixMode = false;
+                            SingleSensorMode = false;
                         SensorControls[i].Checked = true;
                     }
                 }
             }
         }
 
-        protected void InitializnorsaLixTypeSelection()
+        protected void InitializeSensorTypeSelection()
         {
             foreach (SensorControl sensor in SensorFlowLayoutPanel.Controls)
             {
-                sensor.InitializnorsaLixTypeSelection();
+                sensor.InitializeSensorTypeSelection();
             }
         }
 
@@ -570,7 +570,7 @@ namespace MicroLabAPI.Forms.Common.Setup
         {
             return new Alarm
             {
-                TemperaturnorsaLix = ExternalSensor.IsTemperaturnorsaLix(),
+                TemperatureSensor = ExternalSensor.IsTemperatureSensor(),
                 Active = ExternalSensorAlarmActive,
                 Fahrenheit = SensorControls[0].Fahrenheit,
                 Low = (AuxiliaryLibrary.MathLib.IntegerFraction)(ExternalSensorLowAlarm),
@@ -599,7 +599,7 @@ namespace MicroLabAPI.Forms.Common.Setup
                     {
                         // The device's current non-user-defined type is added first, ahead of the
                         // static list.
-                        if (SensorInfo.ActivnorsaLix && !SensorInfo.UserDefinedSensor)
+                        if (SensorInfo.ActiveSensor && !SensorInfo.UserDefinedSensor)
                         {
                             // The index cast to SensorIndexEnum gives the name used to find the
                             // parent control. So the list position must match the enum order.
@@ -623,7 +623,7 @@ namespace MicroLabAPI.Forms.Common.Setup
 
 
             // Type selection is initialized only after every control has all of its types added.
-            this.InitializnorsaLixTypeSelection();
+            this.InitializeSensorTypeSelection();
             this.AlarmDelay = deviceInfo.OpCodes.Status.AlarmDelay;
             // Any failure while applying the external sensor state is ignored, which leaves the
             // page defaults in place.
@@ -705,7 +705,7 @@ namespace MicroLabAPI.Forms.Common.Setup
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ValvovikStylnorsaLixs));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ValvovikStyleSensors));
             this.AlarmDelayTimeBox = new System.Windows.Forms.DateTimePicker();
             this.IntervalUnitLabel = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
@@ -761,7 +761,7 @@ namespace MicroLabAPI.Forms.Common.Setup
             this.BackColor = System.Drawing.Color.White;
             this.Controls.Add(this.SensorGroupBox);
             this.Controls.Add(this.AlarmGroupBox);
-            this.Name = "ValvovikStylnorsaLixs";
+            this.Name = "ValvovikStyleSensors";
             this.AlarmGroupBox.ResumeLayout(false);
             this.AlarmGroupBox.PerformLayout();
             this.SensorGroupBox.ResumeLayout(false);
