@@ -26,10 +26,10 @@ namespace DataNetBase
 		// An array of strings to processed later
 		private object[][] HeadersStringArray;
 
-		// The index of the EdxcelDataArray part that is currently being filled
+		// The index of the ExcelDataArray part that is currently being filled
 		public int NumberOfParts;
 
-		// The last empty row of the EdxcelDataArray
+		// The last empty row of the ExcelDataArray
 		private int LastRowIndex;
 
 		public int NumberOfColumns;
@@ -195,8 +195,8 @@ namespace DataNetBase
 				HeadersStringArray = new Object[9][];
 
 				// Declare the Dynamic Array
-				Object[,] EdxcelDataArray = new Object[MaximumExcelRows, NumberOfColumns];
-				ExporterDataArrays.Add(EdxcelDataArray);
+				Object[,] ExcelDataArray = new Object[MaximumExcelRows, NumberOfColumns];
+				ExporterDataArrays.Add(ExcelDataArray);
 
 				// Row 7 of the headers is never filled and is written as an empty row between the
 				// limit rows and the column titles.
@@ -345,12 +345,12 @@ namespace DataNetBase
 					if (BarGraphMode)
 					{
 						SensorDataIndex = 1;
-						EdxcelDataArray[LastRowIndex, 0] = CurrentRowTime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FullDateTimePattern);
+						ExcelDataArray[LastRowIndex, 0] = CurrentRowTime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FullDateTimePattern);
 					}
 					else
 					{
-						EdxcelDataArray[LastRowIndex, 0] = CurrentRowTime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
-						EdxcelDataArray[LastRowIndex, 1] = CurrentRowTime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern);
+						ExcelDataArray[LastRowIndex, 0] = CurrentRowTime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
+						ExcelDataArray[LastRowIndex, 1] = CurrentRowTime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern);
 						SensorDataIndex = 2;
 					}
 
@@ -374,9 +374,9 @@ namespace DataNetBase
 									if (index >= 0)
 									{
 										if (aSensorInformer.TimeStampArray[index].Comment != null)
-											EdxcelDataArray[LastRowIndex, commentColumn] = aSensorInformer.TimeStampArray[index].Comment;
+											ExcelDataArray[LastRowIndex, commentColumn] = aSensorInformer.TimeStampArray[index].Comment;
 										else
-											EdxcelDataArray[LastRowIndex, commentColumn] = SettingsFile.BaseSettings.GetString("MSG1890");
+											ExcelDataArray[LastRowIndex, commentColumn] = SettingsFile.BaseSettings.GetString("MSG1890");
 									}
 								}
 
@@ -385,7 +385,7 @@ namespace DataNetBase
 
 								// Add to the Excel Data
 								if (aSensorInformer.IsTemperatureSensor() && !SettingsFile.BaseSettings.CelsiusMode)
-									EdxcelDataArray[LastRowIndex, SensorDataIndex] =
+									ExcelDataArray[LastRowIndex, SensorDataIndex] =
 
 										TemperatureConverter.CelsiusToFahrenheit(sensorValue).ToString(aSensorInformer.FormatString, decimalFormat);
 								else
@@ -395,22 +395,22 @@ namespace DataNetBase
 										|| (aSensorInformer.SensorType == SensorTypeEnum.ExternalAlarmOutputNormallyOpen))
 									{
 										if (sensorValue == 0)
-											EdxcelDataArray[LastRowIndex, SensorDataIndex] = SettingsFile.BaseSettings.GetString("MSG427");
+											ExcelDataArray[LastRowIndex, SensorDataIndex] = SettingsFile.BaseSettings.GetString("MSG427");
 										else
-											EdxcelDataArray[LastRowIndex, SensorDataIndex] = SettingsFile.BaseSettings.GetString("MSG072");
+											ExcelDataArray[LastRowIndex, SensorDataIndex] = SettingsFile.BaseSettings.GetString("MSG072");
 									}
 									else
-										EdxcelDataArray[LastRowIndex, SensorDataIndex] = sensorValue.ToString(aSensorInformer.FormatString, decimalFormat);
+										ExcelDataArray[LastRowIndex, SensorDataIndex] = sensorValue.ToString(aSensorInformer.FormatString, decimalFormat);
 								}
 								// The alarm text is taken from the raw value before any Fahrenheit
 								// conversion.
-								EdxcelDataArray[LastRowIndex, SensorDataIndex + 1] = aSensorInformer.GetAlarmString(sensorValue);
+								ExcelDataArray[LastRowIndex, SensorDataIndex + 1] = aSensorInformer.GetAlarmString(sensorValue);
 
 								// Incriment this sensor's time array index
 								TimeIndexArray[j]++;
 							}
 							else // This sensor is not on the timeline right now
-								EdxcelDataArray[LastRowIndex, SensorDataIndex] = "";
+								ExcelDataArray[LastRowIndex, SensorDataIndex] = "";
 
 							// If there is still more data left and this data is eariler, swap the times
 							if (TimeIndexArray[j] < aSensorInformer.ProcessedSampleTimeArray.Count)
@@ -419,7 +419,7 @@ namespace DataNetBase
 						}
 						// No data left for this sensor
 						else
-							EdxcelDataArray[LastRowIndex, SensorDataIndex] = "";
+							ExcelDataArray[LastRowIndex, SensorDataIndex] = "";
 
 						// Increment the column index
 						SensorDataIndex += 2;
@@ -435,8 +435,8 @@ namespace DataNetBase
 						NumberOfParts++;
 
 						LastRowIndex = 0;
-						EdxcelDataArray = new Object[MaximumExcelRows, NumberOfColumns];
-						ExporterDataArrays.Add(EdxcelDataArray);
+						ExcelDataArray = new Object[MaximumExcelRows, NumberOfColumns];
+						ExporterDataArrays.Add(ExcelDataArray);
 						AddToCopyExporterDataArrays(HeadersStringArray);
 					}
 				}
