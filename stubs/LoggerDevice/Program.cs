@@ -3,7 +3,7 @@
 // itself and answers every report of the PC from what the report holds (status, setup, run, stop,
 // download, calibration, firmware upload, memory erase, power saving mode), while it records a
 // temperature and humidity sample every interval. It starts with its alarms off.
-// Report layouts follow 026's opcode classes (OpCodes/EC8xx, DorbeRio/OpCodes/EC8xx,
+// Report layouts follow 026's opcode classes (OpCodes/EC8xx,
 // Communication/WiFiServer.cs).
 //
 //   mono LoggerDevice.exe [host] [port] [serial number]     (defaults: 127.0.0.1 29730 20000301)
