@@ -147,16 +147,12 @@ namespace MicroLabAPI.Devices
             // The Bluetooth address doubles as the device UID; every initialisation path keeps the
             // two equal.
             this.UID = btAddress;
-            // The property is virtual, so the cast does not change dispatch; the override below
-            // stores the flag.
-            DataNetBase.Devices.GenericDevice gd = (GenericDevice)this;
-            gd.IsDeviceIconBoxLoadable = true;
+            IsDeviceIconBoxLoadable = true;
         }
 
         protected override void InitializeDevice(string UID)
         {
-            DataNetBase.Devices.GenericDevice gd = (GenericDevice)this;
-            gd.IsDeviceIconBoxLoadable = true;
+            IsDeviceIconBoxLoadable = true;
             btAddress = UID;
             if (this.SensorAlarmStatusChanged == null && ParentCoordinator != null) this.SensorAlarmStatusChanged = ParentCoordinator.SensorAlarmStatusChanged;
             if (DeviceAlarmStatusChanged == null && ParentCoordinator != null) DeviceAlarmStatusChanged = ParentCoordinator.DeviceAlarmStatusChanged;
