@@ -445,7 +445,7 @@ namespace MicroLabAPI.Devices
         public override byte ActiveSensorCount
         {
             //If the dew point sensor is active, do not count it
-            get { return (byte)((byte)base.ActiveSensorCount - (SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].ActiveSensor ? 1 : 0)); }
+            get { return (byte)(base.ActiveSensorCount - (SensorInfoList[(int)SensorIndexEnum.SENSOR_TD].ActiveSensor ? 1 : 0)); }
         }
 
         public virtual bool SupportsMivaraV1 { get { return false; } }
