@@ -451,10 +451,9 @@ namespace DataNetAPI
         {
             try
             {
-                // The match is on a substring, so a port name that contains PortName also counts
-                // as disconnected.
+                // Only this manager's own port counts as disconnected.
                 if (SerialPortAsFile.PortName != null)
-                    if (SerialPortAsFile.PortName.IndexOf(PortName) >= 0)
+                    if (SerialPortAsFile.PortName == PortName)
                     {
                         SettingsFile.WriteToDisconnectionsLog("- SerialPortManager USBWasDisconnected " + PortName);
                         USBWasDisconnected();
@@ -1414,12 +1413,12 @@ namespace DataNetAPI
                     else
                         CurrentPortName = AvailablePorts[PortIndex];
 
-                    // Ports reported by IsGSMCOMPort are skipped and are not opened here.
+                    // Ports reported by IsGSMCOMPort are skipped and are not opened here; a skipped
+                    // last port ends the attempt on it, as a port that does not open does.
                     if(IsGSMCOMPort != null && IsGSMCOMPort(CurrentPortName))
                     {
                         WriteToLog("Skip GSM Port (" + CurrentPortName + ")\n");
-                        PortIndex++;
-                        AutoConnectState = AutoConnectStates.ConnectToNextPort;
+                        this.SearchInNextPort();
                         return false;
                     }
 
