@@ -158,7 +158,7 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                             var key = entry.Key.ToString().ToUpper();
                             
                             if (!EnvLookup.Excluded6432Vars.Contains(key) && key != "PATH")
-                                pInfo.Environment.Add(key, entry.Value.ToString());
+                                pInfo.Environment[key] = entry.Value.ToString();
                         }
                     }
                     _process = Process.Start(pInfo);
@@ -209,6 +209,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                 catch (Exception e)
                 {
                     Ts.TraceException(e, "Load");
+                    if (_state == LoadState.Loading)
+                        _state = LoadState.Unloaded;
                     return LoadResult.UnexpectedError;
                 }
             }

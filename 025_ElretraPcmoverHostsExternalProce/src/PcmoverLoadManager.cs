@@ -162,6 +162,8 @@ namespace Elretra.Pcmover.Hosts.ExternalProcess.Infrastructure
                 catch (Exception e)
                 {
                     Ts.TraceException(e, "Load");
+                    if (_state == LoadState.Loading)
+                        _state = LoadState.NotLoaded;
                     return LoadResult.NoIdentity;
                 }
             }
