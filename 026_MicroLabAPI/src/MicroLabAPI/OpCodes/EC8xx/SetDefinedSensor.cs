@@ -132,9 +132,6 @@ namespace MicroLabAPI.OpCodes.EC8xx
         {
             Transformation.ConvertSingleToBytes(ref OutReport, ref Index, ExternalSensorInfo.DisplayedUserDefinedFirstValue);
             Transformation.ConvertSingleToBytes(ref OutReport, ref Index, ExternalSensorInfo.DisplayedUserDefinedSecondValue);
-            // The index steps back one float, so the next field overwrites the second displayed
-            // value in the report.
-            Index -= Transformation.SIZE_SINGLE;
         }
 
         protected override void PopulateUnit(ref int Index) 
