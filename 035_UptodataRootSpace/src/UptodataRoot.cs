@@ -404,8 +404,8 @@ namespace UptodataRootSpace
                         //Now exit application
                         if (ComponentContainer.ShutDown)
                             Exit();
+                        return true;
                     }
-                    return true;
                 }
                 return false;
             }
@@ -517,6 +517,7 @@ namespace UptodataRootSpace
                     {
                         FtpConnection.MakeDir(item.Name);
                         this.UploadDefaultClientFiles(item);
+                        FtpConnection.ChangeDir("..");
                     }
 
                 }
