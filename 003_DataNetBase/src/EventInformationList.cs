@@ -264,8 +264,8 @@ namespace DataNetBase
                     {
                         // The first and last entries are compared by month number only. When they
                         // differ, the entries up to the last one with the first entry's month go
-                        // to that month's file. They are then removed, so the rest is saved under
-                        // the month of the new first entry.
+                        // to that month's file. Once written they are removed, so the rest is saved
+                        // under the month of the new first entry.
                         if (Settings.SettingsFile.BaseSettings.GeneralEventInformationList[Settings.SettingsFile.BaseSettings.GeneralEventInformationList.Count - 1].EventTime.Month != Settings.SettingsFile.BaseSettings.GeneralEventInformationList[0].EventTime.Month)
                         {
                             int LastMonth = Settings.SettingsFile.BaseSettings.GeneralEventInformationList[0].EventTime.Month;
@@ -274,8 +274,8 @@ namespace DataNetBase
                             // LastIndexForMonth + 1. For example, a last index of 4 saves five
                             // entries.
                             EventInformationList SaveEventInfoList = new EventInformationList(Settings.SettingsFile.BaseSettings.GeneralEventInformationList.GetRange(0, LastIndexForMonth + 1));
-                            SaveEventList(FilePath + GetFileName(SaveEventInfoList[0].EventTime), SaveEventInfoList);
-                            Settings.SettingsFile.BaseSettings.GeneralEventInformationList.RemoveRange(0, LastIndexForMonth + 1);
+                            if (SaveEventList(FilePath + GetFileName(SaveEventInfoList[0].EventTime), SaveEventInfoList))
+                                Settings.SettingsFile.BaseSettings.GeneralEventInformationList.RemoveRange(0, LastIndexForMonth + 1);
                         }
                         SaveEventList(FilePath + GetFileName(Settings.SettingsFile.BaseSettings.GeneralEventInformationList[0].EventTime), Settings.SettingsFile.BaseSettings.GeneralEventInformationList);
                     }
@@ -290,9 +290,9 @@ namespace DataNetBase
 
 
         /// <summary>
-        /// Any error while writing is swallowed, so callers get no sign that a save failed.
+        /// Any error while writing is swallowed; the result tells whether the file was written.
         /// </summary>
-        private static void SaveEventList(string FileName, EventInformationList SaveEventInformationList)
+        private static bool SaveEventList(string FileName, EventInformationList SaveEventInformationList)
         {
             try
             {
@@ -300,9 +300,11 @@ namespace DataNetBase
                 {
                     IOFile.EncryptAndSerialize(SaveEventInformationList);
                 }
+                return true;
             }
             catch (Exception)
             {
+                return false;
             }
         }
     }
