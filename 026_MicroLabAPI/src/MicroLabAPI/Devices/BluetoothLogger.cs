@@ -473,10 +473,10 @@ namespace MicroLabAPI.Devices
         public override APIResult Reset(bool DoOnlyIfLogger)
         {
             // This is a modal prompt, so it must run on the UI thread. Declining reports Success
-            // without any action, and DoOnlyIfLogger is not consulted.
+            // without any action; a confirmed reset is the logger's reset of the base class.
             if (MessageBox.Show("Are you sure you wish to reset unit?", "Unit Reset", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                return this.Reset();
+                return base.Reset(DoOnlyIfLogger);
             }
             return APIResult.Success;
         }
