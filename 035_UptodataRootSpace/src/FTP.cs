@@ -147,7 +147,14 @@ namespace UptodataRootSpace
 
         public void DeleteDir(string path)
         {
-            this.FtpInst.DeleteDirectory(path);
+            try
+            {
+                this.FtpInst.DeleteDirectory(path);
+            }
+            catch (Exception ex)
+            {
+                Log(ex);
+            }
         }
 
         /// <summary>

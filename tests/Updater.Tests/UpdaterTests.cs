@@ -134,6 +134,19 @@ namespace Updater.Tests
                     Assert.True(File.Exists(Path.Combine(ftpRoot, "Settings.Uptodata")));
                     Assert.True(File.Exists(Path.Combine(ftpRoot, "Settings.Uptodata.Folder", "C1.cab")));
 
+                    // The updater's own client files keep their folders on the server.
+                    UptodataComponent updaterClient = Component("CL", 1);
+                    updaterClient.UptodataClient = true;
+                    FileItem lib = new FileItem() { Name = "lib" };
+                    lib.Add(new FileItem() { IsFile = true, Name = "tool.txt", FullName = Path.Combine(publisher, "Application", "tool.txt") });
+                    updaterClient.FileItems.Add(lib);
+                    updaterClient.FileItems.Add(new FileItem() { IsFile = true, Name = "Settings.Uptodata", FullName = Path.Combine(publisher, "Settings.Uptodata") });
+                    UptodataComponentContainer clientOnly = new UptodataComponentContainer();
+                    clientOnly.Add(updaterClient);
+                    publish.UploadComponents(null, "/", null, clientOnly, null);
+                    Assert.True(File.Exists(Path.Combine(ftpRoot, "Settings.Uptodata.Folder", "Client", "lib", "tool.txt")));
+                    Assert.True(File.Exists(Path.Combine(ftpRoot, "Settings.Uptodata.Folder", "Client", "Settings.Uptodata")));
+
                     // Client: fetch the metafile, download and install what changed.
                     UptodataHeader.Destinations["Application"] = client;
                     File.WriteAllText(Path.Combine(client, "tool.txt"), "version 1");
@@ -144,6 +157,10 @@ namespace Updater.Tests
                     update.ReportComponents(out report, new[] { new SoftwareDescription("DataSuite", "1") });
                     Assert.Equal("C1", report.Single().GUID);
                     Assert.True(update.DownloadComponents(report, null, update.FtpConnection, out updated));
+                    string copyTool = UptodataHeader.CmdUtilityFilePath;
+                    UptodataHeader.CmdUtilityFilePath = Path.Combine(dir, "missing.exe");
+                    Assert.False(update.InstallComponents(updated, new BackgroundWorker() { WorkerReportsProgress = true }));
+                    UptodataHeader.CmdUtilityFilePath = copyTool;
                     Assert.True(update.InstallComponents(updated, new BackgroundWorker() { WorkerReportsProgress = true }));
                     for (int i = 0; i < 100 && File.ReadAllText(Path.Combine(client, "tool.txt")) != "version 2"; i++)
                         Thread.Sleep(100);

@@ -64,6 +64,8 @@ namespace EnterpriseDT.Net.Ftp
             }
             Close();
             client = new FtpClient(host, UserName ?? "anonymous", Password ?? "", port);
+            // A folder change may name the parent folder (".."), as plain FTP allows.
+            client.Config.SanitizeTraversal = false;
             client.Connect();
         }
 
