@@ -69,6 +69,13 @@ namespace DataNetBase.Tests
             Assert.Equal(EventTypeEnum.DeviceStopped, SettingsFile.BaseSettings.GeneralEventInformationList.Single().EventType);
             File.Delete(EventInformationList.GetFilePath() + "Events 2031-3");
             File.Delete(EventInformationList.GetFilePath() + "Events 2031-4");
+
+            // A month whose file cannot be written keeps its entries in the list.
+            Directory.CreateDirectory(EventInformationList.GetFilePath() + "Events 2031-3");
+            SettingsFile.BaseSettings.GeneralEventInformationList.Insert(0, new EventInformation(march, EventTypeEnum.DeviceStarted, "started"));
+            EventInformationList.SaveGeneralEventList();
+            Directory.Delete(EventInformationList.GetFilePath() + "Events 2031-3");
+            Assert.Equal(2, SettingsFile.BaseSettings.GeneralEventInformationList.Count);
         }
 
         [Fact]
