@@ -84,6 +84,15 @@ namespace MicroLabAPI.Tests
             // The external sensor's limits are the last six alarm bytes, before the UTC byte.
             Assert.Equal(sent[0].Skip(30).Take(6), sent[1].Skip(30).Take(6));
             Assert.Equal(50f, setup.ExternalSensorAlarm.High.ToFloat());
+
+            // The sensor's definition carries both displayed values whole, one after the other.
+            sensor.DisplayedUserDefinedFirstValue = 4;
+            sensor.DisplayedUserDefinedSecondValue = 20;
+            List<byte[]> defined = new List<byte[]>();
+            device.OpCodes.SetDefinedSensor.Send = report => defined.Add(report);
+            device.OpCodes.SetDefinedSensor.Run();
+            byte[] displayed = BitConverter.GetBytes(4f).Concat(BitConverter.GetBytes(20f)).ToArray();
+            Assert.Contains(Enumerable.Range(0, defined.Single().Length - 7), i => defined[0].Skip(i).Take(8).SequenceEqual(displayed));
         }
 
         [Fact]
