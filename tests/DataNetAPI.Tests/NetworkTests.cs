@@ -418,6 +418,42 @@ namespace DataNetAPI.Tests
             Assert.Same(second, next);
         }
 
+        [Fact]
+        public void ScanMovesOnFromAGsmLastPortAndKeepsItsPortWhenAnotherIsUnplugged()
+        {
+            // Two ports beside the system's, as files: the saved last port is a GSM port, the other
+            // one's name begins with a third port's name.
+            string gsm = Path.Combine(M.Folder, "gsm"), port = Path.Combine(M.Folder, "port12");
+            File.WriteAllText(gsm, "");
+            File.WriteAllText(port, "");
+            string lastPort = SettingsFile.DataNetAPISettings.LastPortName;
+            SettingsFile.DataNetAPISettings.LastPortName = gsm;
+            SerialPortManager.IsGSMCOMPort = name => name == gsm;
+            Environment.SetEnvironmentVariable(AuxiliaryLibrary.COMPortInfo.AdditionalPortsSetting, gsm + ";" + port);
+            SerialPortManager manager = new SerialPortManager(SerialModeEnum.Coordinator);
+            int disconnections = 0;
+            manager.ConnectionStatusEvent += (s, e) => disconnections++;
+            try
+            {
+                manager.AutoDetectConnectedDevice(null, 0);
+                // The PC's hello reaches the other port.
+                Assert.NotNull(ModuleFixture.Wait(() => new FileInfo(port).Length > 0 ? port : null, 20000));
+                manager.CancelAutoDetectTimer();
+                disconnections = 0;
+                manager.USBWasDisconnected(Path.Combine(M.Folder, "port1"));
+                Assert.Equal(0, disconnections);
+                manager.USBWasDisconnected(port);
+                Assert.Equal(1, disconnections);
+            }
+            finally
+            {
+                manager.Dispose();
+                Environment.SetEnvironmentVariable(AuxiliaryLibrary.COMPortInfo.AdditionalPortsSetting, null);
+                SerialPortManager.IsGSMCOMPort = null;
+                SettingsFile.DataNetAPISettings.LastPortName = lastPort;
+            }
+        }
+
         private IEnumerable<Coordinator> Coordinators()
         {
             return SettingsFile.DataNetAPISettings.DataNetDeviceInfoList.Select(d => d.MyCoordinator).Where(c => c != null).Distinct();
