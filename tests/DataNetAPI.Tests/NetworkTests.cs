@@ -421,21 +421,22 @@ namespace DataNetAPI.Tests
         [Fact]
         public void ScanMovesOnFromAGsmLastPortAndKeepsItsPortWhenAnotherIsUnplugged()
         {
-            // Two ports beside the system's, as files: the saved last port is a GSM port, the other
-            // one's name begins with a third port's name.
+            // Two ports, as files: the saved last port is a GSM port, the other one's name begins
+            // with a third port's name.
             string gsm = Path.Combine(M.Folder, "gsm"), port = Path.Combine(M.Folder, "port12");
             File.WriteAllText(gsm, "");
             File.WriteAllText(port, "");
             string lastPort = SettingsFile.DataNetAPISettings.LastPortName;
             SettingsFile.DataNetAPISettings.LastPortName = gsm;
             SerialPortManager.IsGSMCOMPort = name => name == gsm;
-            Environment.SetEnvironmentVariable(AuxiliaryLibrary.COMPortInfo.AdditionalPortsSetting, gsm + ";" + port);
             SerialPortManager manager = new SerialPortManager(SerialModeEnum.Coordinator);
             int disconnections = 0;
             manager.ConnectionStatusEvent += (s, e) => disconnections++;
             try
             {
-                manager.AutoDetectConnectedDevice(null, 0);
+                // The scan of the last port, with one try, widened to both ports.
+                manager.AutoDetectConnectedDevice(gsm, 1);
+                manager.AvailablePorts = new[] { gsm, port };
                 // The PC's hello reaches the other port.
                 Assert.NotNull(ModuleFixture.Wait(() => new FileInfo(port).Length > 0 ? port : null, 20000));
                 manager.CancelAutoDetectTimer();
@@ -448,7 +449,6 @@ namespace DataNetAPI.Tests
             finally
             {
                 manager.Dispose();
-                Environment.SetEnvironmentVariable(AuxiliaryLibrary.COMPortInfo.AdditionalPortsSetting, null);
                 SerialPortManager.IsGSMCOMPort = null;
                 SettingsFile.DataNetAPISettings.LastPortName = lastPort;
             }
